@@ -1,0 +1,113 @@
+using Pathfinding.Util;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+[RequireComponent(typeof(BoxCollider))]
+public class AllEnemiesDeadTripwire : BaseTripwire, ITrigger, IComponentTrigger
+{
+	public LevelAction levelAction;
+	[Range(0, 10)]
+	public int allowedAliveUnits;
+
+	BoxCollider boxCollider;
+	List<Entity_Unit> aliveEnemies = new List<Entity_Unit>();
+
+	protected override void Awake()
+	{
+		boxCollider = GetComponent<BoxCollider>();
+
+		if (boxCollider.isTrigger)
+		{
+			StartCoroutine(CheckIfDead());
+		}
+	}
+
+	/// <summary>
+	/// Polls once per frame and stops after firing the action once.
+	/// </summary>
+	IEnumerator CheckIfDead()
+	{
+		while (true)
+		{
+			yield return null;
+			if (aliveEnemies.Count > 0)
+			{
+				// When no units may stay alive, only the first entry is checked each frame and the
+				// full sweep runs once it has died.
+				if (allowedAliveUnits > 0 || aliveEnemies[0] == null || aliveEnemies[0].HealthComponent.GetHealth() <= 0)
+				{
+ 					aliveEnemies.RemoveAll(u => u == null || u.HealthComponent.GetHealth() <= 0);
+				}
+			}
+
+			// Rescans the box before firing so units that entered since the last scan still count.
+			if (aliveEnemies.Count <= allowedAliveUnits)
+			{
+				AddAliveUnitsToList();
+
+				if (aliveEnemies.Count <= allowedAliveUnits)
+				{
+					if (levelAction != null)
+					{
+						if (enableDebugLogs)
+						{
+							Debug.Log("All units dead => Do Action");
+						}
+						levelAction.DoAction(this, false);
+					}
+					break;
+				}
+			}
+		}
+	}
+
+	private void AddAliveUnitsToList()
+	{
+		// Uses the collider's local centre with no rotation, so the box is only exact for an
+		// unrotated collider at the origin; 16384 is the layer mask bit for layer 14.
+		int hits = Physics.OverlapBoxNonAlloc(boxCollider.center, new Vector3(boxCollider.size.x / 2, boxCollider.size.y / 2, boxCollider.size.z / 2), MathExt.colliderHits, Quaternion.identity, 16384);
+
+		for (int i = 0; i < hits; i++)
+		{
+			Collider col = MathExt.colliderHits[i];
+			Entity_Unit oUnit = col.GetComponent<Entity_Unit>();
+			if (oUnit != null)
+			{
+				EntityHealthComponent oEHC = oUnit.HealthComponent;
+
+				if (oEHC != null && oEHC.GetHealth() > 0 && !aliveEnemies.Contains(oUnit))
+				{
+					aliveEnemies.Add(oUnit);
+				}
+			}
+		}
+	}
+
+	#region IComponentTrigger
+
+	public Component TriggeringComponent
+	{
+		get { return this; }
+	}
+
+	#endregion
+
+	public override List<TripwireError> CheckForErrors()
+	{
+		List<TripwireError> buffer = base.CheckForErrors();
+
+		if (levelAction == null)
+		{
+			buffer.Add(new TripwireError
+			{
+				errorMessage = "levelaction is null",
+				severityLevel = ErrorSeverityLevel.ESL_Message,
+				tripwireErrorTarget = gameObject
+			});
+		}
+
+		return buffer;
+	}
+
+}

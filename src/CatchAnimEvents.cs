@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class CatchAnimEvents : MonoBehaviour {
+
+	public void AnimationFootstepFrontLeft()
+    {
+
+    }
+
+    public void AnimationFootstepFrontRight()
+    {
+
+    }
+}

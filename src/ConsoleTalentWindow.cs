@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TalentsAndBlessings;
+
+/// <summary>
+/// Window with no members of its own; all behaviour comes from UIWindow.
+/// </summary>
+public class ConsoleTalentWindow : UIWindow
+{
+  public ConsoleTalentWindow() : base()
+  {
+  }
+}

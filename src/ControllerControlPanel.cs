@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Controller panel window; it adds nothing to UIWindow.
+/// </summary>
+public class ControllerControlPanel : UIWindow
+{
+
+
+}

@@ -1,0 +1,4 @@
+public class EntityEffectImmunityComponent : EntityEffectComponent
+{
+	
+}

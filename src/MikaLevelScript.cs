@@ -1,0 +1,46 @@
+using System.Collections;
+using UnityEngine;
+
+public class MikaLevelScript : MonoBehaviour
+{
+	public CampaignActionTrigger actionTrigger;
+
+	public float healthToTrigger;
+
+	private bool triggered;
+
+	private EntityHealthComponent health;
+
+	private GameObject Mika;
+
+	private void Start()
+	{
+		// The protector unit is spawned by other code, so it is polled for by name.
+		this.StartCoroutine(WaitForMika());
+	}
+
+	private void Update()
+	{
+		// Fires once, the first frame the protector's health falls below the threshold.
+		if (!triggered && (UnityEngine.Object)health != (UnityEngine.Object)null && health.GetHealth() < healthToTrigger)
+		{
+			triggered = true;
+			if ((UnityEngine.Object)actionTrigger != (UnityEngine.Object)null)
+			{
+				actionTrigger.ExecuteAction();
+			}
+		}
+	}
+
+	private IEnumerator WaitForMika()
+	{
+		while ((UnityEngine.Object)Mika == (UnityEngine.Object)null)
+		{
+			// The lookup name must match the spawned clone exactly, including the "(Clone)"
+			// suffix.
+			Mika = GameObject.Find("Entity_Chieftain_Mika_protector_noSkills(Clone)");
+			yield return new WaitForEndOfFrame();
+		}
+		health = Mika.GetComponent<EntityHealthComponent>();
+	}
+}

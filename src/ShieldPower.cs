@@ -1,0 +1,13 @@
+using System;
+using Assets.CustomAssets.Scripts.Core;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
+
+/// <summary>
+/// Holds no behaviour beyond what Power provides.
+/// </summary>
+public class ShieldPower : Power
+{
+    public int ThisScriptIsCurrentlyNotIMplemented;
+}

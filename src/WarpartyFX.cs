@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class WarpartyFX : MonoBehaviour {
+	void Start () {
+		
+	}
+	
+	void Update () {
+		
+	}
+}
