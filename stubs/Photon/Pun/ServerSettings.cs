@@ -1,0 +1,31 @@
+// Stand-in for Photon PUN 2 (Photon Unity Networking): ServerSettings (the PhotonServerSettings asset).
+using System.Collections.Generic;
+using Photon.Realtime;
+using UnityEngine;
+
+namespace Photon.Pun
+{
+	public enum PunLogLevel
+	{
+		ErrorsOnly,
+		Informational,
+		Full
+	}
+
+	/// <summary>Connection settings; PhotonNetwork loads it from Resources "PhotonServerSettings" or makes a default one.</summary>
+	public class ServerSettings : ScriptableObject
+	{
+		public AppSettings AppSettings = new AppSettings();
+		public string DevRegion;
+		public PunLogLevel PunLogging = PunLogLevel.ErrorsOnly;
+		public bool EnableSupportLogger;
+		public bool RunInBackground = true;
+		public bool StartInOfflineMode;
+		public List<string> RpcList = new List<string>();
+
+		public override string ToString()
+		{
+			return "ServerSettings: " + AppSettings;
+		}
+	}
+}

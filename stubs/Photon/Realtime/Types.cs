@@ -1,0 +1,367 @@
+// Stand-in for Photon Realtime (Photon's LoadBalancing API): enums, options and small value types.
+using System.Collections.Generic;
+using ExitGames.Client.Photon;
+
+namespace Photon.Realtime
+{
+	public enum ClientState
+	{
+		PeerCreated,
+		Authenticating,
+		Authenticated,
+		JoiningLobby,
+		JoinedLobby,
+		DisconnectingFromMasterServer,
+		ConnectingToGameServer,
+		ConnectedToGameServer,
+		Joining,
+		Joined,
+		Leaving,
+		DisconnectingFromGameServer,
+		ConnectingToMasterServer,
+		Disconnecting,
+		Disconnected,
+		ConnectedToMasterServer,
+		ConnectingToNameServer,
+		ConnectedToNameServer,
+		DisconnectingFromNameServer,
+		ConnectWithFallbackProtocol
+	}
+
+	public enum DisconnectCause
+	{
+		None,
+		ExceptionOnConnect,
+		DnsExceptionOnConnect,
+		ServerAddressInvalid,
+		Exception,
+		ServerTimeout,
+		ClientTimeout,
+		DisconnectByServerLogic,
+		DisconnectByServerReasonUnknown,
+		InvalidAuthentication,
+		CustomAuthenticationFailed,
+		AuthenticationTicketExpired,
+		MaxCcuReached,
+		InvalidRegion,
+		OperationNotAllowedInCurrentState,
+		DisconnectByClientLogic,
+		DisconnectByOperationLimit,
+		DisconnectByDisconnectMessage,
+		ApplicationQuit
+	}
+
+	public enum ServerConnection
+	{
+		MasterServer,
+		GameServer,
+		NameServer
+	}
+
+	public enum LobbyType : byte
+	{
+		Default = 0,
+		SqlLobby = 2,
+		AsyncRandomLobby = 3
+	}
+
+	public enum MatchmakingMode : byte
+	{
+		FillRoom = 0,
+		SerialMatching = 1,
+		RandomMatching = 2
+	}
+
+	public enum ReceiverGroup : byte
+	{
+		Others = 0,
+		All = 1,
+		MasterClient = 2
+	}
+
+	public enum EventCaching : byte
+	{
+		DoNotCache = 0,
+		MergeCache = 1,
+		ReplaceCache = 2,
+		RemoveCache = 3,
+		AddToRoomCache = 4,
+		AddToRoomCacheGlobal = 5,
+		RemoveFromRoomCache = 6,
+		RemoveFromRoomCacheForActorsLeft = 7,
+		SliceIncreaseIndex = 10,
+		SliceSetIndex = 11,
+		SlicePurgeIndex = 12,
+		SlicePurgeUpToIndex = 13
+	}
+
+	public enum CustomAuthenticationType : byte
+	{
+		Custom = 0,
+		Steam = 1,
+		Facebook = 2,
+		Oculus = 3,
+		PlayStation4 = 4,
+		Xbox = 5,
+		Viveport = 10,
+		NintendoSwitch = 11,
+		PlayStation5 = 12,
+		Epic = 13,
+		FacebookGaming = 15,
+		None = byte.MaxValue
+	}
+
+	/// <summary>The server's operation return codes that the stand-in's server answers with.</summary>
+	public static class ErrorCode
+	{
+		public const int Ok = 0;
+		public const int OperationNotAllowedInCurrentState = -3;
+		public const int InvalidOperation = -2;
+		public const int ServerFull = 32762;
+		public const int UserBlocked = 32761;
+		public const int NoRandomMatchFound = 32760;
+		public const int GameIdAlreadyExists = 32766;
+		public const int GameFull = 32765;
+		public const int GameClosed = 32764;
+		public const int GameDoesNotExist = 32758;
+		public const int InvalidRegion = 32756;
+		public const int JoinFailedPeerAlreadyJoined = 32750;
+		public const int JoinFailedFoundInactiveJoiner = 32749;
+		public const int JoinFailedWithRejoinerNotFound = 32748;
+		public const int JoinFailedFoundExcludedUserId = 32747;
+		public const int JoinFailedFoundActiveJoiner = 32746;
+	}
+
+	/// <summary>Well-known room property keys (bytes) as Photon sends them.</summary>
+	public static class GamePropertyKey
+	{
+		public const byte MaxPlayers = 255;
+		public const byte IsVisible = 254;
+		public const byte IsOpen = 253;
+		public const byte PlayerCount = 252;
+		public const byte Removed = 251;
+		public const byte PropsListedInLobby = 250;
+		public const byte CleanupCacheOnLeave = 249;
+		public const byte MasterClientId = 248;
+	}
+
+	/// <summary>Well-known player property keys.</summary>
+	public static class ActorProperties
+	{
+		public const byte PlayerName = 255;
+		public const byte IsInactive = 254;
+		public const byte UserId = 253;
+	}
+
+	/// <summary>A lobby: name and type. Rooms are listed in the lobby they were created in.</summary>
+	public class TypedLobby
+	{
+		public static readonly TypedLobby Default = new TypedLobby();
+
+		public string Name;
+		public LobbyType Type;
+
+		public TypedLobby() { Name = string.Empty; Type = LobbyType.Default; }
+
+		public TypedLobby(string name, LobbyType type)
+		{
+			Name = name;
+			Type = type;
+		}
+
+		public TypedLobby(TypedLobby original = null)
+		{
+			if (original != null)
+			{
+				Name = original.Name;
+				Type = original.Type;
+			}
+		}
+
+		public bool IsDefault { get { return string.IsNullOrEmpty(Name); } }
+
+		internal bool SameAs(TypedLobby other)
+		{
+			if (other == null) return IsDefault;
+			if (IsDefault && other.IsDefault) return true;
+			return Name == other.Name && Type == other.Type;
+		}
+
+		public override string ToString()
+		{
+			return string.Format("lobby '{0}'[{1}]", Name, Type);
+		}
+	}
+
+	public class TypedLobbyInfo : TypedLobby
+	{
+		public int PlayerCount;
+		public int RoomCount;
+	}
+
+	/// <summary>Options for a new room.</summary>
+	public class RoomOptions
+	{
+		public bool IsVisible { get; set; } = true;
+		public bool IsOpen { get; set; } = true;
+		public byte MaxPlayers;
+		public int PlayerTtl;
+		public int EmptyRoomTtl;
+		public bool CleanupCacheOnLeave { get; set; } = true;
+		public Hashtable CustomRoomProperties;
+		public string[] CustomRoomPropertiesForLobby = new string[0];
+		public string[] Plugins;
+		public bool SuppressRoomEvents { get; set; }
+		public bool PublishUserId { get; set; }
+		public bool DeleteNullProperties { get; set; }
+		public bool BroadcastPropsChangeToAll { get; set; } = true;
+	}
+
+	/// <summary>Who receives a raised event, and how the server caches it.</summary>
+	public class RaiseEventOptions
+	{
+		public static readonly RaiseEventOptions Default = new RaiseEventOptions();
+
+		public EventCaching CachingOption;
+		public byte InterestGroup;
+		public int[] TargetActors;
+		public ReceiverGroup Receivers;
+		public byte SequenceChannel;
+	}
+
+	/// <summary>Values the client authenticates with (user id, auth type, data).</summary>
+	public class AuthenticationValues
+	{
+		public CustomAuthenticationType AuthType = CustomAuthenticationType.None;
+		public string AuthGetParameters { get; set; }
+		public object AuthPostData { get; private set; }
+		public string Token { get; set; }
+		public string UserId { get; set; }
+
+		public AuthenticationValues() { }
+
+		public AuthenticationValues(string userId)
+		{
+			UserId = userId;
+		}
+
+		public virtual void SetAuthPostData(string stringData)
+		{
+			AuthPostData = string.IsNullOrEmpty(stringData) ? null : stringData;
+		}
+
+		public virtual void AddAuthParameter(string key, string value)
+		{
+			string ampersand = string.IsNullOrEmpty(AuthGetParameters) ? "" : "&";
+			AuthGetParameters = string.Format("{0}{1}{2}={3}", AuthGetParameters, ampersand, System.Uri.EscapeDataString(key), System.Uri.EscapeDataString(value));
+		}
+
+		public override string ToString()
+		{
+			return string.Format("AuthenticationValues Type: {0} UserId: {1}", AuthType, UserId);
+		}
+	}
+
+	/// <summary>Connection settings (the AppSettings block of PhotonServerSettings).</summary>
+	[System.Serializable]
+	public class AppSettings
+	{
+		public string AppIdRealtime;
+		public string AppIdFusion;
+		public string AppIdChat;
+		public string AppIdVoice;
+		public string AppVersion;
+		public bool UseNameServer = true;
+		public string FixedRegion;
+		public string BestRegionSummaryFromStorage;
+		public string Server;
+		public int Port;
+		public string ProxyServer;
+		public ConnectionProtocol Protocol = ConnectionProtocol.Udp;
+		public bool EnableProtocolFallback = true;
+		public bool EnableLobbyStatistics;
+
+		public bool IsMasterServerAddress { get { return !UseNameServer; } }
+		public bool IsBestRegion { get { return UseNameServer && string.IsNullOrEmpty(FixedRegion); } }
+		public bool IsDefaultNameServer { get { return UseNameServer && string.IsNullOrEmpty(Server); } }
+		public bool IsDefaultPort { get { return Port <= 0; } }
+
+		public override string ToString()
+		{
+			return string.Format("AppSettings [{0}] {1}{2}", AppVersion, UseNameServer ? "NameServer" : "MasterServer " + Server + ":" + Port,
+				string.IsNullOrEmpty(FixedRegion) ? "" : " region: " + FixedRegion);
+		}
+	}
+
+	/// <summary>A friend's online state (answer to a FindFriends request).</summary>
+	public class FriendInfo
+	{
+		public string UserId { get; internal set; }
+		public bool IsOnline { get; internal set; }
+		public string Room { get; internal set; }
+		public bool IsInRoom { get { return IsOnline && !string.IsNullOrEmpty(Room); } }
+
+		public override string ToString()
+		{
+			return string.Format("{0}\t is: {1}", UserId, !IsOnline ? "offline" : IsInRoom ? "playing" : "on master");
+		}
+	}
+
+	/// <summary>One region of the cloud, with the ping measured to it.</summary>
+	public class Region
+	{
+		public string Code { get; private set; }
+		public string Cluster { get; private set; }
+		public string HostAndPort { get; protected internal set; }
+		public int Ping { get; set; }
+
+		public Region(string code, string address)
+		{
+			Code = code.ToLowerInvariant();
+			HostAndPort = address;
+		}
+
+		public override string ToString()
+		{
+			return string.Format("'{0}' \t{1}ms \t{2}", Code, Ping, HostAndPort);
+		}
+	}
+
+	/// <summary>The regions that the name server offers, and the best (lowest ping) one.</summary>
+	public class RegionHandler
+	{
+		public List<Region> EnabledRegions { get; protected internal set; } = new List<Region>();
+
+		public string AvailableRegionCodes
+		{
+			get
+			{
+				List<string> codes = new List<string>();
+				foreach (Region region in EnabledRegions) codes.Add(region.Code);
+				return string.Join(",", codes);
+			}
+		}
+
+		public Region BestRegion
+		{
+			get
+			{
+				Region best = null;
+				foreach (Region region in EnabledRegions)
+				{
+					if (best == null || region.Ping < best.Ping) best = region;
+				}
+				return best;
+			}
+		}
+
+		public string SummaryToCache
+		{
+			get
+			{
+				Region best = BestRegion;
+				return best == null ? null : best.Code + ";" + best.Ping + ";" + AvailableRegionCodes;
+			}
+		}
+	}
+}

@@ -1,0 +1,186 @@
+// Stand-in for UnityEngine.AI (Unity navigation): NavMesh queries on an open walkable world (the ground is the terrain), NavMeshHit, NavMeshPath, obstacles and modifier volumes.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UnityEngine.AI
+{
+	public enum NavMeshPathStatus
+	{
+		PathComplete = 0,
+		PathPartial = 1,
+		PathInvalid = 2
+	}
+
+	public enum NavMeshObstacleShape
+	{
+		Capsule = 0,
+		Box = 1
+	}
+
+	public enum ObstacleAvoidanceType
+	{
+		NoObstacleAvoidance = 0,
+		LowQualityObstacleAvoidance = 1,
+		MedQualityObstacleAvoidance = 2,
+		GoodQualityObstacleAvoidance = 3,
+		HighQualityObstacleAvoidance = 4
+	}
+
+	public struct NavMeshHit
+	{
+		public Vector3 position { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public int mask { get; set; }
+		public bool hit { get; set; }
+	}
+
+	public sealed class NavMeshPath
+	{
+		internal Vector3[] m_Corners = new Vector3[0];
+		internal NavMeshPathStatus m_Status = NavMeshPathStatus.PathInvalid;
+
+		public Vector3[] corners { get { return (Vector3[])m_Corners.Clone(); } }
+		public NavMeshPathStatus status { get { return m_Status; } }
+
+		public int GetCornersNonAlloc(Vector3[] results)
+		{
+			int n = Math.Min(results.Length, m_Corners.Length);
+			Array.Copy(m_Corners, results, n);
+			return n;
+		}
+
+		public void ClearCorners()
+		{
+			m_Corners = new Vector3[0];
+			m_Status = NavMeshPathStatus.PathInvalid;
+		}
+
+		internal float Length
+		{
+			get
+			{
+				float len = 0f;
+				for (int i = 1; i < m_Corners.Length; i++) len += Vector3.Distance(m_Corners[i - 1], m_Corners[i]);
+				return len;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The whole world is walkable: a point samples to itself on the ground below or above it (the terrain's
+	/// surface where a terrain covers it), paths are straight lines and nothing blocks a navmesh raycast.
+	/// </summary>
+	public static class NavMesh
+	{
+		public const int AllAreas = -1;
+		static readonly string[] s_AreaNames = { "Walkable", "Not Walkable", "Jump" };
+		static readonly float[] s_AreaCosts = new float[32];
+
+		static NavMesh()
+		{
+			for (int i = 0; i < s_AreaCosts.Length; i++) s_AreaCosts[i] = 1f;
+			s_AreaCosts[2] = 2f;
+		}
+
+		public static float avoidancePredictionTime = 2f;
+		public static int pathfindingIterationsPerFrame = 100;
+
+		/// <summary>The ground y at (x, z): the first enabled terrain covering it, else the given y.</summary>
+		internal static float GroundY(Vector3 p)
+		{
+			float y;
+			return TryGroundY(p, out y) ? y : p.y;
+		}
+
+		internal static bool TryGroundY(Vector3 p, out float y)
+		{
+			foreach (Terrain t in Terrain.activeTerrains)
+			{
+				Vector3 o = t.GetPosition();
+				Vector3 s = t.terrainData.size;
+				if (p.x >= o.x && p.x <= o.x + s.x && p.z >= o.z && p.z <= o.z + s.z)
+				{
+					y = o.y + t.SampleHeight(p);
+					return true;
+				}
+			}
+			y = p.y;
+			return false;
+		}
+
+		internal static Vector3 OnGround(Vector3 p)
+		{
+			return new Vector3(p.x, GroundY(p), p.z);
+		}
+
+		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
+		{
+			Vector3 p = OnGround(sourcePosition);
+			hit = new NavMeshHit { position = p, normal = Vector3.up, distance = Vector3.Distance(p, sourcePosition), mask = 1, hit = true };
+			return true;
+		}
+
+		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
+		{
+			if (path == null) throw new ArgumentNullException("path");
+			path.m_Corners = new[] { OnGround(sourcePosition), OnGround(targetPosition) };
+			path.m_Status = NavMeshPathStatus.PathComplete;
+			return true;
+		}
+
+		/// <summary>Nothing blocks the way: returns false with the hit at the target.</summary>
+		public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
+		{
+			hit = new NavMeshHit { position = targetPosition, normal = Vector3.zero, distance = Vector3.Distance(sourcePosition, targetPosition), mask = 1, hit = false };
+			return false;
+		}
+
+		public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask)
+		{
+			hit = new NavMeshHit { position = OnGround(sourcePosition), normal = Vector3.zero, distance = float.PositiveInfinity, mask = 1, hit = false };
+			return false;
+		}
+
+		public static int GetAreaFromName(string areaName)
+		{
+			return Array.IndexOf(s_AreaNames, areaName);
+		}
+
+		public static float GetAreaCost(int areaIndex)
+		{
+			return areaIndex >= 0 && areaIndex < 32 ? s_AreaCosts[areaIndex] : 1f;
+		}
+
+		public static void SetAreaCost(int areaIndex, float cost)
+		{
+			if (areaIndex >= 0 && areaIndex < 32) s_AreaCosts[areaIndex] = cost;
+		}
+	}
+
+	/// <summary>Holds its shape; carving has no effect on the open world.</summary>
+	public sealed class NavMeshObstacle : Behaviour
+	{
+		public NavMeshObstacleShape shape = NavMeshObstacleShape.Box;
+		public Vector3 center = Vector3.zero;
+		public Vector3 size = Vector3.one;
+		public float radius = 0.5f;
+		public float height = 1f;
+		public bool carving;
+		public bool carveOnlyStationary = true;
+		public float carvingMoveThreshold = 0.1f;
+		public float carvingTimeToStationary = 0.5f;
+		public Vector3 velocity;
+	}
+
+	/// <summary>A box that marks an area type (NavMeshComponents package); held, not baked.</summary>
+	public class NavMeshModifierVolume : MonoBehaviour
+	{
+		public Vector3 size = new Vector3(4f, 3f, 4f);
+		public Vector3 center = new Vector3(0f, 1f, 0f);
+		public int area;
+
+		public bool AffectsAgentType(int agentTypeID) { return true; }
+	}
+}

@@ -1,0 +1,318 @@
+// Stand-in for UnityEngine (Unity animation): AnimationClip, AnimationEvent, AnimatorControllerParameter, AnimatorStateInfo, legacy Animation, Avatar.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityStandIn;
+
+namespace UnityEngine
+{
+	public enum AnimatorControllerParameterType
+	{
+		Float = 1,
+		Int = 3,
+		Bool = 4,
+		Trigger = 9
+	}
+
+	public enum AnimatorCullingMode
+	{
+		AlwaysAnimate = 0,
+		CullUpdateTransforms = 1,
+		CullCompletely = 2
+	}
+
+	public enum AnimatorUpdateMode
+	{
+		Normal = 0,
+		AnimatePhysics = 1,
+		UnscaledTime = 2
+	}
+
+	public enum PlayMode
+	{
+		StopSameLayer = 0,
+		StopAll = 4
+	}
+
+	/// <summary>A parameter of a controller: name, type and default. Data files list these in the controller.</summary>
+	[Serializable]
+	public class AnimatorControllerParameter
+	{
+		public string name = "";
+		public AnimatorControllerParameterType type = AnimatorControllerParameterType.Float;
+		public float defaultFloat;
+		public int defaultInt;
+		public bool defaultBool;
+
+		public int nameHash { get { return Animator.StringToHash(name); } }
+
+		public override bool Equals(object o)
+		{
+			var p = o as AnimatorControllerParameter;
+			return p != null && p.name == name && p.type == type && p.defaultFloat == defaultFloat && p.defaultInt == defaultInt && p.defaultBool == defaultBool;
+		}
+
+		public override int GetHashCode()
+		{
+			return (name ?? "").GetHashCode();
+		}
+	}
+
+	/// <summary>
+	/// An animation event: at <see cref="time"/> seconds into the clip or state, <see cref="functionName"/> is called on the
+	/// GameObject's scripts with the parameter its signature takes.
+	/// </summary>
+	[Serializable]
+	public sealed class AnimationEvent
+	{
+		public float time;
+		public string functionName = "";
+		public string stringParameter = "";
+		public float floatParameter;
+		public int intParameter;
+		public Object objectReferenceParameter;
+		public SendMessageOptions messageOptions = SendMessageOptions.RequireReceiver;
+
+		[NonSerialized] internal AnimatorStateInfo m_StateInfo;
+		[NonSerialized] internal AnimationClip m_Clip;
+
+		/// <summary>Alias of functionName (the stand-in's data files may write "function").</summary>
+		public string function { get { return functionName; } set { functionName = value; } }
+		public AnimatorStateInfo animatorStateInfo { get { return m_StateInfo; } }
+		public AnimationClip animatorClipInfoClip { get { return m_Clip; } }
+		public bool isFiredByAnimator { get { return true; } }
+		public bool isFiredByLegacy { get { return false; } }
+	}
+
+	public class Motion : Object
+	{
+		public virtual bool isLooping { get { return false; } }
+	}
+
+	/// <summary>A clip: its length, looping and events. Data files: {"length": 1.2, "loop": true, "events": [...]}.</summary>
+	public class AnimationClip : Motion
+	{
+		public float length = 1f;
+		public float frameRate = 30f;
+		public bool loop;
+		public WrapMode wrapMode = WrapMode.Default;
+		public bool legacy;
+		public AnimationEvent[] events = new AnimationEvent[0];
+		public Bounds localBounds;
+
+		public override bool isLooping { get { return loop || wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; } }
+		public bool empty { get { return false; } }
+		public bool humanMotion { get { return false; } }
+
+		public void AddEvent(AnimationEvent evt)
+		{
+			if (evt == null) throw new ArgumentNullException("evt");
+			var list = new List<AnimationEvent>(events ?? new AnimationEvent[0]) { evt };
+			list.Sort((a, b) => a.time.CompareTo(b.time));
+			events = list.ToArray();
+		}
+
+		public void SampleAnimation(GameObject go, float time) { }
+		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { }
+		public void ClearCurves() { }
+		public void EnsureQuaternionContinuity() { }
+	}
+
+	public class Avatar : Object
+	{
+		public bool isValid { get { return true; } }
+		public bool isHuman { get { return false; } }
+	}
+
+	public struct AnimatorStateInfo
+	{
+		internal int m_FullPath;
+		internal int m_ShortName;
+		internal int m_Tag;
+		internal float m_NormalizedTime;
+		internal float m_Length;
+		internal float m_Speed;
+		internal float m_SpeedMultiplier;
+		internal bool m_Loop;
+
+		public int fullPathHash { get { return m_FullPath; } }
+		[Obsolete("Use AnimatorStateInfo.fullPathHash instead.")]
+		public int nameHash { get { return m_FullPath; } }
+		public int shortNameHash { get { return m_ShortName; } }
+		public int tagHash { get { return m_Tag; } }
+		public float normalizedTime { get { return m_NormalizedTime; } }
+		public float length { get { return m_Length; } }
+		public float speed { get { return m_Speed; } }
+		public float speedMultiplier { get { return m_SpeedMultiplier; } }
+		public bool loop { get { return m_Loop; } }
+
+		public bool IsName(string name)
+		{
+			int h = Animator.StringToHash(name);
+			return (h == m_FullPath || h == m_ShortName) && (m_FullPath != 0 || m_ShortName != 0);
+		}
+
+		public bool IsTag(string tag)
+		{
+			return m_Tag != 0 && Animator.StringToHash(tag) == m_Tag;
+		}
+	}
+
+	public struct AnimatorClipInfo
+	{
+		internal AnimationClip m_Clip;
+		internal float m_Weight;
+
+		public AnimationClip clip { get { return m_Clip; } }
+		public float weight { get { return m_Weight; } }
+	}
+
+	public struct AnimatorTransitionInfo
+	{
+		public int fullPathHash { get { return 0; } }
+		public int nameHash { get { return 0; } }
+		public int userNameHash { get { return 0; } }
+		public float normalizedTime { get { return 0f; } }
+		public bool anyState { get { return false; } }
+		public bool IsName(string name) { return false; }
+		public bool IsUserName(string name) { return false; }
+	}
+
+	/// <summary>
+	/// Legacy Animation component: holds clips by name; Play starts one, which runs for its length (looping clips
+	/// until stopped), firing its events on the GameObject's scripts.
+	/// </summary>
+	public class Animation : Behaviour, IEnumerable
+	{
+		public AnimationClip clip;
+		public AnimationClip[] clips = new AnimationClip[0];
+		public bool playAutomatically = true;
+		public WrapMode wrapMode = WrapMode.Default;
+		public bool animatePhysics;
+		public AnimationCullingType cullingType = AnimationCullingType.AlwaysAnimate;
+
+		[NonSerialized] AnimationClip m_Playing;
+		[NonSerialized] float m_Time;
+		[NonSerialized] bool m_Started;
+
+		public Animation()
+		{
+			AnimatorRuntime.RegisterLegacy(this);
+		}
+
+		public bool isPlaying { get { return m_Playing != null; } }
+
+		public bool IsPlaying(string name)
+		{
+			return m_Playing != null && m_Playing.name == name;
+		}
+
+		AnimationClip Find(string name)
+		{
+			if (clip != null && clip.name == name) return clip;
+			if (clips != null)
+				foreach (AnimationClip c in clips)
+					if (c != null && c.name == name) return c;
+			return null;
+		}
+
+		public bool Play()
+		{
+			return Play(PlayMode.StopSameLayer);
+		}
+
+		public bool Play(PlayMode mode)
+		{
+			if (clip == null) return false;
+			Start(clip);
+			return true;
+		}
+
+		public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
+		{
+			AnimationClip c = Find(animation);
+			if (c == null)
+			{
+				Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
+				return false;
+			}
+			Start(c);
+			return true;
+		}
+
+		public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer)
+		{
+			Play(animation, mode);
+		}
+
+		public void Stop()
+		{
+			m_Playing = null;
+			m_Time = 0f;
+		}
+
+		public void Stop(string name)
+		{
+			if (IsPlaying(name)) Stop();
+		}
+
+		public void Rewind()
+		{
+			m_Time = 0f;
+		}
+
+		public void AddClip(AnimationClip newClip, string newName)
+		{
+			if (newClip == null) return;
+			newClip.name = newName;
+			var list = new List<AnimationClip>(clips ?? new AnimationClip[0]) { newClip };
+			clips = list.ToArray();
+		}
+
+		public void RemoveClip(string clipName)
+		{
+			var list = new List<AnimationClip>(clips ?? new AnimationClip[0]);
+			list.RemoveAll(c => c != null && c.name == clipName);
+			clips = list.ToArray();
+		}
+
+		public int GetClipCount()
+		{
+			return clips != null ? clips.Length : 0;
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return (clips ?? new AnimationClip[0]).GetEnumerator();
+		}
+
+		void Start(AnimationClip c)
+		{
+			m_Playing = c;
+			m_Time = 0f;
+		}
+
+		internal void Tick(float dt)
+		{
+			if (!m_Started)
+			{
+				m_Started = true;
+				if (playAutomatically && clip != null && m_Playing == null) Start(clip);
+			}
+			if (m_Playing == null) return;
+			AnimationClip c = m_Playing;
+			float len = Mathf.Max(c.length, 0f);
+			float prev = m_Time;
+			m_Time += dt;
+			bool loops = c.isLooping || wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong;
+			AnimatorRuntime.FireEvents(gameObject, c.events, null, prev, m_Time, len, loops, default(AnimatorStateInfo), c);
+			if (!loops && m_Time >= len && m_Playing == c) Stop();
+		}
+	}
+
+	public enum AnimationCullingType
+	{
+		AlwaysAnimate = 0,
+		BasedOnRenderers = 1
+	}
+}

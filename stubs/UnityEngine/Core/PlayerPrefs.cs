@@ -1,0 +1,116 @@
+// Stand-in for UnityEngine (Unity engine): PlayerPrefs kept in a JSON file under persistentDataPath.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	public class PlayerPrefsException : Exception
+	{
+		public PlayerPrefsException(string error) : base(error) { }
+	}
+
+	public class PlayerPrefs
+	{
+		static readonly object s_Lock = new object();
+		static Dictionary<string, object> s_Values;
+		static string s_Path;
+
+		internal const string FileName = "PlayerPrefs.json";
+
+		internal static void ResetCache()
+		{
+			lock (s_Lock) { s_Values = null; s_Path = null; }
+		}
+
+		static Dictionary<string, object> Values
+		{
+			get
+			{
+				if (s_Values != null) return s_Values;
+				s_Path = Path.Combine(Application.persistentDataPath, FileName);
+				s_Values = new Dictionary<string, object>();
+				try
+				{
+					if (File.Exists(s_Path))
+					{
+						using var doc = JsonDocument.Parse(File.ReadAllText(s_Path));
+						foreach (var p in doc.RootElement.EnumerateObject())
+						{
+							var v = p.Value;
+							if (v.ValueKind != JsonValueKind.Object) continue;
+							string t = v.TryGetProperty("type", out var te) ? te.GetString() : "string";
+							if (!v.TryGetProperty("value", out var ve)) continue;
+							switch (t)
+							{
+								case "int": s_Values[p.Name] = ve.GetInt32(); break;
+								case "float": s_Values[p.Name] = (float)ve.GetDouble(); break;
+								default: s_Values[p.Name] = ve.GetString() ?? ""; break;
+							}
+						}
+					}
+				}
+				catch (Exception e)
+				{
+					Debug.LogWarning("PlayerPrefs: could not read " + s_Path + ": " + e.Message);
+				}
+				return s_Values;
+			}
+		}
+
+		public static void SetInt(string key, int value) { lock (s_Lock) Values[key] = value; }
+		public static void SetFloat(string key, float value) { lock (s_Lock) Values[key] = value; }
+		public static void SetString(string key, string value) { lock (s_Lock) Values[key] = value ?? ""; }
+		public static int GetInt(string key) => GetInt(key, 0);
+		public static int GetInt(string key, int defaultValue) { lock (s_Lock) return Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
+		public static float GetFloat(string key) => GetFloat(key, 0f);
+		public static float GetFloat(string key, float defaultValue) { lock (s_Lock) return Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue; }
+		public static string GetString(string key) => GetString(key, "");
+		public static string GetString(string key, string defaultValue) { lock (s_Lock) return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
+		public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
+		public static void DeleteKey(string key) { lock (s_Lock) Values.Remove(key); }
+		public static void DeleteAll() { lock (s_Lock) Values.Clear(); }
+
+		public static void Save()
+		{
+			lock (s_Lock)
+			{
+				var values = Values;
+				try
+				{
+					using var ms = new MemoryStream();
+					using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = true }))
+					{
+						w.WriteStartObject();
+						foreach (var kv in values)
+						{
+							w.WriteStartObject(kv.Key);
+							switch (kv.Value)
+							{
+								case int i: w.WriteString("type", "int"); w.WriteNumber("value", i); break;
+								case float f: w.WriteString("type", "float"); w.WriteNumber("value", f); break;
+								default: w.WriteString("type", "string"); w.WriteString("value", (string)kv.Value); break;
+							}
+							w.WriteEndObject();
+						}
+						w.WriteEndObject();
+					}
+					Directory.CreateDirectory(Path.GetDirectoryName(s_Path));
+					File.WriteAllBytes(s_Path, ms.ToArray());
+				}
+				catch (Exception e)
+				{
+					Debug.LogWarning("PlayerPrefs: could not write " + s_Path + ": " + e.Message);
+				}
+			}
+		}
+
+		internal static void SaveIfLoaded()
+		{
+			if (s_Values != null) Save();
+		}
+	}
+}

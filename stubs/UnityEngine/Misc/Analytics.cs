@@ -1,0 +1,92 @@
+// Stand-in for UnityEngine.Analytics (Unity Analytics): custom events kept in memory (nothing is sent), readable through Analytics.SentEvents.
+using System;
+using System.Collections.Generic;
+using UnityStandIn;
+
+namespace UnityEngine.Analytics
+{
+	public enum AnalyticsResult
+	{
+		Ok = 0,
+		NotInitialized = 1,
+		AnalyticsDisabled = 2,
+		TooManyItems = 3,
+		SizeLimitReached = 4,
+		TooManyRequests = 5,
+		InvalidData = 6,
+		UnsupportedPlatform = 7
+	}
+
+	/// <summary>One recorded custom event: its name and a copy of its parameters.</summary>
+	public sealed class AnalyticsEventRecord
+	{
+		public string Name;
+		public Dictionary<string, object> Data;
+		public float Time;
+	}
+
+	public static class Analytics
+	{
+		const int MaxParameters = 10;
+		static readonly List<AnalyticsEventRecord> s_Sent = new List<AnalyticsEventRecord>();
+
+		public static bool enabled { get; set; } = true;
+		public static bool initializeOnStartup { get; set; } = true;
+		public static bool limitUserTracking { get; set; }
+		public static bool deviceStatsEnabled { get; set; }
+
+		/// <summary>Every event recorded since the last Engine.Reset (or ClearSentEvents), oldest first.</summary>
+		public static IReadOnlyList<AnalyticsEventRecord> SentEvents { get { return s_Sent; } }
+
+		public static void ClearSentEvents() { s_Sent.Clear(); }
+
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void Hook()
+		{
+			Engine.OnReset += ClearSentEvents;
+		}
+
+		public static AnalyticsResult CustomEvent(string customEventName)
+		{
+			return CustomEvent(customEventName, (IDictionary<string, object>)null);
+		}
+
+		public static AnalyticsResult CustomEvent(string customEventName, Vector3 position)
+		{
+			return CustomEvent(customEventName, new Dictionary<string, object> { { "x", position.x }, { "y", position.y }, { "z", position.z } });
+		}
+
+		public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+		{
+			if (string.IsNullOrEmpty(customEventName)) throw new ArgumentException("Cannot set custom event name to an empty or null string");
+			if (!enabled) return AnalyticsResult.AnalyticsDisabled;
+			if (eventData != null && eventData.Count > MaxParameters) return AnalyticsResult.TooManyItems;
+			s_Sent.Add(new AnalyticsEventRecord
+			{
+				Name = customEventName,
+				Data = eventData != null ? new Dictionary<string, object>(eventData) : new Dictionary<string, object>(),
+				Time = UnityEngine.Time.realtimeSinceStartup
+			});
+			return AnalyticsResult.Ok;
+		}
+
+		public static AnalyticsResult FlushEvents() { return AnalyticsResult.Ok; }
+		public static AnalyticsResult SetUserId(string userId) { return AnalyticsResult.Ok; }
+	}
+
+	public static class AnalyticsEvent
+	{
+		public static bool debugMode { get; set; }
+
+		public static AnalyticsResult Custom(string eventName, IDictionary<string, object> eventData = null)
+		{
+			return Analytics.CustomEvent(eventName, eventData);
+		}
+	}
+
+	public static class PerformanceReporting
+	{
+		public static bool enabled { get; set; }
+		public static long graphicsInitializationFinishTime { get { return 0; } }
+	}
+}

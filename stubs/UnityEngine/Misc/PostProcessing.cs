@@ -1,0 +1,119 @@
+// Stand-in for UnityEngine.PostProcessing (Post Processing Stack v1): the profile asset with its effect models, and the camera behaviour holding it.
+using System;
+
+namespace UnityEngine.PostProcessing
+{
+	[Serializable]
+	public abstract class PostProcessingModel
+	{
+		[SerializeField] bool m_Enabled;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				m_Enabled = value;
+				OnValidate();
+			}
+		}
+
+		public abstract void Reset();
+		public virtual void OnValidate() { }
+	}
+
+	[Serializable]
+	public class DepthOfFieldModel : PostProcessingModel
+	{
+		public enum KernelSize { Small, Medium, Large, VeryLarge }
+
+		[Serializable]
+		public struct Settings
+		{
+			public float focusDistance;
+			public float aperture;
+			public float focalLength;
+			public bool useCameraFov;
+			public KernelSize kernelSize;
+
+			public static Settings defaultSettings
+			{
+				get { return new Settings { focusDistance = 10f, aperture = 5.6f, focalLength = 50f, useCameraFov = false, kernelSize = KernelSize.Medium }; }
+			}
+		}
+
+		[SerializeField] Settings m_Settings = Settings.defaultSettings;
+		public Settings settings { get { return m_Settings; } set { m_Settings = value; } }
+		public override void Reset() { m_Settings = Settings.defaultSettings; }
+	}
+
+	[Serializable]
+	public class BloomModel : PostProcessingModel
+	{
+		[Serializable]
+		public struct Settings
+		{
+			public float intensity;
+			public float threshold;
+			public float softKnee;
+			public float radius;
+
+			public static Settings defaultSettings { get { return new Settings { intensity = 0.5f, threshold = 1.1f, softKnee = 0.5f, radius = 4f }; } }
+		}
+
+		[SerializeField] Settings m_Settings = Settings.defaultSettings;
+		public Settings settings { get { return m_Settings; } set { m_Settings = value; } }
+		public override void Reset() { m_Settings = Settings.defaultSettings; }
+	}
+
+	[Serializable]
+	public class AntialiasingModel : PostProcessingModel
+	{
+		public override void Reset() { }
+	}
+
+	[Serializable]
+	public class AmbientOcclusionModel : PostProcessingModel
+	{
+		public override void Reset() { }
+	}
+
+	[Serializable]
+	public class VignetteModel : PostProcessingModel
+	{
+		public override void Reset() { }
+	}
+
+	[Serializable]
+	public class ColorGradingModel : PostProcessingModel
+	{
+		public override void Reset() { }
+	}
+
+	[Serializable]
+	public class MotionBlurModel : PostProcessingModel
+	{
+		public override void Reset() { }
+	}
+
+	/// <summary>A post-processing profile: which effects are on and their settings.</summary>
+	public class PostProcessingProfile : ScriptableObject
+	{
+		public AntialiasingModel antialiasing = new AntialiasingModel();
+		public AmbientOcclusionModel ambientOcclusion = new AmbientOcclusionModel();
+		public DepthOfFieldModel depthOfField = new DepthOfFieldModel();
+		public MotionBlurModel motionBlur = new MotionBlurModel();
+		public BloomModel bloom = new BloomModel();
+		public ColorGradingModel colorGrading = new ColorGradingModel();
+		public VignetteModel vignette = new VignetteModel();
+	}
+
+	/// <summary>Holds the camera's profile (nothing is drawn).</summary>
+	public class PostProcessingBehaviour : MonoBehaviour
+	{
+		public PostProcessingProfile profile;
+		public Func<Vector2, Matrix4x4> jitteredMatrixFunc;
+
+		public void ResetTemporalEffects() { }
+	}
+}

@@ -1,0 +1,118 @@
+// Stand-in for UnityEngine.Timeline (Unity Timeline package): tracks holding clips of playable assets, the track attributes, a timeline asset.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Playables;
+
+namespace UnityEngine.Timeline
+{
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public class TrackClipTypeAttribute : Attribute
+	{
+		public readonly Type inspectedType;
+		public readonly bool allowAutoCreate;
+		public TrackClipTypeAttribute(Type clipClass) : this(clipClass, true) { }
+		public TrackClipTypeAttribute(Type clipClass, bool allowAutoCreate) { inspectedType = clipClass; this.allowAutoCreate = allowAutoCreate; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public class TrackBindingTypeAttribute : Attribute
+	{
+		public readonly Type type;
+		public TrackBindingTypeAttribute(Type type) { this.type = type; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public class TrackColorAttribute : Attribute
+	{
+		public Color color { get; private set; }
+		public TrackColorAttribute(float r, float g, float b) { color = new Color(r, g, b); }
+	}
+
+	/// <summary>A clip on a track: its asset and its place in time.</summary>
+	[Serializable]
+	public class TimelineClip
+	{
+		public Object asset;
+		public string displayName = "";
+		public double start;
+		public double duration = 5d;
+		public double clipIn;
+		public double timeScale = 1d;
+		public double end { get { return start + duration; } }
+		[NonSerialized] internal TrackAsset m_Parent;
+		public TrackAsset GetParentTrack() { return m_Parent; }
+	}
+
+	/// <summary>A track: its clips (data files list them in "m_Clips"); the mixer is a plain playable with one input per clip.</summary>
+	[Serializable]
+	public abstract class TrackAsset : PlayableAsset
+	{
+		[SerializeField] List<TimelineClip> m_Clips = new List<TimelineClip>();
+		public bool muted;
+		public bool locked;
+
+		public IEnumerable<TimelineClip> GetClips()
+		{
+			if (m_Clips == null) m_Clips = new List<TimelineClip>();
+			foreach (TimelineClip c in m_Clips) if (c != null) c.m_Parent = this;
+			return m_Clips.ToArray();
+		}
+
+		public bool hasClips { get { return m_Clips != null && m_Clips.Count > 0; } }
+
+		public TimelineClip CreateDefaultClip()
+		{
+			var clip = new TimelineClip { m_Parent = this };
+			double end = 0d;
+			foreach (TimelineClip c in GetClips()) end = Math.Max(end, c.end);
+			clip.start = end;
+			m_Clips.Add(clip);
+			return clip;
+		}
+
+		public bool DeleteClip(TimelineClip clip) { return m_Clips != null && m_Clips.Remove(clip); }
+
+		public virtual Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
+		{
+			return Playable.Create(graph, inputCount);
+		}
+
+		public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
+		{
+			return Playable.Create(graph);
+		}
+
+		public override double duration
+		{
+			get
+			{
+				double end = 0d;
+				foreach (TimelineClip c in GetClips()) end = Math.Max(end, c.end);
+				return end;
+			}
+		}
+	}
+
+	public class TimelineAsset : PlayableAsset
+	{
+		public List<TrackAsset> tracks = new List<TrackAsset>();
+
+		public IEnumerable<TrackAsset> GetOutputTracks() { return (tracks ?? new List<TrackAsset>()).ToArray(); }
+		public int outputTrackCount { get { return tracks != null ? tracks.Count : 0; } }
+
+		public override double duration
+		{
+			get
+			{
+				double end = 0d;
+				if (tracks != null) foreach (TrackAsset t in tracks) if (t != null) end = Math.Max(end, t.duration);
+				return end;
+			}
+		}
+
+		public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
+		{
+			return Playable.Create(graph, outputTrackCount);
+		}
+	}
+}

@@ -1,0 +1,592 @@
+// Stand-in for UnityEngine.Networking (Unity's legacy UNet high-level API): identities, behaviours, messages, reader/writer, sync lists, discovery and manager holders for a single process.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine.Networking
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public class NetworkSettingsAttribute : Attribute
+	{
+		public int channel = 0;
+		public float sendInterval = 0.1f;
+	}
+
+	[AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { public int channel = 0; }
+	[AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { public int channel = 0; }
+	[AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { public int channel = 0; }
+	[AttributeUsage(AttributeTargets.Field)] public class SyncVarAttribute : Attribute { public string hook; }
+	[AttributeUsage(AttributeTargets.Method)] public class ServerAttribute : Attribute { }
+	[AttributeUsage(AttributeTargets.Method)] public class ServerCallbackAttribute : Attribute { }
+	[AttributeUsage(AttributeTargets.Method)] public class ClientAttribute : Attribute { }
+	[AttributeUsage(AttributeTargets.Method)] public class ClientCallbackAttribute : Attribute { }
+
+	[Serializable]
+	public struct NetworkInstanceId : IEquatable<NetworkInstanceId>
+	{
+		public NetworkInstanceId(uint value) { Value = value; }
+		public uint Value { get; }
+		public bool IsEmpty() { return Value == 0; }
+		public static NetworkInstanceId Invalid { get { return new NetworkInstanceId(uint.MaxValue); } }
+		public bool Equals(NetworkInstanceId other) { return Value == other.Value; }
+		public override bool Equals(object obj) { return obj is NetworkInstanceId && Equals((NetworkInstanceId)obj); }
+		public override int GetHashCode() { return (int)Value; }
+		public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.Value == b.Value; }
+		public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.Value != b.Value; }
+		public override string ToString() { return Value.ToString(); }
+	}
+
+	/// <summary>
+	/// One process is server and client at once: an active identity is server, client and has authority.
+	/// The net id is the object's instance id.
+	/// </summary>
+	[DisallowMultipleComponent]
+	public sealed class NetworkIdentity : MonoBehaviour
+	{
+		public bool serverOnly;
+		public bool localPlayerAuthority;
+
+		public bool isServer { get { return isActiveAndEnabled; } }
+		public bool isClient { get { return isActiveAndEnabled && !serverOnly; } }
+		public bool isLocalPlayer { get { return false; } }
+		public bool hasAuthority { get { return isActiveAndEnabled; } }
+		public NetworkInstanceId netId { get { return new NetworkInstanceId((uint)gameObject.GetInstanceID()); } }
+		public short playerControllerId { get { return -1; } }
+		public NetworkConnection connectionToServer { get { return null; } }
+		public NetworkConnection connectionToClient { get { return null; } }
+		public NetworkConnection clientAuthorityOwner { get { return null; } }
+	}
+
+	public class NetworkBehaviour : MonoBehaviour
+	{
+		NetworkIdentity Identity { get { return GetComponent<NetworkIdentity>(); } }
+
+		public bool isServer { get { return isActiveAndEnabled; } }
+		public bool isClient { get { return isActiveAndEnabled; } }
+		public bool isLocalPlayer { get { NetworkIdentity id = Identity; return id != null && id.isLocalPlayer; } }
+		public bool isServerOnly { get { return false; } }
+		public bool isClientOnly { get { return false; } }
+		public bool hasAuthority { get { return isActiveAndEnabled; } }
+		public NetworkInstanceId netId { get { return new NetworkInstanceId((uint)gameObject.GetInstanceID()); } }
+		public NetworkIdentity netIdentity { get { return Identity; } }
+		public short playerControllerId { get { return -1; } }
+		public NetworkConnection connectionToServer { get { return null; } }
+		public NetworkConnection connectionToClient { get { return null; } }
+
+		public virtual void OnStartServer() { }
+		public virtual void OnStartClient() { }
+		public virtual void OnStartLocalPlayer() { }
+		public virtual void OnStartAuthority() { }
+		public virtual void OnStopAuthority() { }
+		public virtual void OnNetworkDestroy() { }
+		public virtual bool OnSerialize(NetworkWriter writer, bool initialState) { return false; }
+		public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
+		public virtual int GetNetworkChannel() { return 0; }
+		public virtual float GetNetworkSendInterval() { return 0.1f; }
+		public void SetDirtyBit(uint dirtyBit) { }
+		public void ClearAllDirtyBits() { }
+	}
+
+	/// <summary>A binary message writer (strings and integers as in UNet: packed, little-endian).</summary>
+	public class NetworkWriter
+	{
+		readonly MemoryStream m_Stream = new MemoryStream();
+		readonly BinaryWriter m_Writer;
+
+		public NetworkWriter() { m_Writer = new BinaryWriter(m_Stream, new UTF8Encoding(false)); }
+
+		public short Position { get { return (short)m_Stream.Position; } }
+		public byte[] ToArray() { m_Writer.Flush(); return m_Stream.ToArray(); }
+		public byte[] AsArray() { return ToArray(); }
+
+		public void WritePackedUInt32(uint value)
+		{
+			while (value >= 0x80)
+			{
+				m_Writer.Write((byte)(value | 0x80));
+				value >>= 7;
+			}
+			m_Writer.Write((byte)value);
+		}
+
+		public void WritePackedUInt64(ulong value)
+		{
+			while (value >= 0x80)
+			{
+				m_Writer.Write((byte)(value | 0x80));
+				value >>= 7;
+			}
+			m_Writer.Write((byte)value);
+		}
+
+		public void Write(string value)
+		{
+			if (value == null) { m_Writer.Write((ushort)0); return; }
+			byte[] b = Encoding.UTF8.GetBytes(value);
+			if (b.Length >= 32768) throw new IndexOutOfRangeException("Serialize(string) too long: " + value.Length);
+			m_Writer.Write((ushort)b.Length);
+			m_Writer.Write(b);
+		}
+
+		public void Write(bool value) { m_Writer.Write(value); }
+		public void Write(byte value) { m_Writer.Write(value); }
+		public void Write(short value) { m_Writer.Write(value); }
+		public void Write(ushort value) { m_Writer.Write(value); }
+		public void Write(int value) { m_Writer.Write(value); }
+		public void Write(uint value) { m_Writer.Write(value); }
+		public void Write(long value) { m_Writer.Write(value); }
+		public void Write(ulong value) { m_Writer.Write(value); }
+		public void Write(float value) { m_Writer.Write(value); }
+		public void Write(double value) { m_Writer.Write(value); }
+		public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
+		public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
+		public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
+
+		public void Write(byte[] buffer, int count)
+		{
+			m_Writer.Write(buffer, 0, count);
+		}
+
+		public void WriteBytesAndSize(byte[] buffer, int count)
+		{
+			if (buffer == null || count == 0) { Write((ushort)0); return; }
+			Write((ushort)count);
+			m_Writer.Write(buffer, 0, count);
+		}
+
+		/// <summary>A GameObject travels as its instance id (one process: the reader finds the same object).</summary>
+		public void Write(GameObject value)
+		{
+			if (value == null) { WritePackedUInt32(0); return; }
+			uint id = (uint)value.GetInstanceID();
+			NetworkReader.Remember(id, value);
+			WritePackedUInt32(id);
+		}
+
+		public void Write(MessageBase msg) { msg.Serialize(this); }
+	}
+
+	public class NetworkReader
+	{
+		static readonly Dictionary<uint, WeakReference<GameObject>> s_Objects = new Dictionary<uint, WeakReference<GameObject>>();
+		readonly BinaryReader m_Reader;
+		readonly MemoryStream m_Stream;
+
+		internal static void Remember(uint id, GameObject go)
+		{
+			lock (s_Objects) s_Objects[id] = new WeakReference<GameObject>(go);
+		}
+
+		public NetworkReader() : this(new byte[0]) { }
+		public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
+
+		public NetworkReader(byte[] buffer)
+		{
+			m_Stream = new MemoryStream(buffer ?? new byte[0], false);
+			m_Reader = new BinaryReader(m_Stream, new UTF8Encoding(false));
+		}
+
+		public uint Position { get { return (uint)m_Stream.Position; } }
+		public int Length { get { return (int)m_Stream.Length; } }
+
+		public uint ReadPackedUInt32()
+		{
+			uint result = 0;
+			int shift = 0;
+			while (true)
+			{
+				byte b = m_Reader.ReadByte();
+				result |= (uint)(b & 0x7F) << shift;
+				if ((b & 0x80) == 0) return result;
+				shift += 7;
+				if (shift > 28) throw new IndexOutOfRangeException("ReadPackedUInt32() failure");
+			}
+		}
+
+		public ulong ReadPackedUInt64()
+		{
+			ulong result = 0;
+			int shift = 0;
+			while (true)
+			{
+				byte b = m_Reader.ReadByte();
+				result |= (ulong)(b & 0x7F) << shift;
+				if ((b & 0x80) == 0) return result;
+				shift += 7;
+				if (shift > 63) throw new IndexOutOfRangeException("ReadPackedUInt64() failure");
+			}
+		}
+
+		public string ReadString()
+		{
+			ushort n = m_Reader.ReadUInt16();
+			if (n == 0) return "";
+			return Encoding.UTF8.GetString(m_Reader.ReadBytes(n));
+		}
+
+		public bool ReadBoolean() { return m_Reader.ReadBoolean(); }
+		public byte ReadByte() { return m_Reader.ReadByte(); }
+		public short ReadInt16() { return m_Reader.ReadInt16(); }
+		public ushort ReadUInt16() { return m_Reader.ReadUInt16(); }
+		public int ReadInt32() { return m_Reader.ReadInt32(); }
+		public uint ReadUInt32() { return m_Reader.ReadUInt32(); }
+		public long ReadInt64() { return m_Reader.ReadInt64(); }
+		public ulong ReadUInt64() { return m_Reader.ReadUInt64(); }
+		public float ReadSingle() { return m_Reader.ReadSingle(); }
+		public double ReadDouble() { return m_Reader.ReadDouble(); }
+		public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
+		public Quaternion ReadQuaternion() { return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
+		public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }
+		public byte[] ReadBytes(int count) { return m_Reader.ReadBytes(count); }
+		public byte[] ReadBytesAndSize() { ushort n = m_Reader.ReadUInt16(); return n == 0 ? new byte[0] : m_Reader.ReadBytes(n); }
+
+		public GameObject ReadGameObject()
+		{
+			uint id = ReadPackedUInt32();
+			if (id == 0) return null;
+			WeakReference<GameObject> w;
+			GameObject go;
+			lock (s_Objects)
+			{
+				if (!s_Objects.TryGetValue(id, out w) || !w.TryGetTarget(out go)) return null;
+			}
+			return go != null ? go : null;
+		}
+
+		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
+		{
+			var msg = new TMsg();
+			msg.Deserialize(this);
+			return msg;
+		}
+	}
+
+	public abstract class MessageBase
+	{
+		public virtual void Deserialize(NetworkReader reader) { }
+		public virtual void Serialize(NetworkWriter writer) { }
+	}
+
+	/// <summary>A plain list; the serialisation hooks run only when someone serialises it.</summary>
+	public abstract class SyncList<T> : IList<T>, ICollection<T>, IEnumerable<T>, IEnumerable
+	{
+		public enum Operation
+		{
+			OP_ADD,
+			OP_CLEAR,
+			OP_INSERT,
+			OP_REMOVE,
+			OP_REMOVEAT,
+			OP_SET,
+			OP_DIRTY
+		}
+
+		public delegate void SyncListChanged(Operation op, int itemIndex);
+
+		readonly List<T> m_Objects = new List<T>();
+
+		public SyncListChanged Callback { get; set; }
+
+		protected abstract void SerializeItem(NetworkWriter writer, T item);
+		protected abstract T DeserializeItem(NetworkReader reader);
+
+		public int Count { get { return m_Objects.Count; } }
+		public bool IsReadOnly { get { return false; } }
+
+		public T this[int i]
+		{
+			get { return m_Objects[i]; }
+			set
+			{
+				m_Objects[i] = value;
+				Changed(Operation.OP_SET, i);
+			}
+		}
+
+		void Changed(Operation op, int index)
+		{
+			if (Callback != null) Callback(op, index);
+		}
+
+		public void Add(T item) { m_Objects.Add(item); Changed(Operation.OP_ADD, m_Objects.Count - 1); }
+		public void Clear() { m_Objects.Clear(); Changed(Operation.OP_CLEAR, 0); }
+		public bool Contains(T item) { return m_Objects.Contains(item); }
+		public void CopyTo(T[] array, int index) { m_Objects.CopyTo(array, index); }
+		public int IndexOf(T item) { return m_Objects.IndexOf(item); }
+		public void Insert(int index, T item) { m_Objects.Insert(index, item); Changed(Operation.OP_INSERT, index); }
+
+		public bool Remove(T item)
+		{
+			int i = m_Objects.IndexOf(item);
+			if (i < 0) return false;
+			m_Objects.RemoveAt(i);
+			Changed(Operation.OP_REMOVE, i);
+			return true;
+		}
+
+		public void RemoveAt(int index) { m_Objects.RemoveAt(index); Changed(Operation.OP_REMOVEAT, index); }
+		public void Dirty(int index) { Changed(Operation.OP_DIRTY, index); }
+		public IEnumerator<T> GetEnumerator() { return m_Objects.GetEnumerator(); }
+		IEnumerator IEnumerable.GetEnumerator() { return m_Objects.GetEnumerator(); }
+
+		public void OnSerializeAll(NetworkWriter writer)
+		{
+			writer.Write((ushort)m_Objects.Count);
+			foreach (T item in m_Objects) SerializeItem(writer, item);
+		}
+
+		public void OnDeserializeAll(NetworkReader reader)
+		{
+			ushort n = reader.ReadUInt16();
+			m_Objects.Clear();
+			for (int i = 0; i < n; i++) m_Objects.Add(DeserializeItem(reader));
+		}
+	}
+
+	public class NetworkConnection
+	{
+		public int connectionId = -1;
+		public int hostId = -1;
+		public string address = "localhost";
+		public bool isReady;
+		public bool isConnected { get { return false; } }
+		public virtual void Disconnect() { }
+		public virtual bool Send(short msgType, MessageBase msg) { return false; }
+	}
+
+	public class NetworkMessage
+	{
+		public short msgType;
+		public NetworkConnection conn;
+		public NetworkReader reader;
+		public int channelId;
+
+		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
+		{
+			var msg = new TMsg();
+			if (reader != null) msg.Deserialize(reader);
+			return msg;
+		}
+	}
+
+	public delegate void NetworkMessageDelegate(NetworkMessage netMsg);
+
+	/// <summary>A client that never connects: there is no UNet network in this process.</summary>
+	public class NetworkClient
+	{
+		static readonly List<NetworkClient> s_Clients = new List<NetworkClient>();
+		readonly Dictionary<short, NetworkMessageDelegate> m_Handlers = new Dictionary<short, NetworkMessageDelegate>();
+
+		public NetworkClient() { s_Clients.Add(this); }
+
+		public static List<NetworkClient> allClients { get { return s_Clients; } }
+		public static bool active { get { return false; } }
+		public bool isConnected { get { return false; } }
+		public NetworkConnection connection { get { return null; } }
+		public string serverIp { get; private set; } = "";
+		public int serverPort { get; private set; }
+
+		public void Connect(string serverIp, int serverPort)
+		{
+			this.serverIp = serverIp;
+			this.serverPort = serverPort;
+		}
+
+		public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
+		public void UnregisterHandler(short msgType) { m_Handlers.Remove(msgType); }
+		public bool Send(short msgType, MessageBase msg) { return false; }
+		public void Disconnect() { }
+		public void Shutdown() { s_Clients.Remove(this); }
+	}
+
+	public static class NetworkServer
+	{
+		public static bool active { get; private set; }
+		public static bool localClientActive { get { return false; } }
+		public static bool dontListen { get; set; }
+
+		public static bool Listen(int serverPort) { active = true; return true; }
+		public static void Shutdown() { active = false; }
+		public static void Spawn(GameObject obj) { }
+		public static void UnSpawn(GameObject obj) { }
+
+		/// <summary>Destroys the object on the server: here, the one process.</summary>
+		public static void Destroy(GameObject obj)
+		{
+			if (obj != null) Object.Destroy(obj);
+		}
+
+		public static void SendToAll(short msgType, MessageBase msg) { }
+		public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) { }
+	}
+
+	public class NetworkManager : MonoBehaviour
+	{
+		public static NetworkManager singleton;
+		public string networkAddress = "localhost";
+		public int networkPort = 7777;
+		public bool dontDestroyOnLoad = true;
+		public GameObject playerPrefab;
+		public string onlineScene = "";
+		public string offlineScene = "";
+		public int maxConnections = 4;
+		public NetworkClient client;
+
+		public bool isNetworkActive { get; private set; }
+
+		public virtual NetworkClient StartHost()
+		{
+			isNetworkActive = true;
+			NetworkServer.Listen(networkPort);
+			client = new NetworkClient();
+			return client;
+		}
+
+		public bool StartServer()
+		{
+			isNetworkActive = true;
+			return NetworkServer.Listen(networkPort);
+		}
+
+		public NetworkClient StartClient()
+		{
+			isNetworkActive = true;
+			client = new NetworkClient();
+			client.Connect(networkAddress, networkPort);
+			return client;
+		}
+
+		public void StopHost() { StopServer(); StopClient(); }
+		public void StopServer() { NetworkServer.Shutdown(); isNetworkActive = client != null; }
+
+		public void StopClient()
+		{
+			if (client != null) client.Shutdown();
+			client = null;
+			isNetworkActive = NetworkServer.active;
+		}
+	}
+
+	public class NetworkManagerHUD : MonoBehaviour
+	{
+		public NetworkManager manager;
+		public bool showGUI = true;
+		public int offsetX;
+		public int offsetY;
+	}
+
+	public class NetworkLobbyPlayer : NetworkBehaviour
+	{
+		public bool ShowLobbyGUI = true;
+		public byte slot;
+		public bool readyToBegin;
+
+		public void SendReadyToBeginMessage() { readyToBegin = true; }
+		public void SendNotReadyToBeginMessage() { readyToBegin = false; }
+		public void RemovePlayer() { }
+	}
+
+	/// <summary>
+	/// LAN discovery. Nothing is broadcast on the network (no LAN here): a server and a client in this process
+	/// find each other, the client receiving the server's broadcastData every broadcastInterval.
+	/// </summary>
+	public class NetworkDiscovery : MonoBehaviour
+	{
+		static readonly List<NetworkDiscovery> s_Running = new List<NetworkDiscovery>();
+
+		public int broadcastPort = 47777;
+		public int broadcastKey = 2222;
+		public int broadcastVersion = 1;
+		public int broadcastSubVersion = 1;
+		public int broadcastInterval = 1000;
+		public bool useNetworkManager;
+		public string broadcastData = "HELLO";
+		public bool showGUI = true;
+		public int offsetX;
+		public int offsetY;
+
+		[NonSerialized] bool m_Running;
+		[NonSerialized] bool m_IsServer;
+		[NonSerialized] bool m_IsClient;
+		[NonSerialized] float m_NextBroadcast;
+		[NonSerialized] Dictionary<string, NetworkBroadcastResult> m_Received;
+
+		public int hostId { get; set; } = -1;
+		public bool running { get { return m_Running; } set { m_Running = value; } }
+		public bool isServer { get { return m_IsServer; } set { m_IsServer = value; } }
+		public bool isClient { get { return m_IsClient; } set { m_IsClient = value; } }
+		public Dictionary<string, NetworkBroadcastResult> broadcastsReceived { get { return m_Received; } }
+
+		public bool Initialize()
+		{
+			if (hostId == -1) hostId = 0;
+			return true;
+		}
+
+		public bool StartAsServer()
+		{
+			if (hostId == -1 && !Initialize()) return false;
+			if (m_Running) return false;
+			m_Running = true;
+			m_IsServer = true;
+			s_Running.Add(this);
+			return true;
+		}
+
+		public bool StartAsClient()
+		{
+			if (hostId == -1 && !Initialize()) return false;
+			if (m_Running) return false;
+			m_Running = true;
+			m_IsClient = true;
+			m_Received = new Dictionary<string, NetworkBroadcastResult>();
+			m_NextBroadcast = 0f;
+			s_Running.Add(this);
+			return true;
+		}
+
+		public void StopBroadcast()
+		{
+			if (!m_Running) return;
+			m_Running = false;
+			m_IsServer = false;
+			m_IsClient = false;
+			s_Running.Remove(this);
+		}
+
+		public virtual void OnReceivedBroadcast(string fromAddress, string data) { }
+
+		/// <summary>Listening clients receive the running servers' data (same process, same key and version).</summary>
+		internal void DeliverIfDue()
+		{
+			if (!m_IsClient || !m_Running || Time.time < m_NextBroadcast) return;
+			m_NextBroadcast = Time.time + Mathf.Max(0.01f, broadcastInterval / 1000f);
+			foreach (NetworkDiscovery server in s_Running.ToArray())
+			{
+				if (server == null || server == this || !server.m_IsServer || !server.isActiveAndEnabled) continue;
+				if (server.broadcastKey != broadcastKey || server.broadcastVersion != broadcastVersion || server.broadcastPort != broadcastPort) continue;
+				byte[] bytes = Encoding.UTF8.GetBytes(server.broadcastData ?? "");
+				m_Received["127.0.0.1"] = new NetworkBroadcastResult { serverAddress = "127.0.0.1", broadcastData = bytes };
+				OnReceivedBroadcast("127.0.0.1", server.broadcastData ?? "");
+			}
+		}
+
+		void Update()
+		{
+			DeliverIfDue();
+		}
+
+		void OnDestroy()
+		{
+			s_Running.Remove(this);
+		}
+	}
+
+	public struct NetworkBroadcastResult
+	{
+		public string serverAddress;
+		public byte[] broadcastData;
+	}
+}

@@ -1,0 +1,405 @@
+// Stand-in for UnityEngine (Unity physics): Collider family (box, sphere, capsule, mesh, character controller), Rigidbody, Collision, ContactPoint.
+using System;
+using System.Collections.Generic;
+using UnityStandIn;
+
+namespace UnityEngine
+{
+	/// <summary>
+	/// A collider's shape in world space, from its transform. The base class (used by MeshCollider) is a unit
+	/// box around the transform.
+	/// </summary>
+	public class Collider : Component
+	{
+		[SerializeField] internal bool m_Enabled = true;
+		public bool isTrigger;
+		public float contactOffset = 0.01f;
+
+		public Collider()
+		{
+			PhysicsWorld.Register(this);
+		}
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set { m_Enabled = value; }
+		}
+
+		internal override bool EnabledInternal { get { return m_Enabled; } }
+
+		public Rigidbody attachedRigidbody
+		{
+			get
+			{
+				Transform t = transform;
+				while (t != null)
+				{
+					Rigidbody body = t.GetComponent<Rigidbody>();
+					if (body != null) return body;
+					t = t.parent;
+				}
+				return null;
+			}
+		}
+
+		public Bounds bounds
+		{
+			get { return ComputeBounds(); }
+		}
+
+		public Vector3 ClosestPoint(Vector3 position)
+		{
+			return ClosestPointOnShape(position);
+		}
+
+		public Vector3 ClosestPointOnBounds(Vector3 position)
+		{
+			Bounds b = bounds;
+			return Vector3.Min(Vector3.Max(position, b.min), b.max);
+		}
+
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = default(RaycastHit);
+			float len = ray.direction.magnitude;
+			if (len < 1e-12f || maxDistance < 0f) return false;
+			Vector3 dir = ray.direction / len;
+			float max = float.IsInfinity(maxDistance) || maxDistance > 1e7f ? 1e7f : maxDistance;
+			float dist;
+			Vector3 normal;
+			bool inside;
+			if (!CastShape(ray.origin, dir, max, 0f, out dist, out normal, out inside) || inside) return false;
+			hitInfo.m_Collider = this;
+			hitInfo.m_Distance = dist;
+			hitInfo.m_Point = ray.origin + dir * dist;
+			hitInfo.m_Normal = normal;
+			return true;
+		}
+
+		#region Shape (overridden per collider type)
+		[NonSerialized] internal WorldShape m_World;
+
+		/// <summary>The shape in world space, recomputed only when the transform chain or the collider's settings change.</summary>
+		internal WorldShape World
+		{
+			get
+			{
+				if (m_World == null) m_World = new WorldShape();
+				Vector4 p0, p1;
+				Settings(out p0, out p1);
+				if (!m_World.IsCurrent(transform, p0, p1))
+				{
+					m_World.Stamp(transform, p0, p1);
+					Build(m_World);
+				}
+				return m_World;
+			}
+		}
+
+		internal virtual bool ShapeIsBoxLike { get { return true; } }
+
+		/// <summary>The collider's own settings that shape it (compared to see whether the cached shape is current).</summary>
+		internal virtual void Settings(out Vector4 a, out Vector4 b)
+		{
+			a = Vector4.zero;
+			b = Vector4.zero;
+		}
+
+		/// <summary>Fills the world shape: the base is a unit box around the transform.</summary>
+		internal virtual void Build(WorldShape w)
+		{
+			Transform t = transform;
+			w.SetBox(t.position, t.rotation, ShapeMath.Abs(t.lossyScale) * 0.5f);
+		}
+
+		internal virtual Bounds ComputeBounds()
+		{
+			return World.Bounds;
+		}
+
+		internal virtual bool CastShape(Vector3 origin, Vector3 dir, float max, float radius, out float dist, out Vector3 normal, out bool inside)
+		{
+			return World.Cast(origin, dir, max, radius, out dist, out normal, out inside);
+		}
+
+		internal virtual Vector3 ClosestPointOnShape(Vector3 p)
+		{
+			return World.ClosestPoint(p);
+		}
+		#endregion
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center = Vector3.zero;
+		public Vector3 size = Vector3.one;
+
+		internal override void Settings(out Vector4 a, out Vector4 b)
+		{
+			a = new Vector4(center.x, center.y, center.z, 0f);
+			b = new Vector4(size.x, size.y, size.z, 0f);
+		}
+
+		internal override void Build(WorldShape w)
+		{
+			Transform t = transform;
+			w.SetBox(t.TransformPoint(center), t.rotation, ShapeMath.Abs(Vector3.Scale(size, t.lossyScale)) * 0.5f);
+		}
+	}
+
+	public class MeshCollider : Collider
+	{
+		public bool convex;
+	}
+
+	public class SphereCollider : Collider
+	{
+		public Vector3 center = Vector3.zero;
+		public float radius = 0.5f;
+
+		internal override bool ShapeIsBoxLike { get { return false; } }
+
+		internal override void Settings(out Vector4 a, out Vector4 b)
+		{
+			a = new Vector4(center.x, center.y, center.z, radius);
+			b = Vector4.zero;
+		}
+
+		internal override void Build(WorldShape w)
+		{
+			Transform t = transform;
+			Vector3 s = ShapeMath.Abs(t.lossyScale);
+			Vector3 c = t.TransformPoint(center);
+			w.SetCapsule(c, c, Mathf.Abs(radius) * Mathf.Max(s.x, Mathf.Max(s.y, s.z)));
+		}
+	}
+
+	public class CapsuleCollider : Collider
+	{
+		public Vector3 center = Vector3.zero;
+		public float radius = 0.5f;
+		public float height = 2f;
+		/// <summary>0 = X, 1 = Y, 2 = Z axis.</summary>
+		public int direction = 1;
+
+		internal override bool ShapeIsBoxLike { get { return false; } }
+
+		internal override void Settings(out Vector4 a, out Vector4 b)
+		{
+			a = new Vector4(center.x, center.y, center.z, radius);
+			b = new Vector4(height, direction, 0f, 0f);
+		}
+
+		internal override void Build(WorldShape w)
+		{
+			Vector3 a, b;
+			float r;
+			ShapeMath.CapsuleSegment(transform, center, radius, height, direction, out a, out b, out r);
+			w.SetCapsule(a, b, r);
+		}
+	}
+
+	public enum CollisionFlags
+	{
+		None = 0,
+		Sides = 1,
+		Above = 2,
+		Below = 4
+	}
+
+	/// <summary>A capsule standing on Y; Move shifts the transform plainly (no sliding against other colliders).</summary>
+	public class CharacterController : Collider
+	{
+		public Vector3 center = Vector3.zero;
+		public float radius = 0.5f;
+		public float height = 2f;
+		public float slopeLimit = 45f;
+		public float stepOffset = 0.3f;
+		public float skinWidth = 0.08f;
+		public float minMoveDistance = 0.001f;
+		public bool detectCollisions = true;
+
+		[NonSerialized] Vector3 m_Velocity;
+		[NonSerialized] bool m_Grounded;
+
+		public Vector3 velocity { get { return m_Velocity; } }
+		public bool isGrounded { get { return m_Grounded; } }
+		public CollisionFlags collisionFlags { get { return m_Grounded ? CollisionFlags.Below : CollisionFlags.None; } }
+
+		public CollisionFlags Move(Vector3 motion)
+		{
+			if (motion.magnitude < minMoveDistance) return collisionFlags;
+			transform.position = transform.position + motion;
+			float dt = Time.deltaTime;
+			m_Velocity = dt > 0f ? motion / dt : Vector3.zero;
+			m_Grounded = motion.y <= 0f && Physics.Raycast(transform.TransformPoint(center), Vector3.down, height * 0.5f + skinWidth + 0.01f);
+			return collisionFlags;
+		}
+
+		public bool SimpleMove(Vector3 speed)
+		{
+			speed.y = 0f;
+			Move(speed * Time.deltaTime);
+			return m_Grounded;
+		}
+
+		internal override bool ShapeIsBoxLike { get { return false; } }
+
+		internal override void Settings(out Vector4 a, out Vector4 b)
+		{
+			a = new Vector4(center.x, center.y, center.z, radius);
+			b = new Vector4(height, 1f, 0f, 0f);
+		}
+
+		internal override void Build(WorldShape w)
+		{
+			Vector3 a, b;
+			float r;
+			ShapeMath.CapsuleSegment(transform, center, radius, height, 1, out a, out b, out r);
+			w.SetCapsule(a, b, r);
+		}
+	}
+
+	[Flags]
+	public enum RigidbodyConstraints
+	{
+		None = 0,
+		FreezePositionX = 2,
+		FreezePositionY = 4,
+		FreezePositionZ = 8,
+		FreezeRotationX = 16,
+		FreezeRotationY = 32,
+		FreezeRotationZ = 64,
+		FreezePosition = 14,
+		FreezeRotation = 112,
+		FreezeAll = 126
+	}
+
+	/// <summary>
+	/// Holds a body's state. Forces change the velocity plainly; each fixed step a non-kinematic body moves by its
+	/// velocity, without gravity or collision response.
+	/// </summary>
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity;
+		public Vector3 angularVelocity;
+		public float mass = 1f;
+		public float drag;
+		public float angularDrag = 0.05f;
+		public bool useGravity = true;
+		public bool isKinematic;
+		public bool detectCollisions = true;
+		public bool freezeRotation;
+		public RigidbodyConstraints constraints;
+
+		public Rigidbody()
+		{
+			PhysicsWorld.RegisterBody(this);
+		}
+
+		public Vector3 position
+		{
+			get { return transform.position; }
+			set { transform.position = value; }
+		}
+
+		public Quaternion rotation
+		{
+			get { return transform.rotation; }
+			set { transform.rotation = value; }
+		}
+
+		public void MovePosition(Vector3 position) { transform.position = position; }
+		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
+
+		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+		{
+			float m = mass > 0f ? mass : 1f;
+			float dt = Time.fixedDeltaTime;
+			switch (mode)
+			{
+				case ForceMode.Force: velocity += force * (dt / m); break;
+				case ForceMode.Acceleration: velocity += force * dt; break;
+				case ForceMode.Impulse: velocity += force / m; break;
+				case ForceMode.VelocityChange: velocity += force; break;
+			}
+			ApplyConstraints();
+		}
+
+		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force)
+		{
+			AddForce(new Vector3(x, y, z), mode);
+		}
+
+		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force)
+		{
+			AddForce(transform.TransformDirection(force), mode);
+		}
+
+		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
+		{
+			Vector3 d = transform.position - explosionPosition;
+			float dist = d.magnitude;
+			if (explosionRadius > 0f && dist > explosionRadius) return;
+			float falloff = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
+			Vector3 dir = dist > 1e-6f ? d / dist : Vector3.up;
+			dir.y += upwardsModifier;
+			AddForce(dir.normalized * (explosionForce * falloff), mode);
+		}
+
+		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
+
+		public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+		public void WakeUp() { }
+		public bool IsSleeping() { return velocity == Vector3.zero; }
+
+		void ApplyConstraints()
+		{
+			if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0f;
+			if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0f;
+			if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) velocity.z = 0f;
+		}
+
+		internal void Integrate(float dt)
+		{
+			// No collision response exists, so gravity is not applied: a body would sink through the ground.
+			if (isKinematic) return;
+			if (drag > 0f) velocity *= Mathf.Clamp01(1f - drag * dt);
+			ApplyConstraints();
+			if (velocity != Vector3.zero) transform.position = transform.position + velocity * dt;
+		}
+	}
+
+	public struct ContactPoint
+	{
+		internal Vector3 m_Point;
+		internal Vector3 m_Normal;
+		internal Collider m_This;
+		internal Collider m_Other;
+		internal float m_Separation;
+
+		public Vector3 point { get { return m_Point; } }
+		public Vector3 normal { get { return m_Normal; } }
+		public Collider thisCollider { get { return m_This; } }
+		public Collider otherCollider { get { return m_Other; } }
+		public float separation { get { return m_Separation; } }
+	}
+
+	public class Collision
+	{
+		internal Collider m_Collider;
+		internal Vector3 m_RelativeVelocity;
+		internal ContactPoint[] m_Contacts = new ContactPoint[0];
+
+		public Collider collider { get { return m_Collider; } }
+		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
+		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
+		public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
+		public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
+		public ContactPoint[] contacts { get { return m_Contacts; } }
+		public int contactCount { get { return m_Contacts.Length; } }
+		public Vector3 impulse { get { return Vector3.zero; } }
+		public ContactPoint GetContact(int index) { return m_Contacts[index]; }
+	}
+}

@@ -1,0 +1,135 @@
+// Stand-in for UnityEngine (Unity engine): Screen, Resolution, Cursor, QualitySettings, SystemInfo and ScreenCapture as settable state (no window).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+
+		public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
+	}
+
+	public static class Screen
+	{
+		static int s_Width = 1920, s_Height = 1080;
+		static FullScreenMode s_Mode = FullScreenMode.FullScreenWindow;
+
+		static readonly Resolution[] s_Resolutions = Make(
+			800, 600, 1024, 768, 1280, 720, 1280, 800, 1280, 1024, 1366, 768, 1440, 900, 1600, 900, 1680, 1050, 1920, 1080, 1920, 1200, 2560, 1440);
+
+		static Resolution[] Make(params int[] sizes)
+		{
+			var list = new Resolution[sizes.Length / 2];
+			for (int i = 0; i < list.Length; i++) list[i] = new Resolution { width = sizes[i * 2], height = sizes[i * 2 + 1], refreshRate = 60 };
+			return list;
+		}
+
+		static Screen()
+		{
+			UnityStandIn.Engine.OnReset += () =>
+			{
+				s_Width = 1920; s_Height = 1080; s_Mode = FullScreenMode.FullScreenWindow;
+			};
+		}
+
+		public static int width => s_Width;
+		public static int height => s_Height;
+		public static float dpi => 96f;
+
+		/// <summary>The supported resolutions, smallest first (a plain list of common sizes).</summary>
+		public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
+		public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
+
+		public static bool fullScreen
+		{
+			get => s_Mode != FullScreenMode.Windowed;
+			set => s_Mode = value ? (s_Mode == FullScreenMode.Windowed ? FullScreenMode.FullScreenWindow : s_Mode) : FullScreenMode.Windowed;
+		}
+		public static FullScreenMode fullScreenMode { get => s_Mode; set => s_Mode = value; }
+
+		public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
+		public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate = 0)
+		{
+			if (width <= 0 || height <= 0) return;
+			s_Width = width;
+			s_Height = height;
+			s_Mode = fullscreenMode;
+		}
+	}
+
+	public static class Cursor
+	{
+		static Cursor()
+		{
+			UnityStandIn.Engine.OnReset += () => { visible = true; lockState = CursorLockMode.None; texture = null; hotspot = Vector2.zero; };
+		}
+
+		public static bool visible { get; set; } = true;
+		public static CursorLockMode lockState { get; set; }
+
+		/// <summary>The last cursor image set (stand-in: kept, nothing is drawn).</summary>
+		public static Texture2D texture { get; private set; }
+		public static Vector2 hotspot { get; private set; }
+		public static CursorMode cursorMode { get; private set; }
+
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
+		{
+			Cursor.texture = texture;
+			Cursor.hotspot = hotspot;
+			Cursor.cursorMode = cursorMode;
+		}
+	}
+
+	public static class QualitySettings
+	{
+		static readonly string[] s_Names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
+		static int s_Level = 5;
+
+		static QualitySettings()
+		{
+			UnityStandIn.Engine.OnReset += () =>
+			{
+				s_Level = 5; vSyncCount = 1; antiAliasing = 0;
+			};
+		}
+
+		public static string[] names => (string[])s_Names.Clone();
+
+		public static int GetQualityLevel() => s_Level;
+		public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+		{
+			if (index < 0 || index >= s_Names.Length) return;
+			s_Level = index;
+		}
+		public static int vSyncCount { get; set; } = 1;
+		public static int antiAliasing { get; set; }
+	}
+
+	/// <summary>Fixed plain values describing a modest desktop machine; processorCount is the real one.</summary>
+	public static class SystemInfo
+	{
+		public static int systemMemorySize => 8192;
+		public static int graphicsMemorySize => 2048;
+		public static int processorCount => Environment.ProcessorCount;
+		public static int processorFrequency => 2400;
+		public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
+	}
+
+	public static class ScreenCapture
+	{
+		/// <summary>Stand-in: nothing is drawn, so the requests are only recorded.</summary>
+		public static readonly List<string> Requested = new List<string>();
+		public static void CaptureScreenshot(string filename) => CaptureScreenshot(filename, 1);
+		public static void CaptureScreenshot(string filename, int superSize) { Requested.Add(filename); }
+	}
+}

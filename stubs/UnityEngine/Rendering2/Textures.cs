@@ -1,0 +1,285 @@
+// Stand-in for UnityEngine (Unity engine): Texture, Texture2D (pixels kept in memory), RenderTexture, CustomRenderTexture, Sprite and their format enums.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum TextureFormat
+	{
+		Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14,
+		RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63, RG16 = 62,
+	}
+	public enum RenderTextureFormat
+	{
+		ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8,
+		DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19,
+	}
+	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+	public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+	public enum SpritePackingMode { Tight = 0, Rectangle = 1 }
+
+	public class Texture : Object
+	{
+		protected int m_Width, m_Height;
+		public virtual int width { get => m_Width; set => m_Width = value; }
+		public virtual int height { get => m_Height; set => m_Height = value; }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public TextureWrapMode wrapMode { get; set; }
+		public int anisoLevel { get; set; } = 1;
+		public float mipMapBias { get; set; }
+		public int mipmapCount => 1;
+		public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
+		public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
+	}
+
+	/// <summary>A texture whose pixels are kept in memory (row by row from the bottom, as Unity's).</summary>
+	public class Texture2D : Texture
+	{
+		Color[] m_Pixels;
+
+		/// <summary>A blank placeholder texture (what Resources.Load gives for art without a file): 1x1 white.</summary>
+		public Texture2D() : this(1, 1) { }
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+		{
+			m_Width = Math.Max(1, width);
+			m_Height = Math.Max(1, height);
+			format = textureFormat;
+			m_Pixels = new Color[m_Width * m_Height];
+			for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Color.white;
+		}
+
+		public TextureFormat format { get; private set; }
+		public bool isReadable => true;
+		public override int width { get => m_Width; set => throw new NotSupportedException("Texture2D width is read-only; use Resize/Reinitialize."); }
+		public override int height { get => m_Height; set => throw new NotSupportedException("Texture2D height is read-only; use Resize/Reinitialize."); }
+
+		public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "UnityWhite" };
+		public static Texture2D blackTexture { get { var t = new Texture2D(4, 4) { name = "UnityBlack" }; t.SetPixels(Fill(16, Color.clear)); return t; } }
+
+		static Color[] Fill(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
+
+		int Index(int x, int y)
+		{
+			x = Mathf.Clamp(x, 0, m_Width - 1);
+			y = Mathf.Clamp(y, 0, m_Height - 1);
+			return y * m_Width + x;
+		}
+
+		public Color GetPixel(int x, int y) => m_Pixels[Index(x, y)];
+		public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
+		public void SetPixel(int x, int y, Color color)
+		{
+			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
+			m_Pixels[y * m_Width + x] = color;
+		}
+		public Color[] GetPixels() => (Color[])m_Pixels.Clone();
+		public Color[] GetPixels(int miplevel) => GetPixels();
+		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+		{
+			var result = new Color[blockWidth * blockHeight];
+			for (int j = 0; j < blockHeight; j++)
+				for (int i = 0; i < blockWidth; i++)
+					result[j * blockWidth + i] = GetPixel(x + i, y + j);
+			return result;
+		}
+		public Color32[] GetPixels32()
+		{
+			var r = new Color32[m_Pixels.Length];
+			for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i];
+			return r;
+		}
+		public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors);
+		public void SetPixels(Color[] colors, int miplevel) => SetPixels(colors);
+		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+		{
+			if (colors == null) throw new ArgumentNullException(nameof(colors));
+			if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
+			for (int j = 0; j < blockHeight; j++)
+				for (int i = 0; i < blockWidth; i++)
+					SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+		}
+		public void SetPixels32(Color32[] colors)
+		{
+			var c = new Color[colors.Length];
+			for (int i = 0; i < c.Length; i++) c[i] = colors[i];
+			SetPixels(c);
+		}
+
+		/// <summary>Stand-in: pixels are already the texture's data; nothing is uploaded.</summary>
+		public void Apply() { }
+		public void Apply(bool updateMipmaps) { }
+		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+
+		/// <summary>Raw bytes in the texture's format (RGBA32/ARGB32/RGB24/BGRA32/Alpha8/R8 are read; others leave the pixels).</summary>
+		public void LoadRawTextureData(byte[] data)
+		{
+			if (data == null) throw new ArgumentNullException(nameof(data));
+			int bpp = format switch
+			{
+				TextureFormat.RGBA32 or TextureFormat.ARGB32 or TextureFormat.BGRA32 => 4,
+				TextureFormat.RGB24 => 3,
+				TextureFormat.Alpha8 or TextureFormat.R8 => 1,
+				_ => 0,
+			};
+			if (bpp == 0) return;
+			if (data.Length < m_Pixels.Length * bpp) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+			for (int i = 0; i < m_Pixels.Length; i++)
+			{
+				int o = i * bpp;
+				byte r, g, b, a;
+				switch (format)
+				{
+					case TextureFormat.ARGB32: a = data[o]; r = data[o + 1]; g = data[o + 2]; b = data[o + 3]; break;
+					case TextureFormat.BGRA32: b = data[o]; g = data[o + 1]; r = data[o + 2]; a = data[o + 3]; break;
+					case TextureFormat.RGB24: r = data[o]; g = data[o + 1]; b = data[o + 2]; a = 255; break;
+					case TextureFormat.Alpha8: r = g = b = 255; a = data[o]; break;
+					case TextureFormat.R8: r = data[o]; g = b = 0; a = 255; break;
+					default: r = data[o]; g = data[o + 1]; b = data[o + 2]; a = data[o + 3]; break;
+				}
+				m_Pixels[i] = new Color32(r, g, b, a);
+			}
+		}
+
+		/// <summary>Reads the size from a PNG header (pixels are not decoded: they stay white); other data gives a 1x1 texture. Returns false for empty data.</summary>
+		public bool LoadImage(byte[] data) => LoadImage(data, false);
+		public bool LoadImage(byte[] data, bool markNonReadable)
+		{
+			if (data == null || data.Length == 0) return false;
+			int w = 1, h = 1;
+			if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
+			{
+				w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+				h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+				if (w <= 0 || h <= 0 || w > 16384 || h > 16384) { w = 1; h = 1; }
+			}
+			Reinitialize(w, h);
+			return true;
+		}
+
+		public bool Reinitialize(int width, int height)
+		{
+			m_Width = Math.Max(1, width);
+			m_Height = Math.Max(1, height);
+			m_Pixels = Fill(m_Width * m_Height, Color.white);
+			return true;
+		}
+		public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
+		public bool Resize(int width, int height) => Reinitialize(width, height);
+		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
+
+		/// <summary>PNG encoding is not done by the stand-in: returns an empty array.</summary>
+		public byte[] EncodeToPNG() => Array.Empty<byte>();
+		public byte[] GetRawTextureData()
+		{
+			var bytes = new byte[m_Pixels.Length * 4];
+			for (int i = 0; i < m_Pixels.Length; i++)
+			{
+				Color32 c = m_Pixels[i];
+				bytes[i * 4] = c.r; bytes[i * 4 + 1] = c.g; bytes[i * 4 + 2] = c.b; bytes[i * 4 + 3] = c.a;
+			}
+			return bytes;
+		}
+		public void ReadPixels(Rect source, int destX, int destY) { }
+		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+	}
+
+	public class RenderTexture : Texture
+	{
+		public static RenderTexture active { get; set; }
+
+		public RenderTexture() : this(256, 256, 0) { }
+		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth, format, RenderTextureReadWrite.Default) { }
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+		{
+			m_Width = width; m_Height = height; this.depth = depth; this.format = format;
+		}
+
+		public int depth { get; set; }
+		public RenderTextureFormat format { get; set; }
+		public bool useMipMap { get; set; }
+		public bool autoGenerateMips { get; set; } = true;
+		public int antiAliasing { get; set; } = 1;
+		public bool enableRandomWrite { get; set; }
+		bool m_Created;
+		public bool Create() { m_Created = true; return true; }
+		public bool IsCreated() => m_Created;
+		public void Release() { m_Created = false; }
+		public void DiscardContents() { }
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
+		public static void ReleaseTemporary(RenderTexture temp) { }
+	}
+
+	public enum CustomRenderTextureUpdateMode { OnLoad = 0, Realtime = 1, OnDemand = 2 }
+	public enum CustomRenderTextureInitializationSource { TextureAndColor = 0, Material = 1 }
+
+	public class CustomRenderTexture : RenderTexture
+	{
+		public CustomRenderTexture(int width, int height) : base(width, height, 0) { }
+		public CustomRenderTexture(int width, int height, RenderTextureFormat format) : base(width, height, 0, format) { }
+
+		public Material material { get; set; }
+		public Material initializationMaterial { get; set; }
+		public CustomRenderTextureUpdateMode updateMode { get; set; }
+		public CustomRenderTextureUpdateMode initializationMode { get; set; }
+		public CustomRenderTextureInitializationSource initializationSource { get; set; }
+		public Color initializationColor { get; set; } = Color.white;
+		public Texture initializationTexture { get; set; }
+		public bool doubleBuffered { get; set; }
+		public float updatePeriod { get; set; }
+		/// <summary>Counts of requested updates/initialisations (nothing is drawn).</summary>
+		public int updateRequests { get; private set; }
+		public int initializeRequests { get; private set; }
+		public void Update() { updateRequests++; }
+		public void Update(int count) { updateRequests += count; }
+		public void Initialize() { initializeRequests++; }
+	}
+
+	public class Sprite : Object
+	{
+		/// <summary>A blank placeholder sprite (what Resources.Load gives for art without a file).</summary>
+		public Sprite() { }
+
+		public Texture2D texture { get; private set; }
+		public Rect rect { get; private set; }
+		public Rect textureRect => rect;
+		public Vector2 pivot { get; private set; }
+		public float pixelsPerUnit { get; private set; } = 100f;
+		public Vector4 border { get; private set; }
+		public bool packed => false;
+		public Bounds bounds
+		{
+			get
+			{
+				var size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f);
+				var center = new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f);
+				return new Bounds(center, size);
+			}
+		}
+
+		/// <summary>pivot is relative (0..1) as in Unity; the stored pivot is in pixels.</summary>
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+		{
+			if (texture == null) throw new ArgumentNullException(nameof(texture));
+			if (rect.x < 0 || rect.y < 0 || rect.xMax > texture.width || rect.yMax > texture.height)
+				throw new ArgumentException("Could not create sprite (" + rect.x + ", " + rect.y + ", " + rect.width + ", " + rect.height + ") from a " + texture.width + "x" + texture.height + " texture.");
+			return new Sprite
+			{
+				texture = texture,
+				rect = rect,
+				pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
+				pixelsPerUnit = pixelsPerUnit <= 0f ? 100f : pixelsPerUnit,
+				border = border,
+				name = texture.name,
+			};
+		}
+	}
+}

@@ -1,0 +1,332 @@
+// Stand-in for UnityEngine.UI (Unity UI): InputField - text with limits and validation, focus, typing from Input.inputString, and its value/end-edit/submit events.
+using System;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+	/// <summary>Editable text. While focused it takes the characters of Input.inputString each frame ('\b' deletes;
+	/// Return ends a single-line edit: onSubmit then onEndEdit); Escape cancels back to the text it had when focused.</summary>
+	public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement, ILayoutElement
+	{
+		public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
+		public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
+		public enum CharacterValidation { None = 0, Integer = 1, Decimal = 2, Alphanumeric = 3, Name = 4, EmailAddress = 5 }
+		public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
+
+		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+
+		[Serializable] public class SubmitEvent : UnityEvent<string> { }
+		[Serializable] public class EndEditEvent : UnityEvent<string> { }
+		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
+
+		[SerializeField] protected Text m_TextComponent;
+		[SerializeField] protected Graphic m_Placeholder;
+		[SerializeField] ContentType m_ContentType = ContentType.Standard;
+		[SerializeField] InputType m_InputType = InputType.Standard;
+		[SerializeField] char m_AsteriskChar = '*';
+		[SerializeField] TouchScreenKeyboardType m_KeyboardType;
+		[SerializeField] LineType m_LineType = LineType.SingleLine;
+		[SerializeField] bool m_HideMobileInput;
+		[SerializeField] CharacterValidation m_CharacterValidation = CharacterValidation.None;
+		[SerializeField] int m_CharacterLimit;
+		[SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
+		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
+		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+		OnValidateInput m_OnValidateInput;
+		[SerializeField] Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
+		[SerializeField] bool m_CustomCaretColor;
+		[SerializeField] Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
+		[SerializeField] protected string m_Text = string.Empty;
+		[SerializeField, Range(0f, 4f)] float m_CaretBlinkRate = 0.85f;
+		[SerializeField, Range(1, 5)] int m_CaretWidth = 1;
+		[SerializeField] bool m_ReadOnly;
+
+		bool m_AllowInput;
+		bool m_WasCanceled;
+		string m_OriginalText = "";
+		int m_ActivatedFrame = -1;
+		int m_CaretPosition, m_SelectAnchor;
+
+		protected InputField() { }
+
+		public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
+		public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
+		public ContentType contentType { get => m_ContentType; set { m_ContentType = value; EnforceContentType(); } }
+		public InputType inputType { get => m_InputType; set => m_InputType = value; }
+		public char asteriskChar { get => m_AsteriskChar; set => m_AsteriskChar = value; }
+		public TouchScreenKeyboardType keyboardType { get => m_KeyboardType; set => m_KeyboardType = value; }
+		public LineType lineType { get => m_LineType; set => m_LineType = value; }
+		public bool multiLine => m_LineType != LineType.SingleLine;
+		public bool shouldHideMobileInput { get => m_HideMobileInput; set => m_HideMobileInput = value; }
+		public CharacterValidation characterValidation { get => m_CharacterValidation; set => m_CharacterValidation = value; }
+		public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
+		public float caretBlinkRate { get => m_CaretBlinkRate; set => m_CaretBlinkRate = value; }
+		public int caretWidth { get => m_CaretWidth; set => m_CaretWidth = value; }
+		public Color caretColor { get => m_CustomCaretColor ? m_CaretColor : (textComponent != null ? textComponent.color : Color.black); set => m_CaretColor = value; }
+		public bool customCaretColor { get => m_CustomCaretColor; set => m_CustomCaretColor = value; }
+		public Color selectionColor { get => m_SelectionColor; set => m_SelectionColor = value; }
+		public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+		public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
+		public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+		[Obsolete("onValueChange has been renamed to onValueChanged")] public OnChangeEvent onValueChange { get => onValueChanged; set => onValueChanged = value; }
+		public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
+
+		/// <summary>The maximum number of characters (0 = unlimited); lowering it cuts the text.</summary>
+		public int characterLimit
+		{
+			get => m_CharacterLimit;
+			set
+			{
+				m_CharacterLimit = Math.Max(0, value);
+				if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit);
+			}
+		}
+
+		public bool isFocused => m_AllowInput;
+		public bool wasCanceled => m_WasCanceled;
+
+		public int caretPosition { get => m_CaretPosition; set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_SelectAnchor = m_CaretPosition; } }
+		public int selectionAnchorPosition { get => m_SelectAnchor; set => m_SelectAnchor = Mathf.Clamp(value, 0, m_Text.Length); }
+		public int selectionFocusPosition { get => m_CaretPosition; set => m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
+
+		public string text
+		{
+			get => m_Text;
+			set => SetText(value);
+		}
+
+		public void SetTextWithoutNotify(string input) => SetText(input, false);
+
+		void SetText(string value, bool sendCallback = true)
+		{
+			if (m_Text == value) return;
+			value ??= "";
+			value = value.Replace("\0", string.Empty);
+			if (m_LineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
+			if (m_CharacterValidation != CharacterValidation.None || onValidateInput != null)
+			{
+				var sb = new System.Text.StringBuilder();
+				foreach (char c in value)
+				{
+					char v = onValidateInput != null ? onValidateInput(sb.ToString(), sb.Length, c) : Validate(sb.ToString(), sb.Length, c);
+					if (v != 0) sb.Append(v);
+				}
+				value = sb.ToString();
+			}
+			if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
+			if (m_Text == value) return;
+			m_Text = value;
+			if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_SelectAnchor = m_Text.Length;
+			UpdateLabel();
+			if (sendCallback) m_OnValueChanged.Invoke(m_Text);
+		}
+
+		/// <summary>Validation of one typed character by characterValidation (0 = rejected).</summary>
+		protected char Validate(string text, int pos, char ch)
+		{
+			switch (m_CharacterValidation)
+			{
+				case CharacterValidation.None: return ch;
+				case CharacterValidation.Integer:
+					if (ch >= '0' && ch <= '9') return ch;
+					if (ch == '-' && pos == 0 && !text.Contains("-")) return ch;
+					return (char)0;
+				case CharacterValidation.Decimal:
+					if (ch >= '0' && ch <= '9') return ch;
+					if (ch == '-' && pos == 0 && !text.Contains("-")) return ch;
+					if ((ch == '.' || ch == ',') && !text.Contains(".") && !text.Contains(",")) return ch;
+					return (char)0;
+				case CharacterValidation.Alphanumeric:
+					return char.IsLetterOrDigit(ch) && ch < 128 ? ch : (char)0;
+				case CharacterValidation.Name:
+					if (char.IsLetter(ch)) return pos == 0 || text[pos - 1] == ' ' ? char.ToUpper(ch) : char.ToLower(ch);
+					if (ch == ' ' && pos > 0 && text[pos - 1] != ' ') return ch;
+					if (ch == '\'' && !text.Contains("'")) return ch;
+					return (char)0;
+				case CharacterValidation.EmailAddress:
+					if (char.IsLetterOrDigit(ch) && ch < 128) return ch;
+					if (ch == '@' && text.IndexOf('@') == -1) return ch;
+					if ("!#$%&'*+-/=?^_`{|}~".IndexOf(ch) >= 0) return ch;
+					if (ch == '.' && (pos == 0 || text[pos - 1] != '.')) return ch;
+					return (char)0;
+			}
+			return ch;
+		}
+
+		void EnforceContentType()
+		{
+			switch (contentType)
+			{
+				case ContentType.Standard: m_InputType = InputType.Standard; m_CharacterValidation = CharacterValidation.None; break;
+				case ContentType.IntegerNumber: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.Integer; break;
+				case ContentType.DecimalNumber: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.Decimal; break;
+				case ContentType.Alphanumeric: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.Alphanumeric; break;
+				case ContentType.Name: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.Name; break;
+				case ContentType.EmailAddress: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.EmailAddress; break;
+				case ContentType.Password: m_LineType = LineType.SingleLine; m_InputType = InputType.Password; m_CharacterValidation = CharacterValidation.None; break;
+				case ContentType.Pin: m_LineType = LineType.SingleLine; m_InputType = InputType.Password; m_CharacterValidation = CharacterValidation.Integer; break;
+			}
+		}
+
+		/// <summary>Shows the text (asterisks for passwords) in the text component; the placeholder shows when empty.</summary>
+		public void ForceLabelUpdate() => UpdateLabel();
+
+		protected void UpdateLabel()
+		{
+			if (m_TextComponent != null)
+				m_TextComponent.text = m_InputType == InputType.Password ? new string(m_AsteriskChar, m_Text.Length) : m_Text;
+			if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
+		}
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			UpdateLabel();
+		}
+
+		protected override void OnDisable()
+		{
+			DeactivateInputField();
+			base.OnDisable();
+		}
+
+		/// <summary>Gives the field the keyboard; typing is taken from the next frame on.</summary>
+		public void ActivateInputField()
+		{
+			if (!isActiveAndEnabled || !IsInteractable()) return;
+			if (m_AllowInput) return;
+			m_AllowInput = true;
+			m_WasCanceled = false;
+			m_OriginalText = m_Text;
+			m_ActivatedFrame = Time.frameCount;
+			m_CaretPosition = m_SelectAnchor = m_Text.Length;
+			if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject && !EventSystem.current.alreadySelecting)
+				EventSystem.current.SetSelectedGameObject(gameObject);
+		}
+
+		/// <summary>Ends editing: a cancelled edit restores the original text; onEndEdit is raised.</summary>
+		public void DeactivateInputField()
+		{
+			if (!m_AllowInput) return;
+			m_AllowInput = false;
+			if (m_WasCanceled) text = m_OriginalText;
+			if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
+			m_CaretPosition = m_SelectAnchor = 0;
+			m_OnEndEdit.Invoke(m_Text);
+		}
+
+		public void MoveTextEnd(bool shift)
+		{
+			m_CaretPosition = m_Text.Length;
+			if (!shift) m_SelectAnchor = m_CaretPosition;
+		}
+
+		public void MoveTextStart(bool shift)
+		{
+			m_CaretPosition = 0;
+			if (!shift) m_SelectAnchor = 0;
+		}
+
+		public override void OnSelect(BaseEventData eventData)
+		{
+			base.OnSelect(eventData);
+			ActivateInputField();
+		}
+
+		public override void OnDeselect(BaseEventData eventData)
+		{
+			DeactivateInputField();
+			base.OnDeselect(eventData);
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left) return;
+			ActivateInputField();
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable()) return;
+			if (!isFocused) ActivateInputField();
+		}
+
+		public virtual void OnUpdateSelected(BaseEventData eventData) { }
+		public virtual void OnBeginDrag(PointerEventData eventData) { }
+		public virtual void OnDrag(PointerEventData eventData) { }
+		public virtual void OnEndDrag(PointerEventData eventData) { }
+
+		void Insert(char c)
+		{
+			if (m_ReadOnly) return;
+			int start = Math.Min(m_CaretPosition, m_SelectAnchor), end = Math.Max(m_CaretPosition, m_SelectAnchor);
+			string before = m_Text.Substring(0, start), after = m_Text.Substring(end);
+			if (onValidateInput != null) c = onValidateInput(before + after, start, c);
+			else if (m_CharacterValidation != CharacterValidation.None) c = Validate(before + after, start, c);
+			if (c == 0) return;
+			if (m_CharacterLimit > 0 && before.Length + after.Length >= m_CharacterLimit) return;
+			SetText(before + c + after);
+			m_CaretPosition = m_SelectAnchor = Math.Min(start + 1, m_Text.Length);
+		}
+
+		void Backspace()
+		{
+			if (m_ReadOnly) return;
+			int start = Math.Min(m_CaretPosition, m_SelectAnchor), end = Math.Max(m_CaretPosition, m_SelectAnchor);
+			if (start == end) { if (start == 0) return; start--; }
+			SetText(m_Text.Substring(0, start) + m_Text.Substring(end));
+			m_CaretPosition = m_SelectAnchor = Math.Min(start, m_Text.Length);
+		}
+
+		void Submit()
+		{
+			m_OnSubmit.Invoke(m_Text);
+			DeactivateInputField();
+		}
+
+		/// <summary>Takes this frame's typing (Input.inputString) and Return/Escape while focused.</summary>
+		protected virtual void LateUpdate()
+		{
+			if (!m_AllowInput || m_ActivatedFrame == Time.frameCount) return;
+			if (Input.GetKeyDown(KeyCode.Escape))
+			{
+				m_WasCanceled = true;
+				DeactivateInputField();
+				return;
+			}
+			bool submitted = false;
+			foreach (char c in Input.inputString)
+			{
+				if (!m_AllowInput) break;
+				if (c == '\b') Backspace();
+				else if (c == '\n' || c == '\r')
+				{
+					if (m_LineType == LineType.MultiLineNewline) Insert('\n');
+					else { submitted = true; Submit(); }
+				}
+				else if (c >= ' ') Insert(c);
+			}
+			if (!submitted && m_AllowInput && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) && m_LineType != LineType.MultiLineNewline)
+				Submit();
+		}
+
+		public virtual void Rebuild(CanvasUpdate update) { }
+		public virtual void LayoutComplete() { }
+		public virtual void GraphicUpdateComplete() { }
+		public virtual void CalculateLayoutInputHorizontal() { }
+		public virtual void CalculateLayoutInputVertical() { }
+		public virtual float minWidth => 0f;
+		public virtual float preferredWidth => m_TextComponent != null ? m_TextComponent.preferredWidth : 0f;
+		public virtual float flexibleWidth => -1f;
+		public virtual float minHeight => 0f;
+		public virtual float preferredHeight => m_TextComponent != null ? m_TextComponent.preferredHeight : 0f;
+		public virtual float flexibleHeight => -1f;
+		public virtual int layoutPriority => 1;
+	}
+}
+
+namespace UnityEngine
+{
+	public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7, Social = 9, Search = 10 }
+}

@@ -1,0 +1,353 @@
+// Stand-in for UnityEngine.UI (Unity UI): Slider, Scrollbar and ScrollRect - values clamped and stepped, value events raised; no layout or dragging geometry.
+using System;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+	/// <summary>A value between minValue and maxValue (rounded when wholeNumbers); setting value raises onValueChanged.</summary>
+	public class Slider : Selectable, ICanvasElement
+	{
+		public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
+
+		[Serializable]
+		public class SliderEvent : UnityEvent<float> { }
+
+		[SerializeField] RectTransform m_FillRect;
+		[SerializeField] RectTransform m_HandleRect;
+		[SerializeField] Direction m_Direction = Direction.LeftToRight;
+		[SerializeField] float m_MinValue = 0f;
+		[SerializeField] float m_MaxValue = 1f;
+		[SerializeField] bool m_WholeNumbers;
+		[SerializeField] protected float m_Value;
+		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+
+		protected Slider() { }
+
+		public RectTransform fillRect { get => m_FillRect; set => m_FillRect = value; }
+		public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
+		public Direction direction { get => m_Direction; set => m_Direction = value; }
+		public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); } }
+		public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
+		public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value); } }
+		public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+		public virtual float value
+		{
+			get => wholeNumbers ? Mathf.Round(m_Value) : m_Value;
+			set => Set(value);
+		}
+
+		public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+		public float normalizedValue
+		{
+			get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value);
+			set => this.value = Mathf.Lerp(minValue, maxValue, value);
+		}
+
+		float stepSize => wholeNumbers ? 1f : (maxValue - minValue) * 0.1f;
+
+		float ClampValue(float input)
+		{
+			float newValue = Mathf.Clamp(input, minValue, maxValue);
+			if (wholeNumbers) newValue = Mathf.Round(newValue);
+			return newValue;
+		}
+
+		protected virtual void Set(float input, bool sendCallback = true)
+		{
+			float newValue = ClampValue(input);
+			if (m_Value == newValue) return;
+			m_Value = newValue;
+			if (sendCallback) m_OnValueChanged.Invoke(newValue);
+		}
+
+		public virtual void Rebuild(CanvasUpdate executing) { }
+		public virtual void LayoutComplete() { }
+		public virtual void GraphicUpdateComplete() { }
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			Set(m_Value, false);
+		}
+
+		bool reverseValue => m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
+		bool horizontal => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
+
+		/// <summary>Arrow keys step the value along the slider's axis (a tenth of the range, or 1 for whole numbers).</summary>
+		public override void OnMove(AxisEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable())
+			{
+				base.OnMove(eventData);
+				return;
+			}
+			switch (eventData.moveDir)
+			{
+				case MoveDirection.Left:
+					if (horizontal && FindSelectableOnLeft() == null) Set(reverseValue ? value + stepSize : value - stepSize);
+					else base.OnMove(eventData);
+					break;
+				case MoveDirection.Right:
+					if (horizontal && FindSelectableOnRight() == null) Set(reverseValue ? value - stepSize : value + stepSize);
+					else base.OnMove(eventData);
+					break;
+				case MoveDirection.Up:
+					if (!horizontal && FindSelectableOnUp() == null) Set(reverseValue ? value - stepSize : value + stepSize);
+					else base.OnMove(eventData);
+					break;
+				case MoveDirection.Down:
+					if (!horizontal && FindSelectableOnDown() == null) Set(reverseValue ? value + stepSize : value - stepSize);
+					else base.OnMove(eventData);
+					break;
+			}
+		}
+
+		public override Selectable FindSelectableOnLeft() => navigation.mode == Navigation.Mode.Automatic && horizontal ? null : base.FindSelectableOnLeft();
+		public override Selectable FindSelectableOnRight() => navigation.mode == Navigation.Mode.Automatic && horizontal ? null : base.FindSelectableOnRight();
+		public override Selectable FindSelectableOnUp() => navigation.mode == Navigation.Mode.Automatic && !horizontal ? null : base.FindSelectableOnUp();
+		public override Selectable FindSelectableOnDown() => navigation.mode == Navigation.Mode.Automatic && !horizontal ? null : base.FindSelectableOnDown();
+
+		public void SetDirection(Direction direction, bool includeRectLayouts) => this.direction = direction;
+	}
+
+	/// <summary>A 0..1 value (snapped to numberOfSteps when above 1) with a handle size; setting value raises onValueChanged.</summary>
+	public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
+	{
+		public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
+
+		[Serializable]
+		public class ScrollEvent : UnityEvent<float> { }
+
+		[SerializeField] RectTransform m_HandleRect;
+		[SerializeField] Direction m_Direction = Direction.LeftToRight;
+		[SerializeField, Range(0f, 1f)] float m_Value;
+		[SerializeField, Range(0f, 1f)] float m_Size = 0.2f;
+		[SerializeField, Range(0, 11)] int m_NumberOfSteps = 0;
+		[SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+		protected Scrollbar() { }
+
+		public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
+		public Direction direction { get => m_Direction; set => m_Direction = value; }
+		public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
+		public int numberOfSteps { get => m_NumberOfSteps; set { m_NumberOfSteps = value; Set(m_Value); } }
+		public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+		public float value
+		{
+			get
+			{
+				float val = m_Value;
+				if (m_NumberOfSteps > 1) val = Mathf.Round(val * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
+				return val;
+			}
+			set => Set(value);
+		}
+
+		public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+		void Set(float input, bool sendCallback = true)
+		{
+			float currentValue = m_Value;
+			m_Value = Mathf.Clamp01(input);
+			if (currentValue == value) return;
+			if (sendCallback) m_OnValueChanged.Invoke(value);
+		}
+
+		float stepSize => m_NumberOfSteps > 1 ? 1f / (m_NumberOfSteps - 1) : 0.1f;
+		bool axisIsVertical => m_Direction == Direction.BottomToTop || m_Direction == Direction.TopToBottom;
+		bool reverseValue => m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
+
+		public override void OnMove(AxisEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable()) { base.OnMove(eventData); return; }
+			switch (eventData.moveDir)
+			{
+				case MoveDirection.Left:
+					if (!axisIsVertical && FindSelectableOnLeft() == null) Set(Mathf.Clamp01(reverseValue ? value + stepSize : value - stepSize));
+					else base.OnMove(eventData);
+					break;
+				case MoveDirection.Right:
+					if (!axisIsVertical && FindSelectableOnRight() == null) Set(Mathf.Clamp01(reverseValue ? value - stepSize : value + stepSize));
+					else base.OnMove(eventData);
+					break;
+				case MoveDirection.Up:
+					if (axisIsVertical && FindSelectableOnUp() == null) Set(Mathf.Clamp01(reverseValue ? value - stepSize : value + stepSize));
+					else base.OnMove(eventData);
+					break;
+				case MoveDirection.Down:
+					if (axisIsVertical && FindSelectableOnDown() == null) Set(Mathf.Clamp01(reverseValue ? value + stepSize : value - stepSize));
+					else base.OnMove(eventData);
+					break;
+			}
+		}
+
+		public virtual void OnBeginDrag(PointerEventData eventData) { }
+		public virtual void OnDrag(PointerEventData eventData) { }
+		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
+		public virtual void Rebuild(CanvasUpdate executing) { }
+		public virtual void LayoutComplete() { }
+		public virtual void GraphicUpdateComplete() { }
+		public void SetDirection(Direction direction, bool includeRectLayouts) => this.direction = direction;
+	}
+
+	/// <summary>Scroll state as normalized positions (0..1; 1 = top for vertical). Setting them, the scroll wheel or the
+	/// linked scrollbars raise onValueChanged. There is no layout, so content is not moved.</summary>
+	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement, ILayoutElement, ILayoutGroup
+	{
+		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
+		public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
+
+		[Serializable]
+		public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+		[SerializeField] RectTransform m_Content;
+		[SerializeField] bool m_Horizontal = true;
+		[SerializeField] bool m_Vertical = true;
+		[SerializeField] MovementType m_MovementType = MovementType.Elastic;
+		[SerializeField] float m_Elasticity = 0.1f;
+		[SerializeField] bool m_Inertia = true;
+		[SerializeField] float m_DecelerationRate = 0.135f;
+		[SerializeField] float m_ScrollSensitivity = 1.0f;
+		[SerializeField] RectTransform m_Viewport;
+		[SerializeField] Scrollbar m_HorizontalScrollbar;
+		[SerializeField] Scrollbar m_VerticalScrollbar;
+		[SerializeField] ScrollbarVisibility m_HorizontalScrollbarVisibility;
+		[SerializeField] ScrollbarVisibility m_VerticalScrollbarVisibility;
+		[SerializeField] float m_HorizontalScrollbarSpacing;
+		[SerializeField] float m_VerticalScrollbarSpacing;
+		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+
+		Vector2 m_Normalized = new Vector2(0f, 1f);
+		Vector2 m_Velocity;
+		bool m_Dragging;
+
+		protected ScrollRect() { }
+
+		public RectTransform content { get => m_Content; set => m_Content = value; }
+		public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
+		public bool vertical { get => m_Vertical; set => m_Vertical = value; }
+		public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
+		public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
+		public bool inertia { get => m_Inertia; set => m_Inertia = value; }
+		public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
+		public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
+		public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
+		public Scrollbar horizontalScrollbar { get => m_HorizontalScrollbar; set => SetScrollbar(ref m_HorizontalScrollbar, value, SetHorizontalNormalizedPosition); }
+		public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => SetScrollbar(ref m_VerticalScrollbar, value, SetVerticalNormalizedPosition); }
+		public ScrollbarVisibility horizontalScrollbarVisibility { get => m_HorizontalScrollbarVisibility; set => m_HorizontalScrollbarVisibility = value; }
+		public ScrollbarVisibility verticalScrollbarVisibility { get => m_VerticalScrollbarVisibility; set => m_VerticalScrollbarVisibility = value; }
+		public float horizontalScrollbarSpacing { get => m_HorizontalScrollbarSpacing; set => m_HorizontalScrollbarSpacing = value; }
+		public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set => m_VerticalScrollbarSpacing = value; }
+		public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+		public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
+
+		void SetScrollbar(ref Scrollbar field, Scrollbar value, UnityAction<float> listener)
+		{
+			if (field != null) field.onValueChanged.RemoveListener(listener);
+			field = value;
+			if (field != null)
+			{
+				field.onValueChanged.AddListener(listener);
+				SyncScrollbars();
+			}
+		}
+
+		public Vector2 normalizedPosition
+		{
+			get => m_Normalized;
+			set => SetNormalized(new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y)));
+		}
+		public float horizontalNormalizedPosition { get => m_Normalized.x; set => SetNormalizedPosition(value, 0); }
+		public float verticalNormalizedPosition { get => m_Normalized.y; set => SetNormalizedPosition(value, 1); }
+
+		void SetHorizontalNormalizedPosition(float value) => SetNormalizedPosition(value, 0);
+		void SetVerticalNormalizedPosition(float value) => SetNormalizedPosition(value, 1);
+
+		protected virtual void SetNormalizedPosition(float value, int axis)
+		{
+			var n = m_Normalized;
+			n[axis] = Mathf.Clamp01(value);
+			SetNormalized(n);
+		}
+
+		void SetNormalized(Vector2 n)
+		{
+			if (n == m_Normalized) return;
+			m_Normalized = n;
+			SyncScrollbars();
+			m_OnValueChanged.Invoke(m_Normalized);
+		}
+
+		void SyncScrollbars()
+		{
+			if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.SetValueWithoutNotify(m_Normalized.x);
+			if (m_VerticalScrollbar != null) m_VerticalScrollbar.SetValueWithoutNotify(m_Normalized.y);
+		}
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.AddListener(SetHorizontalNormalizedPosition);
+			if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.AddListener(SetVerticalNormalizedPosition);
+		}
+
+		protected override void OnDisable()
+		{
+			if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
+			if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition);
+			m_Dragging = false;
+			m_Velocity = Vector2.zero;
+			base.OnDisable();
+		}
+
+		public override bool IsActive() => base.IsActive() && m_Content != null;
+
+		public virtual void StopMovement() { m_Velocity = Vector2.zero; }
+
+		/// <summary>A wheel step moves a tenth of the range (times scrollSensitivity); up scrolls toward the top.</summary>
+		public virtual void OnScroll(PointerEventData data)
+		{
+			if (!IsActive()) return;
+			Vector2 delta = data.scrollDelta;
+			delta.y *= -1;
+			if (vertical && !horizontal)
+			{
+				if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x;
+				delta.x = 0;
+			}
+			if (horizontal && !vertical)
+			{
+				if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y;
+				delta.y = 0;
+			}
+			var n = m_Normalized;
+			if (horizontal) n.x = Mathf.Clamp01(n.x + delta.x * m_ScrollSensitivity * 0.1f);
+			if (vertical) n.y = Mathf.Clamp01(n.y - delta.y * m_ScrollSensitivity * 0.1f);
+			SetNormalized(n);
+		}
+
+		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) m_Velocity = Vector2.zero; }
+		public virtual void OnBeginDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left && IsActive()) m_Dragging = true; }
+		public virtual void OnEndDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) m_Dragging = false; }
+		public virtual void OnDrag(PointerEventData eventData) { }
+
+		public virtual void Rebuild(CanvasUpdate executing) { }
+		public virtual void LayoutComplete() { }
+		public virtual void GraphicUpdateComplete() { }
+		public virtual void CalculateLayoutInputHorizontal() { }
+		public virtual void CalculateLayoutInputVertical() { }
+		public virtual float minWidth => -1f;
+		public virtual float preferredWidth => -1f;
+		public virtual float flexibleWidth => -1f;
+		public virtual float minHeight => -1f;
+		public virtual float preferredHeight => -1f;
+		public virtual float flexibleHeight => -1f;
+		public virtual int layoutPriority => -1;
+		public virtual void SetLayoutHorizontal() { }
+		public virtual void SetLayoutVertical() { }
+	}
+}
