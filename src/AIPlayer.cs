@@ -296,7 +296,7 @@ public class AIPlayer : WarpartyPlayer
     }
     [PunRPC] protected void PUNCmdSetRallyPoint(GameObject building, bool isReset, Vector3 pos)
     {
-        SetRallyPoint(building, isReset, pos);
+        SetRallyPoint(building, isReset, pos, false);
     }
 
     public override void CastSkill(EntitySkillCollectionComponent oskillCol, string skillName, Vector3 WorldSpaceMousePosition)

@@ -19,7 +19,7 @@ public class AI_CombatManagerSage : AI_CombatManager
 
         foreach (var entity in LevelCollectionManager.Instance.aAllEntities)
         {
-            if (!entity.HasOwner && entity.DinoType != DinoType.WDT_None)
+            if (!entity.HasOwner && entity.DinoType != DinoType.DT_None)
                 _npcUnits.Add(entity);
         }
     }

@@ -141,7 +141,7 @@ public class AI_EconomyManager
         // only decides which available caravan is sent first.
         for (int i = carvans.Count - 1; i >= 0; i--)
         {
-            if(carvans[i].GetComponent<EntityAIBehaviourTrader>().GetTraderState() == EntityAIBehaviourTrader.TraderState.TS_Available)
+            if(carvans[i].GetComponent<EntityAIBehaviourTrader>().GetTraderState() == EntityAIBehaviourTrader.ETraderState.state_Idle)
             {
                 AssignToFurthestSettlement(carvans[i]);
             }

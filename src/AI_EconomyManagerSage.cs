@@ -224,7 +224,7 @@ public class AI_EconomyManagerSage : AI_EconomyManager
     /// <summary>
     /// Handles different cases depending on the building type for finding the right position to place the building without overlapping other buildings
     /// </summary>
-    protected override void HandleBuildingTypeChecks(out Vector3 location, List<EntityBuildingComponent> storageLocations, List<EntityBuildingComponent> settlements, EntityAIBehaviourVillager builder, float radius, AI_EconomyManager.ActionTypeBuilding buildingType)
+    protected override void HandleBuildingTypeChecks(out Vector3 location, List<EntityBuildingComponent> storageLocations, List<EntityBuildingComponent> settlements, EntityAIBehaviourVillager builder, float radius, ActionTypeBuilding buildingType)
     {
         // Vector3.zero means no valid location was found; callers give up on the build in that
         // case.
@@ -297,7 +297,7 @@ public class AI_EconomyManagerSage : AI_EconomyManager
     /// <summary>
     /// Checks whether the farms have totems near them, and if not selects the totem position at the last such farm
     /// </summary>
-    protected void HandleTotemPosition(out Vector3 location, float radius, AI_EconomyManager.ActionTypeBuilding buildingType)
+    protected void HandleTotemPosition(out Vector3 location, float radius, ActionTypeBuilding buildingType)
     {
         location = Vector3.zero;
         // Every farm without a totem within 15 units overwrites the location, so the last such

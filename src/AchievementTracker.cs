@@ -5,8 +5,8 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Data;
-using Stats;
+using static Data;
+using static Stats;
 
 /// <summary>
 /// Tracks which powers, faction structures and winning talents the player has used, persisted as
@@ -44,7 +44,7 @@ public class AchievementTracker : MonoBehaviour
 
 	private void Awake()
 	{
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		LoadPowers();
@@ -63,7 +63,7 @@ public class AchievementTracker : MonoBehaviour
 			for(int i = 0; i < powerTypes.Length; ++i)
 			{
 				// don't track the unset powertype
-				if(PowerType.PT_Unset == powerTypes[i])
+				if(PowerType.PT_None == powerTypes[i])
 					continue;
 				AllPowerNames.Add(powerTypes[i].ToString());
 			}
@@ -86,14 +86,14 @@ public class AchievementTracker : MonoBehaviour
 			for(int i = 0; i < buildingTypes.Length; ++i)
 			{
 				// filters
-				if(buildingTypes[i] == BuildingEntityType.ET_AllBuildings ||
+				if(buildingTypes[i] == BuildingEntityType.ET_AllBuildings || buildingTypes[i] == BuildingEntityType.Everything ||
 					(4095 & (int)buildingTypes[i]) == 0)
 					continue;
 
 				for(int j = 0; j < factionTypes.Length; ++j)
 				{
 					// filters
-					if(factionTypes[j] == FactionType.FT_Unset)
+					if(factionTypes[j] == FactionType.FT_None || factionTypes[j] == FactionType.FT_All || factionTypes[j] == FactionType.FT_Dinos)
 						continue;
 
 					// sage do not have towers/totems
@@ -171,7 +171,7 @@ public class AchievementTracker : MonoBehaviour
 
 	public void UsedPower(PowerType type)
 	{
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -220,7 +220,7 @@ public class AchievementTracker : MonoBehaviour
 
 	public void BuiltBuilding(FactionType faction, BuildingEntityType buildingType)
 	{
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -261,7 +261,7 @@ public class AchievementTracker : MonoBehaviour
 
 	public void WonWithTalent(string talentName)
 	{
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -305,7 +305,7 @@ public class AchievementTracker : MonoBehaviour
 
 	public void AddTowerBuilt()
 	{
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -320,7 +320,7 @@ public class AchievementTracker : MonoBehaviour
 
 	public void AddSettlementBuilt()
 	{
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -335,7 +335,7 @@ public class AchievementTracker : MonoBehaviour
 
 	public void SetFortificationResearched()
 	{
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 		
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -355,7 +355,7 @@ public class AchievementTracker : MonoBehaviour
 		if(_attachedPlayer != WarpartyPlayer.Local)
 			return;
 
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -376,7 +376,7 @@ public class AchievementTracker : MonoBehaviour
 		if(_attachedPlayer != WarpartyPlayer.Local)
 			return;
 
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -395,7 +395,7 @@ public class AchievementTracker : MonoBehaviour
 		if(_attachedPlayer != WarpartyPlayer.Local)
 			return;
 
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)
@@ -411,7 +411,7 @@ public class AchievementTracker : MonoBehaviour
 
 	private void CheckBuildDefenseAchievement()
 	{
-		if(!BuildTypeData.ActiveBuildType.AchievementsEnabled)
+		if(!Data.BuildTypeData.ActiveBuildType.AchievementsEnabled)
 			return;
 
 		if(WarpartyPlayer.Local && WarpartyPlayer.Local.IsObserver)

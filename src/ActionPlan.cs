@@ -1,5 +1,4 @@
 using UnityEngine;
-using WarpartyNetworkingPrimitives;
 
 /// <summary>
 /// Runs a list of level actions in order, each after its own delay, on the server only; loops,

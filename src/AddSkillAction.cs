@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using ScanFunctions;
-using WarpartyCommon;
 
 /// <summary>
 /// Adds the configured skills to listed entities and to the units that spawn targets have produced.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using WarpartyComputation;
 
 /// <summary>
 /// Applies each listed effect to the targets chosen by eTargettingMethod; affectedness is judged

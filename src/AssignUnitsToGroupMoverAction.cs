@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using WarpartyComputation;
 
 /// <summary>
 /// Makes the units produced by spawn targets follow one group mover.

@@ -643,7 +643,7 @@ public class CampaignDialog : MonoBehaviour
         }
 
         // Once the match is won or lost, the message is hidden on every frame.
-        if (WarpartyPlayer.Local == null || WarpartyPlayer.Local.eCurrentVictoryState != EVictoryState.Ongoing)
+        if (WarpartyPlayer.Local == null || WarpartyPlayer.Local.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             HideMessage();
             return;

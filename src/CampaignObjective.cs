@@ -173,7 +173,7 @@ public class CampaignObjective : MonoBehaviour
 		{
 			if (item.CurrentObjectiveState == CampaignObjectiveItem.ObjectiveState.OS_Active)
 			{
-				if (item.PowerObjective.PowerCollectionType == CampaignObjectiveItem.PowerCollectionType.RCT_All)
+				if (item.PowerObjective.PowerCollectionType == CampaignObjectiveItem.PowerCollectionType.RCT_Any)
 				{
 					item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed;
 				}
@@ -214,7 +214,7 @@ public class CampaignObjective : MonoBehaviour
 			{
 				if (item.ObjectiveRequirementToComplete == CampaignObjectiveItem.CompleteObjectiveType.CT_ShrineCapture)
 				{
-					if (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Owner && p.iTeamID == Player.iTeamID) 
+					if (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Player && p.iTeamID == Player.iTeamID) 
 					{
 						item.CurrentAmount++;
 
@@ -274,7 +274,7 @@ public class CampaignObjective : MonoBehaviour
 			
 			// Owner goals skip losses where the player from the event is the local player's
 			// controller. Enemy goals skip shrines the local player previously owned.
-			if (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Owner && p.playerControllerId == Player.playerControllerId) 
+			if (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Player && p.playerControllerId == Player.playerControllerId) 
 			{
 				continue;
 			}
@@ -345,9 +345,9 @@ public class CampaignObjective : MonoBehaviour
 
 				foreach (var e in entities)
 				{
-					if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.UnitType, e.oEntity.UnitEntityType) || item.EntityRecruitmentObjective.UnitType == BaseEntity.UnitEntityType.UET_None)
+					if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.UnitType, e.oEntity.UnitEntityType) || item.EntityRecruitmentObjective.UnitType == UnitEntityType.ET_None)
 					{						
-						if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.BuildingType, e.oEntity.BuildingEntityType) || item.EntityRecruitmentObjective.BuildingType == BaseEntity.BuildingEntityType.BET_None)
+						if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.BuildingType, e.oEntity.BuildingEntityType) || item.EntityRecruitmentObjective.BuildingType == BuildingEntityType.ET_None)
 						{							
 							if (e.oEntity.HasRebuildableComponent == false)
 							{
@@ -365,11 +365,11 @@ public class CampaignObjective : MonoBehaviour
 				
 				foreach (var e in e2)
 				{
-					if (Utility.CompareSourceToBitmask(item.EntityKillObjective.UnitType, e.oEntity.UnitEntityType) || item.EntityKillObjective.UnitType == BaseEntity.UnitEntityType.UET_None)
+					if (Utility.CompareSourceToBitmask(item.EntityKillObjective.UnitType, e.oEntity.UnitEntityType) || item.EntityKillObjective.UnitType == UnitEntityType.ET_None)
 					{						
-						if (Utility.CompareSourceToBitmask(item.EntityKillObjective.BuildingType, e.oEntity.BuildingEntityType) || item.EntityKillObjective.BuildingType == BaseEntity.BuildingEntityType.BET_None)
+						if (Utility.CompareSourceToBitmask(item.EntityKillObjective.BuildingType, e.oEntity.BuildingEntityType) || item.EntityKillObjective.BuildingType == BuildingEntityType.ET_None)
 						{
-							if (Utility.CompareSourceToBitmask(item.EntityKillObjective.DinoType, e.oEntity.DinoType) || item.EntityKillObjective.DinoType == BaseEntity.DinoSubspeciesEntityType.DST_None)
+							if (Utility.CompareSourceToBitmask(item.EntityKillObjective.DinoType, e.oEntity.DinoType) || item.EntityKillObjective.DinoType == DinoType.DT_None)
 							{
 								if (e && e.oEntity && !item.EnemyEntitiesExistingOnStart.Contains(e.oEntity))
 								{
@@ -431,7 +431,7 @@ public class CampaignObjective : MonoBehaviour
 								continue;
 							}
 
-							if (obj.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Owner && s.CurrentOwner.iTeamID == Player.iTeamID) 
+							if (obj.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Player && s.CurrentOwner.iTeamID == Player.iTeamID) 
 							{
 								count++;
 							}
@@ -565,11 +565,11 @@ public class CampaignObjective : MonoBehaviour
 				continue;
 			}
 
-			if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.UnitType, entity.UnitEntityType) || item.EntityRecruitmentObjective.UnitType == BaseEntity.UnitEntityType.UET_None)
+			if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.UnitType, entity.UnitEntityType) || item.EntityRecruitmentObjective.UnitType == UnitEntityType.ET_None)
 			{						
-				if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.BuildingType, entity.BuildingEntityType) || item.EntityRecruitmentObjective.BuildingType == BaseEntity.BuildingEntityType.BET_None)
+				if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.BuildingType, entity.BuildingEntityType) || item.EntityRecruitmentObjective.BuildingType == BuildingEntityType.ET_None)
 				{
-                    if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.WildDinoType, entity.DinoType) || item.EntityRecruitmentObjective.WildDinoType == BaseEntity.DinoSubspeciesEntityType.DST_None)
+                    if (Utility.CompareSourceToBitmask(item.EntityRecruitmentObjective.WildDinoType, entity.DinoType) || item.EntityRecruitmentObjective.WildDinoType == DinoType.DT_None)
                     {
                         if (entity.GetOwner() == Player && entity.HasRebuildableComponent == false)
 						{
@@ -663,11 +663,11 @@ public class CampaignObjective : MonoBehaviour
 			{
 				if (entity != null)
 				{
-					if (Utility.CompareSourceToBitmask(item.EntityKillObjective.UnitType, entity.UnitEntityType) || item.EntityKillObjective.UnitType == BaseEntity.UnitEntityType.UET_None)
+					if (Utility.CompareSourceToBitmask(item.EntityKillObjective.UnitType, entity.UnitEntityType) || item.EntityKillObjective.UnitType == UnitEntityType.ET_None)
 					{						
-						if (Utility.CompareSourceToBitmask(item.EntityKillObjective.BuildingType, entity.BuildingEntityType) || item.EntityKillObjective.BuildingType == BaseEntity.BuildingEntityType.BET_None)
+						if (Utility.CompareSourceToBitmask(item.EntityKillObjective.BuildingType, entity.BuildingEntityType) || item.EntityKillObjective.BuildingType == BuildingEntityType.ET_None)
 						{
-							if (Utility.CompareSourceToBitmask(item.EntityKillObjective.DinoType, entity.DinoType) || item.EntityKillObjective.DinoType == BaseEntity.DinoSubspeciesEntityType.DST_None)
+							if (Utility.CompareSourceToBitmask(item.EntityKillObjective.DinoType, entity.DinoType) || item.EntityKillObjective.DinoType == DinoType.DT_None)
 							{
 								// When OnlyCountSpecificOwner is set, only kills of entities owned
 								// by the player with PlayerID count.
@@ -697,7 +697,7 @@ public class CampaignObjective : MonoBehaviour
 			// Owner goals ignore research finished by anyone but the local player, when a local
 			// player exists.
 			if (item.ObjectiveRequirementToComplete != CampaignObjectiveItem.CompleteObjectiveType.CT_ResearchComplete
-				|| (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Owner && WarpartyPlayer.Local != null && completingPlayer != WarpartyPlayer.Local))
+				|| (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Player && WarpartyPlayer.Local != null && completingPlayer != WarpartyPlayer.Local))
 			{
 				continue;
 			}
@@ -710,7 +710,7 @@ public class CampaignObjective : MonoBehaviour
 				{
 					// For "one can be complete", any single listed research finishes the item. The
 					// return skips the remaining items for this call.
-					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_All_OneCanBeComplete)
+					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_Any)
 					{
 						item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed; //One and done!
 						return;
@@ -729,7 +729,7 @@ public class CampaignObjective : MonoBehaviour
 
 				if (res2 && res2.oResearchToComplete == researchBase)
 				{
-					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_All_OneCanBeComplete)
+					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_Any)
 					{
 						item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed; //One and done!
 						return;
@@ -746,7 +746,7 @@ public class CampaignObjective : MonoBehaviour
 
 				if (res3 && res3.oResearchToComplete == researchBase)
 				{
-					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_All_OneCanBeComplete)
+					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_Any)
 					{
 						item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed; //One and done!
 						return;
@@ -763,7 +763,7 @@ public class CampaignObjective : MonoBehaviour
 
 				if (res4 && res4.oResearchToComplete == researchBase)
 				{
-					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_All_OneCanBeComplete)
+					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_Any)
 					{
 						item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed; //One and done!
 						return;
@@ -851,9 +851,9 @@ public class CampaignObjective : MonoBehaviour
 				item.CurrentAmount = 0; 
 				foreach (var selectedEntity in Player.oSelected)
 				{
-                    if (Utility.CompareSourceToBitmask(item.SelectionObjective.UnitType, selectedEntity.UnitEntityType) || item.SelectionObjective.UnitType == BaseEntity.UnitEntityType.UET_None)
+                    if (Utility.CompareSourceToBitmask(item.SelectionObjective.UnitType, selectedEntity.UnitEntityType) || item.SelectionObjective.UnitType == UnitEntityType.ET_None)
                     {
-                        if (Utility.CompareSourceToBitmask(item.SelectionObjective.BuildingType, selectedEntity.BuildingEntityType) || item.SelectionObjective.BuildingType == BaseEntity.BuildingEntityType.BET_None)
+                        if (Utility.CompareSourceToBitmask(item.SelectionObjective.BuildingType, selectedEntity.BuildingEntityType) || item.SelectionObjective.BuildingType == BuildingEntityType.ET_None)
                         {
                             item.CurrentAmount++;
                         }
@@ -870,7 +870,7 @@ public class CampaignObjective : MonoBehaviour
 					
 				foreach (var i in item.ItemObjective.ObjectsToWatch)
 				{
-					if (item.ItemObjective.ItemState == CampaignObjectiveItem.goodItemState.State_Trigger)
+					if (item.ItemObjective.ItemState == CampaignObjectiveItem.RequiredItemState.RCT_Activated)
 					{
 						if (i.IsTriggered)
 						{
@@ -1006,15 +1006,15 @@ public class CampaignObjective : MonoBehaviour
 		{
 			if (item.ObjectiveRequirementToComplete == CampaignObjectiveItem.CompleteObjectiveType.CT_Trigger && item.TriggerObjective.TriggerType == OnTriggerType.TT_TriggerEnter && item.CurrentObjectiveState == CampaignObjectiveItem.ObjectiveState.OS_Active)
 			{
-				if (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Owner && other.GetComponent<BaseEntity>().GetOwner() == Player || item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Enemy && other.GetComponent<BaseEntity>().GetOwner() != Player)
+				if (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Player && other.GetComponent<BaseEntity>().GetOwner() == Player || item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Enemy && other.GetComponent<BaseEntity>().GetOwner() != Player)
 				{
 					BaseEntity trigger = other.gameObject.GetComponent<BaseEntity> ();
 					
-					if (Utility.CompareSourceToBitmask(item.TriggerObjective.UnitType, trigger.UnitEntityType) || item.TriggerObjective.UnitType == BaseEntity.UnitEntityType.UET_None)
+					if (Utility.CompareSourceToBitmask(item.TriggerObjective.UnitType, trigger.UnitEntityType) || item.TriggerObjective.UnitType == UnitEntityType.ET_None)
 					{						
-						if (Utility.CompareSourceToBitmask(item.TriggerObjective.BuildingType, trigger.BuildingEntityType) || item.TriggerObjective.BuildingType == BaseEntity.BuildingEntityType.BET_None)
+						if (Utility.CompareSourceToBitmask(item.TriggerObjective.BuildingType, trigger.BuildingEntityType) || item.TriggerObjective.BuildingType == BuildingEntityType.ET_None)
 						{
-							if (Utility.CompareSourceToBitmask(item.TriggerObjective.WildDinoType, trigger.DinoType) || item.TriggerObjective.WildDinoType == BaseEntity.DinoSubspeciesEntityType.DST_None)
+							if (Utility.CompareSourceToBitmask(item.TriggerObjective.WildDinoType, trigger.DinoType) || item.TriggerObjective.WildDinoType == DinoType.DT_None)
 							{
 								// Enter adds without a duplicate check. Stay checks for duplicates
 								// and also counts items that are not active.
@@ -1055,12 +1055,12 @@ public class CampaignObjective : MonoBehaviour
 		{
 			if (item.ObjectiveRequirementToComplete == CampaignObjectiveItem.CompleteObjectiveType.CT_Trigger && item.TriggerObjective.TriggerType == OnTriggerType.TT_TriggerStay)
 			{
-				if (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Owner && other.GetComponent<BaseEntity>().GetOwner() == Player || item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Enemy && other.GetComponent<BaseEntity>().GetOwner() != Player)
+				if (item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Player && other.GetComponent<BaseEntity>().GetOwner() == Player || item.EntityToTriggerObjective == CampaignObjectiveItem.UnitToTriggerObjective.UTO_Enemy && other.GetComponent<BaseEntity>().GetOwner() != Player)
 				{
 					BaseEntity trigger = other.gameObject.GetComponent<BaseEntity> ();
-					if (Utility.CompareSourceToBitmask(item.TriggerObjective.UnitType, trigger.UnitEntityType) || item.TriggerObjective.UnitType == BaseEntity.UnitEntityType.UET_None)
+					if (Utility.CompareSourceToBitmask(item.TriggerObjective.UnitType, trigger.UnitEntityType) || item.TriggerObjective.UnitType == UnitEntityType.ET_None)
 					{						
-						if (Utility.CompareSourceToBitmask(item.TriggerObjective.BuildingType, trigger.BuildingEntityType) || item.TriggerObjective.BuildingType == BaseEntity.BuildingEntityType.BET_None)
+						if (Utility.CompareSourceToBitmask(item.TriggerObjective.BuildingType, trigger.BuildingEntityType) || item.TriggerObjective.BuildingType == BuildingEntityType.ET_None)
 						{
 							if (!item.CurrentlyCollectedUnits.Contains (trigger))
 							{

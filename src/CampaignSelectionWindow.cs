@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Data;
-using Main;
-using Master__Scripts.Data;
+using static Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -92,7 +90,7 @@ public class CampaignSelectionWindow : UIWindow
       if ((lt.campaignType == LevelType.CampaignType.Char && PlayerProfileData.Instance.CurrentFactionState == PlayerProfileData.FactionState.Char) ||
           (lt.campaignType == LevelType.CampaignType.Mika && PlayerProfileData.Instance.CurrentFactionState == PlayerProfileData.FactionState.Mika)||
           (lt.campaignType == LevelType.CampaignType.Sage && PlayerProfileData.Instance.CurrentFactionState == PlayerProfileData.FactionState.Sage)||
-          (lt.campaignType == LevelType.CampaignType.None))
+          (lt.campaignType == LevelType.CampaignType.All))
           AddMissionButton(lt);
     }
 
@@ -117,7 +115,7 @@ public class CampaignSelectionWindow : UIWindow
     
     // Setting the unlock to the button count means the i > savedLevel test below never hides a
     // button.
-    if (BuildTypeData.ActiveBuildType.AllMissionsUnlocked)
+    if (Data.BuildTypeData.ActiveBuildType.AllMissionsUnlocked)
       savedLevel = _missionBtns.Count;
 
     for (int i = 0; i < _missionBtns.Count; i++)

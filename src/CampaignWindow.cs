@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using Data;
-using Master__Scripts.Data;
+using static Data;
 using UnityEngine;
 using UnityEngine.UI;
 using Color = UnityEngine.Color;

@@ -66,7 +66,7 @@ public class Campfire : MonoBehaviour
 		{
 			// With no required unit types the fire lights on the first check, but the loop below
 			// still runs that frame.
-			if (unitsToActivate == UnitEntityType.UN_None)
+			if (unitsToActivate == UnitEntityType.ET_None)
 			{
 				ChangeActiveState(true);
 			}
@@ -81,7 +81,7 @@ public class Campfire : MonoBehaviour
 				if (IsUnitInActivationRange(item) && (item.UnitEntityType & unitEntityType) != 0)
 				{
 					unitEntityType &= ~item.UnitEntityType;
-					if (unitEntityType == UnitEntityType.UN_None)
+					if (unitEntityType == UnitEntityType.ET_None)
 					{
 						ChangeActiveState(true);
 					}

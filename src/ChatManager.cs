@@ -1,4 +1,4 @@
-using Data;
+using static Data;
 using Photon.Pun;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TalentsAndBlessings;
 
 /// <summary>
 /// Window with no members of its own; all behaviour comes from UIWindow.

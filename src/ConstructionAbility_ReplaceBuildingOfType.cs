@@ -88,7 +88,7 @@ public class ConstructionAbility_ReplaceBuildingOfType : BaseConstructionAbility
                     var constructionQueueItem = entitiesOwnedwithConstruction.oEntity.AbilityCollection.aConstructionqueue[i];
                     if (constructionQueueItem.oConstrucionAbilityTarget.BuildingEntityType == ReplaceType)
                     {
-                        entitiesOwnedwithConstruction.oEntity.AbilityCollection.RemoveFromConstructionQueue(i);
+                        entitiesOwnedwithConstruction.oEntity.AbilityCollection.RemoveFromConstructionQueue(i, true);
                     }
                 }
             }
@@ -102,7 +102,7 @@ public class ConstructionAbility_ReplaceBuildingOfType : BaseConstructionAbility
                     var constructionQueueItem = entitiesOwnedwithConstruction.oEntity.AbilityCollection.aConstructionqueue[i];
                     if (constructionQueueItem.oConstrucionAbilityTarget.BuildingEntityType == ReplaceType)
                     {
-                        entitiesOwnedwithConstruction.oEntity.AbilityCollection.RemoveFromConstructionQueue(i);
+                        entitiesOwnedwithConstruction.oEntity.AbilityCollection.RemoveFromConstructionQueue(i, true);
                     }
                 }
             }

@@ -61,7 +61,7 @@ public class CreateLobbyWindow : UIWindow
         foreach (var level in Data.LevelSettings.GetAvailableLevelTypes(LevelType.MapType.Skirmish, true))
         {
             // Only Classic-mode skirmish levels are offered.
-            if (level.GameModeType == LevelType.GameMode.Classic)
+            if (level.GameModeType == LobbySettingsHook.GameMode.GM_Standard)
             {
                 mapOptionList.Add(new Dropdown.OptionData(Language.Get(level.nameCode)));
                 mapIDs.Add(level.levelId);

@@ -481,7 +481,7 @@ public class DummyUIComponent : MonoBehaviour
                 {
                     mMaterial.renderQueue = Data.LocalGameSettings.iEntityTransparentTeamMaskRenderQueue;
                 }
-                else if (LinkedEntity.UnitEntityType == UnitEntityType.ET_NoUnit)
+                else if (LinkedEntity.UnitEntityType == UnitEntityType.ET_None)
                 {
                     mMaterial.renderQueue = Data.LocalGameSettings.iEntityOutlineRenderQueue;
                 }

@@ -162,7 +162,7 @@ public class EffectSoundManager : MonoBehaviour
         return SettingsSave.Instance.effectsVolume;
     }
 
-    public static void PlaySound(UnitEntityType unitEntityType, BuildingEntityType buildingEntityType, SoundDataCollection.SoundType soundType, DinoType dinoType, PowerType powerType, FactionType chieftainType, bool is3DSound, Vector3 pos, bool randomPitch, bool hasSpecialSelectSound = false, float volume = 1.0f, float DistanceMultiply = 1.0f, bool ignoreCooldown = false)
+    public static void PlaySound(UnitEntityType unitEntityType, BuildingEntityType buildingEntityType, SoundDataCollection.SoundType soundType, DinoType dinoType, PowerType powerType, FactionType chieftainType, bool is3DSound = false, Vector3 pos = default, bool randomPitch = false, bool hasSpecialSelectSound = false, float volume = 1.0f, float DistanceMultiply = 1.0f, bool ignoreCooldown = false)
     {
         if (!Instance)
             return;
@@ -205,7 +205,7 @@ public class EffectSoundManager : MonoBehaviour
         }    
     }
 
-    public static void StopSound(UnitEntityType unitEntityType, BuildingEntityType buildingEntityType, SoundDataCollection.SoundType soundType, DinoType dinoType, PowerType powerType, FactionType chieftainType, bool is3DSound, Vector3 pos, bool randomPitch, float volume = 1.0f)
+    public static void StopSound(UnitEntityType unitEntityType, BuildingEntityType buildingEntityType, SoundDataCollection.SoundType soundType, DinoType dinoType, PowerType powerType, FactionType chieftainType, bool is3DSound, Vector3 pos, bool randomPitch = false, float volume = 1.0f)
     {
         if (!Instance)
             return;

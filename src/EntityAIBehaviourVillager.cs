@@ -1060,7 +1060,7 @@ public class EntityAIBehaviourVillager : EntityAiBehaviourWarparty
         _checkedThisUpdate = false;
         // Releasing the node and builder slot every tick keeps interactor counts correct after
         // death or a finished match.
-        if (oEntity.AnimatorHandler.IsDead || GetOwner().eCurrentVictoryState != VictoryState.VS_InProgress)
+        if (oEntity.AnimatorHandler.IsDead || GetOwner().eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             ResourceGatherNode = null;
             oEntity.AbilityCollection.ClearConstructionQueue();
@@ -2551,6 +2551,15 @@ public class EntityAIBehaviourVillager : EntityAiBehaviourWarparty
                 AddToSequence(hit, attackMove, patrolMove, isRepairCommand, displayPosition.Value);
             }
         }
+    }
+
+    /// <summary>
+    /// Sends the villager to gather from the node, as a click on it would; no node does nothing.
+    /// </summary>
+    public void HandleGatherCommand(EntityGatherComponent node)
+    {
+        if (node != null && node.oEntity != null)
+            HandleGathererClick(node.transform.position, node.oEntity);
     }
 
     /// <summary>

@@ -4,8 +4,6 @@ using UnityEngine;
 using System.Linq;
 using Photon.Pun;
 
-public class EventOnConstructionQueueChanged : UnityEngine.Events.UnityEvent<EntityConstructionAbilityCollectionComponent.ConstructionQueueItem, QueueChangeType, bool> { }
-
 //! The ability component which will hold a collection of entity abilities and a collection of abilities for creating something.
 public class EntityConstructionAbilityCollectionComponent : BaseEntityComponent
 {
@@ -221,7 +219,7 @@ public class EntityConstructionAbilityCollectionComponent : BaseEntityComponent
 
     #region Rallypoints
 
-    public void SetFlagLocation(Vector3 position, bool isShift)
+    public void SetFlagLocation(Vector3 position, bool isShift = false)
     {
         if (!CanPlaceRallyPoint)
             return;
@@ -432,7 +430,7 @@ public class EntityConstructionAbilityCollectionComponent : BaseEntityComponent
 
     #endregion
 
-    public void SetFlagTarget(BaseEntity target, bool isShift)
+    public void SetFlagTarget(BaseEntity target, bool isShift = false)
     {
         if (target == null)
         {
@@ -701,7 +699,7 @@ public class EntityConstructionAbilityCollectionComponent : BaseEntityComponent
                     //Once we've finished this task, remove it from our queue
                     RemoveFromConstructionQueue(0, false);
                     //Once we've made it, register it as a research option that can be researched
-                    if (WarpartyNetworkBehaviour.isClient && queueItem.oConstrucionAbilityTarget.ActionTypeResearch != ActionTypeResearch.ATR_NONE)
+                    if (WarpartyNetworkBehaviour.isClient && queueItem.oConstrucionAbilityTarget.ActionTypeResearch != ActionTypeResearch.AT_None)
                     {
                         RegisterResearch(player, queueItem.oConstrucionAbilityTarget.ActionTypeResearch, queueItem.oConstrucionAbilityTarget.ActionTypeResearchGroup);
                     }
@@ -734,7 +732,7 @@ public class EntityConstructionAbilityCollectionComponent : BaseEntityComponent
             //Finish this construction
             aConstructionqueue[index].oConstrucionAbilityTarget.ClientEndConstruct(GetOwner(), oEntity);
             //Once we've made it, register it as a research option that can be researched
-            if (WarpartyNetworkBehaviour.isClient && aConstructionqueue[index].oConstrucionAbilityTarget.ActionTypeResearch != ActionTypeResearch.ATR_NONE)
+            if (WarpartyNetworkBehaviour.isClient && aConstructionqueue[index].oConstrucionAbilityTarget.ActionTypeResearch != ActionTypeResearch.AT_None)
             {
                 RegisterResearch(GetOwner(), aConstructionqueue[index].oConstrucionAbilityTarget.ActionTypeResearch, aConstructionqueue[index].oConstrucionAbilityTarget.ActionTypeResearchGroup);
             }
@@ -786,7 +784,7 @@ public class EntityConstructionAbilityCollectionComponent : BaseEntityComponent
         Redraw = true;
     }
 
-    public void AddToConstructionQueue(BaseConstructionAbility constructionAbility, Vector3 vWorldspacePosition, Quaternion rWorldRotation, bool bAddToQueue, int randomAssignedVal, EntityAIBehaviourVillager[] villagers = null, bool shouldConsumeResources = true, float setConstructionTime = -1f)
+    public void AddToConstructionQueue(BaseConstructionAbility constructionAbility, Vector3 vWorldspacePosition, Quaternion rWorldRotation, bool bAddToQueue = true, int randomAssignedVal = 0, EntityAIBehaviourVillager[] villagers = null, bool shouldConsumeResources = true, float setConstructionTime = -1f)
     {
         //If we are the master client, forward us to right place/times, if not recieve and call the command
         if (!WarpartyNetworkBehaviour.isServer)

@@ -493,7 +493,7 @@ public class EntityAiBehaviourEnemy : EntityAiBehaviour
             return;
         }
 
-        if (_animatorEventHandler.IsAnimatorState(EntityAnimatorEventHandler.EAnimatorState.EAS_Attacking) && type == EntityAnimatorEventHandler.AnimatorEventNotifyType.AENT_Event && eCurrentState == CarnivoreState.State_Attacking)
+        if (_animatorEventHandler.IsAnimatorState(EntityAnimatorEventHandler.EAnimatorState.EAS_Attacking) && type == EntityAnimatorEventHandler.AnimatorEventNotifyType.AEN_Attack && eCurrentState == CarnivoreState.State_Attacking)
         {
             PerformAttack(oLastDetectedEntity.oEntity);
         }      

@@ -278,7 +278,7 @@ public class EntityAiBehaviourHealer : EntityAiBehaviourWarparty
         }
         UpdateIsMoving();
         // Stunned, dead, non-player units and players whose match has ended do nothing.
-        if (_crowdControlState == ECrowdControl.CC_Stun || oUnit.AnimatorHandler.IsDead || oEntity.eTeamSetting != BaseEntity.EentityTeams.TEAM_Player || GetOwner().eCurrentVictoryState != WarpartyPlayer.EVictoryState.VS_None)
+        if (_crowdControlState == ECrowdControl.CC_Stun || oUnit.AnimatorHandler.IsDead || oEntity.eTeamSetting != BaseEntity.EentityTeams.TEAM_Player || GetOwner().eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return;
         }
@@ -572,7 +572,7 @@ public class EntityAiBehaviourHealer : EntityAiBehaviourWarparty
 
     #endregion
 
-    public override void OnDamage(BaseEntity source, float iAmount, BaseEntity.EDamageType damagetype)
+    public override void OnDamage(BaseEntity source, float iAmount, EDamageType damagetype)
     {
         // heal units don't react to being hit
     }

@@ -54,7 +54,7 @@ public class EntityAiBehaviourMedic : EntityAiBehaviourHealer
             {
                 // The heal is the base amount plus the owner's HealerHealingIncrease, e.g. 10 + 2
                 // = 12.
-                oCurrentTarget.ChangeHealth(fHealthIncreasePerHeal + GetOwner().HealerHealingIncrease, oEntity, BaseEntity.EDamageType.DT_None);
+                oCurrentTarget.ChangeHealth(fHealthIncreasePerHeal + GetOwner().HealerHealingIncrease, oEntity, EDamageType.DT_None);
 
             }
             else
@@ -68,7 +68,7 @@ public class EntityAiBehaviourMedic : EntityAiBehaviourHealer
                     return;
                 }
 
-                oCurrentTarget.ChangeHealth(fHealthIncreasePerHeal + GetOwner().HealerHealingIncrease, oEntity, BaseEntity.EDamageType.DT_None);
+                oCurrentTarget.ChangeHealth(fHealthIncreasePerHeal + GetOwner().HealerHealingIncrease, oEntity, EDamageType.DT_None);
             }
 
         }

@@ -47,7 +47,7 @@ public class EntityAiBehaviourNereid : EntityAiBehaviourHealer
 
             if (oCurrentTarget != null && oCurrentTarget.GetHealth() > 0 && oCurrentTarget.GetHealth() < oCurrentTarget.GetMaxHealth() && IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) && !oCurrentTarget.oEntity.bMarkedForCleanup)
             {
-                oCurrentTarget.ChangeHealth(fHealthIncreasePerHeal + GetOwner().HealerHealingIncrease, oEntity, BaseEntity.EDamageType.DT_None);
+                oCurrentTarget.ChangeHealth(fHealthIncreasePerHeal + GetOwner().HealerHealingIncrease, oEntity, EDamageType.DT_None);
                 // A new coroutine starts on every heal, so heal over time effects on the same
                 // target stack.
                 StartCoroutine(HealOverTimeEffect(oCurrentTarget));
@@ -61,7 +61,7 @@ public class EntityAiBehaviourNereid : EntityAiBehaviourHealer
                     return;
                 }
 
-                oCurrentTarget.ChangeHealth(fHealthIncreasePerHeal + GetOwner().HealerHealingIncrease, oEntity, BaseEntity.EDamageType.DT_None);
+                oCurrentTarget.ChangeHealth(fHealthIncreasePerHeal + GetOwner().HealerHealingIncrease, oEntity, EDamageType.DT_None);
                 StartCoroutine(HealOverTimeEffect(oCurrentTarget));
             }
 
@@ -77,7 +77,7 @@ public class EntityAiBehaviourNereid : EntityAiBehaviourHealer
             // target that still exists still gets ChangeHealth calls.
             if (healTarget)
             {
-                healTarget.ChangeHealth(HealthIncreasePerTick, oEntity, BaseEntity.EDamageType.DT_None);
+                healTarget.ChangeHealth(HealthIncreasePerTick, oEntity, EDamageType.DT_None);
             }
             else
             {
@@ -113,7 +113,7 @@ public class EntityAiBehaviourNereid : EntityAiBehaviourHealer
             {
                 // Only raid-type enemies are passed on; all other enemies are ignored for
                 // detection.
-                if (unit.DinoType == BaseEntity.EDinoType.DT_Raid)
+                if (unit.DinoType != DinoType.DT_None)
                 {
                     SetDetectedUnit(unit.HealthComponent);
                 }

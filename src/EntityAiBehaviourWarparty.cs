@@ -544,7 +544,7 @@ public class EntityAiBehaviourWarparty : EntityAiBehaviour
 
         if (_crowdControlState == ECrowdControl.CC_Stun || oUnit.AnimatorHandler.IsDead ||
             oEntity.eTeamSetting != BaseEntity.EentityTeams.TEAM_Player ||
-            GetOwner().eCurrentVictoryState != WarpartyPlayer.EVictoryState.None)
+            GetOwner().eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
             return;
 
         HandleAttackSequence();
@@ -607,7 +607,7 @@ public class EntityAiBehaviourWarparty : EntityAiBehaviour
         if (oEntity.HasOwner && !GetOwner().IsAiPlayer() && detectedUnit && detectedUnit.oEntity && !detectedUnit.oEntity.HasOwner)
         {
             EntityAiBehaviourEnemy enemy = detectedUnit.GetComponent<EntityAiBehaviourEnemy>();
-            if (enemy && enemy.eBehaviourType == EntityAiBehaviourEnemy.EBehaviourType.EBT_Passive && enemy.GetCurrentState() == EntityAiBehaviourEnemy.EUnitState.state_Idle)
+            if (enemy && enemy.eBehaviourType == EntityAiBehaviourEnemy.EBehaviourType.EBT_PassiveAgressive && enemy.GetCurrentState() == EntityAiBehaviourEnemy.CarnivoreState.State_Roaming)
                 return;
         }
         
@@ -620,7 +620,7 @@ public class EntityAiBehaviourWarparty : EntityAiBehaviour
         if (WarpartyNetworkBehaviour.isClient && oUnit.bIsVisible)
         {
             var temp = oEntity;
-            EffectSoundManager.PlaySound(temp.UnitEntityType, temp.BuildingEntityType, SoundDataCollection.SoundType.ST_Attack, temp.DinoType, PowerType.PT_None, temp.FactionType, true, transform.position);
+            EffectSoundManager.PlaySound(temp.UnitEntityType, temp.BuildingEntityType, SoundDataCollection.SoundType.ST_Attack, temp.DinoType, PowerType.PT_None, temp.FactionType, true, transform.position, true);
         }
 
         if (ActionTargetObject && oUnit.WeaponComponent && oUnit.WeaponComponent.HasProjectile)
@@ -716,7 +716,7 @@ public class EntityAiBehaviourWarparty : EntityAiBehaviour
         {
             waypointLocation = navMeshLocation;
         }
-        if (mouseoverEntity && (oEntity.FactionType != FactionType.FT_Sage || mouseoverEntity.HasOwner || mouseoverEntity.DinoType == DinosaurType.None || LobbySettingsHook.GameModeId == LobbySettingsHook.GameMode.GM_King_Of_The_Hill || (CampaignObjectiveManager.Instance && CampaignObjectiveManager.Instance.WildDinosAttackSage)))
+        if (mouseoverEntity && (oEntity.FactionType != FactionType.FT_Sage || mouseoverEntity.HasOwner || mouseoverEntity.DinoType == DinoType.DT_None || LobbySettingsHook.GameModeId == LobbySettingsHook.GameMode.GM_King_Of_The_Hill || (CampaignObjectiveManager.Instance && CampaignObjectiveManager.Instance.WildDinosAttackSage)))
         {          
             AddToSequence(mouseoverEntity, isAttackMove, patrolMove, isRepairCommand, displayPosition == null ? Vector3.zero : (Vector3)displayPosition);
         }
@@ -724,7 +724,7 @@ public class EntityAiBehaviourWarparty : EntityAiBehaviour
             AddToSequence(waypointLocation, isAttackMove, patrolMove, isRepairCommand, displayPosition == null ? Vector3.zero : (Vector3)displayPosition);
     }
 
-    public override void HandleClickCommand(Vector3 hit, BaseEntity mouseoverEntity, bool attackMove, bool patrolMove, bool isRepairCommand, Vector3? displayPosition = null)
+    public override void HandleClickCommand(Vector3 hit, BaseEntity mouseoverEntity = null, bool attackMove = false, bool patrolMove = false, bool isRepairCommand = false, Vector3? displayPosition = null)
     {
         if (_crowdControlState == ECrowdControl.CC_Stun || LockAttackSequence)
             return;
@@ -747,7 +747,7 @@ public class EntityAiBehaviourWarparty : EntityAiBehaviour
         if (attackMove && !GetOwner().IsAiPlayer())
             HandleDetection();
 
-        if (mouseoverEntity && (oEntity.FactionType != FactionType.FT_Sage || mouseoverEntity.HasOwner || mouseoverEntity.DinoType == DinosaurType.None || LobbySettingsHook.GameModeId == LobbySettingsHook.GameMode.GM_King_Of_The_Hill || (CampaignObjectiveManager.Instance && CampaignObjectiveManager.Instance.WildDinosAttackSage)))
+        if (mouseoverEntity && (oEntity.FactionType != FactionType.FT_Sage || mouseoverEntity.HasOwner || mouseoverEntity.DinoType == DinoType.DT_None || LobbySettingsHook.GameModeId == LobbySettingsHook.GameMode.GM_King_Of_The_Hill || (CampaignObjectiveManager.Instance && CampaignObjectiveManager.Instance.WildDinosAttackSage)))
         {         
             AddToSequence(mouseoverEntity, attackMove, patrolMove, isRepairCommand, displayPosition == null ? Vector3.zero : (Vector3)displayPosition);
         }
@@ -951,7 +951,7 @@ public class EntityAiBehaviourWarparty : EntityAiBehaviour
             // dinos attack Sage or the mode is King of the Hill; the same rule gates the click
             // commands.
             if (oEntity.FactionType == FactionType.FT_Sage && !ActionTarget.HasOwner &&
-                ActionTarget.DinoType != DinosaurType.None &&
+                ActionTarget.DinoType != DinoType.DT_None &&
                 (!CampaignObjectiveManager.Instance || !CampaignObjectiveManager.Instance.WildDinosAttackSage) &&
                 LobbySettingsHook.GameModeId != LobbySettingsHook.GameMode.GM_King_Of_The_Hill)
             {

@@ -239,7 +239,7 @@ public class EntityAiBehaviourWisp : EntityAIBehaviourVillager
 					MoveBehaviourAstar.ClearMoveCommands(true);
 					return;
 				}
-				if (eCurrentGatherBuilderState == EntityAIBehaviourVillager.GatheringState.GS_Gather)
+				if (eCurrentGatheringState == EntityAIBehaviourVillager.GatheringState.GS_Gather)
 				{
 					WarpartyPlayer owner = GetOwner();
 					_gatherTimer += Time.deltaTime;
@@ -252,9 +252,9 @@ public class EntityAiBehaviourWisp : EntityAIBehaviourVillager
 						{
 							// Resets to zero, so the overshoot past the tick time is discarded.
 							_gatherTimer = 0f;
-							PowerHandler powerHandler = owner.PowerHandler;
+							PlayerPowersHandler powerHandler = owner.PowerHandler;
 							num = powerHandler.GetPowerAmount();
-							powerHandler.SetPowerAmount(num + (float)AmountOfPowerPerTick);
+							powerHandler.SetPowerAmount((int)(num + (float)AmountOfPowerPerTick));
 							int amount = AmountOfFoodPerTick;
 							owner.oPlayerResources.ChangeFoodAmount(amount);
 						}

@@ -254,7 +254,7 @@ public class EntityFoodGatherComponent : EntityGatherComponent
         // Healing is applied before the food is credited and the node is cleaned up.
         if (iHealthRestoredOnPickup > 0 && interactor.HealthComponent)
         {
-            interactor.HealthComponent.ChangeHealth(iHealthRestoredOnPickup, oEntity);
+            interactor.HealthComponent.ChangeHealth(iHealthRestoredOnPickup, oEntity, EDamageType.DT_None, false);
         }
 
         // The whole remaining amount goes to the owner's global food, not to the unit's storage.

@@ -706,7 +706,7 @@ public class EntityHealthComponent : BaseEntityComponent
             if (obj != null && obj.gameObject != null)
             {
                 // Pick the label type based on if this is a damage or a healing
-                obj.Init((bIsDamage ? DamageLabel.Type.DAMAGE : DamageLabel.Type.HEALING), Mathf.Abs(healthChange).ToString(), gameObject);
+                obj.Init((bIsDamage ? DamageLabel.Type.Damage : DamageLabel.Type.Healing), Mathf.Abs(healthChange).ToString(), gameObject);
             }
         }
     }

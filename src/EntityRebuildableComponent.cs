@@ -240,7 +240,7 @@ public class EntityRebuildableComponent : EntityBuildingSubComponent
                 {
                     oScaffoldingObject.GetComponent<CheckObjectVisionForLocalPlayer>().CheckIsVisible(true);
 
-                    EffectSoundManager.AddSoundData(BuildingCompleteSounds, oEntity.UnitEntityType, oEntity.BuildingEntityType, SoundDataCollection.SoundType.ST_BuildingFinished, oEntity.DinoType, PowerType.PT_None, oEntity.FactionType);
+                    EffectSoundManager.AddSoundData(BuildingCompleteSounds, oEntity.UnitEntityType, oEntity.BuildingEntityType, SoundDataCollection.SoundType.ST_BuildingFinished, oEntity.DinoType, PowerType.PT_None, oEntity.FactionType, 1);
                 }
                 else
                 {
@@ -502,7 +502,7 @@ public class EntityRebuildableComponent : EntityBuildingSubComponent
 
             if (oEntity.FactionType == FactionType.FT_Sage)
             {
-                EntityAIBehaviourVillager[] villagerList1 = LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityAIBehaviourVillager>(GetOwner());
+                List<EntityAIBehaviourVillager> villagerList1 = LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityAIBehaviourVillager>(GetOwner());
 
                 foreach (EntityAIBehaviourVillager villager in villagerList1)
                 {
@@ -517,7 +517,7 @@ public class EntityRebuildableComponent : EntityBuildingSubComponent
             }
             else
             {
-                EntityAIBehaviourVillager[] villagerList2 = LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityAIBehaviourVillager>(GetOwner());
+                List<EntityAIBehaviourVillager> villagerList2 = LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityAIBehaviourVillager>(GetOwner());
 
                 foreach (EntityAIBehaviourVillager villager in villagerList2)
                 {

@@ -90,7 +90,7 @@ public class EntitySkillCollectionComponent : BaseEntityComponent
 			this.CancelSkill();
 		}
 		// Returning to idle releases the casting lock.
-		if (currentState == EntityAnimatorEventHandler.EAnimatorState.EAS_Idle && this.bCastingLocked)
+		if (currentState == EntityAnimatorEventHandler.EAnimatorState.EAS_Neutral && this.bCastingLocked)
 		{
 			this.bCastingLocked = false;
 		}

@@ -177,7 +177,7 @@ public class EntityStorageComponent : BaseEntityComponent
     public int ChangeResourceAmount(int delta)
     {
         // Once the owner has a victory state other than VS_None, carried amounts are frozen.
-        if (GetOwner().eCurrentVictoryState != VictoryState.VS_None)
+        if (GetOwner().eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return m_iCurrentResource;
         }
@@ -209,7 +209,7 @@ public class EntityStorageComponent : BaseEntityComponent
             return;
         }
 
-        if (GetOwner().eCurrentVictoryState == VictoryState.VS_None)
+        if (GetOwner().eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Playing)
         {
             m_iCurrentResource = amount;
         }

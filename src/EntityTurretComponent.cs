@@ -107,7 +107,7 @@ public class EntityTurretComponent : BaseEntityComponent
                 if (sqrMagnitude < DetectionRange * DetectionRange && oEntity.WeaponComponent)
                 {
                     if (oEntity.bIsVisible)
-                        EffectSoundManager.PlaySound(oEntity.UnitEntityType, oEntity.BuildingEntityType, SoundDataCollection.SoundType.ST_Attack, oEntity.DinoType, PowerType.PT_None, oEntity.FactionType, true, transform.position);
+                        EffectSoundManager.PlaySound(oEntity.UnitEntityType, oEntity.BuildingEntityType, SoundDataCollection.SoundType.ST_Attack, oEntity.DinoType, PowerType.PT_None, oEntity.FactionType, true, transform.position, true);
 
                     oEntity.WeaponComponent.ClientSideProjectileSpawn(oTarget.gameObject);
                 }

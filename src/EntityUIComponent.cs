@@ -353,7 +353,7 @@ public class EntityUIComponent : BaseEntityComponent
                         {
                             // If the owner lookup throws, the failure is logged and the bar is
                             // left uninitialised.
-                            _healthBar.Init(oEntity, hpConfig, oEntity.GetOwner().iTeamID == WarpartyPlayer.Local.iTeamID ? UIHealthBar.EBarType.EBT_Friendly : UIHealthBar.EBarType.EBT_Enemy);
+                            _healthBar.Init(oEntity, hpConfig, oEntity.GetOwner().iTeamID == WarpartyPlayer.Local.iTeamID ? UIHealthBar.EBarType.EBT_Allied : UIHealthBar.EBarType.EBT_Enemy);
                         }
                         catch
                         {
@@ -453,7 +453,7 @@ public class EntityUIComponent : BaseEntityComponent
         // a new filter until the next change is requested.
         if (_hasMinimapIcon && oMinimapIcon.oRenderer && oMinimapIcon.oRenderer.enabled != enable)
         {
-            if(EntityTypeToShow != EntityUIType.ET_NONE)
+            if(EntityTypeToShow != EntityUIType.ET_None)
             {
                 // A non-empty EntityTypeToShow acts as a global filter: entities whose UI type is
                 // not in the bitmask are always hidden.
@@ -473,9 +473,9 @@ public class EntityUIComponent : BaseEntityComponent
     }
 
     /// <summary>
-    /// Shared by every instance. ET_NONE disables the minimap type filter.
+    /// Shared by every instance. ET_None disables the minimap type filter.
     /// </summary>
-    public static EntityUIType EntityTypeToShow = EntityUIType.ET_NONE;
+    public static EntityUIType EntityTypeToShow = EntityUIType.ET_None;
 
     public void RefreshProjectors()
     {
@@ -588,7 +588,7 @@ public class EntityUIComponent : BaseEntityComponent
         Material material = (!icon.oRenderer || !icon.oRenderer.material) ? new Material(WarpartySettings.oMinimapIconShader) : icon.oRenderer.material;
         material.SetTexture("_MainTex", (oMinimapTexOverride == null) ? WarpartySettings.oDefaultMinimapIconTex : oMinimapTexOverride);
         material.SetColor("_TeamColor", color);
-        if (EntityTypeToShow != EntityUIType.ET_NONE)
+        if (EntityTypeToShow != EntityUIType.ET_None)
         {
             if (!Utility.CompareSourceToBitmask(oEntity.EntityUIType, EntityTypeToShow))
             {

@@ -9,7 +9,7 @@ using static EntitySkillCollectionComponent;
 public class Entity_PlayerUnit : Entity_Unit
 {
     [Header("Player Unit Settings")]
-    public EfficiencyStatList oBaseEfficiencyStatlist = null;
+    public EfficiencyStatList oBaseEfficiencyStatlist;
 
     protected float fEnergyRegenTimer = 0.0f;
 

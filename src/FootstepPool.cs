@@ -33,7 +33,7 @@ public static class FootstepPool
     public static void AddFootstep(Vector3 position, Quaternion rotation, FootstepDescription desc, bool allowSound)
     {
         // Footsteps only appear at ULTRA texture quality. The pool isn't even built below that.
-        if (SettingsSave.Instance.currentTextureQuality < SettingsSave.TextureQuality.ULTRA)
+        if (SettingsSave.Instance.currentTextureQuality < SettingsSave.GeneralQuality.BEAUTIFUL)
         {
             return;
         }

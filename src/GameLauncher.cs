@@ -41,7 +41,7 @@ public class GameLauncher : MonoBehaviour
 			LevelType levelType = Data.LevelSettings.GetLevelType(SceneManager.GetActiveScene().name);
 			// Started directly from a playable map, or from a scene with no level type: remember
 			// that scene's name.
-			if (levelType == null || levelType.mapType == LevelType.MapType.Campaign || levelType.mapType == LevelType.MapType.Skirmish || levelType.mapType == LevelType.MapType.WarpartyMap)
+			if (levelType == null || levelType.mapType == LevelType.MapType.Campaign || levelType.mapType == LevelType.MapType.Skirmish || levelType.mapType == LevelType.MapType.Test)
 			{
 				DIRECT_LOAD_LEVEL_NAME = SceneManager.GetActiveScene().name;
 			}

@@ -5,7 +5,6 @@ using System.Collections;
 using UnityEngine.Events;
 using UnityEngine.Analytics;
 using Photon.Pun;
-using Google2u;
 
 public partial class HumanPlayer : WarpartyPlayer
 {
@@ -864,7 +863,7 @@ public partial class HumanPlayer : WarpartyPlayer
                         playerUI.ToggleVisibility(false);
 
                     if (_scoreManager != null)
-                        _scoreManager.CalculateEloScores();
+                        _scoreManager.CalculateEloScores(false);
 
                     if (GameState.campaignMode)
                     {

@@ -289,7 +289,7 @@ public partial class HumanPlayer : WarpartyPlayer
 			&& InputController.Instance.GetButtonDown("Pause")
 			&& CameraTransitionAction.IsActive == false
 			&& Time.frameCount > CameraTransitionAction.ReadyFrameCount
-			&& (eCurrentVictoryState == VictoryState.VS_Unknown || eCurrentVictoryState == VictoryState.VS_Spectating)
+			&& (eCurrentVictoryState == VictoryState.VS_Playing || eCurrentVictoryState == VictoryState.VS_Spectating)
 			&& Time.frameCount > PauseWindow.lastClosedFrame)
 		{
 			if (_wentDownToCancelConstruction)
@@ -340,7 +340,7 @@ public partial class HumanPlayer : WarpartyPlayer
 	{
 		// After the match is decided, the key does not close the window, so the end-game windows
 		// stay up.
-		if (eCurrentVictoryState == VictoryState.VS_Unknown)
+		if (eCurrentVictoryState == VictoryState.VS_Playing)
 		{
 			WindowManager.Instance.CloseMessageWindow();
 			WindowManager.Instance.CloseActiveWindow();

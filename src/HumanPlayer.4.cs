@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using RenlaVik.Utilities;
 using Photon.Pun;
-using RTS;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -784,7 +782,7 @@ public partial class HumanPlayer : WarpartyPlayer
 
             WarpartyPUNManager.Instance.HideUI = _isRenderingUI;
 
-            EntityUIComponent[] components = LevelCollectionManager.Instance.GetAllComponents<EntityUIComponent>();
+            List<EntityUIComponent> components = LevelCollectionManager.Instance.GetAllComponents<EntityUIComponent>();
             foreach (EntityUIComponent component in components)
             {
                 // Sets ResetValue to 0 when the UI is hidden and 1 when it is shown, then rebuilds

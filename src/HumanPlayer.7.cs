@@ -702,7 +702,7 @@ public partial class HumanPlayer : WarpartyPlayer
                 _endGameResult = "VICTORY";
                 if (GameState.campaignMode)
                 {
-                    List<LevelType> availableTypes = LevelSettings.GetAvailableLevelTypes(LevelType.MapType.Campaign);
+                    List<LevelType> availableTypes = Data.LevelSettings.GetAvailableLevelTypes(LevelType.MapType.Campaign);
                     for (int i = 0; i < availableTypes.Count; i++)
                     {
                         if (availableTypes[i] == LevelGameState.Instance.levelType)
@@ -734,7 +734,7 @@ public partial class HumanPlayer : WarpartyPlayer
 
     public void StartNextMission()
     {
-        List<LevelType> availableTypes = LevelSettings.GetAvailableLevelTypes(LevelType.MapType.Campaign);
+        List<LevelType> availableTypes = Data.LevelSettings.GetAvailableLevelTypes(LevelType.MapType.Campaign);
         CampaignDialogManager.Instance.CancelAllDialogs();
         int CurrentLevelIndex = availableTypes.IndexOf(LevelGameState.Instance.levelType);
         if (availableTypes.Count > CurrentLevelIndex + 1)
@@ -835,7 +835,7 @@ public partial class HumanPlayer : WarpartyPlayer
                 Debug.Log("Player RpcInitLevelGameState() " + name);
             }
             WindowManager.Instance.OpenLoadingWindow(false, true);
-            GameState.ChangeGameState(new LevelGameState(LevelSettings.GetLevelType(levelName)));
+            GameState.ChangeGameState(new LevelGameState(Data.LevelSettings.GetLevelType(levelName)));
         }
     }
     #endregion
@@ -878,7 +878,7 @@ public partial class HumanPlayer : WarpartyPlayer
         if (capturedShrine)
             s = SoundDataCollection.SoundType.ST_ShrineCaptured;
         else
-            s = SoundDataCollection.SoundType.ST_ShrineUnderAttack;
+            s = SoundDataCollection.SoundType.ST_ShrineLost;
         EffectSoundManager.PlaySound(UnitEntityType.ET_None, BuildingEntityType.ET_None, s,
             DinoType.DT_None, PowerType.PT_None, GetFactionType(), false, Vector3.zero, false, false);
     }

@@ -5,7 +5,6 @@ using Photon.Pun;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using WarpartyMPAI;
 
 /// <summary>
 /// Manages inputs and actions taken by the player.
@@ -199,7 +198,7 @@ public partial class HumanPlayer : WarpartyPlayer
 		if (photonView.InstantiationData != null)
 		{
 			// The view type should be observer if the bool is true, otherwise the regular player view type
-			SetViewType((bool)photonView.InstantiationData[9] == true ? ViewType.OBSERVER : ViewType.PLAYER);
+			SetViewType((bool)photonView.InstantiationData[9] == true ? ViewType.OBSERVER_SPECTATOR : ViewType.PLAYER);
 		}
 
 		// The view type is set before base.Awake runs, so base initialisation already sees it.
@@ -892,7 +891,7 @@ public partial class HumanPlayer : WarpartyPlayer
 	// This is intended to be set only from places that directly trigger one of these two, so we don't remember using
 	// power for "cripple time" and not know that we finished that one because we decided to quickly use "DrakeLaunch"
 	// or similar and have that one overwrite this value. For things like that, try to make a special case.
-	private void SetUsingPowerAbilityValues(bool value)
+	private void SetUsingPowerAbilityValues(bool value = false)
 	{
 		// Sets both static flags together; IsUsingFriendlyAbility is not touched.
 		IsUsingPower = value;

@@ -97,7 +97,7 @@ public class KingOfTheHill : MonoBehaviour
         {
             // The countdown stops while loading and once player one's victory state leaves
             // VS_Unassigned, so points never keep falling after a result.
-            if (!WindowManager.Instance.IsLoadingWindowVisible && _playerOne.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Unassigned)
+            if (!WindowManager.Instance.IsLoadingWindowVisible && _playerOne.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Playing)
             {
                 _timer += Time.deltaTime;
 

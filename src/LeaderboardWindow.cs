@@ -101,7 +101,7 @@ public class LeaderboardWindow : UIWindow
 	public override void Open()
 	{
 		base.Open();
-		_menuRoot = UIManager.Instance.ActivateMenu("LeaderboardWindow", activation: true);
+		_menuRoot = UIManager.Instance.ActivateMenu("LeaderboardWindow", state: true);
 		_backBtn = UIManager.Instance.FindButton(_menuRoot.transform, "LeaderboardBackButton");
 		_backBtn.onClick.AddListener(OnBack);
 		_leftArrowBtn = UIManager.Instance.FindButton(_menuRoot.transform, "LeftNumberArrow");
@@ -396,7 +396,7 @@ public class LeaderboardWindow : UIWindow
 		// does not register its handlers twice.
 		WindowManager.Instance.OpenWindow(new MainMenuWindow());
 		MainMenuWindow.instance.ShowSubCategory(MainMenuWindow.SubCategory.MultiPlayer);
-		UIManager.Instance.ActivateMenu("LeaderboardWindow", activation: false);
+		UIManager.Instance.ActivateMenu("LeaderboardWindow", state: false);
 		_backBtn.onClick.RemoveAllListeners();
 		_refreshLeaderboardButton.onClick.RemoveAllListeners();
 		// The explicit bool cast uses Unity's overloaded check, which also catches destroyed

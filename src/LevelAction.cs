@@ -28,7 +28,7 @@ public abstract class LevelAction : WarpartyNetworkBehaviour, IAction
         }
     }
 
-    virtual public void DoAction(ITrigger trigger, bool instantSequence)
+    virtual public void DoAction(ITrigger trigger, bool instantSequence = false)
     {
         // Only the host runs actions. On clients the call only logs a warning.
         if (!isServer)

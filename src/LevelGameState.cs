@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CustomLeveling;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.AI;

@@ -60,7 +60,6 @@ public class LevelTypeData : ScriptableObject
                 // Campaign missions are hidden when the build has campaign disabled, unless the
                 // scene name contains "tutorial".
                 if (LevelType.mapType == LevelType.MapType.Campaign
-                    && LevelType.campaignType != LevelType.PartecipatesInCampaign.NoMission
                     && !Data.BuildTypeData.ActiveBuildType.CampaignEnabled
                     && !LevelType.sceneName.ToLower().Contains("tutorial"))
                     continue;

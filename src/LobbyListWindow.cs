@@ -81,7 +81,7 @@ public class LobbyListWindow : UIWindow
         // value for no map restriction.
         mapIDs.Add(-1);
 
-        LevelType[] levels = Data.LevelSettings.GetAvailableLevelTypes(LevelType.MapType.Skirmish, true);
+        List<LevelType> levels = Data.LevelSettings.GetAvailableLevelTypes(LevelType.MapType.Skirmish, true);
 
         foreach (LevelType l in levels)
         {

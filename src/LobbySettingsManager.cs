@@ -502,7 +502,7 @@ public class LobbySettingsManager : WarpartyNetworkBehaviour, IPunObservable
         bool isRoomListable = true;
         foreach (var permissionType in Data.MatchMakerSettings.GetAllMatchPermissions())
         {
-            if (permissionType.ID == id)
+            if ((byte)permissionType.ID == id)
             {
                 if (permissionType.FriendsOnly)
                 {
@@ -962,7 +962,7 @@ public class LobbySettingsManager : WarpartyNetworkBehaviour, IPunObservable
     {
         for (int i = AiPlayers.Count - 1; i >= 0; i--)
         {
-            if (AiPlayers[i].profileID == id)
+            if (AiPlayers[i].profileID == (ulong)id)
             {
                 AiPlayers.RemoveAt(i);
                 break;
@@ -983,7 +983,7 @@ public class LobbySettingsManager : WarpartyNetworkBehaviour, IPunObservable
                 continue;
             }
 
-            if (AiPlayers[i].profileID == id)
+            if (AiPlayers[i].profileID == (ulong)id)
             {
                 AiPlayers[i].DestroyAILobbyPlayer();
             }

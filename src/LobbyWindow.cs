@@ -414,7 +414,7 @@ public class LobbyWindow : UIWindow
 		SetHighlightedGameObject(menuRoot, leaveLobbyButton.gameObject);
 	}
 
-	public void UpdateSpawnLocationNumbers(bool clearOldOnes)
+	public void UpdateSpawnLocationNumbers(bool clearOldOnes = false)
 	{
 		// -1000 marks "no minimap found"; level ids are expected never to take that value. The
 		// clearOldOnes parameter is not read.

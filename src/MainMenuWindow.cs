@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
+using Process = System.Diagnostics.Process;
 using Steamworks;
 using TMPro;
 using UnityEngine;
@@ -678,7 +678,7 @@ public class MainMenuWindow : UIWindow
         // Closes the menu and shows the loading window before the room is created, so the menu is
         // gone while the lobby is set up.
         Close();
-        WindowManager.Instance.OpenLoadingWindow(loadingScreenText: false, renderTexture: false);
+        WindowManager.Instance.OpenLoadingWindow(false, false);
 
         // The skirmish always starts on this fixed map with up to 6 players; the level id is
         // narrowed to a byte, so ids above 255 would wrap.
@@ -689,7 +689,7 @@ public class MainMenuWindow : UIWindow
         // An offline PUN room is created before the lobby window opens, so the lobby has a room to
         // attach to.
         WarpartyPUNRoomManager.CreateRoom(WarpartyPUNRoomManager.PUNRoomType.RT_Offline);
-        WindowManager.Instance.OpenWindow(new LobbyWindow(editorMode: false));
+        WindowManager.Instance.OpenWindow(new LobbyWindow(false));
         // Set after OpenWindow, relying on that call having assigned LobbyWindow.instance.
         LobbyWindow.instance.creationOrigin = LobbyWindow.LobbyCreationOrigin.AISkirmish;
     }

@@ -123,6 +123,7 @@ public class Master : MonoBehaviour
         Data.Init();
         // Must run before the settings below are read, so they see the saved values.
         AdvancedPlayerPrefs.LoadMainSave(); //This must be before, or OverrideStandardsSettings will be called with the non save settings
+        Stats.Load();
 
         // When preloading already started the UI scene, only activation is allowed here, so it is
         // never loaded twice.
@@ -225,7 +226,7 @@ public class Master : MonoBehaviour
         // When play starts straight in a campaign, skirmish or dev test map, that level state is
         // entered and SceneLoaded is called by hand, since that scene was loaded before the
         // handler was subscribed.
-        if(csLevelType != null && (csLevelType.mapType == LevelType.MapType.Campaign || csLevelType.mapType == LevelType.MapType.Skirmish || csLevelType.mapType == LevelType.MapType.DevTestMap))
+        if(csLevelType != null && (csLevelType.mapType == LevelType.MapType.Campaign || csLevelType.mapType == LevelType.MapType.Skirmish || csLevelType.mapType == LevelType.MapType.Test))
         {
             string sLevelSceneName = csLevelType != null ? csLevelType.sceneName : GameLauncher.DIRECT_LOAD_LEVEL_NAME;
             GameState.campaignMode = true;
@@ -329,7 +330,7 @@ public class Master : MonoBehaviour
 	}
 
     //************ STATIC LEVEL LOAD METHODS ***********
-    public static void LoadScene(string name, LoadSceneMode mode)
+    public static void LoadScene(string name, LoadSceneMode mode = LoadSceneMode.Single)
     {
         // An additive scene that is already loaded is unloaded first so no second copy is stacked.
         // That unload is async, so it is not done yet when the load starts.

@@ -1,6 +1,6 @@
 using System;
 using Photon.Realtime;
-using SteamConnect;
+using static SteamConnect;
 using UnityEngine;
 
 [Serializable]

@@ -29,7 +29,7 @@ public class MessageWindow : UIWindow
     string leftButtonText = string.Empty;
     string rightButtonText = string.Empty;
 
-    public MessageWindow(string message, string singleButtonText, UnityAction buttonClickAction)
+    public MessageWindow(string message, string singleButtonText, UnityAction buttonClickAction = null)
     {
         ShowHand = true;
         this.message = message;
@@ -42,7 +42,7 @@ public class MessageWindow : UIWindow
         Open();
     }
 
-    public MessageWindow(string message, string leftButtonText, string rightButtonText, UnityAction buttonClickActionLeft, UnityAction buttonClickActionRight, float secondsTillClosure = 0.0f, bool closeWithEsc = true)
+    public MessageWindow(string message, string leftButtonText, string rightButtonText, UnityAction buttonClickActionLeft, UnityAction buttonClickActionRight = null, float secondsTillClosure = 0.0f, bool closeWithEsc = true)
     {
         CanBeClosedWithEsc = closeWithEsc;
         ShowHand = true;

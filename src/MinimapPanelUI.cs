@@ -113,7 +113,7 @@ public class MinimapPanelUI
         if (_player != null)
         {
             // After a victory, the home button pauses instead of opening the options menu.
-            if (_player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Victory) // meaning you haven't won yet
+            if (_player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Won) // meaning you haven't won yet
             {
                 _player.ToggleOptionsMenu();
             }

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using SteamConnect;
+using static SteamConnect;
 
 //Poor mans hook into the mysterious NetworkLobbyManager.
 //Used to get access to the correct prefabs the player chose in the lobby.

@@ -174,7 +174,7 @@ public class OptionsWindow : UIWindow
 
         CanBeClosedWithEsc = true;
         if ((_messageDisplayed) ||
-            (controlsPanel != null && controlsPanel.remapControlState != ControlsPanel.RemapControlState.None))
+            (controlsPanel != null && controlsPanel.remapControlState != ControlsPanel.RemapControlState.Idle))
         {
 			CanBeClosedWithEsc = false;
 		}

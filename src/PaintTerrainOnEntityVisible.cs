@@ -1,5 +1,4 @@
 using System.Collections;
-using CompleteProject;
 using Photon;
 using UnityEngine;
 

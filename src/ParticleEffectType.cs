@@ -71,7 +71,7 @@ public class ParticleEffectType
 
         for (int i = 0; i < ObjectsToColorize.Length; i++)
         {
-            Transform child = particleObject.transform.FindChildRecursively(ObjectsToColorize[i]);
+            Transform child = TransformFunctions.FindChildRecursively(particleObject.transform, ObjectsToColorize[i]);
             if (child != null)
             {
                 SpriteRenderer spriteRend = child.GetComponent<SpriteRenderer>();

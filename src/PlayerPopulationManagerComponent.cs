@@ -135,7 +135,7 @@ public class PlayerPopulationManagerComponent : WarpartyNetworkBehaviour
 
     public void RecalculatePopulationCap()
     {
-        if (m_oPlayer == null || m_oPlayer.eCurrentVictoryState != WarpartyPlayer.EGameState.None || WarpartyPUNGameSettingsManager.Instance == null || !WarpartyPUNGameSettingsManager.Instance.FinishedLoading || LevelCollectionManager.Instance == null)
+        if (m_oPlayer == null || m_oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing || WarpartyPUNGameSettingsManager.Instance == null || !WarpartyPUNGameSettingsManager.Instance.FinishedLoading || LevelCollectionManager.Instance == null)
             return;
 
         int iSettlements = 0,

@@ -90,7 +90,7 @@ public class PlayerPowersHandler : WarpartyNetworkBehaviour
 
     void Update()
     {
-        if (_player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.Null) { return; }
+        if (_player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing) { return; }
 
         if (!_isInitialized)
         {
@@ -153,7 +153,7 @@ public class PlayerPowersHandler : WarpartyNetworkBehaviour
             return;
         }
 
-        if (_player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.Null)
+        if (_player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return;
         }
@@ -179,7 +179,7 @@ public class PlayerPowersHandler : WarpartyNetworkBehaviour
 
     [PunRPC] public void PUNCmdSetPowerAmount(int powerAmount, bool restarting)
     {
-        if (!restarting && _player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.Null)
+        if (!restarting && _player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return;
         }
@@ -207,7 +207,7 @@ public class PlayerPowersHandler : WarpartyNetworkBehaviour
             return;
         }
 
-        if (_player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.Null)
+        if (_player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return;
         }
@@ -233,7 +233,7 @@ public class PlayerPowersHandler : WarpartyNetworkBehaviour
 
     [PunRPC] public void PUNCmdDeductPowerAmount(int amount)
     {
-        if (_player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.Null)
+        if (_player && _player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return;
         }

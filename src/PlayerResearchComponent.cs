@@ -2,7 +2,7 @@ using UnityEngine;
 
 using System.Collections.Generic;
 using System.Linq;
-using Data;
+using static Data;
 using Photon.Pun;
 
 public class PlayerResearchComponent : WarpartyNetworkBehaviour
@@ -85,7 +85,7 @@ public class PlayerResearchComponent : WarpartyNetworkBehaviour
 			string languageId = string.Empty;
 			string entityId = string.Empty;
 			Sprite img;
-			BuildOrderDisplayData.GetLocalizationAndIcon(FactionType.FT_None, UnitEntityType.ET_None, BuildingEntityType.ET_None, researchBase.ResearchType, out languageId, out entityId, out img);
+			Data.BuildOrderDisplayData.GetLocalizationAndIcon(FactionType.FT_None, UnitEntityType.ET_None, BuildingEntityType.ET_None, researchBase.ResearchType, out languageId, out entityId, out img);
 
 			TargetCompleteResearchNotification(oPlayer.connectionToClient, string.IsNullOrEmpty(languageId) ? researchBase.languageCode : languageId);
 		}

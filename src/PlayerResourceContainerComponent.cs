@@ -105,7 +105,7 @@ public class PlayerResourceContainerComponent : WarpartyNetworkBehaviour
             return iCurrentFood;
         }
 
-        if (oPlayer == null || oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_NotGameOver)
+        if (oPlayer == null || oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return iCurrentFood;
         }
@@ -121,7 +121,7 @@ public class PlayerResourceContainerComponent : WarpartyNetworkBehaviour
 
     public void SetFoodAmount(int amount, bool isRestarting = false)
     {
-        if (!isRestarting && oPlayer && oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_NotGameOver)
+        if (!isRestarting && oPlayer && oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return;
         }
@@ -146,7 +146,7 @@ public class PlayerResourceContainerComponent : WarpartyNetworkBehaviour
             return iCurrentCrystal;
         }
 
-        if (oPlayer && oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_NotGameOver)
+        if (oPlayer && oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return iCurrentCrystal;
         }
@@ -162,7 +162,7 @@ public class PlayerResourceContainerComponent : WarpartyNetworkBehaviour
 
     public void SetCrystalAmount(int amount, bool isRestarting = false)
     {
-        if (!isRestarting && oPlayer && oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_NotGameOver)
+        if (!isRestarting && oPlayer && oPlayer.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
         {
             return;
         }

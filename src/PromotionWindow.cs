@@ -173,7 +173,7 @@ public class PromotionWindow : UIWindow
 
         // The top rank uses a 1000-point scale instead of wrapping every 100 points. For example,
         // ELO 450 gives 0.45.
-        if (PlayerProfileData.Instance.CurrentRank == PlayerProfileData.Rank.Gonsteel)
+        if (PlayerProfileData.Instance.CurrentRank == PlayerProfileData.rank.Gonsteel)
             endValue = (PlayerProfileData.Instance.ELOScore) / 1000f;
     }
 
@@ -412,14 +412,14 @@ public class PromotionWindow : UIWindow
                     allGamePlayer.SetVictorious();
                     continue;
                 }
-                allGamePlayer.HasBeenDefeated(personalDeath: false);
+                allGamePlayer.HasBeenDefeated(loading: false);
             }
         }
         if (_scoreWindow != null)
         {
             _scoreWindow.Close();
         }
-        UIManager.Instance.ActivateMenu("ScoreWindow", active: false);
+        UIManager.Instance.ActivateMenu("ScoreWindow", state: false);
         WarpartyPlayer.Local.GetComponent<HumanPlayer>().DelayedGoToMenu();
     }
 }

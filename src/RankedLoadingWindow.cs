@@ -272,7 +272,7 @@ public class RankedLoadingWindow : LoadingWindow
     {
         for(int i = 0; i < tries; i++)
         {
-            Texture2D tex = SteamConnect.Instance.GetMediumAvatar(id);
+            Texture2D tex = SteamConnect.Instance.GetMediumAvatar(id, false);
             if( tex != null )
             {
                 // Flipping corrects the orientation of the avatar texture before it is displayed.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RewiredConsts;
+using Photon.Pun;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,7 @@
-using Data;
+using static Data;
 using System.Collections;
 using System.Collections.Generic;
-using SaveGame;
+using static SaveGame;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -160,7 +160,7 @@ public class SaveSlot : MonoBehaviour
         WindowManager.Instance.OpenLoadingWindow(false, false);
         // The loading window stays open for the whole save. OnGameSaved is called only after the
         // save coroutine has finished.
-        yield return SaveGame.SaveGame.SaveCurrentGameToSlot(saveSlotID);
+        yield return SaveGame.SaveCurrentGameToSlot(saveSlotID);
         WindowManager.Instance.CloseLoadingWindow(true);
         if (OnGameSaved != null )
         {

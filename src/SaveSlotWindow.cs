@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Data;
-using SaveGame;
+using static Data;
+using static SaveGame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -63,7 +63,7 @@ public class SaveSlotWindow : UIWindow
 
         _content = _windowroot.transform.Find("Viewport").Find("Content");
         GetAllButtons();
-        _path = SaveGame.SaveGame.SaveLocation;
+        _path = SaveGame.SaveLocation;
         if(!Directory.Exists(_path))
             Directory.CreateDirectory(_path);
         

@@ -1,4 +1,4 @@
-using Data;
+using static Data;
 using System;
 using System.IO;
 using System.Collections.Generic;

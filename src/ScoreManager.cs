@@ -1,5 +1,4 @@
 using Photon.Pun;
-using PlayerStructs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -178,7 +177,7 @@ public class ScoreManager : WarpartyNetworkBehaviour
         bool anyPlayerStillPlaying = false;
         foreach (WarpartyPlayer player in WarpartyPlayer.AllGamePlayers)
         {
-            if (player.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_NotGameOver)
+            if (player.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Playing)
                 anyPlayerStillPlaying = true;
         }
         
@@ -190,7 +189,7 @@ public class ScoreManager : WarpartyNetworkBehaviour
         
         if (!PlayerData.Dead && _updatingScore)
         {
-            if (_player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_NotGameOver)
+            if (_player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
             {
                 if (_player.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Lost)
                 {
@@ -248,7 +247,7 @@ public class ScoreManager : WarpartyNetworkBehaviour
             PlayerData.Score = PlayerData.FoodGathered + PlayerData.CrystalGathered + PlayerData.PowerGathered + GetMilitaryScore();
 
 
-            if (LobbySettingsHook.ShowScores == (int)LobbySettings.ShowScores.On && _updatingScore && Time.time >= _nextMessageUpdateInterval)
+            if (LobbySettingsHook.ShowScores == 1 && _updatingScore && Time.time >= _nextMessageUpdateInterval)
             {
                 _nextMessageUpdateInterval = Time.time + MessageRefreshInterval;
                 PlayerScore = PlayerData.Score;

@@ -1,5 +1,4 @@
 using System;
-using Assets.CustomAssets.Scripts.Core;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;

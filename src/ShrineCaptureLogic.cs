@@ -8,7 +8,6 @@ using ExitGames.Client.Photon;
 using System;
 using TMPro;
 using UnityEngine.UI;
-using static ApiHandler;
 using System.Linq;
 using static UnityEngine.EventSystems.EventTrigger;
 

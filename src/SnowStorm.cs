@@ -32,7 +32,7 @@ public class SnowStorm : MonoBehaviour
 			// never while inside a lit campfire's radius.
 			if ((bool)(UnityEngine.Object)unit && unit.HasHealthComponent && (unit.UnitEntityType & typesToAffect) != 0 && !Campfire.IsUnitNearCampfire(unit))
 			{
-				unit.HealthComponent.ChangeHealth(-damagePerTick);
+				unit.HealthComponent.ChangeHealth(-damagePerTick, null, EDamageType.DT_Passive);
 			}
 		}
 	}

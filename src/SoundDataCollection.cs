@@ -98,7 +98,7 @@ public class SoundDataCollection
     /// Picks a clip that differs from the last one played and plays it on a pooled source at pos.
     /// The call is dropped when there are no clips or the pool is throttled or full and busy.
     /// </summary>
-    public void PlayRandomSoundClip(float volume, bool is3DSound, Vector3 pos, float pitch, bool loop, bool hasSpecialSound, float DistanceMultiply = 1f)
+    public void PlayRandomSoundClip(float volume, bool is3DSound = false, Vector3 pos = default, float pitch = 1f, bool loop = false, bool hasSpecialSound = false, float DistanceMultiply = 1f)
     {
 
         if (_clips == null || _clips.Length <= 0)

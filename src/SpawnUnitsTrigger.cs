@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Rewired;
-using warpartytypes;
 
 /// <summary>
 /// Allows a trigger to spawn units as an action when triggered.

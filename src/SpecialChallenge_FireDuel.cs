@@ -57,7 +57,7 @@ public class SpecialChallenge_FireDuel : CampaignActionTrigger
 
                 foreach (BaseEntity entity in _entitiesToDealDamageTo)
                 {
-                    entity.HealthComponent.ChangeHealth(-DamagePerSecond, null);
+                    entity.HealthComponent.ChangeHealth(-DamagePerSecond, null, EDamageType.DT_Passive);
                 }
             }
 

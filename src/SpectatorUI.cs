@@ -86,23 +86,23 @@ public class SpectatorUI
 
         if (InputController.Instance.GetButtonDown("ObserverScore"))
         {
-            WarpartyPlayer.Local.OpenScoreWindow(state:ScoreWindow.ScoreWindowState.SCORE_STATE);
+            WarpartyPlayer.Local.OpenScoreWindow(string.Empty, ScoreWindow.ScoreWindowState.SCORE_STATE);
         }
         if (InputController.Instance.GetButtonDown("ObserverMilitary"))
         {
-            WarpartyPlayer.Local.OpenScoreWindow(state: ScoreWindow.ScoreWindowState.MILITARY_STATE);
+            WarpartyPlayer.Local.OpenScoreWindow(string.Empty, ScoreWindow.ScoreWindowState.MILITARY_STATE);
         }
         if (InputController.Instance.GetButtonDown("ObserverEconomy"))
         {
-            WarpartyPlayer.Local.OpenScoreWindow(state: ScoreWindow.ScoreWindowState.ECONOMY_STATE);
+            WarpartyPlayer.Local.OpenScoreWindow(string.Empty, ScoreWindow.ScoreWindowState.ECONOMY_STATE);
         }
         if (InputController.Instance.GetButtonDown("ObserverBuildOrder"))
         {
-            WarpartyPlayer.Local.OpenScoreWindow(state: ScoreWindow.ScoreWindowState.BUILD_ORDER);
+            WarpartyPlayer.Local.OpenScoreWindow(string.Empty, ScoreWindow.ScoreWindowState.BUILD_ORDER);
         }
         if (InputController.Instance.GetButtonDown("ObserverGraphs"))
         {
-            WarpartyPlayer.Local.OpenScoreWindow(state: ScoreWindow.ScoreWindowState.GRAPHS);
+            WarpartyPlayer.Local.OpenScoreWindow(string.Empty, ScoreWindow.ScoreWindowState.GRAPHS);
         }
 
         if (WarpartyPlayer.Local)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using warpartytypes;
 public class StatBoostTrigger : CampaignActionTrigger
 {
     public StatModificationUpgrade UpgradeToExecute;

@@ -737,7 +737,7 @@ public class GenericStatboost<T> : GenericStatboost where T : IStatboost<T>, new
     public void ResetStatboost(EStatboostType eType)
     {
         StatboostType = eType;
-        Statlist.InitByValue((StatboostType == EStatboostType.eStatsAsOffset) ? 0 : 1);
+        Statlist.InitByValue((StatboostType == EStatboostType.type_Additive) ? 0 : 1);
     }
 
     /// <summary>
@@ -746,7 +746,7 @@ public class GenericStatboost<T> : GenericStatboost where T : IStatboost<T>, new
     public override bool IsUnchanged()
     {
         T neutralStat = new T();
-        neutralStat.InitByValue((StatboostType == EStatboostType.eStatsAsOffset) ? 0 : 1);
+        neutralStat.InitByValue((StatboostType == EStatboostType.type_Additive) ? 0 : 1);
         return Statlist.Equals(neutralStat);
     }
     
@@ -756,7 +756,7 @@ public class GenericStatboost<T> : GenericStatboost where T : IStatboost<T>, new
     /// </summary>
     public static GenericStatboost<T> operator+(GenericStatboost<T> sb1, GenericStatboost<T> sb2)
     {
-        return new GenericStatboost<T>(sb1.StatboostType, sb1.Statlist.Add(sb2.Statlist, (sb1.StatboostType == EStatboostType.eStatsAsOffset) ? 0 : 1));
+        return new GenericStatboost<T>(sb1.StatboostType, sb1.Statlist.Add(sb2.Statlist, (sb1.StatboostType == EStatboostType.type_Additive) ? 0 : 1));
     }
     
     /// <summary>
@@ -764,7 +764,7 @@ public class GenericStatboost<T> : GenericStatboost where T : IStatboost<T>, new
     /// </summary>
     public static GenericStatboost<T> operator*(GenericStatboost<T> sb1, float mult)
     {
-        return new GenericStatboost<T>(sb1.StatboostType, sb1.Statlist.Multiply(mult, (sb1.StatboostType == EStatboostType.eStatsAsOffset) ? 0 : 1));
+        return new GenericStatboost<T>(sb1.StatboostType, sb1.Statlist.Multiply(mult, (sb1.StatboostType == EStatboostType.type_Additive) ? 0 : 1));
     }
 
     /// <summary>

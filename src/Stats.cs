@@ -134,9 +134,10 @@ public static class Stats
         int newValue = 0;
         
         if (player != null && !player.CanUnlockAchievements) return;
-        // Only the in-memory value changes; this method writes nothing to AdvancedPlayerPrefs.
+        // FlushStats below writes the totals to AdvancedPlayerPrefs (at most every 20 s; the rest when dirty).
         milestoneTrackers[id] += value;
         newValue = milestoneTrackers[id];
+        FlushStats(false);
 
         if (SteamConnect.Instance.steamIsActive)
         {
@@ -160,30 +161,43 @@ public static class Stats
             case MilestoneTrackerID.DINO_KILLS:
                 // Progress shows at 100, 200, 300 and 400 kills only.
                 if (newValue % 100 == 0 && newValue < 500) SteamConnect.ShowAchievementProgress(AchievementManager.AchievementId.KILL_500_DINOS, newValue, 500);
+                CheckAchievement(AchievementManager.AchievementId.KILL_500_DINOS, newValue);
                 break;
             case MilestoneTrackerID.SKIRMISH_WINS:
                 // Progress shows once, at 10 of 20 wins.
                 if (newValue == 10) SteamConnect.ShowAchievementProgress(AchievementManager.AchievementId.WIN_20_BATTLES, newValue, 20);
+                CheckAchievement(AchievementManager.AchievementId.WIN_20_BATTLES, newValue);
                 break;
             case MilestoneTrackerID.SHRINES_CAPTURED:
                 // Progress shows only at 50 of 100.
                 if (newValue % 50 == 0 && newValue < 100) SteamConnect.ShowAchievementProgress(AchievementManager.AchievementId.CAPTURE_100_SHRINES, newValue, 100);
+                CheckAchievement(AchievementManager.AchievementId.CAPTURE_100_SHRINES, newValue);
                 break;
             case MilestoneTrackerID.CRYSTALS_MINED:
                 // Progress shows at 10000 through 90000, in steps of 10000.
                 if (newValue % 10000 == 0 && newValue < 100000) SteamConnect.ShowAchievementProgress(AchievementManager.AchievementId.MINE_100000_CRYSTALS, newValue, 100000);
+                CheckAchievement(AchievementManager.AchievementId.MINE_100000_CRYSTALS, newValue);
                 break;
             case MilestoneTrackerID.TEAM_GAMES_WON:
                 // Progress shows once, at 5 of 10 wins.
                 if (newValue == 5) SteamConnect.ShowAchievementProgress(AchievementManager.AchievementId.WIN_10_TEAM_GAMES, newValue, 10);
+                CheckAchievement(AchievementManager.AchievementId.WIN_10_TEAM_GAMES, newValue);
                 break;
             case MilestoneTrackerID.STRUCTURES_DESTROYED:
                 // Progress shows at 50, 100 and 150.
                 if (newValue % 50 == 0 && newValue < 200) SteamConnect.ShowAchievementProgress(AchievementManager.AchievementId.DESTROY_200_STRUCTURES, newValue, 200);
+                CheckAchievement(AchievementManager.AchievementId.DESTROY_200_STRUCTURES, newValue);
                 break;
             case MilestoneTrackerID.ABILITIES_CAST:
                 // Progress shows at 50, 100 and 150.
                 if (newValue % 50 == 0 && newValue < 200) SteamConnect.ShowAchievementProgress(AchievementManager.AchievementId.USE_200_ACTIVE_ABILITIES, newValue, 200);
+                CheckAchievement(AchievementManager.AchievementId.USE_200_ACTIVE_ABILITIES, newValue);
+                break;
+            case MilestoneTrackerID.SHRINES_STOLEN:
+                CheckAchievement(AchievementManager.AchievementId.STEAL_25_SHRINES, newValue);
+                break;
+            case MilestoneTrackerID.WILD_TREX_KILLS:
+                CheckAchievement(AchievementManager.AchievementId.KILL_25_TREX, newValue);
                 break;
             case MilestoneTrackerID.SINGLE_GAME_10_GOLEMS_CREATED:
             case MilestoneTrackerID.SINGLE_GAME_10_TREX_CREATED:
@@ -216,6 +230,7 @@ public static class Stats
             SteamConnect.Instance.SetStats();
             SteamConnect.Instance.StoreStats();
         }
+        FlushStats(true);
     }
 
     static void CheckAchievement(AchievementManager.AchievementId id, int value)

@@ -186,7 +186,7 @@ public class TopBarUI
 	{
 		// Nothing refreshes once the match has a result or while loading; the talent bar's own
 		// Update is skipped too.
-		if (this._player == null || this._player.eCurrentVictoryState != VictoryState.VS_Undefined || (WindowManager.Instance != null && WindowManager.Instance.IsLoadingWindowVisible))
+		if (this._player == null || this._player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing || (WindowManager.Instance != null && WindowManager.Instance.IsLoadingWindowVisible))
 		{
 			return;
 		}

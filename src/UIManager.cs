@@ -184,7 +184,7 @@ public class UIManager
 		button.onClick.AddListener(onClick);
 	}
 
-	public GameObject ActivateMenu(string name, bool state)
+	public GameObject ActivateMenu(string name, bool state = true)
 	{
 		GameObject gameObject = FindMenu(name);
 		if (gameObject != null)

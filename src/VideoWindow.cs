@@ -208,7 +208,7 @@ public class VideoWindow : UIWindow
         if (!Application.CanStreamedLevelBeLoaded(sceneName))
         {
             Debug.LogError("Scene " + sceneName + " is not in the build settings try to re add it if it gives problems");
-            WindowManager.Instance.OpenWindow(new MessageWindow("Scene " + sceneName + " is not in the build settings"));
+            WindowManager.Instance.OpenWindow(new MessageWindow("Scene " + sceneName + " is not in the build settings", Language.Get("CONTINUE")));
             backToMenu();
             return;
         }

@@ -364,7 +364,7 @@ public class WarpartyLobbyPlayer : WarpartyNetworkBehaviour
         {
             LobbyPlayerPing = uiParent.Find("Ping").GetComponent<Text>();
 
-            if (WarpartyPUNRoomManager.CurrentRoomType != WarpartyPUNRoomManager.PUNRoomType.RT_OnlineLobby)
+            if (WarpartyPUNRoomManager.CurrentRoomType != WarpartyPUNRoomManager.PUNRoomType.RT_Online)
             {
                 LobbyPlayerPing.enabled = false;
             }
@@ -445,7 +445,7 @@ public class WarpartyLobbyPlayer : WarpartyNetworkBehaviour
             playerColors.Add(new LobbyColorSetting(c, GetComponent<AIWarpartyLobbyPlayer>() ? false : true));
         }
 
-        if(IsLocalPlayer && WarpartyPUNRoomManager.CurrentRoomType == WarpartyPUNRoomManager.PUNRoomType.RT_OnlineLobby)
+        if(IsLocalPlayer && WarpartyPUNRoomManager.CurrentRoomType == WarpartyPUNRoomManager.PUNRoomType.RT_Online)
             StartCoroutine("ChangePing");
 
         playerIsKicked = false;
@@ -1982,7 +1982,7 @@ public class WarpartyLobbyPlayer : WarpartyNetworkBehaviour
         return CreateInitDataPackage(AssignedConnection, playerName, characterID, profileID, playerColorIndex, teamNumber, eloScore, factionType, spawnLocationIndex, PlayerIsObserver, isPlayingRanked);
     }
 
-    public static object[] CreateInitDataPackage(Player AssignedConnection, string name, byte characterID, ulong profileID, byte playerColorIndex, byte teamNumber, int eloScore, ChooseFactionType factionType, int spawnLocation, bool isObserver, bool isRanked)
+    public static object[] CreateInitDataPackage(Player AssignedConnection, string name, byte characterID, ulong profileID, byte playerColorIndex, byte teamNumber, int eloScore, ChooseFactionType factionType, int spawnLocation = -1, bool isObserver = false, bool isRanked = false)
     {
         return new object[]
         {

@@ -248,7 +248,7 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
     }
 
     [PunRPC]
-    private void PUNCmdConfirmLevelFinishedLoading(Player connection)
+    private void PUNCmdConfirmLevelFinishedLoading(Photon.Realtime.Player connection)
     {
         WarpartyPUNConnectionFlags.SetFlagForConnection(connection, WarpartyPUNConnectionFlags.ConnectionFlag.FINISHED_LOADING, true);
     }
@@ -257,7 +257,7 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
     {
         WarpartyPlayer prefab = WarpartyPUNManager.s_AIplayerPrefab;
         byte groupId = 0;
-        Player connection = PhotonNetwork.LocalPlayer;
+        Photon.Realtime.Player connection = PhotonNetwork.LocalPlayer;
         string aiName = aiToSpawn.AiName;
         byte playerState = 0;
         ulong playerId = aiToSpawn.PlayerId;

@@ -5,7 +5,6 @@ using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
 using UnityEngine.Analytics;
-using WarpartyExtentions.Extentions;
 
 
 /// <summary>

@@ -372,7 +372,7 @@ public class WarpartyPUNRoomManager : MonoBehaviourPunCallbacks
 
                     if (LobbyWindow.instance != null && WarpartyPUNManager.IsCurrentlyOffline)
                     {
-                        LobbySettingsManager.Instance.AddAI(AI_PlayerManager.DifficultyLevel.MEDIUM_AI);
+                        LobbySettingsManager.Instance.AddAI(AI_PlayerManager.DifficultyLevel.MEDIUM_AI, null);
                     }
                     WindowManager.Instance.CloseLoadingWindow(false);
                     break;
@@ -680,7 +680,7 @@ public class WarpartyPUNRoomManager : MonoBehaviourPunCallbacks
                     if (otherEntities[i] == null)
                         continue;
 
-                    if (otherEntities[i].UnitEntityType != UnitEntityType.ET_Undefined &&
+                    if (otherEntities[i].UnitEntityType != UnitEntityType.ET_None &&
                         otherEntities[i].UnitEntityType != UnitEntityType.ET_Villager &&
                         otherEntities[i].UnitEntityType != UnitEntityType.ET_Chieftain)
                     {
@@ -911,7 +911,7 @@ public class WarpartyPUNRoomManager : MonoBehaviourPunCallbacks
     public WarpartyLobbyPlayer CreateHumanLobbyPlayerForConnection(Player conn)
     {
         return WarpartyPUNUtility.PUNInstantiate<WarpartyLobbyPlayer>
-            (WarpartyPUNManager.s_humanLobbyPlayerPrefab, 0, conn);
+            (WarpartyPUNManager.s_humanLobbyPlayerPrefab, 0, new object[] { conn });
     }
 
     public static bool RegisterLobbyPlayer(WarpartyLobbyPlayer lobbyplayer)
@@ -1156,7 +1156,7 @@ public class WarpartyPUNRoomManager : MonoBehaviourPunCallbacks
 
             // Humans in Player view count as game players. Other view types are counted only as
             // spectators.
-            if(hp.viewType == HumanPlayer.HumanViewType.Player)
+            if(hp.viewType == HumanPlayer.ViewType.PLAYER)
             {
                 m_gameplayers.Add(player);
                 m_gamehumanplayers.Add(hp);
@@ -1370,7 +1370,7 @@ public class WarpartyPUNRoomManager : MonoBehaviourPunCallbacks
             if (GameState.ShowEndVideo && GameState.CurrentLevelType != null)
             {
                 GameState.ShowEndVideo = false;
-                WindowManager.Instance.OpenSecondaryWindow(new VideoWindow(GameState.CurrentLevelType.CutSceneEndVideoPath, GameState.CurrentLevelType.SubtitlesEndVideoInfo, addLobbyTexts: false));
+                WindowManager.Instance.OpenSecondaryWindow(new VideoWindow(GameState.CurrentLevelType.CutSceneEndVideoPath, GameState.CurrentLevelType.SubtitlesEndVideoInfo, string.Empty, false));
             }
             else if (GameState.campaignMode && PlayerProfileData.Instance != null && !PlayerProfileData.Instance.IsTutorial)
             {

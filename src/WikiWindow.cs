@@ -9,6 +9,35 @@ using UnityEngine.UI;
 
 public class WikiWindow : UIWindow
 {
+	public enum ChieftainTab { CT_Mika, CT_Char, CT_Sage, CT_Neutral }
+
+	public static WikiWindow instance;
+
+	private GameObject _menuRoot, _wikiButtonsMika, _wikiButtonsChar, _wikiButtonsSage, _wikiButtonsNeutral, _wikiInfo;
+	private Button _backBtn;
+	private Toggle _mikaButton, _charButton, _sageButton, _neutralButton;
+	private Image _mikaHighlightImage, _charHighlightImage, _sageHighlightImage, _neutralHighlightImage;
+	private Transform _wikiModel;
+	private ChieftainTab _currentTab;
+
+	public ChieftainTab CurrentTab() { return _currentTab; }
+
+	public Transform GetWikiModel() { return _wikiModel; }
+
+	/// <summary>
+	/// Shows the button group and highlight of the tab and turns its toggle on without raising its
+	/// listener again; the shown model and info are cleared.
+	/// </summary>
+	public void ChangeTab(ChieftainTab tab)
+	{
+		_currentTab = tab;
+		_wikiButtonsMika.SetActive(tab == ChieftainTab.CT_Mika); _mikaHighlightImage.gameObject.SetActive(tab == ChieftainTab.CT_Mika); _mikaButton.SetIsOnWithoutNotify(tab == ChieftainTab.CT_Mika);
+		_wikiButtonsChar.SetActive(tab == ChieftainTab.CT_Char); _charHighlightImage.gameObject.SetActive(tab == ChieftainTab.CT_Char); _charButton.SetIsOnWithoutNotify(tab == ChieftainTab.CT_Char);
+		_wikiButtonsSage.SetActive(tab == ChieftainTab.CT_Sage); _sageHighlightImage.gameObject.SetActive(tab == ChieftainTab.CT_Sage); _sageButton.SetIsOnWithoutNotify(tab == ChieftainTab.CT_Sage);
+		_wikiButtonsNeutral.SetActive(tab == ChieftainTab.CT_Neutral); _neutralHighlightImage.gameObject.SetActive(tab == ChieftainTab.CT_Neutral); _neutralButton.SetIsOnWithoutNotify(tab == ChieftainTab.CT_Neutral);
+		ClearInformation();
+	}
+
 	public WikiWindow()
 	{
 		this.ShowHand = true;
@@ -156,8 +185,9 @@ public class WikiWindow : UIWindow
 	{
 		if (this._wikiModel)
 		{
-			using (IEnumerator enumerator = this._wikiModel.GetEnumerator() as IEnumerator as IDisposableEnumerator)
+			foreach (Transform model in this._wikiModel)
 			{
+				UnityEngine.Object.Destroy(model.gameObject);
 			}
 		}
 	}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using warpartytypes;
 public class WinScenarioTrigger : CampaignActionTrigger
 {
     public WinScenarioTrigger() { }
@@ -10,7 +9,7 @@ public class WinScenarioTrigger : CampaignActionTrigger
     /// </summary>
     public override void ExecuteAction()
     {
-        if (WarpartyPlayer.Local && WarpartyPlayer.Local.eCurrentVictoryState == VictoryConditionState.Undetermined)
+        if (WarpartyPlayer.Local && WarpartyPlayer.Local.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Playing)
         {
             WarpartyPlayer.Local.SetVictorious();
         }

@@ -233,7 +233,7 @@ public class WindowManager
 		}
 	}
 
-	public void OpenLoadingWindow(bool isRanked, bool showFacts)
+	public void OpenLoadingWindow(bool isRanked = false, bool showFacts = false)
 	{
 		if (!WarpartyNetworkBehaviour.isClient)
 		{
@@ -253,7 +253,7 @@ public class WindowManager
 		}
 	}
 
-	public void CloseLoadingWindow(bool instant)
+	public void CloseLoadingWindow(bool instant = false)
 	{
 		if (instant)
 		{

@@ -9,7 +9,7 @@ namespace Photon.Pun
 	/// <summary>A MonoBehaviour with a cached photonView (the PhotonView on this object or a parent).</summary>
 	public class MonoBehaviourPun : MonoBehaviour
 	{
-		private PhotonView pvCache;
+		[System.NonSerialized] private PhotonView pvCache;
 
 		public PhotonView photonView
 		{

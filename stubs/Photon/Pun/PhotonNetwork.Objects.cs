@@ -236,6 +236,7 @@ namespace Photon.Pun
 			}
 			foreach (PhotonView view in views)
 			{
+				view.removedFromList = true;
 				LocalCleanPhotonView(view);
 			}
 			UnityEngine.Object.Destroy(go);

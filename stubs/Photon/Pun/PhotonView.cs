@@ -18,17 +18,23 @@ namespace Photon.Pun
 		public List<Component> ObservedComponents;
 		public byte Group = 0;
 
-		private int ownerActorNr;
+		// runtime state: not copied when the GameObject is cloned (as Unity copies only serialized fields)
+		[System.NonSerialized] private int ownerActorNr;
 		private int prefixField = -1;
-		internal bool registered;
-		internal bool isRuntimeInstantiated;
+		[System.NonSerialized] internal bool registered;
+		[System.NonSerialized] internal bool removedFromList;
+		[System.NonSerialized] internal bool isRuntimeInstantiated;
 
-		public int InstantiationId { get; internal set; }
-		public object[] InstantiationData { get; set; }
+		[field: System.NonSerialized] public int InstantiationId { get; internal set; }
+		[field: System.NonSerialized] public object[] InstantiationData { get; set; }
 
 		public int ViewID
 		{
-			get { return viewIdField; }
+			get
+			{
+				if (!registered) EnsureSceneViewId();
+				return viewIdField;
+			}
 			set
 			{
 				if (value != 0 && viewIdField != 0 && registered)
@@ -106,27 +112,28 @@ namespace Photon.Pun
 
 		protected internal void Awake()
 		{
-			if (viewIdField != 0 && !registered)
-			{
-				int id = viewIdField;
-				viewIdField = 0;
-				ViewID = id;
-			}
-			else if (viewIdField == 0 && sceneViewId != 0)
-			{
-				ViewID = sceneViewId;
-			}
-			else if (viewIdField == 0)
-			{
-				// A view placed in a scene file without an id gets the next free scene id.
-				ViewID = PhotonNetwork.AllocateViewID(0);
-			}
+			EnsureSceneViewId();
 			FindObservables();
 		}
 
 		protected internal void OnDestroy()
 		{
+			removedFromList = true;
 			PhotonNetwork.LocalCleanPhotonView(this);
+		}
+
+		/// <summary>
+		/// A view of a live scene object registers its serialized id (or sceneViewId); one without an
+		/// id gets the next free scene id. This happens in Awake, or earlier when another component's
+		/// Awake asks for the id first. Network-instantiated views get their id before activation.
+		/// </summary>
+		private void EnsureSceneViewId()
+		{
+			if (registered || removedFromList || isRuntimeInstantiated) return;
+			if (!gameObject.activeInHierarchy || !gameObject.scene.IsValid()) return;
+			int id = viewIdField != 0 ? viewIdField : sceneViewId != 0 ? sceneViewId : PhotonNetwork.AllocateViewID(0);
+			viewIdField = 0;
+			ViewID = id;
 		}
 
 		/// <summary>With no observed components listed, every IPunObservable on the GameObject is observed.</summary>

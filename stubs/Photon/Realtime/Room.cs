@@ -106,7 +106,7 @@ namespace Photon.Realtime
 		internal readonly int CreationOrder;
 		internal readonly List<UnityStandIn.PhotonSim.Message> EventCache = new List<UnityStandIn.PhotonSim.Message>();
 
-		public Room(string roomName, RoomOptions options, bool isOffline = false) : base(roomName, options != null ? options.CustomRoomProperties : null)
+		protected internal Room(string roomName, RoomOptions options, bool isOffline = false) : base(roomName, options != null ? options.CustomRoomProperties : null)
 		{
 			IsOffline = isOffline;
 			CreationOrder = ++s_creationCounter;

@@ -39,7 +39,10 @@ namespace UnityEngine.AI
 		[NonSerialized] Vector3 m_NextPosition;
 		[NonSerialized] bool m_NextPositionSet;
 
+		// Hooked when the assembly loads, so the frame events reach this stand-in before any scene runs.
+#pragma warning disable CA2255
 		[System.Runtime.CompilerServices.ModuleInitializer]
+#pragma warning restore CA2255
 		internal static void Hook()
 		{
 			Engine.OnPreUpdate += TickAll;

@@ -13,7 +13,10 @@ namespace UnityStandIn
 		static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 		static readonly MethodInfo s_None = typeof(AnimatorRuntime).GetMethod("Tick", BindingFlags.NonPublic | BindingFlags.Static);
 
+		// Hooked when the assembly loads, so the frame events reach this stand-in before any scene runs.
+#pragma warning disable CA2255
 		[System.Runtime.CompilerServices.ModuleInitializer]
+#pragma warning restore CA2255
 		internal static void Hook()
 		{
 			Engine.OnPreUpdate += Tick;

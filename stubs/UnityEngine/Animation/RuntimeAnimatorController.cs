@@ -87,6 +87,13 @@ namespace UnityEngine
 		public List<State> states = new List<State>();
 		public List<Transition> anyStateTransitions = new List<Transition>();
 
+		/// <summary>Alias of anyStateTransitions (data files may write "anyState").</summary>
+		public List<Transition> anyState
+		{
+			get { return anyStateTransitions; }
+			set { anyStateTransitions = value; }
+		}
+
 		public virtual AnimationClip[] animationClips
 		{
 			get

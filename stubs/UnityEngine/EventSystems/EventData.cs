@@ -79,7 +79,6 @@ namespace UnityEngine.EventSystems
 		public GameObject lastPress { get; private set; }
 		public GameObject rawPointerPress { get; set; }
 		public GameObject pointerDrag { get; set; }
-		public GameObject pointerClick { get; set; }
 		public RaycastResult pointerCurrentRaycast { get; set; }
 		public RaycastResult pointerPressRaycast { get; set; }
 		public List<GameObject> hovered = new List<GameObject>();
@@ -94,7 +93,6 @@ namespace UnityEngine.EventSystems
 		public bool useDragThreshold { get; set; }
 		public bool dragging { get; set; }
 		public InputButton button { get; set; }
-		public float pressure { get; set; } = 1f;
 
 		public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
 		public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;

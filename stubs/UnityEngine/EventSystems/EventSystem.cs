@@ -14,14 +14,6 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnDestroy() { }
 		public virtual bool IsActive() => isActiveAndEnabled;
 		public bool IsDestroyed() => this == null;
-		protected virtual void OnValidate() { }
-		protected virtual void Reset() { }
-		protected virtual void OnRectTransformDimensionsChange() { }
-		protected virtual void OnBeforeTransformParentChanged() { }
-		protected virtual void OnTransformParentChanged() { }
-		protected virtual void OnDidApplyAnimationProperties() { }
-		protected virtual void OnCanvasGroupChanged() { }
-		protected virtual void OnCanvasHierarchyChanged() { }
 	}
 
 	/// <summary>Routes input to the selected object and the object under the pointer. The first enabled EventSystem is current.</summary>
@@ -38,11 +30,11 @@ namespace UnityEngine.EventSystems
 		[SerializeField] bool m_sendNavigationEvents = true;
 		[SerializeField] int m_DragThreshold = 10;
 
-		readonly List<BaseInputModule> m_SystemInputModules = new List<BaseInputModule>();
-		BaseInputModule m_CurrentInputModule;
-		GameObject m_CurrentSelected;
-		bool m_SelectionGuard;
-		BaseEventData m_DummyData;
+		[NonSerialized] readonly List<BaseInputModule> m_SystemInputModules = new List<BaseInputModule>();
+		[NonSerialized] BaseInputModule m_CurrentInputModule;
+		[NonSerialized] GameObject m_CurrentSelected;
+		[NonSerialized] bool m_SelectionGuard;
+		[NonSerialized] BaseEventData m_DummyData;
 
 		public static EventSystem current
 		{
@@ -72,7 +64,6 @@ namespace UnityEngine.EventSystems
 		public BaseInputModule currentInputModule => m_CurrentInputModule;
 		public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
 		public GameObject currentSelectedGameObject => m_CurrentSelected;
-		[Obsolete("lastSelectedGameObject is no longer supported")] public GameObject lastSelectedGameObject => null;
 		public bool isFocused => true;
 		public bool alreadySelecting => m_SelectionGuard;
 
@@ -219,13 +210,11 @@ namespace UnityEngine.EventSystems
 			if (module != null) module.ActivateModule();
 			m_CurrentInputModule = module;
 		}
-
-		public override string ToString() => "<b>Selected:</b>" + currentSelectedGameObject;
 	}
 
 	public abstract class BaseRaycaster : UIBehaviour
 	{
-		BaseRaycaster m_RootRaycaster;
+		[NonSerialized] BaseRaycaster m_RootRaycaster;
 
 		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 		public abstract Camera eventCamera { get; }
@@ -246,7 +235,6 @@ namespace UnityEngine.EventSystems
 
 		protected override void OnEnable() { base.OnEnable(); RaycasterManager.AddRaycaster(this); }
 		protected override void OnDisable() { RaycasterManager.RemoveRaycasters(this); base.OnDisable(); }
-		public override string ToString() => "Name: " + gameObject + "\neventCamera: " + eventCamera;
 	}
 
 	internal static class RaycasterManager
@@ -290,8 +278,6 @@ namespace UnityEngine.EventSystems
 			get => m_Delegates ??= new List<Entry>();
 			set => m_Delegates = value;
 		}
-		[Obsolete("Please use triggers instead (UnityUpgradable) -> triggers", true)]
-		public List<Entry> delegates { get => triggers; set => triggers = value; }
 
 		void Execute(EventTriggerType id, BaseEventData eventData)
 		{

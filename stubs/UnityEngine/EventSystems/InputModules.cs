@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.EventSystems (Unity UI event system): BaseInput, BaseInputModule, PointerInputModule and StandaloneInputModule driven by the Input stand-in.
+using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -7,18 +8,12 @@ namespace UnityEngine.EventSystems
 	/// <summary>The input that modules read; by default the UnityEngine.Input stand-in.</summary>
 	public class BaseInput : UIBehaviour
 	{
-		public virtual string compositionString => Input.compositionString;
-		public virtual IMECompositionMode imeCompositionMode { get => Input.imeCompositionMode; set => Input.imeCompositionMode = value; }
-		public virtual Vector2 compositionCursorPos { get => Input.compositionCursorPos; set => Input.compositionCursorPos = value; }
 		public virtual bool mousePresent => Input.mousePresent;
 		public virtual bool GetMouseButtonDown(int button) => Input.GetMouseButtonDown(button);
 		public virtual bool GetMouseButtonUp(int button) => Input.GetMouseButtonUp(button);
 		public virtual bool GetMouseButton(int button) => Input.GetMouseButton(button);
 		public virtual Vector2 mousePosition => Input.mousePosition;
 		public virtual Vector2 mouseScrollDelta => Input.mouseScrollDelta;
-		public virtual bool touchSupported => Input.touchSupported;
-		public virtual int touchCount => Input.touchCount;
-		public virtual Touch GetTouch(int index) => Input.GetTouch(index);
 		public virtual float GetAxisRaw(string axisName) => Input.GetAxisRaw(axisName);
 		public virtual bool GetButtonDown(string buttonName) => Input.GetButtonDown(buttonName);
 	}
@@ -26,12 +21,12 @@ namespace UnityEngine.EventSystems
 	[RequireComponent(typeof(EventSystem))]
 	public abstract class BaseInputModule : UIBehaviour
 	{
-		protected List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
-		AxisEventData m_AxisEventData;
-		EventSystem m_EventSystem;
-		BaseEventData m_BaseEventData;
-		protected BaseInput m_InputOverride;
-		BaseInput m_DefaultInput;
+		[NonSerialized] protected List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
+		[NonSerialized] AxisEventData m_AxisEventData;
+		[NonSerialized] EventSystem m_EventSystem;
+		[NonSerialized] BaseEventData m_BaseEventData;
+		[NonSerialized] protected BaseInput m_InputOverride;
+		[NonSerialized] BaseInput m_DefaultInput;
 
 		public BaseInput input
 		{
@@ -158,7 +153,7 @@ namespace UnityEngine.EventSystems
 		public const int kMouseMiddleId = -3;
 		public const int kFakeTouchesId = -4;
 
-		protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
+		[NonSerialized] protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
 
 		protected bool GetPointerData(int id, out PointerEventData data, bool create)
 		{
@@ -235,7 +230,7 @@ namespace UnityEngine.EventSystems
 			public bool ReleasedThisFrame() => buttonState == PointerEventData.FramePressState.Released || buttonState == PointerEventData.FramePressState.PressedAndReleased;
 		}
 
-		readonly MouseState m_MouseState = new MouseState();
+		[NonSerialized] readonly MouseState m_MouseState = new MouseState();
 
 		protected virtual MouseState GetMousePointerEventData() => GetMousePointerEventData(0);
 
@@ -309,8 +304,10 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
+		/// <summary>True when the pointer's last pass entered a UI object (or UnityStandIn.InputSim.SetPointerOverUI(true) says so).</summary>
 		public override bool IsPointerOverGameObject(int pointerId)
 		{
+			if (UnityStandIn.InputState.pointerOverUI) return true;
 			var lastPointer = GetLastPointerEventData(pointerId);
 			return lastPointer != null && lastPointer.pointerEnter != null;
 		}
@@ -341,12 +338,12 @@ namespace UnityEngine.EventSystems
 	/// Submit/Cancel and arrow navigation go to the selected object.</summary>
 	public class StandaloneInputModule : PointerInputModule
 	{
-		float m_PrevActionTime;
-		Vector2 m_LastMoveVector;
-		int m_ConsecutiveMoveCount;
-		Vector2 m_LastMousePosition;
-		Vector2 m_MousePosition;
-		GameObject m_CurrentFocusedGameObject;
+		[NonSerialized] float m_PrevActionTime;
+		[NonSerialized] Vector2 m_LastMoveVector;
+		[NonSerialized] int m_ConsecutiveMoveCount;
+		[NonSerialized] Vector2 m_LastMousePosition;
+		[NonSerialized] Vector2 m_MousePosition;
+		[NonSerialized] GameObject m_CurrentFocusedGameObject;
 
 		[SerializeField] string m_HorizontalAxis = "Horizontal";
 		[SerializeField] string m_VerticalAxis = "Vertical";

@@ -40,7 +40,10 @@ namespace UnityEngine.Analytics
 
 		public static void ClearSentEvents() { s_Sent.Clear(); }
 
+		// Hooked when the assembly loads, so the frame events reach this stand-in before any scene runs.
+#pragma warning disable CA2255
 		[System.Runtime.CompilerServices.ModuleInitializer]
+#pragma warning restore CA2255
 		internal static void Hook()
 		{
 			Engine.OnReset += ClearSentEvents;

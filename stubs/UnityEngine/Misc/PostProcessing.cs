@@ -47,73 +47,15 @@ namespace UnityEngine.PostProcessing
 		public override void Reset() { m_Settings = Settings.defaultSettings; }
 	}
 
-	[Serializable]
-	public class BloomModel : PostProcessingModel
-	{
-		[Serializable]
-		public struct Settings
-		{
-			public float intensity;
-			public float threshold;
-			public float softKnee;
-			public float radius;
-
-			public static Settings defaultSettings { get { return new Settings { intensity = 0.5f, threshold = 1.1f, softKnee = 0.5f, radius = 4f }; } }
-		}
-
-		[SerializeField] Settings m_Settings = Settings.defaultSettings;
-		public Settings settings { get { return m_Settings; } set { m_Settings = value; } }
-		public override void Reset() { m_Settings = Settings.defaultSettings; }
-	}
-
-	[Serializable]
-	public class AntialiasingModel : PostProcessingModel
-	{
-		public override void Reset() { }
-	}
-
-	[Serializable]
-	public class AmbientOcclusionModel : PostProcessingModel
-	{
-		public override void Reset() { }
-	}
-
-	[Serializable]
-	public class VignetteModel : PostProcessingModel
-	{
-		public override void Reset() { }
-	}
-
-	[Serializable]
-	public class ColorGradingModel : PostProcessingModel
-	{
-		public override void Reset() { }
-	}
-
-	[Serializable]
-	public class MotionBlurModel : PostProcessingModel
-	{
-		public override void Reset() { }
-	}
-
-	/// <summary>A post-processing profile: which effects are on and their settings.</summary>
+	/// <summary>A post-processing profile: which effects are on and their settings (depth of field, the one the game's camera tunes).</summary>
 	public class PostProcessingProfile : ScriptableObject
 	{
-		public AntialiasingModel antialiasing = new AntialiasingModel();
-		public AmbientOcclusionModel ambientOcclusion = new AmbientOcclusionModel();
 		public DepthOfFieldModel depthOfField = new DepthOfFieldModel();
-		public MotionBlurModel motionBlur = new MotionBlurModel();
-		public BloomModel bloom = new BloomModel();
-		public ColorGradingModel colorGrading = new ColorGradingModel();
-		public VignetteModel vignette = new VignetteModel();
 	}
 
 	/// <summary>Holds the camera's profile (nothing is drawn).</summary>
 	public class PostProcessingBehaviour : MonoBehaviour
 	{
 		public PostProcessingProfile profile;
-		public Func<Vector2, Matrix4x4> jitteredMatrixFunc;
-
-		public void ResetTemporalEffects() { }
 	}
 }

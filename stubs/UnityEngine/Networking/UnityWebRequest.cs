@@ -141,7 +141,10 @@ namespace UnityEngine.Networking
 		Web.Outcome m_Outcome;
 		CancellationTokenSource m_Abort;
 
+		// Hooked when the assembly loads, so the frame events reach this stand-in before any scene runs.
+#pragma warning disable CA2255
 		[System.Runtime.CompilerServices.ModuleInitializer]
+#pragma warning restore CA2255
 		internal static void Hook()
 		{
 			Engine.OnPreUpdate += Poll;
@@ -399,7 +402,8 @@ namespace UnityEngine.Networking
 			else if (Web.IsLoopback(target))
 			{
 				m_Abort = new CancellationTokenSource();
-				m_Task = Task.Run(() => Web.SendLoopback(m_Method, target, body, headers, timeout, m_Abort.Token));
+				int limit = redirectLimit;
+				m_Task = Task.Run(() => Web.SendLoopback(m_Method, target, body, headers, timeout, limit, m_Abort.Token));
 			}
 			else
 			{

@@ -71,7 +71,7 @@ namespace UnityStandIn
 				{
 					if (s_Client == null)
 					{
-						var handler = new HttpClientHandler { UseProxy = false, AllowAutoRedirect = true, MaxAutomaticRedirections = 32 };
+						var handler = new HttpClientHandler { UseProxy = false, AllowAutoRedirect = false };
 						s_Client = new HttpClient(handler) { Timeout = Timeout.InfiniteTimeSpan };
 					}
 					return s_Client;
@@ -88,8 +88,11 @@ namespace UnityStandIn
 			public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		}
 
-		/// <summary>A real HTTP request to a loopback address (run on the thread pool).</summary>
-		internal static async Task<Outcome> SendLoopback(string method, Uri uri, byte[] body, IDictionary<string, string> headers, int timeoutSeconds, CancellationToken abort)
+		/// <summary>
+		/// A real HTTP request to a loopback address (run on the thread pool). Redirects are followed only while
+		/// they stay on loopback; one that leads elsewhere fails as unreachable.
+		/// </summary>
+		internal static async Task<Outcome> SendLoopback(string method, Uri uri, byte[] body, IDictionary<string, string> headers, int timeoutSeconds, int redirectLimit, CancellationToken abort)
 		{
 			var outcome = new Outcome();
 			using (var cts = CancellationTokenSource.CreateLinkedTokenSource(abort))
@@ -97,25 +100,48 @@ namespace UnityStandIn
 				if (timeoutSeconds > 0) cts.CancelAfter(TimeSpan.FromSeconds(timeoutSeconds));
 				try
 				{
-					using (var request = new HttpRequestMessage(new HttpMethod(method), uri))
+					for (int hop = 0; ; hop++)
 					{
-						string contentType = null;
-						foreach (var kv in headers)
+						using (var request = new HttpRequestMessage(new HttpMethod(method), uri))
 						{
-							if (string.Equals(kv.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)) { contentType = kv.Value; continue; }
-							request.Headers.TryAddWithoutValidation(kv.Key, kv.Value);
-						}
-						if (body != null)
-						{
-							request.Content = new ByteArrayContent(body);
-							if (contentType != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
-						}
-						using (HttpResponseMessage response = await Client.SendAsync(request, cts.Token).ConfigureAwait(false))
-						{
-							outcome.Code = (long)response.StatusCode;
-							outcome.Body = await response.Content.ReadAsByteArrayAsync(cts.Token).ConfigureAwait(false);
-							foreach (var h in response.Headers) outcome.Headers[h.Key] = string.Join(", ", h.Value);
-							foreach (var h in response.Content.Headers) outcome.Headers[h.Key] = string.Join(", ", h.Value);
+							string contentType = null;
+							foreach (var kv in headers)
+							{
+								if (string.Equals(kv.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)) { contentType = kv.Value; continue; }
+								request.Headers.TryAddWithoutValidation(kv.Key, kv.Value);
+							}
+							if (body != null)
+							{
+								request.Content = new ByteArrayContent(body);
+								if (contentType != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+							}
+							using (HttpResponseMessage response = await Client.SendAsync(request, cts.Token).ConfigureAwait(false))
+							{
+								int code = (int)response.StatusCode;
+								Uri location = response.Headers.Location;
+								if (code >= 300 && code < 400 && location != null && hop < redirectLimit)
+								{
+									Uri next = location.IsAbsoluteUri ? location : new Uri(uri, location);
+									if (!IsLoopback(next))
+									{
+										outcome.ConnectionFailed = true;
+										outcome.Error = "Cannot resolve destination host";
+										return outcome;
+									}
+									if (code == 303 || ((code == 301 || code == 302) && method == "POST"))
+									{
+										method = "GET";
+										body = null;
+									}
+									uri = next;
+									continue;
+								}
+								outcome.Code = code;
+								outcome.Body = await response.Content.ReadAsByteArrayAsync(cts.Token).ConfigureAwait(false);
+								foreach (var h in response.Headers) outcome.Headers[h.Key] = string.Join(", ", h.Value);
+								foreach (var h in response.Content.Headers) outcome.Headers[h.Key] = string.Join(", ", h.Value);
+								return outcome;
+							}
 						}
 					}
 				}

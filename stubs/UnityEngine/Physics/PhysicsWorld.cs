@@ -56,7 +56,10 @@ namespace UnityStandIn
 			public bool BodyKnown;
 		}
 
+		// Hooked when the assembly loads, so the frame events reach this stand-in before any scene runs.
+#pragma warning disable CA2255
 		[System.Runtime.CompilerServices.ModuleInitializer]
+#pragma warning restore CA2255
 		internal static void Hook()
 		{
 			Engine.OnFixedStep += FixedStep;

@@ -7,19 +7,15 @@ namespace UnityEngine
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 	public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
 	[Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
-	public enum OpaqueSortMode { Default = 0, FrontToBack = 1, NoDistanceSort = 2 }
 
 	public class Camera : Behaviour
 	{
-		public enum MonoOrStereoscopicEye { Left = 0, Right = 1, Mono = 2 }
-
 		public float fieldOfView { get; set; } = 60f;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
 		public int cullingMask { get; set; } = -1;
-		public int eventMask { get; set; } = -1;
 		public float depth { get; set; }
 		public RenderTexture targetTexture { get; set; }
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -29,9 +25,6 @@ namespace UnityEngine
 		public bool useOcclusionCulling { get; set; } = true;
 		public bool allowHDR { get; set; } = true;
 		public bool allowMSAA { get; set; } = true;
-		public bool allowDynamicResolution { get; set; }
-		public int targetDisplay { get; set; }
-		public OpaqueSortMode opaqueSortMode { get; set; }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
 		float? m_Aspect;
@@ -41,22 +34,12 @@ namespace UnityEngine
 			get => m_Aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
 			set => m_Aspect = value;
 		}
-		public void ResetAspect() => m_Aspect = null;
 
 		int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
 		int TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
 		public int pixelWidth => Mathf.Max(1, (int)(TargetWidth * rect.width));
 		public int pixelHeight => Mathf.Max(1, (int)(TargetHeight * rect.height));
-		public Rect pixelRect
-		{
-			get => new Rect(rect.x * TargetWidth, rect.y * TargetHeight, pixelWidth, pixelHeight);
-			set => rect = new Rect(value.x / TargetWidth, value.y / TargetHeight, value.width / TargetWidth, value.height / TargetHeight);
-		}
-		public int scaledPixelWidth => pixelWidth;
-		public int scaledPixelHeight => pixelHeight;
-
-		/// <summary>The camera that is rendering right now: none in the stand-in.</summary>
-		public static Camera current => null;
+		public Rect pixelRect => new Rect(rect.x * TargetWidth, rect.y * TargetHeight, pixelWidth, pixelHeight);
 
 		static Camera s_MainCache;
 		static int s_MainFrame = -1;
@@ -88,29 +71,9 @@ namespace UnityEngine
 				return list.ToArray();
 			}
 		}
-		public static int allCamerasCount => allCameras.Length;
-		public static int GetAllCameras(Camera[] cameras)
-		{
-			var all = allCameras;
-			int n = Math.Min(all.Length, cameras.Length);
-			Array.Copy(all, cameras, n);
-			return n;
-		}
 
 		/// <summary>Stand-in: nothing is drawn.</summary>
 		public void Render() { }
-		public void RenderWithShader(Shader shader, string replacementTag) { }
-		public void ResetProjectionMatrix() { }
-		public void ResetWorldToCameraMatrix() { }
-		public void CopyFrom(Camera other)
-		{
-			if (other == null) return;
-			fieldOfView = other.fieldOfView; orthographic = other.orthographic; orthographicSize = other.orthographicSize;
-			nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; cullingMask = other.cullingMask;
-			depth = other.depth; clearFlags = other.clearFlags; backgroundColor = other.backgroundColor; rect = other.rect;
-			renderingPath = other.renderingPath; targetTexture = other.targetTexture;
-			transform.position = other.transform.position; transform.rotation = other.transform.rotation;
-		}
 
 		#region projection
 		float TanHalfFov => Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
@@ -149,9 +112,7 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-		public Vector3 WorldToScreenPoint(Vector3 position, MonoOrStereoscopicEye eye) => WorldToScreenPoint(position);
 		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-		public Vector3 ScreenToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) => ScreenToWorldPoint(position);
 
 		/// <summary>A ray from the near plane through the viewport point.</summary>
 		public Ray ViewportPointToRay(Vector3 position)
@@ -161,7 +122,6 @@ namespace UnityEngine
 			return new Ray(CameraToWorld(nearLocal), transform.rotation * dirLocal);
 		}
 		public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
-		public Ray ScreenPointToRay(Vector3 position, MonoOrStereoscopicEye eye) => ScreenPointToRay(position);
 
 		#endregion
 	}

@@ -1,25 +1,9 @@
-// Stand-in for UnityEngine (Unity engine): Input (keyboard, mouse, axes, touches) read from a simulated state, and UnityStandIn.InputSim that drives it.
+// Stand-in for UnityEngine (Unity engine): Input (keyboard, mouse, axes, typed text) read from a simulated state, and UnityStandIn.InputSim that drives it.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public enum TouchType { Direct, Indirect, Stylus }
-	public enum IMECompositionMode { Auto, On, Off }
-
-	public struct Touch
-	{
-		public int fingerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 rawPosition { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
-		public TouchPhase phase { get; set; }
-		public TouchType type { get; set; }
-	}
-
 	public static class Input
 	{
 		public static bool GetKey(KeyCode key) => UnityStandIn.InputState.held.Contains(key);
@@ -51,24 +35,7 @@ namespace UnityEngine
 		public static bool anyKeyDown => UnityStandIn.InputState.down.Count > 0;
 		public static string inputString => UnityStandIn.InputState.inputString;
 
-		public static int touchCount => UnityStandIn.InputState.touches.Count;
-		public static Touch[] touches => UnityStandIn.InputState.touches.ToArray();
-		public static Touch GetTouch(int index) => UnityStandIn.InputState.touches[index];
-		public static bool touchSupported => false;
-		public static bool multiTouchEnabled { get; set; } = true;
 		public static bool simulateMouseWithTouches { get; set; } = true;
-
-		public static IMECompositionMode imeCompositionMode { get; set; }
-		public static string compositionString => "";
-		public static Vector2 compositionCursorPos { get; set; }
-
-		public static void ResetInputAxes()
-		{
-			UnityStandIn.InputState.held.Clear();
-			UnityStandIn.InputState.down.Clear();
-			UnityStandIn.InputState.up.Clear();
-			UnityStandIn.InputState.axes.Clear();
-		}
 	}
 }
 
@@ -83,7 +50,6 @@ namespace UnityStandIn
 		internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
 		internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
-		internal static readonly List<Touch> touches = new List<Touch>();
 		internal static Vector3 mousePosition;
 		internal static Vector3 lastFrameMousePosition;
 		internal static Vector2 scrollDelta;
@@ -97,7 +63,7 @@ namespace UnityStandIn
 			Engine.OnReset += Clear;
 		}
 
-		internal static void Touch() { }
+		internal static void Init() { }
 
 		static void EndFrame()
 		{
@@ -110,7 +76,7 @@ namespace UnityStandIn
 
 		internal static void Clear()
 		{
-			held.Clear(); down.Clear(); up.Clear(); axes.Clear(); touches.Clear();
+			held.Clear(); down.Clear(); up.Clear(); axes.Clear();
 			mousePosition = Vector3.zero; lastFrameMousePosition = Vector3.zero; scrollDelta = Vector2.zero;
 			inputString = ""; pointerOver = null; pointerOverUI = false;
 		}
@@ -211,7 +177,7 @@ namespace UnityStandIn
 		/// <summary>Press and release in the same frame (GetKeyDown and GetKeyUp both true for that frame).</summary>
 		public static void Tap(KeyCode key)
 		{
-			InputState.Touch();
+			InputState.Init();
 			InputState.down.Add(key);
 			InputState.up.Add(key);
 			InputState.held.Remove(key);
@@ -222,7 +188,7 @@ namespace UnityStandIn
 			foreach (var k in new List<KeyCode>(InputState.held)) Release(k);
 		}
 
-		public static void SetMousePosition(Vector3 position) { InputState.Touch(); InputState.mousePosition = new Vector3(position.x, position.y, 0f); }
+		public static void SetMousePosition(Vector3 position) { InputState.Init(); InputState.mousePosition = new Vector3(position.x, position.y, 0f); }
 		public static void SetMousePosition(float x, float y) => SetMousePosition(new Vector3(x, y, 0f));
 
 		public static void PressMouse(int button) => Press(InputState.MouseKey(button));
@@ -238,23 +204,21 @@ namespace UnityStandIn
 			ClickMouse(button);
 		}
 
-		public static void Scroll(float y) { InputState.Touch(); InputState.scrollDelta = new Vector2(0f, y); }
+		public static void Scroll(float y) { InputState.Init(); InputState.scrollDelta = new Vector2(0f, y); }
 
 		/// <summary>Sets a named axis (GetAxis returns it until ClearAxis).</summary>
-		public static void SetAxis(string axisName, float value) { InputState.Touch(); InputState.axes[axisName] = value; }
+		public static void SetAxis(string axisName, float value) { InputState.Init(); InputState.axes[axisName] = value; }
 		public static void ClearAxis(string axisName) => InputState.axes.Remove(axisName);
 
 		/// <summary>Text typed this frame (Input.inputString): '\b' is backspace, '\n' or '\r' is return.</summary>
-		public static void Type(string text) { InputState.Touch(); InputState.inputString += text; }
+		public static void Type(string text) { InputState.Init(); InputState.inputString += text; }
 
 		/// <summary>The UI object under the pointer (what EventSystem raycasts hit; null = nothing).</summary>
-		public static void SetPointerOver(GameObject uiObject) { InputState.Touch(); InputState.pointerOver = uiObject; }
+		public static void SetPointerOver(GameObject uiObject) { InputState.Init(); InputState.pointerOver = uiObject; }
 		public static GameObject PointerOver => InputState.pointerOver;
 
 		/// <summary>Makes EventSystem.IsPointerOverGameObject() true without naming an object.</summary>
-		public static void SetPointerOverUI(bool over) { InputState.Touch(); InputState.pointerOverUI = over; }
-
-		public static void SetTouches(params Touch[] touches) { InputState.Touch(); InputState.touches.Clear(); InputState.touches.AddRange(touches); }
+		public static void SetPointerOverUI(bool over) { InputState.Init(); InputState.pointerOverUI = over; }
 
 		/// <summary>Clears every simulated device state.</summary>
 		public static void Reset() => InputState.Clear();

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
 	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
-	public enum LightRenderMode { Auto = 0, ForcePixel = 1, ForceVertex = 2 }
 
 	public class Light : Behaviour
 	{
@@ -11,25 +10,14 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
 		public float range { get; set; } = 10f;
-		public float spotAngle { get; set; } = 30f;
 		public LightShadows shadows { get; set; }
-		public float shadowStrength { get; set; } = 1f;
-		public float bounceIntensity { get; set; } = 1f;
-		public int cullingMask { get; set; } = -1;
-		public LightRenderMode renderMode { get; set; }
-		public Texture cookie { get; set; }
-		public float cookieSize { get; set; } = 10f;
-		public Flare flare { get; set; }
 	}
-
-	public sealed class Flare : Object { }
 
 	public class Projector : Behaviour
 	{
 		public Material material { get; set; }
 		public float nearClipPlane { get; set; } = 0.1f;
 		public float farClipPlane { get; set; } = 100f;
-		public float fieldOfView { get; set; } = 60f;
 		public float aspectRatio { get; set; } = 1f;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 10f;

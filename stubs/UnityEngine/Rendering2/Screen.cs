@@ -23,7 +23,7 @@ namespace UnityEngine
 		static FullScreenMode s_Mode = FullScreenMode.FullScreenWindow;
 
 		static readonly Resolution[] s_Resolutions = Make(
-			800, 600, 1024, 768, 1280, 720, 1280, 800, 1280, 1024, 1366, 768, 1440, 900, 1600, 900, 1680, 1050, 1920, 1080, 1920, 1200, 2560, 1440);
+			800, 600, 1024, 768, 1280, 720, 1280, 800, 1280, 1024, 1366, 768, 1440, 900, 1600, 900, 1680, 1050, 1920, 1080);
 
 		static Resolution[] Make(params int[] sizes)
 		{
@@ -44,9 +44,12 @@ namespace UnityEngine
 		public static int height => s_Height;
 		public static float dpi => 96f;
 
-		/// <summary>The supported resolutions, smallest first (a plain list of common sizes).</summary>
+		/// <summary>The supported resolutions, smallest first (a plain list of common sizes up to the 1920x1080 desktop).</summary>
 		public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
-		public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
+		/// <summary>The display's mode: the set size in exclusive full screen, else the 1920x1080 desktop (as Unity reports the desktop in windowed modes).</summary>
+		public static Resolution currentResolution => s_Mode == FullScreenMode.ExclusiveFullScreen
+			? new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }
+			: new Resolution { width = 1920, height = 1080, refreshRate = 60 };
 
 		public static bool fullScreen
 		{

@@ -14,24 +14,13 @@ namespace UnityEngine
 		ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8,
 		DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19,
 	}
-	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-	public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-	public enum SpritePackingMode { Tight = 0, Rectangle = 1 }
 
 	public class Texture : Object
 	{
 		protected int m_Width, m_Height;
 		public virtual int width { get => m_Width; set => m_Width = value; }
 		public virtual int height { get => m_Height; set => m_Height = value; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
 		public int anisoLevel { get; set; } = 1;
-		public float mipMapBias { get; set; }
-		public int mipmapCount => 1;
-		public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
-		public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
 	}
 
 	/// <summary>A texture whose pixels are kept in memory (row by row from the bottom, as Unity's).</summary>
@@ -53,12 +42,8 @@ namespace UnityEngine
 		}
 
 		public TextureFormat format { get; private set; }
-		public bool isReadable => true;
-		public override int width { get => m_Width; set => throw new NotSupportedException("Texture2D width is read-only; use Resize/Reinitialize."); }
-		public override int height { get => m_Height; set => throw new NotSupportedException("Texture2D height is read-only; use Resize/Reinitialize."); }
-
-		public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "UnityWhite" };
-		public static Texture2D blackTexture { get { var t = new Texture2D(4, 4) { name = "UnityBlack" }; t.SetPixels(Fill(16, Color.clear)); return t; } }
+		public override int width { get => m_Width; set => throw new NotSupportedException("Texture2D width is read-only."); }
+		public override int height { get => m_Height; set => throw new NotSupportedException("Texture2D height is read-only."); }
 
 		static Color[] Fill(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
 
@@ -70,30 +55,13 @@ namespace UnityEngine
 		}
 
 		public Color GetPixel(int x, int y) => m_Pixels[Index(x, y)];
-		public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
 			m_Pixels[y * m_Width + x] = color;
 		}
 		public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-		public Color[] GetPixels(int miplevel) => GetPixels();
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-		{
-			var result = new Color[blockWidth * blockHeight];
-			for (int j = 0; j < blockHeight; j++)
-				for (int i = 0; i < blockWidth; i++)
-					result[j * blockWidth + i] = GetPixel(x + i, y + j);
-			return result;
-		}
-		public Color32[] GetPixels32()
-		{
-			var r = new Color32[m_Pixels.Length];
-			for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i];
-			return r;
-		}
 		public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors);
-		public void SetPixels(Color[] colors, int miplevel) => SetPixels(colors);
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{
 			if (colors == null) throw new ArgumentNullException(nameof(colors));
@@ -102,17 +70,8 @@ namespace UnityEngine
 				for (int i = 0; i < blockWidth; i++)
 					SetPixel(x + i, y + j, colors[j * blockWidth + i]);
 		}
-		public void SetPixels32(Color32[] colors)
-		{
-			var c = new Color[colors.Length];
-			for (int i = 0; i < c.Length; i++) c[i] = colors[i];
-			SetPixels(c);
-		}
-
 		/// <summary>Stand-in: pixels are already the texture's data; nothing is uploaded.</summary>
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
 		/// <summary>Raw bytes in the texture's format (RGBA32/ARGB32/RGB24/BGRA32/Alpha8/R8 are read; others leave the pixels).</summary>
 		public void LoadRawTextureData(byte[] data)
@@ -145,8 +104,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Reads the size from a PNG header (pixels are not decoded: they stay white); other data gives a 1x1 texture. Returns false for empty data.</summary>
-		public bool LoadImage(byte[] data) => LoadImage(data, false);
-		public bool LoadImage(byte[] data, bool markNonReadable)
+		public bool LoadImage(byte[] data)
 		{
 			if (data == null || data.Length == 0) return false;
 			int w = 1, h = 1;
@@ -160,31 +118,13 @@ namespace UnityEngine
 			return true;
 		}
 
-		public bool Reinitialize(int width, int height)
+		bool Reinitialize(int width, int height)
 		{
 			m_Width = Math.Max(1, width);
 			m_Height = Math.Max(1, height);
 			m_Pixels = Fill(m_Width * m_Height, Color.white);
 			return true;
 		}
-		public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
-		public bool Resize(int width, int height) => Reinitialize(width, height);
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
-
-		/// <summary>PNG encoding is not done by the stand-in: returns an empty array.</summary>
-		public byte[] EncodeToPNG() => Array.Empty<byte>();
-		public byte[] GetRawTextureData()
-		{
-			var bytes = new byte[m_Pixels.Length * 4];
-			for (int i = 0; i < m_Pixels.Length; i++)
-			{
-				Color32 c = m_Pixels[i];
-				bytes[i * 4] = c.r; bytes[i * 4 + 1] = c.g; bytes[i * 4 + 2] = c.b; bytes[i * 4 + 3] = c.a;
-			}
-			return bytes;
-		}
-		public void ReadPixels(Rect source, int destX, int destY) { }
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 	}
 
 	public class RenderTexture : Texture
@@ -193,25 +133,17 @@ namespace UnityEngine
 
 		public RenderTexture() : this(256, 256, 0) { }
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth, format, RenderTextureReadWrite.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			m_Width = width; m_Height = height; this.depth = depth; this.format = format;
 		}
 
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
-		public bool useMipMap { get; set; }
-		public bool autoGenerateMips { get; set; } = true;
-		public int antiAliasing { get; set; } = 1;
-		public bool enableRandomWrite { get; set; }
 		bool m_Created;
 		public bool Create() { m_Created = true; return true; }
 		public bool IsCreated() => m_Created;
 		public void Release() { m_Created = false; }
-		public void DiscardContents() { }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
 
 	public enum CustomRenderTextureUpdateMode { OnLoad = 0, Realtime = 1, OnDemand = 2 }
@@ -219,38 +151,34 @@ namespace UnityEngine
 
 	public class CustomRenderTexture : RenderTexture
 	{
-		public CustomRenderTexture(int width, int height) : base(width, height, 0) { }
 		public CustomRenderTexture(int width, int height, RenderTextureFormat format) : base(width, height, 0, format) { }
 
 		public Material material { get; set; }
-		public Material initializationMaterial { get; set; }
 		public CustomRenderTextureUpdateMode updateMode { get; set; }
 		public CustomRenderTextureUpdateMode initializationMode { get; set; }
 		public CustomRenderTextureInitializationSource initializationSource { get; set; }
 		public Color initializationColor { get; set; } = Color.white;
 		public Texture initializationTexture { get; set; }
 		public bool doubleBuffered { get; set; }
-		public float updatePeriod { get; set; }
 		/// <summary>Counts of requested updates/initialisations (nothing is drawn).</summary>
 		public int updateRequests { get; private set; }
 		public int initializeRequests { get; private set; }
 		public void Update() { updateRequests++; }
-		public void Update(int count) { updateRequests += count; }
 		public void Initialize() { initializeRequests++; }
 	}
 
 	public class Sprite : Object
 	{
-		/// <summary>A blank placeholder sprite (what Resources.Load gives for art without a file).</summary>
+		/// <summary>A blank placeholder sprite (what Resources.Load gives for art without a file): 1x1 pixel of a white texture.</summary>
 		public Sprite() { }
 
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Rect textureRect => rect;
-		public Vector2 pivot { get; private set; }
+		Texture2D m_Texture;
+		Rect? m_Rect;
+		/// <summary>The texture (a placeholder sprite gets a 1x1 white one of its own name).</summary>
+		public Texture2D texture => m_Texture ??= new Texture2D(1, 1) { name = name };
+		public Rect rect => m_Rect ?? new Rect(0f, 0f, 1f, 1f);
+		public Vector2 pivot { get; private set; } = new Vector2(0.5f, 0.5f);
 		public float pixelsPerUnit { get; private set; } = 100f;
-		public Vector4 border { get; private set; }
-		public bool packed => false;
 		public Bounds bounds
 		{
 			get
@@ -263,21 +191,17 @@ namespace UnityEngine
 
 		/// <summary>pivot is relative (0..1) as in Unity; the stored pivot is in pixels.</summary>
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
 		{
 			if (texture == null) throw new ArgumentNullException(nameof(texture));
 			if (rect.x < 0 || rect.y < 0 || rect.xMax > texture.width || rect.yMax > texture.height)
 				throw new ArgumentException("Could not create sprite (" + rect.x + ", " + rect.y + ", " + rect.width + ", " + rect.height + ") from a " + texture.width + "x" + texture.height + " texture.");
 			return new Sprite
 			{
-				texture = texture,
-				rect = rect,
+				m_Texture = texture,
+				m_Rect = rect,
 				pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
 				pixelsPerUnit = pixelsPerUnit <= 0f ? 100f : pixelsPerUnit,
-				border = border,
 				name = texture.name,
 			};
 		}

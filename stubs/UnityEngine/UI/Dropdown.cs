@@ -34,30 +34,21 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class DropdownEvent : UnityEvent<int> { }
 
-		[SerializeField] RectTransform m_Template;
 		[SerializeField] Text m_CaptionText;
 		[SerializeField] Image m_CaptionImage;
-		[SerializeField] Text m_ItemText;
-		[SerializeField] Image m_ItemImage;
 		[SerializeField] int m_Value;
 		[SerializeField] OptionDataList m_Options = new OptionDataList();
 		[SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
-		[SerializeField] float m_AlphaFadeSpeed = 0.15f;
 
-		bool m_Shown;
+		/// <summary>Whether the option list is open (Show/Hide, click, submit, cancel); no list objects are built.</summary>
+		[NonSerialized] bool m_Shown;
 
 		protected Dropdown() { }
 
-		public RectTransform template { get => m_Template; set { m_Template = value; RefreshShownValue(); } }
 		public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
 		public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
-		public Text itemText { get => m_ItemText; set { m_ItemText = value; RefreshShownValue(); } }
-		public Image itemImage { get => m_ItemImage; set { m_ItemImage = value; RefreshShownValue(); } }
 		public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
 		public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-		public float alphaFadeSpeed { get => m_AlphaFadeSpeed; set => m_AlphaFadeSpeed = value; }
-		/// <summary>Whether the option list is open (Show/Hide, click, submit, cancel).</summary>
-		public bool IsExpanded => m_Shown;
 
 		public int value
 		{
@@ -117,12 +108,6 @@ namespace UnityEngine.UI
 			RefreshShownValue();
 		}
 
-		public void AddOptions(List<Sprite> options)
-		{
-			foreach (var s in options) this.options.Add(new OptionData(s));
-			RefreshShownValue();
-		}
-
 		/// <summary>Removes every option; the value goes back to 0.</summary>
 		public void ClearOptions()
 		{
@@ -149,12 +134,5 @@ namespace UnityEngine.UI
 		}
 
 		void ImmediateDestroyDropdownList() { m_Shown = false; }
-
-		/// <summary>Stand-in for clicking an item in the open list: selects it and closes the list.</summary>
-		public void OnSelectItem(int index)
-		{
-			value = index;
-			Hide();
-		}
 	}
 }

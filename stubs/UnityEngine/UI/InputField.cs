@@ -7,17 +7,14 @@ namespace UnityEngine.UI
 {
 	/// <summary>Editable text. While focused it takes the characters of Input.inputString each frame ('\b' deletes;
 	/// Return ends a single-line edit: onSubmit then onEndEdit); Escape cancels back to the text it had when focused.</summary>
-	public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement, ILayoutElement
+	public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
 	{
 		public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
 		public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
 		public enum CharacterValidation { None = 0, Integer = 1, Decimal = 2, Alphanumeric = 3, Name = 4, EmailAddress = 5 }
 		public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
 
-		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
-		[Serializable] public class EndEditEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
 		[SerializeField] protected Text m_TextComponent;
@@ -25,28 +22,20 @@ namespace UnityEngine.UI
 		[SerializeField] ContentType m_ContentType = ContentType.Standard;
 		[SerializeField] InputType m_InputType = InputType.Standard;
 		[SerializeField] char m_AsteriskChar = '*';
-		[SerializeField] TouchScreenKeyboardType m_KeyboardType;
 		[SerializeField] LineType m_LineType = LineType.SingleLine;
-		[SerializeField] bool m_HideMobileInput;
 		[SerializeField] CharacterValidation m_CharacterValidation = CharacterValidation.None;
 		[SerializeField] int m_CharacterLimit;
 		[SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		OnValidateInput m_OnValidateInput;
-		[SerializeField] Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-		[SerializeField] bool m_CustomCaretColor;
-		[SerializeField] Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
 		[SerializeField] protected string m_Text = string.Empty;
-		[SerializeField, Range(0f, 4f)] float m_CaretBlinkRate = 0.85f;
-		[SerializeField, Range(1, 5)] int m_CaretWidth = 1;
 		[SerializeField] bool m_ReadOnly;
 
-		bool m_AllowInput;
-		bool m_WasCanceled;
-		string m_OriginalText = "";
-		int m_ActivatedFrame = -1;
-		int m_CaretPosition, m_SelectAnchor;
+		[NonSerialized] bool m_AllowInput;
+		[NonSerialized] bool m_WasCanceled;
+		[NonSerialized] string m_OriginalText = "";
+		[NonSerialized] int m_ActivatedFrame = -1;
+		[NonSerialized] int m_CaretPosition, m_SelectAnchor;
 
 		protected InputField() { }
 
@@ -55,22 +44,13 @@ namespace UnityEngine.UI
 		public ContentType contentType { get => m_ContentType; set { m_ContentType = value; EnforceContentType(); } }
 		public InputType inputType { get => m_InputType; set => m_InputType = value; }
 		public char asteriskChar { get => m_AsteriskChar; set => m_AsteriskChar = value; }
-		public TouchScreenKeyboardType keyboardType { get => m_KeyboardType; set => m_KeyboardType = value; }
 		public LineType lineType { get => m_LineType; set => m_LineType = value; }
 		public bool multiLine => m_LineType != LineType.SingleLine;
-		public bool shouldHideMobileInput { get => m_HideMobileInput; set => m_HideMobileInput = value; }
 		public CharacterValidation characterValidation { get => m_CharacterValidation; set => m_CharacterValidation = value; }
 		public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-		public float caretBlinkRate { get => m_CaretBlinkRate; set => m_CaretBlinkRate = value; }
-		public int caretWidth { get => m_CaretWidth; set => m_CaretWidth = value; }
-		public Color caretColor { get => m_CustomCaretColor ? m_CaretColor : (textComponent != null ? textComponent.color : Color.black); set => m_CaretColor = value; }
-		public bool customCaretColor { get => m_CustomCaretColor; set => m_CustomCaretColor = value; }
-		public Color selectionColor { get => m_SelectionColor; set => m_SelectionColor = value; }
 		public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
 		public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
 		public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-		[Obsolete("onValueChange has been renamed to onValueChanged")] public OnChangeEvent onValueChange { get => onValueChanged; set => onValueChanged = value; }
-		public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
 
 		/// <summary>The maximum number of characters (0 = unlimited); lowering it cuts the text.</summary>
 		public int characterLimit
@@ -84,11 +64,9 @@ namespace UnityEngine.UI
 		}
 
 		public bool isFocused => m_AllowInput;
-		public bool wasCanceled => m_WasCanceled;
 
+		/// <summary>Where typing inserts (0..text length).</summary>
 		public int caretPosition { get => m_CaretPosition; set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_SelectAnchor = m_CaretPosition; } }
-		public int selectionAnchorPosition { get => m_SelectAnchor; set => m_SelectAnchor = Mathf.Clamp(value, 0, m_Text.Length); }
-		public int selectionFocusPosition { get => m_CaretPosition; set => m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
 
 		public string text
 		{
@@ -104,12 +82,12 @@ namespace UnityEngine.UI
 			value ??= "";
 			value = value.Replace("\0", string.Empty);
 			if (m_LineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
-			if (m_CharacterValidation != CharacterValidation.None || onValidateInput != null)
+			if (m_CharacterValidation != CharacterValidation.None)
 			{
 				var sb = new System.Text.StringBuilder();
 				foreach (char c in value)
 				{
-					char v = onValidateInput != null ? onValidateInput(sb.ToString(), sb.Length, c) : Validate(sb.ToString(), sb.Length, c);
+					char v = Validate(sb.ToString(), sb.Length, c);
 					if (v != 0) sb.Append(v);
 				}
 				value = sb.ToString();
@@ -222,12 +200,6 @@ namespace UnityEngine.UI
 			if (!shift) m_SelectAnchor = m_CaretPosition;
 		}
 
-		public void MoveTextStart(bool shift)
-		{
-			m_CaretPosition = 0;
-			if (!shift) m_SelectAnchor = 0;
-		}
-
 		public override void OnSelect(BaseEventData eventData)
 		{
 			base.OnSelect(eventData);
@@ -252,18 +224,12 @@ namespace UnityEngine.UI
 			if (!isFocused) ActivateInputField();
 		}
 
-		public virtual void OnUpdateSelected(BaseEventData eventData) { }
-		public virtual void OnBeginDrag(PointerEventData eventData) { }
-		public virtual void OnDrag(PointerEventData eventData) { }
-		public virtual void OnEndDrag(PointerEventData eventData) { }
-
 		void Insert(char c)
 		{
 			if (m_ReadOnly) return;
 			int start = Math.Min(m_CaretPosition, m_SelectAnchor), end = Math.Max(m_CaretPosition, m_SelectAnchor);
 			string before = m_Text.Substring(0, start), after = m_Text.Substring(end);
-			if (onValidateInput != null) c = onValidateInput(before + after, start, c);
-			else if (m_CharacterValidation != CharacterValidation.None) c = Validate(before + after, start, c);
+			if (m_CharacterValidation != CharacterValidation.None) c = Validate(before + after, start, c);
 			if (c == 0) return;
 			if (m_CharacterLimit > 0 && before.Length + after.Length >= m_CharacterLimit) return;
 			SetText(before + c + after);
@@ -310,23 +276,5 @@ namespace UnityEngine.UI
 			if (!submitted && m_AllowInput && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) && m_LineType != LineType.MultiLineNewline)
 				Submit();
 		}
-
-		public virtual void Rebuild(CanvasUpdate update) { }
-		public virtual void LayoutComplete() { }
-		public virtual void GraphicUpdateComplete() { }
-		public virtual void CalculateLayoutInputHorizontal() { }
-		public virtual void CalculateLayoutInputVertical() { }
-		public virtual float minWidth => 0f;
-		public virtual float preferredWidth => m_TextComponent != null ? m_TextComponent.preferredWidth : 0f;
-		public virtual float flexibleWidth => -1f;
-		public virtual float minHeight => 0f;
-		public virtual float preferredHeight => m_TextComponent != null ? m_TextComponent.preferredHeight : 0f;
-		public virtual float flexibleHeight => -1f;
-		public virtual int layoutPriority => 1;
 	}
-}
-
-namespace UnityEngine
-{
-	public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7, Social = 9, Search = 10 }
 }

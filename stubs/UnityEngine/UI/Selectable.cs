@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI (Unity UI): Selectable (interactable, navigation, selection and pointer state, colour/sprite transitions), Navigation, ColorBlock, SpriteState, AnimationTriggers and Button.
+// Stand-in for UnityEngine.UI (Unity UI): Selectable (interactable, navigation, selection and pointer state, colour/sprite transitions), Navigation, ColorBlock, SpriteState and Button.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -89,21 +89,6 @@ namespace UnityEngine.UI
 		public override int GetHashCode() => 0;
 	}
 
-	[Serializable]
-	public class AnimationTriggers
-	{
-		[SerializeField] string m_NormalTrigger = "Normal";
-		[SerializeField] string m_HighlightedTrigger = "Highlighted";
-		[SerializeField] string m_PressedTrigger = "Pressed";
-		[SerializeField] string m_SelectedTrigger = "Selected";
-		[SerializeField] string m_DisabledTrigger = "Disabled";
-		public string normalTrigger { get => m_NormalTrigger; set => m_NormalTrigger = value; }
-		public string highlightedTrigger { get => m_HighlightedTrigger; set => m_HighlightedTrigger = value; }
-		public string pressedTrigger { get => m_PressedTrigger; set => m_PressedTrigger = value; }
-		public string selectedTrigger { get => m_SelectedTrigger; set => m_SelectedTrigger = value; }
-		public string disabledTrigger { get => m_DisabledTrigger; set => m_DisabledTrigger = value; }
-	}
-
 	/// <summary>Base of the interactive controls: interactable (also through parent CanvasGroups), navigation between selectables,
 	/// selection through the EventSystem, pointer state and the colour-tint / sprite-swap transitions.</summary>
 	public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
@@ -117,28 +102,16 @@ namespace UnityEngine.UI
 		[SerializeField] Transition m_Transition = Transition.ColorTint;
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
 		[SerializeField] SpriteState m_SpriteState;
-		[SerializeField] AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
 		[SerializeField] bool m_Interactable = true;
 		[SerializeField] Graphic m_TargetGraphic;
 
-		bool m_EnableCalled;
-
-		public static Selectable[] allSelectablesArray => s_Selectables.ToArray();
-		public static int allSelectableCount => s_Selectables.Count;
-		[Obsolete("Replaced with allSelectablesArray to have better performance when disabling a element", false)]
-		public static List<Selectable> allSelectables => new List<Selectable>(s_Selectables);
-		public static int AllSelectablesNoAlloc(Selectable[] selectables)
-		{
-			int n = Math.Min(selectables.Length, s_Selectables.Count);
-			s_Selectables.CopyTo(0, selectables, 0, n);
-			return n;
-		}
+		[NonSerialized] bool m_EnableCalled;
+		[NonSerialized] bool m_PointerInside, m_PointerDown, m_HasSelection;
 
 		public Navigation navigation { get => m_Navigation; set { m_Navigation = value; OnSetProperty(); } }
 		public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
 		public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
 		public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; OnSetProperty(); } }
-		public AnimationTriggers animationTriggers { get => m_AnimationTriggers; set { m_AnimationTriggers = value; OnSetProperty(); } }
 		public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
 		public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 
@@ -156,9 +129,9 @@ namespace UnityEngine.UI
 			}
 		}
 
-		protected bool isPointerInside { get; set; }
-		protected bool isPointerDown { get; set; }
-		protected bool hasSelection { get; set; }
+		protected bool isPointerInside { get => m_PointerInside; set => m_PointerInside = value; }
+		protected bool isPointerDown { get => m_PointerDown; set => m_PointerDown = value; }
+		protected bool hasSelection { get => m_HasSelection; set => m_HasSelection = value; }
 
 		protected Selectable() { }
 
@@ -183,9 +156,6 @@ namespace UnityEngine.UI
 			if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>();
 		}
 
-		protected override void OnCanvasGroupChanged() => OnSetProperty();
-		protected override void OnDidApplyAnimationProperties() => OnSetProperty();
-
 		protected override void OnEnable()
 		{
 			if (m_EnableCalled) return;
@@ -195,12 +165,6 @@ namespace UnityEngine.UI
 			isPointerDown = false;
 			DoStateTransition(currentSelectionState, true);
 			m_EnableCalled = true;
-		}
-
-		protected override void OnTransformParentChanged()
-		{
-			base.OnTransformParentChanged();
-			OnCanvasGroupChanged();
 		}
 
 		void OnSetProperty() => DoStateTransition(currentSelectionState, false);

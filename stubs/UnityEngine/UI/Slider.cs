@@ -6,7 +6,7 @@ using UnityEngine.Events;
 namespace UnityEngine.UI
 {
 	/// <summary>A value between minValue and maxValue (rounded when wholeNumbers); setting value raises onValueChanged.</summary>
-	public class Slider : Selectable, ICanvasElement
+	public class Slider : Selectable
 	{
 		public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
 
@@ -40,12 +40,6 @@ namespace UnityEngine.UI
 
 		public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
-		public float normalizedValue
-		{
-			get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value);
-			set => this.value = Mathf.Lerp(minValue, maxValue, value);
-		}
-
 		float stepSize => wholeNumbers ? 1f : (maxValue - minValue) * 0.1f;
 
 		float ClampValue(float input)
@@ -62,10 +56,6 @@ namespace UnityEngine.UI
 			m_Value = newValue;
 			if (sendCallback) m_OnValueChanged.Invoke(newValue);
 		}
-
-		public virtual void Rebuild(CanvasUpdate executing) { }
-		public virtual void LayoutComplete() { }
-		public virtual void GraphicUpdateComplete() { }
 
 		protected override void OnEnable()
 		{
@@ -109,12 +99,10 @@ namespace UnityEngine.UI
 		public override Selectable FindSelectableOnRight() => navigation.mode == Navigation.Mode.Automatic && horizontal ? null : base.FindSelectableOnRight();
 		public override Selectable FindSelectableOnUp() => navigation.mode == Navigation.Mode.Automatic && !horizontal ? null : base.FindSelectableOnUp();
 		public override Selectable FindSelectableOnDown() => navigation.mode == Navigation.Mode.Automatic && !horizontal ? null : base.FindSelectableOnDown();
-
-		public void SetDirection(Direction direction, bool includeRectLayouts) => this.direction = direction;
 	}
 
 	/// <summary>A 0..1 value (snapped to numberOfSteps when above 1) with a handle size; setting value raises onValueChanged.</summary>
-	public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
+	public class Scrollbar : Selectable
 	{
 		public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
 
@@ -184,66 +172,36 @@ namespace UnityEngine.UI
 					break;
 			}
 		}
-
-		public virtual void OnBeginDrag(PointerEventData eventData) { }
-		public virtual void OnDrag(PointerEventData eventData) { }
-		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
-		public virtual void Rebuild(CanvasUpdate executing) { }
-		public virtual void LayoutComplete() { }
-		public virtual void GraphicUpdateComplete() { }
-		public void SetDirection(Direction direction, bool includeRectLayouts) => this.direction = direction;
 	}
 
 	/// <summary>Scroll state as normalized positions (0..1; 1 = top for vertical). Setting them, the scroll wheel or the
 	/// linked scrollbars raise onValueChanged. There is no layout, so content is not moved.</summary>
-	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement, ILayoutElement, ILayoutGroup
+	public class ScrollRect : UIBehaviour, IScrollHandler
 	{
-		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-		public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
-
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] RectTransform m_Content;
 		[SerializeField] bool m_Horizontal = true;
 		[SerializeField] bool m_Vertical = true;
-		[SerializeField] MovementType m_MovementType = MovementType.Elastic;
-		[SerializeField] float m_Elasticity = 0.1f;
-		[SerializeField] bool m_Inertia = true;
-		[SerializeField] float m_DecelerationRate = 0.135f;
 		[SerializeField] float m_ScrollSensitivity = 1.0f;
 		[SerializeField] RectTransform m_Viewport;
 		[SerializeField] Scrollbar m_HorizontalScrollbar;
 		[SerializeField] Scrollbar m_VerticalScrollbar;
-		[SerializeField] ScrollbarVisibility m_HorizontalScrollbarVisibility;
-		[SerializeField] ScrollbarVisibility m_VerticalScrollbarVisibility;
-		[SerializeField] float m_HorizontalScrollbarSpacing;
-		[SerializeField] float m_VerticalScrollbarSpacing;
 		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
 		Vector2 m_Normalized = new Vector2(0f, 1f);
-		Vector2 m_Velocity;
-		bool m_Dragging;
 
 		protected ScrollRect() { }
 
 		public RectTransform content { get => m_Content; set => m_Content = value; }
 		public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
 		public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-		public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
-		public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-		public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-		public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
 		public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
 		public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
 		public Scrollbar horizontalScrollbar { get => m_HorizontalScrollbar; set => SetScrollbar(ref m_HorizontalScrollbar, value, SetHorizontalNormalizedPosition); }
 		public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => SetScrollbar(ref m_VerticalScrollbar, value, SetVerticalNormalizedPosition); }
-		public ScrollbarVisibility horizontalScrollbarVisibility { get => m_HorizontalScrollbarVisibility; set => m_HorizontalScrollbarVisibility = value; }
-		public ScrollbarVisibility verticalScrollbarVisibility { get => m_VerticalScrollbarVisibility; set => m_VerticalScrollbarVisibility = value; }
-		public float horizontalScrollbarSpacing { get => m_HorizontalScrollbarSpacing; set => m_HorizontalScrollbarSpacing = value; }
-		public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set => m_VerticalScrollbarSpacing = value; }
 		public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-		public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
 
 		void SetScrollbar(ref Scrollbar field, Scrollbar value, UnityAction<float> listener)
 		{
@@ -299,14 +257,10 @@ namespace UnityEngine.UI
 		{
 			if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
 			if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition);
-			m_Dragging = false;
-			m_Velocity = Vector2.zero;
 			base.OnDisable();
 		}
 
 		public override bool IsActive() => base.IsActive() && m_Content != null;
-
-		public virtual void StopMovement() { m_Velocity = Vector2.zero; }
 
 		/// <summary>A wheel step moves a tenth of the range (times scrollSensitivity); up scrolls toward the top.</summary>
 		public virtual void OnScroll(PointerEventData data)
@@ -329,25 +283,5 @@ namespace UnityEngine.UI
 			if (vertical) n.y = Mathf.Clamp01(n.y - delta.y * m_ScrollSensitivity * 0.1f);
 			SetNormalized(n);
 		}
-
-		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) m_Velocity = Vector2.zero; }
-		public virtual void OnBeginDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left && IsActive()) m_Dragging = true; }
-		public virtual void OnEndDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) m_Dragging = false; }
-		public virtual void OnDrag(PointerEventData eventData) { }
-
-		public virtual void Rebuild(CanvasUpdate executing) { }
-		public virtual void LayoutComplete() { }
-		public virtual void GraphicUpdateComplete() { }
-		public virtual void CalculateLayoutInputHorizontal() { }
-		public virtual void CalculateLayoutInputVertical() { }
-		public virtual float minWidth => -1f;
-		public virtual float preferredWidth => -1f;
-		public virtual float flexibleWidth => -1f;
-		public virtual float minHeight => -1f;
-		public virtual float preferredHeight => -1f;
-		public virtual float flexibleHeight => -1f;
-		public virtual int layoutPriority => -1;
-		public virtual void SetLayoutHorizontal() { }
-		public virtual void SetLayoutVertical() { }
 	}
 }

@@ -8,7 +8,7 @@ using UnityEngine.Events;
 namespace UnityEngine.UI
 {
 	/// <summary>An on/off control. Setting isOn raises onValueChanged; in a group, turning one on turns the others off.</summary>
-	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler, ICanvasElement
+	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
 	{
 		public enum ToggleTransition { None = 0, Fade = 1 }
 
@@ -35,10 +35,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public virtual void Rebuild(CanvasUpdate executing) { }
-		public virtual void LayoutComplete() { }
-		public virtual void GraphicUpdateComplete() { }
-
 		protected override void OnDestroy()
 		{
 			if (m_Group != null) m_Group.EnsureValidState();
@@ -56,20 +52,6 @@ namespace UnityEngine.UI
 		{
 			SetToggleGroup(null, false);
 			base.OnDisable();
-		}
-
-		protected override void OnDidApplyAnimationProperties()
-		{
-			if (graphic != null)
-			{
-				bool oldValue = !Mathf.Approximately(graphic.canvasRenderer.GetColor().a, 0f);
-				if (m_IsOn != oldValue)
-				{
-					m_IsOn = oldValue;
-					Set(!oldValue);
-				}
-			}
-			base.OnDidApplyAnimationProperties();
 		}
 
 		void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
@@ -133,7 +115,7 @@ namespace UnityEngine.UI
 	public class ToggleGroup : UIBehaviour
 	{
 		[SerializeField] bool m_AllowSwitchOff;
-		protected List<Toggle> m_Toggles = new List<Toggle>();
+		[NonSerialized] protected List<Toggle> m_Toggles = new List<Toggle>();
 
 		protected ToggleGroup() { }
 

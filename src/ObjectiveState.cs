@@ -1,0 +1,11 @@
+/// <summary>
+/// The state of a campaign objective shown in the objectives window.
+/// </summary>
+public enum ObjectiveState
+{
+    Inactive,
+    Active,
+    Completed,
+    Failed,
+    Hidden,
+}
