@@ -77,6 +77,8 @@ public class SurvivalResultWindow : UIWindow
             LevelCoroutineHelper.BeginCoroutine(TryToGetSteamPicture(pic, 10,  Steamworks.SteamUser.GetSteamID()));
             LevelCoroutineHelper.BeginCoroutine(WaitForRankLoad());
         }
+        // The reached wave is the run's leaderboard score (the best one is kept by SaveSurvivalScore).
+        SurvivalPlayerProfileData.Instance.SaveSurvivalScore(reachedWave);
         SurvivalPlayerProfileData.Instance.RefreshSurvivalScoreBoard();
     }
 

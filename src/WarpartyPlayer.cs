@@ -976,6 +976,10 @@ public class WarpartyPlayer : WarpartyNetworkBehaviour {
             }
         }
 
+        // The headless server posts the ranked result (both players' Elo) through the Steam web API.
+        if (WarpartyPUNRoomManager.CurrentRoomType == WarpartyPUNRoomManager.PUNRoomType.RT_Headless && players.Count > 0)
+            WarpartyPunHeadless.SendMatchResultToLeaderboard(players[0], this);
+
         foreach (HumanPlayer humanSpectator in AllHumanSpectators) {
             humanSpectator.RpcShowSpectatorMessage();
         }

@@ -48,21 +48,21 @@ namespace Photon.Pun
 		internal static void RegisterPhotonView(PhotonView view)
 		{
 			PhotonView existing;
-			if (photonViewList.TryGetValue(view.ViewID, out existing) && existing != view && existing != null)
+			if (photonViewList.TryGetValue(view.RawViewID, out existing) && existing != view && existing != null)
 			{
-				Debug.LogError(string.Format("PhotonView ID duplicate found: {0}. New: {1} old: {2}. Maybe one wasn't destroyed on scene load?! Check for 'DontDestroyOnLoad'. Destroying old entry, adding new.", view.ViewID, view, existing));
+				Debug.LogError(string.Format("PhotonView ID duplicate found: {0}. New: {1} old: {2}. Maybe one wasn't destroyed on scene load?! Check for 'DontDestroyOnLoad'. Destroying old entry, adding new.", view.RawViewID, view, existing));
 				existing.registered = false;
 			}
-			photonViewList[view.ViewID] = view;
+			photonViewList[view.RawViewID] = view;
 			view.registered = true;
 		}
 
 		internal static void LocalCleanPhotonView(PhotonView view)
 		{
 			PhotonView existing;
-			if (photonViewList.TryGetValue(view.ViewID, out existing) && ReferenceEquals(existing, view))
+			if (photonViewList.TryGetValue(view.RawViewID, out existing) && ReferenceEquals(existing, view))
 			{
-				photonViewList.Remove(view.ViewID);
+				photonViewList.Remove(view.RawViewID);
 			}
 			view.registered = false;
 		}

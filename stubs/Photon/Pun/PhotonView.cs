@@ -55,6 +55,9 @@ namespace Photon.Pun
 			}
 		}
 
+		/// <summary>The id as stored, without registering a scene view on first read.</summary>
+		internal int RawViewID { get { return viewIdField; } }
+
 		public int Prefix
 		{
 			get
