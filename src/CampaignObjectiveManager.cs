@@ -94,7 +94,7 @@ public class CampaignObjectiveManager : MonoBehaviour
 
         // Victory fires when this object has no children. That relies on finished objectives being
         // removed from under the manager, and it fires again on every frame afterwards.
-        if(VictoryOnLastObjectiveComplete && WarpartyPlayer.Local && transform.childCount == 0)
+        if(VictoryOnLastObjectiveComplete && WarpartyPlayer.Local && transform.childCount == 0 && WarpartyPlayer.Local.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Playing)
         {
             WarpartyPlayer.Local.SetVictorious();
         }

@@ -242,7 +242,7 @@ public class DamageDesc
 						healthComponent.ChangeHealth(damage * this.AoEDamageFallOff, source.oEntity, this.eDamageType, true);
 					}
 					source.OnDealDamage(healthComponent.oEntity, damage, this.eDamageType);
-					source.HandleLifesteal(damage);
+					source.HandleLifesteal(-damage);
 					// On-hit effects are applied only to targets that survive the hit.
 					if (healthComponent.GetHealth() <= 0f)
 					{

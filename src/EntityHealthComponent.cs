@@ -363,6 +363,8 @@ public class EntityHealthComponent : BaseEntityComponent
         if (fHealth <= 0)
         {
             oEntity.OnKillEntity();
+            if (GameState.campaignMode && CampaignObjectiveManager.Instance)
+                CampaignObjectiveManager.Instance.SendKillToActiveCampaignObjectives(oEntity);
         }
         
         if(OnHealthChanged != null) {

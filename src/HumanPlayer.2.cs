@@ -287,7 +287,7 @@ public partial class HumanPlayer : WarpartyPlayer
         {
             this.EndGameStatsManager.SetSupplyCapped(true);
         }
-        else if (this.EndGameStatsManager.GetSupplyCapped() == true && oPopManager.CurrentPopulationCost <= oPopManager.currentPopulationCap && oPopManager.currentPopulationCap > 0)
+        else if (this.EndGameStatsManager.GetSupplyCapped() == true && oPopManager.CurrentPopulationCost < oPopManager.currentPopulationCap && oPopManager.currentPopulationCap > 0)
         {
             this.EndGameStatsManager.SetSupplyCapped(false);
         }

@@ -81,6 +81,8 @@ public class MapEntitySpawner : MonoBehaviour
             var owner = GetOwner();
             oSpawnedEntity = Utility.CreateEntity(vActualSpawnpoint, transform.rotation, oObjecttoSpawn.GetComponent<BaseEntity>(), owner, null, true, true);
             onSpawn?.Invoke(oSpawnedEntity);
+            if (levelActionOnEntityDeath != null)
+                oSpawnedEntity.EventOnDeath.AddListener((entity, killer) => levelActionOnEntityDeath.DoAction(entity));
         }
         else if (oObjecttoSpawn.GetComponent<PhotonView>())
         {

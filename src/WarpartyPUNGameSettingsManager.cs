@@ -491,13 +491,8 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
                     {
                         int idx = Random.Range(0, availableSpawns.Count);
                         player.spawnLocationIndex = availableSpawns[idx];
-                        // idx indexes availableSpawns, not spawnmarkers, so this position comes
-                        // from the marker at that slot of the list, which is not always the marker
-                        // just assigned.
-                        if (idx < spawnmarkers.Count)
-                        {
-                            position = spawnmarkers[idx].transform.position;
-                        }
+                        // The reference point is the marker just assigned to this player.
+                        position = spawnmarkers[player.spawnLocationIndex].transform.position;
                         availableSpawns.RemoveAt(idx);
                         if (availableSpawns.Count == 0)
                         {
@@ -722,10 +717,8 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
                         {
                             aiPlayer.StartAi();
                         }
-                        // The marker removed here is always the first entry, even when the
-                        // farthest-distance pick chose a different one. The list shrinks by one
-                        // per base either way.
-                        spawnMarkerTeams[j].SpawnMarkers.RemoveAt(0);
+                        // The marker that was used is removed, so it cannot be picked again.
+                        spawnMarkerTeams[j].SpawnMarkers.Remove(spawnMarker);
 
                         if (spawnMarkerTeams[j].SpawnMarkers.Count <= 0)
                         {

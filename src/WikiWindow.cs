@@ -190,5 +190,14 @@ public class WikiWindow : UIWindow
 				UnityEngine.Object.Destroy(model.gameObject);
 			}
 		}
+		// The can-build and built-by buttons copied in by the last WikiButton go as well.
+		foreach (Transform copy in this._wikiInfo.transform.Find("CanBuildButtons/CanBuild"))
+		{
+			UnityEngine.Object.Destroy(copy.gameObject);
+		}
+		foreach (Transform copy in this._wikiInfo.transform.Find("BuildByButtons/BuiltBy"))
+		{
+			UnityEngine.Object.Destroy(copy.gameObject);
+		}
 	}
 }

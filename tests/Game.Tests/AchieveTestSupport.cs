@@ -69,5 +69,7 @@ internal static class AchieveTestSupport
 		Engine.Boot(Data.LevelSettings.game.sceneName);
 		if (!Engine.StepUntil(() => MainMenuWindow.instance != null && GameObject.Find("Canvas/MainMenu") != null && PlayerProfileData.Instance != null, 600))
 			throw new Exception("the main menu did not open");
+		// Start of the profile singletons (leaderboard find and first download) runs on the next frames.
+		Engine.Step(5);
 	}
 }

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -14,8 +12,8 @@ public class J1StartToMainMenuTests
 	[Fact]
 	public void GameSceneOpensTheMainMenuWithWiredButtons()
 	{
-		string dataPath = Path.Combine(Path.GetTempPath(), "j1-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+		string dataPath = AchieveTestSupport.NewDataPath("j1");
+		AchieveTestSupport.ForgetGameStatics();
 		try
 		{
 			Engine.Boot(Data.LevelSettings.game.sceneName);
@@ -41,9 +39,7 @@ public class J1StartToMainMenuTests
 		}
 		finally
 		{
-			Engine.Reset();
-			Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-			try { Directory.Delete(dataPath, true); } catch (Exception) { }
+			AchieveTestSupport.Cleanup(dataPath);
 		}
 	}
 }

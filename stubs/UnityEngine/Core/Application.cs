@@ -127,8 +127,7 @@ namespace UnityEngine
 			Debug.Log("[Application.OpenURL] " + url);
 		}
 
-		public static void Quit() => Quit(0);
-		public static void Quit(int exitCode) => Engine.RequestQuit(exitCode);
+		public static void Quit() => Engine.RequestQuit(0);
 		public static void Unload() => Engine.RequestQuit(0);
 
 		public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneList.Exists(levelName);

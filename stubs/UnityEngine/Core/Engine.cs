@@ -36,6 +36,7 @@ namespace UnityStandIn
 			if (s_Quit) return;
 			if (!Application.RaiseWantsToQuit()) return;
 			s_Quit = true;
+			Debug.Log("Application.Quit: the game asked to quit (exit code " + exitCode + ").");
 			s_ExitCode = exitCode;
 		}
 
