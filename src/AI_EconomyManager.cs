@@ -701,6 +701,8 @@ public class AI_EconomyManager
                     builder.TimeUntilBuildingClear = Time.time + _settings.EconomySettings.TimeToWaitUntilRelocatingBuilding;
 
                     _settings.EconomySettings.ReservedBuildingType = ActionTypeBuilding.AT_None;
+                    // A placed building moves the build order on, as a queued unit or research does.
+                    _settings.EconomySettings.PositionInList++;
 
                     return;
                 }

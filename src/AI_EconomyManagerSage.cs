@@ -408,6 +408,8 @@ public class AI_EconomyManagerSage : AI_EconomyManager
                     // can be relocated.
                     villager.TimeUntilBuildingClear = Time.time + _settings.EconomySettings.TimeToWaitUntilRelocatingBuilding;
                     _settings.EconomySettings.ReservedBuildingType = ActionTypeBuilding.AT_None;
+                    // A placed building moves the build order on, as a queued unit or research does.
+                    _settings.EconomySettings.PositionInList++;
                     break;
                 }
             }

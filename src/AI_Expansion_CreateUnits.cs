@@ -774,7 +774,7 @@ public class AI_Expansion_CreateUnits
 
     /// <summary>
     /// Loops until a slot is found and appends a new group when all groups are full. A party size
-    /// of zero or less never admits anyone, so this loop never ends.
+    /// of zero or less counts as one, so the loop always ends.
     /// </summary>
     private void SplitIntoAttackParties(BaseEntity entity)
     {
@@ -785,7 +785,7 @@ public class AI_Expansion_CreateUnits
                 AttackPartyGroups.Add(new List<BaseEntity>());
             }
 
-            if (AttackPartyGroups[x].Count >= _player.PlayerManager.GetSettings().MilitarySettings.AttackPartySize)
+            if (AttackPartyGroups[x].Count >= Mathf.Max(1, _player.PlayerManager.GetSettings().MilitarySettings.AttackPartySize))
                 continue;
             AttackPartyGroups[x].Add(entity);
             break;
@@ -801,7 +801,7 @@ public class AI_Expansion_CreateUnits
                 ShrineCapturePartyGroups.Add(new List<BaseEntity>());
             }
 
-            if (ShrineCapturePartyGroups[x].Count >= _player.PlayerManager.GetSettings().MilitarySettings.ShrineAttackPartySize)
+            if (ShrineCapturePartyGroups[x].Count >= Mathf.Max(1, _player.PlayerManager.GetSettings().MilitarySettings.ShrineAttackPartySize))
                 continue;
             ShrineCapturePartyGroups[x].Add(entity);
             break;
@@ -817,7 +817,7 @@ public class AI_Expansion_CreateUnits
                 HunterPartyGroups.Add(new List<BaseEntity>());
             }
 
-            if (HunterPartyGroups[x].Count >= _player.PlayerManager.GetSettings().MilitarySettings.HuntingPartySize)
+            if (HunterPartyGroups[x].Count >= Mathf.Max(1, _player.PlayerManager.GetSettings().MilitarySettings.HuntingPartySize))
                 continue;
             HunterPartyGroups[x].Add(entity);
             break;

@@ -64,9 +64,8 @@ public class AllEnemiesDeadTripwire : BaseTripwire, ITrigger, IComponentTrigger
 
 	private void AddAliveUnitsToList()
 	{
-		// Uses the collider's local centre with no rotation, so the box is only exact for an
-		// unrotated collider at the origin; 16384 is the layer mask bit for layer 14.
-		int hits = Physics.OverlapBoxNonAlloc(boxCollider.center, new Vector3(boxCollider.size.x / 2, boxCollider.size.y / 2, boxCollider.size.z / 2), MathExt.colliderHits, Quaternion.identity, 16384);
+		// The collider's box in world space; 16384 is the layer mask bit for layer 14.
+		int hits = Physics.OverlapBoxNonAlloc(transform.TransformPoint(boxCollider.center), Vector3.Scale(boxCollider.size / 2, transform.lossyScale), MathExt.colliderHits, transform.rotation, 16384);
 
 		for (int i = 0; i < hits; i++)
 		{

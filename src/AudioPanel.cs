@@ -298,7 +298,7 @@ public class AudioPanel : UIWindow
         SettingsSave.Instance.musicEnabled = SettingsSave.DEFAULT_MUSIC_ENABLED;
         enableMusicToggle.isOn = SettingsSave.Instance.musicEnabled;
         SettingsSave.Instance.musicVolume = SettingsSave.DEFAULT_MUSIC_VOLUME;
-        musicVolumeSlider.value = SettingsSave.Instance.musicVolume * musicVolumeSliderMaxValue;
+        musicVolumeSlider.value = SettingsSave.Instance.musicVolume / musicVolumeSliderMaxValue;
 
         // This final save covers values whose controls were already at the default and so fired no
         // listener.

@@ -769,6 +769,15 @@ public class BaseEntity : WarpartyNetworkBehaviour, ITrigger
         m_fRadius = -1f;
 
         BaseEntityComponent[] aComponents = GetComponents<BaseEntityComponent>();
+        // Base values from the owner's entity settings file, when it has some for this entity.
+        if (oOwner != null && oOwner.GetAlternateEntitySetting(oPrefabSource != null ? oPrefabSource.name : name, out entitySettingsOverride))
+        {
+            foreach (BaseEntityComponent oComponent in aComponents)
+            {
+                RunComponentInit(oComponent, oComponent.DeserializeStats);
+                RunComponentInit(oComponent, oComponent.DeserializeSettings);
+            }
+        }
         foreach (BaseEntityComponent oComponent in aComponents)
         {
             RunComponentInit(oComponent, oComponent.SharedPostOwnershipInit);

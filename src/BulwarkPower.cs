@@ -29,7 +29,7 @@ public class BulwarkPower : Power
             return;
         }
 
-        RaycastHit[] sphereHit = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] sphereHit = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         foreach (RaycastHit hit in sphereHit)
         {
             EntityHealthComponent tempHealth = hit.collider.GetComponent<EntityHealthComponent>();
@@ -55,7 +55,7 @@ public class BulwarkPower : Power
             return;
         }
 
-        RaycastHit[] sphereHit = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] sphereHit = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         foreach (RaycastHit hit in sphereHit)
         {
             EntityHealthComponent tempHealth = hit.collider.GetComponent<EntityHealthComponent>();

@@ -188,6 +188,7 @@ public class CampaignCutSceneCamera : MonoBehaviour
 		_animator.Play(animationName);
 
 		StartCoroutine(FadeFromBlack());
+        StartCoroutine(StartAllActions());
         StartCoroutine(EndCamera());
 		if (ActionToTriggerOnStart)
 		{

@@ -54,6 +54,8 @@ public class CampaignDialog : MonoBehaviour
     private bool _isFadingToBlack;
 
     private Transform _originalLocation;
+    private Vector3 _originalPosition;
+    private Quaternion _originalRotation;
 
     [HideInInspector]
     public List<CampaignActionTrigger> AllTriggers
@@ -145,9 +147,11 @@ public class CampaignDialog : MonoBehaviour
         CampaignObjectiveWindow.Instance.Hide();
         Cursor.visible = false;
 
-        // This keeps a reference to the camera transform, not a copy of it, so the restore in
-        // FinishDialog writes the camera's current pose back onto itself.
+        // The transform also marks the cutscene as started; its pose is copied for the restore in
+        // FinishDialog.
         _originalLocation = GameCamera.Instance.transform;
+        _originalPosition = _originalLocation.position;
+        _originalRotation = _originalLocation.rotation;
 
         StartCutsceneFading = true;
         _alpha = 0f;
@@ -208,8 +212,8 @@ public class CampaignDialog : MonoBehaviour
         GameCamera.Instance.Disabled = false;
         if (_originalLocation)
         {
-            GameCamera.Instance.transform.position = _originalLocation.position;
-            GameCamera.Instance.transform.rotation = _originalLocation.rotation;
+            GameCamera.Instance.transform.position = _originalPosition;
+            GameCamera.Instance.transform.rotation = _originalRotation;
         }
 
         _alpha = 1f;

@@ -28,7 +28,7 @@ public class CannibalizePower : Power
             return;
         }
 
-        RaycastHit[] sphereHit = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] sphereHit = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         foreach (RaycastHit hit in sphereHit)
         {
             EntityHealthComponent tempHealth = hit.collider.GetComponent<EntityHealthComponent>();
@@ -53,7 +53,7 @@ public class CannibalizePower : Power
             return;
         }
 
-        RaycastHit[] sphereHit = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] sphereHit = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         foreach (RaycastHit hit in sphereHit)
         {
             EntityHealthComponent tempHealth = hit.collider.GetComponent<EntityHealthComponent>();

@@ -648,6 +648,35 @@ public class EntityHealthComponent : BaseEntityComponent
         }
     }
 
+    /// <summary>
+    /// The base defence values, as the entity settings file holds them.
+    /// </summary>
+    public override Dictionary<System.Type, GenericStatboost> SerializeStats(Dictionary<System.Type, GenericStatboost> ostatdictionary)
+    {
+        if (ostatdictionary == null)
+        {
+            ostatdictionary = new Dictionary<System.Type, GenericStatboost>();
+        }
+        ostatdictionary[typeof(DefenseStatList)] = new GenericStatboost<DefenseStatList>(EStatboostType.type_Additive, new DefenseStatList { MaxHealth = MaxHealth, Armor = Armor, HealthRegen = HealthRegen, AbsorbHealingAmount = AbsorbHealingAmount });
+        return base.SerializeStats(ostatdictionary);
+    }
+
+    /// <summary>
+    /// Takes the base defence values that the entity settings file gives this entity, if any.
+    /// </summary>
+    public override void DeserializeStats()
+    {
+        GenericStatboost stat;
+        if (oEntity.entitySettingsOverride.oStatboostCollection != null && oEntity.entitySettingsOverride.oStatboostCollection.TryGetValue(typeof(DefenseStatList), out stat))
+        {
+            DefenseStatList defense = ((GenericStatboost<DefenseStatList>)stat).Statlist;
+            // The setters pass the values on to the other peers.
+            SetMaxHealth((ushort)defense.MaxHealth);
+            SetArmor(ArmorOnSpawn = (byte)defense.Armor);
+            SetHealthRegen(HealthRegenOnSpawn = (byte)defense.HealthRegen);
+        }
+    }
+
     //Getter
     //Maxhealth
     public virtual ushort GetMaxHealth() {

@@ -8,6 +8,21 @@ public class FoodThreshholdTripwire : BaseTripwire, ITrigger
 	public CompareType ThreshholdComparison = CompareType.ECT_GreaterOrEqualto;
 	public int iThreshhold = 20;
 
+	protected override void Start()
+	{
+		base.Start();
+		StartCoroutine(CallOnLevelLoaded());
+	}
+
+	private System.Collections.IEnumerator CallOnLevelLoaded()
+	{
+		while (!s_levelHasLoaded)
+		{
+			yield return null;
+		}
+		OnLevelLoaded();
+	}
+
 	protected override void OnLevelLoaded()
 	{
 		base.OnLevelLoaded();

@@ -57,9 +57,9 @@ public class GamePanel : UIWindow
 		{"PL", "Polski" },
 		{"IT", "Italiano" },
 		{"TR", "Türk" },
-		{"KO", "한국어" },
-		{"ZH", "中文" },
-		{"JA", "日本語" },
+		{"KR", "한국어" },
+		{"CN", "中文" },
+		{"JP", "日本語" },
 	};
 	/// <summary>
 	/// Dropdown values are polled in Update rather than using onValueChanged; these hold the last

@@ -230,19 +230,13 @@ public class GameSettingsContainer
                 {
                     Debug.LogWarning("Cannot parse entity subblock \"" + currentEntityData[0][depth] + "\" for " + entitytag);
                 }
-                // The entity is only added when both a non-empty stat block and a non-empty
-                // settings block were read; if a sub-block is repeated, only the last one of each
-                // kind is kept.
+                // The entity is only added when a non-empty stat block was read; if a sub-block
+                // is repeated, only the last one of each kind is kept.
                 if (statboosts != null && statboosts.Count > 0)
                 {
-                    if (settings != null && settings.Count > 0)
-                    {
-                        AddEntity(entitytag, statboosts, settings);
-                    }
-                    else
-                    {
-                        Debug.LogWarning("No components were found for " + entitytag);
-                    }
+                    // SerializeGameSettings writes a "Settings" block for every entity, empty when
+                    // it has no component settings; such an entity keeps its stats.
+                    AddEntity(entitytag, statboosts, settings ?? new Dictionary<string, EntitySettingsDataObject>());
                 }
                 else
                 {
@@ -325,8 +319,8 @@ public class GameSettingsContainer
     /// <summary>
     /// Builds one additive stat boost from a group whose first row names the list type in column
     /// depth. Each value row has the field name at depth+1 and the number at depth+2. The row count
-    /// after the header must match exactly, for example 2 for EntityStatList or 3 for
-    /// DefenseStatList.
+    /// after the header must lie between the fields read and the rows the writer emits, for
+    /// example 2 to 3 for EntityStatList or 3 to 4 for DefenseStatList.
     /// </summary>
     private GenericStatboost DeserializeStat(List<string[]> data, int depth)
     {
@@ -341,7 +335,7 @@ public class GameSettingsContainer
                         EntityStatList list = new EntityStatList();
                         if (data.Count >= 2)
                         {
-                            if (data.Count <= 2)
+                            if (data.Count <= 3)
                             {
                                 // Field names that match no case are ignored but still count
                                 // toward the row total, and a field missing from the group keeps
@@ -382,7 +376,7 @@ public class GameSettingsContainer
                         DefenseStatList list = new DefenseStatList();
                         if (data.Count >= 3)
                         {
-                            if (data.Count <= 3)
+                            if (data.Count <= 4)
                             {
                                 foreach (string[] var in data)
                                 {
@@ -470,7 +464,7 @@ public class GameSettingsContainer
                         InteractionStatList list = new InteractionStatList();
                         if (data.Count >= 4)
                         {
-                            if (data.Count <= 4)
+                            if (data.Count <= 6)
                             {
                                 foreach (string[] var in data)
                                 {
@@ -718,9 +712,10 @@ public class GameSettingsContainer
     }
 
     /// <summary>
-    /// Adds defaults for every loaded BaseEntity, including assets not in a scene, for fields
-    /// marked with SerializationTagAttribute. Values already present are left alone, so file values
-    /// take priority over the entity's current values.
+    /// Adds defaults for every loaded BaseEntity, including assets not in a scene, from its
+    /// components' SerializeStats/SerializeSettings and for fields marked with
+    /// SerializationTagAttribute. Values already present are left alone, so file values take
+    /// priority over the entity's current values.
     /// </summary>
     public void FixFileErrors()
     {
@@ -771,6 +766,17 @@ public class GameSettingsContainer
             BaseEntityComponent[] entitycomponent = entity.gameObject.GetComponents<BaseEntityComponent>();
             foreach (BaseEntityComponent component in entitycomponent)
             {
+                // The component's own stats and settings, where the entry has none of that kind yet.
+                foreach (KeyValuePair<Type, GenericStatboost> stat in component.SerializeStats(new Dictionary<Type, GenericStatboost>()))
+                {
+                    if (!settings.oStatboostCollection.ContainsKey(stat.Key))
+                        settings.oStatboostCollection[stat.Key] = stat.Value;
+                }
+                foreach (KeyValuePair<string, EntitySettingsDataObject> setting in component.SerializeSettings(new Dictionary<string, EntitySettingsDataObject>()))
+                {
+                    if (!settings.oComponentSettings.ContainsKey(setting.Key))
+                        settings.oComponentSettings[setting.Key] = setting.Value;
+                }
                 Type tCompType = component.GetType();
                 fields = tCompType.GetFields();
                 fields = fields.Where(prop => System.Attribute.IsDefined(prop, typeof(SerializationTagAttribute))).ToArray();

@@ -23,7 +23,7 @@ public class HarvestPower : Power
         }
         // Server and clients run the same sphere cast, so the chosen villagers match only if hit
         // order matches.
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         int amountOfVillagers = 0;
         foreach (RaycastHit hit in hits)
         {
@@ -52,7 +52,7 @@ public class HarvestPower : Power
             Debug.LogWarning("Attempted to call ActivateOnClients on a non-client");
             return;
         }
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         int amountOfVillagers = 0;
         foreach (RaycastHit hit in hits)
         {

@@ -229,7 +229,9 @@ public partial class HumanPlayer : WarpartyPlayer
 			Debug.Log("Player OnStartServer()");
 		}
 
-		oExternalEntitySettings = null;
+		// The entity settings override file in the data folder, when there is one.
+		string sEntitySettingsPath = System.IO.Path.Combine(Application.persistentDataPath, "EntitySettings.csv");
+		oExternalEntitySettings = System.IO.File.Exists(sEntitySettingsPath) ? LoadExternalEntitySettings(sEntitySettingsPath) : null;
 
 		if (!Registered)
 		{

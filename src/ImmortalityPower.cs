@@ -21,7 +21,7 @@ public class ImmortalityPower : Power
             Debug.LogWarning("Attempted to call ActivateOnServer on a non-master client");
             return;
         }
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         // Clears entries from an earlier cast; their ranges must already have been restored by
         // deactivation.
         _entityList.Clear();
@@ -67,7 +67,7 @@ public class ImmortalityPower : Power
             Debug.LogWarning("Attempted to call ActivateOnClients on a non-client");
             return;
         }
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         foreach (RaycastHit hit in hits)
         {
             BaseEntity entity = hit.collider.GetComponent<BaseEntity>();

@@ -49,9 +49,9 @@ public class IngameChatUI : MonoBehaviour {
             cacheMessages.RemoveAt(i);   
         }
 
-        // The sound plays only while no local player exists; the sounds are registered only after
-        // one does.
-        if (makeSound && LevelGameState.Instance != null && WarpartyPlayer.Local == null)
+        // The sound plays once the local player exists, as the sounds are registered only then
+        // (Update).
+        if (makeSound && LevelGameState.Instance != null && WarpartyPlayer.Local != null)
         {
             EffectSoundManager.PlaySound(UnitEntityType.ET_None, BuildingEntityType.ET_None, SoundDataCollection.SoundType.ST_IncomingMessage, DinoType.DT_None, PowerType.PT_None, FactionType.FT_None);
         }

@@ -91,6 +91,8 @@ public class LevelGameState : GameState
         SelectionInfoUI.ShouldRefreshSelection = true;
         ActionButtonPanelUI.ShouldRefreshSelection = true;
         (LevelCollection as LevelCollectionManager).AddEntity(entity);
+        if (GameState.campaignMode && CampaignObjectiveManager.Instance)
+            CampaignObjectiveManager.Instance.SendRecruitToActiveCampaignObjectives(entity);
     }
     public void RemoveEntity(BaseEntity entity)
     {
@@ -157,7 +159,8 @@ public class LevelGameState : GameState
         LevelType nextLevelType = Data.LevelSettings.GetLevelTypeBySaveId(levelType.levelId + 1);
         if (nextLevelType != null)
         {
-            Debug.LogWarning("We need to handle levelgamestate and sceneswitching");
+            WarpartyPUNGameSettingsManager.Instance.ReadyNextMission(nextLevelType.sceneName);
+            return;
         }
 
         if (GameLauncher.DIRECT_LOAD_LEVEL_NAME.Length == 0)
@@ -180,7 +183,8 @@ public class LevelGameState : GameState
 
     private void GoBackToMainMenu()
     {
-        Debug.LogWarning("We need to handle GoBackToMainMenu");
+        if (WarpartyPlayer.Local is HumanPlayer humanPlayer)
+            humanPlayer.GoToMainMenu();
     }
 
     public bool IsBuildLocation(GameObject go)

@@ -397,7 +397,7 @@ public static class LoadGame
 								BaseConstructionAbility constructionAbility = createdBuilding.AbilityCollection.aAbilityDescriptions.Find((BaseConstructionAbility x) => x.ActionTypeUnit == queue.UnitType && x.ActionTypeBuilding == queue.BuildingType && x.ActionTypeResearch == queue.ResearchType);
 								createdBuilding.AbilityCollection.AddToConstructionQueue(constructionAbility, Vector3.zero, Quaternion.identity, true, 0, null, false, queue.RemainingTimeInConstruction);
 							}
-							if (buildingData.RallyPoint != Vector3.negativeInfinity)
+							if (buildingData.RallyPoint != null && !float.IsNegativeInfinity(buildingData.RallyPoint.x))
 							{
 								if (string.IsNullOrEmpty(buildingData.RallyPointTargetName))
 								{
@@ -445,7 +445,7 @@ public static class LoadGame
 				}
 				if (!GameCamera.Instance.HasFocused)
 				{
-					BaseEntity policeman = spawnedEntities.FirstOrDefault((BaseEntity x) => x.BuildingEntityType != 0 && x.OwnerIsLocalPlayer());
+					BaseEntity policeman = spawnedEntities.FirstOrDefault((BaseEntity x) => x != null && x.BuildingEntityType != 0 && x.OwnerIsLocalPlayer());
 					if ((bool)policeman)
 					{
 						GameCamera.Instance.InstantFocusOnTargetLocation(policeman.transform.position, true, false);

@@ -603,7 +603,7 @@ public class LobbySettingsManager : WarpartyNetworkBehaviour, IPunObservable
     {
         ShowScores = amount;
         LobbySettingsHook.ShowScores = ShowScores;
-        SteamConnect.Instance.SetLobbyData("VillagerAmount", ShowScores);
+        SteamConnect.Instance.SetLobbyData("ShowScores", ShowScores);
     }
     #endregion
     
@@ -1177,8 +1177,8 @@ public class LobbySettingsManager : WarpartyNetworkBehaviour, IPunObservable
     {
         WarpartyLobbyPlayer localLobbyPlayer = WarpartyLobbyPlayer.Local;
 
-        //Client
-        if (isClient)
+        //Client (the headless server has no lobby player of its own)
+        if (isClient && localLobbyPlayer != null)
         {
             WarpartyPUNRoomManager.UnregisterLobbyPlayer(localLobbyPlayer, false);
             localLobbyPlayer.TransferLobbyPlayerToGamePlayer();

@@ -17,7 +17,7 @@ public class MendingPower : Power
             Debug.LogWarning("Attempted to call ActivateOnServer on a non-master client");
             return;
         }
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
         foreach (RaycastHit hit in hits)
         {
             EntityHealthComponent healthComponent = hit.collider.GetComponent<EntityHealthComponent>();

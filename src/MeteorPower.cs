@@ -160,7 +160,7 @@ public class MeteorPower : Power
     /// </summary>
     public void HitUnitsWithMeteor(Vector3 position, float damageToDeal, float range)
     {
-        var hits = Physics.SphereCastAll(position, range , Vector3.down, Utility.RayCastOnlyEntities);
+        var hits = Physics.SphereCastAll(position, range , Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
 
         if (SpreadOverUnitsWithinRange)
         {

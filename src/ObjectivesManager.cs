@@ -23,6 +23,8 @@ public class ObjectivesManager : MonoBehaviour
             return;
         }
         
+        // The window is hidden when the previous level's state exits.
+        ObjectivesWindow.Instance.Show();
         if (Rewired.ReInput.isReady)
             ObjectivesWindow.Instance.FormatText();
 

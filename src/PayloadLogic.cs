@@ -164,7 +164,7 @@ public class PayloadLogic:WarpartyNetworkBehaviour
                     _payLoadState = PayLoadState.PLS_Capturing;
                 }
             }
-            else
+            else if (!FoundTheTeamWithTheMostUnits)
             {
                 _payLoadState = PayLoadState.PLS_Neutral;
             }

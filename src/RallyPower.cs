@@ -34,7 +34,7 @@ public class RallyPower : Power
 
         base.ActivateOnServer(position);
 
-        var hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        var hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
 
         foreach (var hit in hits)
         {
@@ -67,7 +67,7 @@ public class RallyPower : Power
 
         base.ActivateOnClients(position);
 
-        var hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        var hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
 
         foreach (var hit in hits)
         {
@@ -83,7 +83,9 @@ public class RallyPower : Power
             var fxObject = Instantiate(EffectToSpawn, collection.transform);
             fxObject.transform.position += new Vector3(0, 0.2f, 0);
             
-            collection.ProductionSpeedIncrease += EfficiencyIncrease;
+            // A host already added the increase in ActivateOnServer.
+            if (!isServer)
+                collection.ProductionSpeedIncrease += EfficiencyIncrease;
 
             EmpoweredBuildings.Add(new AffectedBuildings
             {

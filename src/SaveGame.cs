@@ -523,7 +523,7 @@ public static class SaveGame
             Type = Unit.UnitEntityType,
             NameCode = null,
             SequenceCommands = saveSequenceCommands,
-            Destination = Unit.AIBehaviour.MoveBehaviourAstar.AiPath.destination,
+            Destination = Unit.HasAIBehaviour ? Unit.AIBehaviour.MoveBehaviourAstar.AiPath.destination : Unit.transform.position,
             villagerInfo = null,
             Health = Unit.HealthComponent.GetHealth(),
             Location = Unit.transform.position,

@@ -490,6 +490,7 @@ public class SaveWindow : UIWindow
   {
     if (WarpartyPlayer.Local && WarpartyPlayer.Local.GetComponent<HumanPlayer>())
     {
+      _fileName = fileName;
       MainMenuWindow.keepLoadingWindowOnOpen = true;
       // The handler stays subscribed until the main menu scene arrives.
       UnityEngine.SceneManagement.SceneManager.sceneLoaded += LoadGameOnSceneLoaded;

@@ -26,7 +26,7 @@ public class ShatterPower : Power
 
         // The sweep casts down from the target point with the power's range as radius, so it picks
         // up entities around that point.
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
 
         foreach (var hit in hits)
         {
@@ -51,7 +51,7 @@ public class ShatterPower : Power
             return;
         }
 
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
 
         foreach (var hit in hits)
         {

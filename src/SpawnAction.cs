@@ -121,6 +121,8 @@ public class SpawnAction : LevelAction, IUnitTrigger
 
         OutputDebugLog("SpawnEntity(): " + entitySpawn.spawnMarker.oObjecttoSpawn);
         entitySpawn.spawnMarker.DoSpawn(this);
+        if (onEachEntitySpawnAction != null)
+            onEachEntitySpawnAction.DoAction(entitySpawn.spawnMarker, instantSequence);
     }
 
 

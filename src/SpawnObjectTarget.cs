@@ -71,7 +71,9 @@ public class SpawnObjectTarget : LevelAction, IUnitTrigger, IComponentTrigger
         // and anything else through a local Instantiate.
         if(oObjecttoSpawn != null && oObjecttoSpawn.GetComponent<BaseEntity>() != null)
         {
-            oSpawnedEntity = Utility.CreateEntity<BaseEntity>(vActualSpawnpoint, transform.rotation, oObjecttoSpawn.GetComponent<BaseEntity>() , null, null, false, false);
+            WarpartyPlayer owner = eOwnerAssignMethod == EOwnerAssignType.OAT_ServerPlayerIsOwner ? WarpartyPlayer.Local : null;
+            oSpawnedEntity = Utility.CreateEntity<BaseEntity>(vActualSpawnpoint, transform.rotation, oObjecttoSpawn.GetComponent<BaseEntity>() , owner, null, false, false);
+            oSpawnedUnit = TriggeringUnit = oSpawnedEntity as Entity_Unit;
         }
         else if(oObjecttoSpawn.GetComponent<Photon.Pun.PhotonView>())
         {

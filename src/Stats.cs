@@ -129,7 +129,8 @@ public static class Stats
         }
         // Only non-observer human players count. A null player also returns here, so player is
         // non-null from here on.
-        if (player as HumanPlayer == null || (player as HumanPlayer).IsObserver) return;
+        // The stats are this machine's player's (Steam account's), so another peer's player is not credited here.
+        if (player as HumanPlayer == null || (player as HumanPlayer).IsObserver || player != WarpartyPlayer.Local) return;
 
         int newValue = 0;
         

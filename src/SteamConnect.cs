@@ -754,6 +754,13 @@ public class SteamConnect
 
 	public static void RequestAuthenticationTicket()
 	{
+		// Only the instance's handler ends the wait, so it must exist (SteamIsActive makes it); without
+		// Steam no answer comes at all.
+		if (!SteamIsActive)
+		{
+			authSessionTicketState = AuthSessionTicketRequestState.NO_TICKET;
+			return;
+		}
 		authSessionTicketState = AuthSessionTicketRequestState.WAITING_FOR_RESPONSE;
 
 		_ticket = new byte[1024];

@@ -30,7 +30,7 @@ public class ThunderPower : Power
 
         base.ActivateOnServer(position);
 
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
 
         // In spread mode DamageAmountFlat is shared: three enemies in range take about 116.7 each.
         // The loop only runs when there is at least one, so the count is never zero.

@@ -430,7 +430,7 @@ public class VideoPanel : UIWindow
 
         // Restore Res settings on UI
         for (int i = 0; i < resolutionDropdown.options.Count; i++)
-            if (resolutionDropdown.options[i].text == SettingsSave.DEFAULT_RESOLUTION)
+            if (resolutionDictionary.ElementAt(i).Key.ToString() == SettingsSave.DEFAULT_RESOLUTION)
                 resolutionDropdown.value = i;
 
         // Restore LockCursor settings on UI

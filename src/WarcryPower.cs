@@ -48,7 +48,7 @@ public class WarcryPower : Power
         movementMod.modType = EntityMoveBehaviourAstar.MoveSpeedModifierDescription.ModifierType.MULTIPLY;
 
         {           
-            RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+            RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
 
             foreach (var hit in hits)
             {
@@ -96,7 +96,7 @@ public class WarcryPower : Power
             return;
         }
 
-        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Utility.RayCastOnlyEntities);
+        RaycastHit[] hits = Physics.SphereCastAll(position, PowerRange, Vector3.down, Mathf.Infinity, Utility.RayCastOnlyEntities);
 
         foreach (var hit in hits)
         {

@@ -2053,7 +2053,8 @@ public class WarpartyLobbyPlayer : WarpartyNetworkBehaviour
     [PunRPC]
     protected void PUNRpcSendMessageChat(string Text, string Sender, int SenderSlotID, byte PlayerColorIndex, bool PlaySound)
     {
-        if(PlaySound && PlayerColorIndex == playerColorIndex)
+        // The sender hears no sound for its own line (this RPC runs on the sender's lobby object).
+        if(PlaySound && this == Local)
         {
             PlaySound = false;
         }

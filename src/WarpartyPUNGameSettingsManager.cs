@@ -228,7 +228,8 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
                 DebugLog("----------------------------------------------------- \n Level is considered fully loaded \n-----------------------------------------------------");
             }
 
-            if (WarpartyNetworkBehaviour.isClient)
+            // The headless server controls no player of its own.
+            if (WarpartyNetworkBehaviour.isClient && WarpartyPlayer.Local != null)
             {
                 //Making sure we setup the player we control correctly
                 WarpartyPlayer.Local.PrespawnInit();
@@ -502,10 +503,9 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
                     else
                     {
                         float biggestDistance = 0;
-                        // The farthest-marker pick does not check availableSpawns, so several
-                        // later players can end up with the same index; the occupied check further
-                        // down then only builds the first of them.
-                        for (int i = 0; i < spawnmarkers.Count; i++)
+                        // Only free markers are candidates, and the pick is taken out of them, so
+                        // no two players share a marker.
+                        foreach (int i in availableSpawns)
                         {
                             float sqr = (position - spawnmarkers[i].transform.position).sqrMagnitude;
                             if (sqr > biggestDistance)
@@ -514,6 +514,7 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
                                 biggestDistance = sqr;
                             }
                         }
+                        availableSpawns.Remove(player.spawnLocationIndex);
                     }
                 }
             }
@@ -631,9 +632,8 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
                 }
             }
 
-            // Besides -1, this also stops when the team key is not below the number of remaining
-            // teams. For example, a team with id 3 ends the loop once only 2 teams are left.
-            if (currentBiggestTeam == -1 || currentBiggestTeam >= teamPlayers.Count) break;
+            // A team id is a key, not a position, so only "no team found" ends the loop.
+            if (currentBiggestTeam == -1) break;
 
             HashSet<WarpartyPlayer> players = teamPlayers[currentBiggestTeam];
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityStandIn;
@@ -27,8 +28,48 @@ internal static class AchieveTestSupport
 	}
 
 	/// <summary>Puts the game's static singletons back to their start values, as a new process has them.</summary>
+	static readonly Type[] s_singletonOwners =
+	{
+		typeof(Data), typeof(UIManager), typeof(WindowManager), typeof(SteamConnect), typeof(MainMenuWindow), typeof(LobbyWindow),
+		typeof(LobbySettingsManager), typeof(WarpartyPUNManager), typeof(WarpartyPUNRoomManager), typeof(PlayerProfileData),
+		typeof(SurvivalPlayerProfileData), typeof(GameState), typeof(LevelGameState), typeof(Master), typeof(AchievementManager),
+		typeof(WarpartyPUNGameSettingsManager), typeof(ScoreWindow),
+	};
+
 	public static void ForgetGameStatics()
 	{
+		const BindingFlags all = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly;
+		// The old SteamConnect's Steam callbacks would answer too.
+		object steam = typeof(SteamConnect).GetField("instance", all).GetValue(null);
+		if (steam != null)
+			foreach (FieldInfo cb in typeof(SteamConnect).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+				if (cb.GetValue(steam) is IDisposable d) d.Dispose();
+		foreach (Type t in s_singletonOwners)
+			foreach (FieldInfo f in t.GetFields(all))
+			{
+				if (f.IsLiteral || f.IsInitOnly) continue;
+				object v = f.GetValue(null);
+				if (v is System.Collections.IList list && !(v is Array)) list.Clear();
+				else if (v is UnityEngine.Object || s_singletonOwners.Contains(f.FieldType) || (v != null && v.GetType().Name.Contains("UIWindow"))) f.SetValue(null, null);
+			}
+		typeof(Data).GetField("inited", all)?.SetValue(null, false);
+		foreach (Type t in s_singletonOwners)
+		{
+			PropertyInfo p = t.GetProperty("Instance", all);
+			if (p != null && p.SetMethod != null && p.GetIndexParameters().Length == 0) p.SetValue(null, null);
+		}
+		GameState.campaignMode = false;
+		GameState.SurvivalMode = false;
+		GameState.queueRanked = false;
+		GameState.loadFromSave = false;
+		WarpartyPUNRoomManager.CurrentRoomType = default(WarpartyPUNRoomManager.PUNRoomType);
+		WarpartyNetworkBehaviour.s_levelHasLoaded = false;
+		// Language and settings as a new process starts them (another test may have switched the language).
+		SetStatic(typeof(Language), "settings", null);
+		SetStatic(typeof(Language), "_currentTexts", null);
+		SetStatic(typeof(Language), "_defaultTexts", null);
+		SetStatic(typeof(Language), "_currentLanguage", LanguageCode.EN);
+		SetStatic(typeof(SettingsSave), "_instance", null);
 		SetStatic(typeof(UIManager), "instance", null);
 		SetStatic(typeof(WindowManager), "instance", null);
 		SetStatic(typeof(SteamConnect), "instance", null);
@@ -65,9 +106,11 @@ internal static class AchieveTestSupport
 	/// <summary>Boots the game behind the version check (game scene, no splash) up to the main menu.</summary>
 	public static void BootToMainMenu()
 	{
+		string gameScene = Data.LevelSettings.game.sceneName;
+		// Forgotten after reading the scene name, so the game loads its data again after the engine reset.
 		ForgetGameStatics();
-		Engine.Boot(Data.LevelSettings.game.sceneName);
-		if (!Engine.StepUntil(() => MainMenuWindow.instance != null && GameObject.Find("Canvas/MainMenu") != null && PlayerProfileData.Instance != null, 600))
+		Engine.Boot(gameScene);
+		if (!Engine.StepUntil(() => MainMenuWindow.instance != null && MainMenuWindow.instance.Visible && GameObject.Find("Canvas/MainMenu") != null && PlayerProfileData.Instance != null, 600))
 			throw new Exception("the main menu did not open");
 		// Start of the profile singletons (leaderboard find and first download) runs on the next frames.
 		Engine.Step(5);

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+/// <summary>
+/// Shared setup of the skirmish tests (J5, J11, J12, J13, J31): behind the version check (from the
+/// game scene), main menu → versus AI → Start, until the level runs with both bases and the loading
+/// window is closed; then input through the Input stand-in at the screen point of a world point, as
+/// HumanPlayer reads it.
+/// </summary>
+internal sealed class SkirmishSession : IDisposable
+{
+	public const string MapScene = "SkirmishMap_IceLake_1v1";
+
+	readonly string _dataPath;
+
+	public HumanPlayer Human { get; private set; }
+	public WarpartyPlayer Enemy { get; private set; }
+
+	public SkirmishSession()
+	{
+		_dataPath = Path.Combine(Path.GetTempPath(), "skirmish-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
+		// The game's singletons and loaded data start as in a new process (assets of an earlier
+		// boot are destroyed by the engine's reset).
+		Engine.Reset();
+		ForgetGameStatics();
+		Engine.Boot("GameScene");
+		Assert.True(Engine.StepUntil(() => MainMenuWindow.instance != null && GameObject.Find("Canvas/MainMenu") != null, 600), "the main menu did not open");
+
+		GameObject.Find("Canvas/MainMenu").transform.Find("Panel/AISkirmishButton").GetComponent<Button>().onClick.Invoke();
+		Button start = null;
+		Assert.True(Engine.StepUntil(() => (start = StartButton()) != null && start.gameObject.activeInHierarchy && start.interactable, 300), "the lobby's start button did not become usable");
+		start.onClick.Invoke();
+
+		Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == MapScene, 600), "the map did not load");
+		Assert.True(Engine.StepUntil(() => WarpartyPlayer.AllGamePlayers.Count == 2 && WindowManager.Instance.LoadingWindowActive == false
+			&& WarpartyPlayer.AllGamePlayers.All(p => p.oSpawnpoint != null), 1500), "the loading window did not close");
+		Human = (HumanPlayer)WarpartyPlayer.Local;
+		Enemy = WarpartyPlayer.AllGamePlayers.First(p => p != Human);
+	}
+
+	/// <summary>
+	/// Puts the game's static state back as a new process has it, as far as the match needs: the
+	/// singletons and data (OnlineTestSupport), every static reference to an engine object (destroyed
+	/// by the engine's reset) or to a game singleton, the static registries (lists, dictionaries),
+	/// the level-loaded flags, and the scene events without the listeners of an earlier boot.
+	/// </summary>
+	static void ForgetGameStatics()
+	{
+		OnlineTestSupport.ForgetGameStatics();
+		const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		Assembly game = typeof(BaseEntity).Assembly;
+		foreach (Type t in game.GetTypes())
+		{
+			if (t.ContainsGenericParameters || t == typeof(Stats)) continue;
+			foreach (FieldInfo f in t.GetFields(flags))
+			{
+				if (f.IsLiteral || f.IsInitOnly) continue;
+				object v = f.GetValue(null);
+				if (v is UnityEngine.Object || (v != null && f.FieldType.Assembly == game && f.FieldType.IsClass && f.Name.ToLowerInvariant().Contains("instance")))
+					f.SetValue(null, null);
+				else if (v is System.Collections.ICollection && !(v is Array))
+					v.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
+			}
+		}
+		WarpartyNetworkBehaviour.s_levelHasLoaded = false;
+		foreach (string name in new[] { "_isInitialized", "isInit" })
+		{
+			FieldInfo f = typeof(GridSystem).GetField(name, flags);
+			if (f != null && !f.IsInitOnly && f.FieldType == typeof(bool)) f.SetValue(null, false);
+		}
+		foreach (string name in new[] { "sceneLoaded", "sceneUnloaded", "activeSceneChanged" })
+			typeof(UnityEngine.SceneManagement.SceneManager).GetField(name, flags)?.SetValue(null, null);
+	}
+
+	static Button StartButton()
+	{
+		GameObject lobby = GameObject.Find("Canvas/LobbyWindow");
+		return lobby == null ? null : lobby.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "StartGameButton");
+	}
+
+	public List<BaseEntity> Entities(WarpartyPlayer owner) => LevelCollectionManager.Instance.GetPlayerEntities(owner).Where(e => e != null).ToList();
+
+	public static string FactionFolder(WarpartyPlayer p)
+	{
+		switch (p.GetPlayerFactionType())
+		{
+			case ChooseFactionType.FactionType_FactionMika: return "Mika";
+			case ChooseFactionType.FactionType_FactionChar: return "Char";
+			default: return "Sage";
+		}
+	}
+
+	/// <summary>Creates a unit of the owner's faction ("Warrior", "Villager") as the game's producers do.</summary>
+	public BaseEntity Spawn(WarpartyPlayer owner, string unit, Vector3 position)
+	{
+		string f = FactionFolder(owner);
+		BaseEntity prefab = Resources.Load<GameObject>("Prefabs/Entities/" + f + "/" + f + " " + unit).GetComponent<BaseEntity>();
+		BaseEntity e = Utility.CreateEntity(position, Quaternion.identity, prefab, owner);
+		Engine.Step(2);
+		return e;
+	}
+
+	/// <summary>A mouse click (0 left, 1 right) at the screen point where the game camera sees the world point.</summary>
+	public void ClickAt(int button, Vector3 world)
+	{
+		GameCamera.Instance.InstantFocusOnTargetLocation(world);
+		Engine.Step(1);
+		InputSim.ClickMouse(button, GameCamera.MainCamera.WorldToScreenPoint(world));
+		Engine.Step(1);
+	}
+
+	public void Dispose()
+	{
+		InputSim.Reset();
+		Engine.Reset();
+		ForgetGameStatics();
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+		try { Directory.Delete(_dataPath, true); } catch (Exception) { }
+	}
+}
