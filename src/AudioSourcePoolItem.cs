@@ -198,7 +198,8 @@ public class AudioSourcePoolItem
 
     private void PlaySoundClip(SoundDefinition soundDefinition, Vector3 pos)
     {
-        audioSource.priority = (int)soundDefinition.priority;
+        // Unity ranks 0 highest and 256 lowest (128 default): VERY_HIGH 0 ... MEDIUM 128 ... VERY_LOW 256.
+        audioSource.priority = 256 - 64 * (int)soundDefinition.priority;
 
         audioSource.pitch = soundDefinition.GetRandomPitch();
         audioSource.clip = soundDefinition.audioClip;

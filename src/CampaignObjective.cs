@@ -414,9 +414,9 @@ public class CampaignObjective : MonoBehaviour
 						continue;
 					}
 					
-					if (item.SpecificShrinesToCapture != null && item.SpecificShrinesToCapture.Length > 0)
+					if (obj.SpecificShrinesToCapture != null && obj.SpecificShrinesToCapture.Length > 0)
 					{
-						foreach (var sp in item.SpecificShrinesToCapture)
+						foreach (var sp in obj.SpecificShrinesToCapture)
 						{
 							if (sp == null || sp.oSpawnedEntity == null)
 							{

@@ -75,10 +75,11 @@ public class IngameChatUI : MonoBehaviour {
 
     void Update()
     {
-        if (_addedSounds == false && LevelGameState.Instance != null && WarpartyPlayer.Local != null)
+        // Registered again whenever the effect sound manager lacks it: the one present when the
+        // local player appears can go with the scene the level load replaces.
+        if (LevelGameState.Instance != null && WarpartyPlayer.Local != null && !EffectSoundManager.HasSoundData(UnitEntityType.ET_None, BuildingEntityType.ET_None, SoundDataCollection.SoundType.ST_IncomingMessage, DinoType.DT_None, PowerType.PT_None, FactionType.FT_None))
         {
             EffectSoundManager.AddSoundData(MessageSounds, UnitEntityType.ET_None, BuildingEntityType.ET_None, SoundDataCollection.SoundType.ST_IncomingMessage, DinoType.DT_None, PowerType.PT_None, FactionType.FT_None, 1, 0.2f);
-            // The flag makes registration happen only once per component.
             _addedSounds = true;
         }
         for (int i = cacheMessages.Count - 1; i >= 0; i--)

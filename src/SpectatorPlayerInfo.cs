@@ -245,9 +245,9 @@ public class SpectatorPlayerInfo : MonoBehaviour
 
         // The background alpha is half the slider value, e.g. a slider at 1 gives 0.5. The cache
         // stops the colour being rewritten every frame.
-        if (Background != null && _backGroundColor.a != ScoreWindow.OpacityValue / 2)
+        if (Background != null && _backGroundColor.a != SpectatorUI.OpacityValue / 2)
         {
-            Background.color = new Color(Background.color.r, Background.color.g, Background.color.b, (ScoreWindow.OpacityValue / 2));
+            Background.color = new Color(Background.color.r, Background.color.g, Background.color.b, (SpectatorUI.OpacityValue / 2));
             _backGroundColor = Background.color;
         }
     }

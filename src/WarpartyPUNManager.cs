@@ -241,8 +241,6 @@ public class WarpartyPUNManager : MonoBehaviour, IConnectionCallbacks
         PhotonNetwork.SendRate = Sendrate;
         PhotonNetwork.SerializationRate = SerializationRate;
         PhotonNetwork.MaxResendsBeforeDisconnect = MaxResendsBeforeDisconnect;
-        // The IConnectionCallbacks below (OnDisconnected) only run for a registered target.
-        PhotonNetwork.AddCallbackTarget(this);
     }
 
     /// <summary>
@@ -408,8 +406,17 @@ public class WarpartyPUNManager : MonoBehaviour, IConnectionCallbacks
     public void OnDisconnected(DisconnectCause cause)
     {
         DebugLog("We have disconnected");
-        // Any disconnect, even an unexpected one, puts PUN in offline mode.
-        PhotonNetwork.OfflineMode = true;
+        // Any disconnect, even an unexpected one, puts PUN in offline mode: in the next frame, after
+        // the other disconnect handlers, since a clean exit to the menu disconnects once more and in
+        // offline mode that would bring this callback back at once.
+        StartCoroutine(SetOfflineModeNextFrame());
+    }
+
+    IEnumerator SetOfflineModeNextFrame()
+    {
+        yield return null;
+        if (!PhotonNetwork.IsConnected)
+            PhotonNetwork.OfflineMode = true;
     }
 
     /// <summary>

@@ -37,14 +37,16 @@ public class J5SkirmishTests
 		using (var s = new SkirmishSession())
 		{
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
-			BaseEntity w1 = s.Spawn(s.Human, "Warrior", home + new Vector3(8, 0, 0));
-			BaseEntity w2 = s.Spawn(s.Human, "Warrior", home + new Vector3(8, 0, 2));
+			BaseEntity w1 = s.Spawn(s.Human, "Warrior", home + new Vector3(12, 0, 0));
+			BaseEntity w2 = s.Spawn(s.Human, "Warrior", home + new Vector3(12, 0, 2));
 
-			// Left click on a warrior selects it; the group goes to control group 1, and the HUD's
-			// control group button selects the group again.
+			// A left click on a warrior selects it; a box dragged with the left button around both
+			// selects the two; they go to control group 1, and the HUD's control group button
+			// selects the group again.
 			s.ClickAt(0, w1.GetCenterPosition());
 			Assert.Equal(new[] { w1 }, s.Human.oSelected.ToArray());
-			s.Human.SelectGroup(new List<BaseEntity> { w1, w2 });
+			s.DragSelect(w1.transform.position + new Vector3(-1, 0, -1), w2.transform.position + new Vector3(1, 0, 1));
+			Assert.Equal(new[] { w1, w2 }.OrderBy(e => e.GetInstanceID()), s.Human.oSelected.OrderBy(e => e.GetInstanceID()));
 			s.Human.SetSelectionToControlGroup(1);
 			s.Human.DeselectAll();
 			Assert.Empty(s.Human.oSelected);
@@ -111,10 +113,23 @@ public class J5SkirmishTests
 			Assert.True(Vector2.Distance(new Vector2(look.x, look.z), new Vector2(home.x, home.z)) < 1f, "the camera does not look at the base: " + look);
 			Assert.True(GameCamera.MainCamera.WorldToScreenPoint(home).z > 0f);
 
-			BaseEntity w = s.Spawn(s.Human, "Warrior", home + new Vector3(20, 0, 20));
+			BaseEntity w = s.Spawn(s.Human, "Warrior", (home + new Vector3(50, 0, 50)) / 2f);
 			s.Human.SelectEntity(w, true);
 			look = GameCamera.Instance.GetTargetPositionWithoutZoom();
 			Assert.True(Vector2.Distance(new Vector2(look.x, look.z), new Vector2(w.transform.position.x, w.transform.position.z)) < 1f, "the camera did not focus the unit: " + look);
+
+			// The arrow keys pan, the mouse wheel zooms (mouse in the middle of the screen: no edge scroll).
+			InputSim.SetMousePosition(Screen.width / 2f, Screen.height / 2f);
+			Engine.Step(1);
+			InputSim.Press(KeyCode.RightArrow);
+			Engine.Step(10);
+			InputSim.Release(KeyCode.RightArrow);
+			Engine.Step(1);
+			Assert.True(GameCamera.Instance.GetTargetPositionWithoutZoom().x > look.x + 1f, "the camera did not pan");
+			float zoom = GameCamera.Instance.CurrentZoomPercentage;
+			InputSim.Scroll(1f);
+			Engine.Step(30);
+			Assert.NotEqual(zoom, GameCamera.Instance.CurrentZoomPercentage);
 		}
 	}
 }

@@ -129,7 +129,7 @@ internal static class OnlineTestSupport
 
 	/// <summary>
 	/// A remote client joins the host's PUN room (the host makes its lobby player); it answers the
-	/// host's connection checks as a client's LobbySettingsManager does.
+	/// host's connection checks as a client's LobbySettingsManager does, and reports the level loaded.
 	/// </summary>
 	public static Photon.Realtime.Player AddRemotePeer(string name, ulong steamId, out WarpartyLobbyPlayer lobbyPlayer)
 	{
@@ -141,6 +141,9 @@ internal static class OnlineTestSupport
 		{
 			if (to == remote && m.Kind == PhotonSim.MessageKind.Rpc && m.Method == "PUNRpcVerifyConnection")
 				PhotonSim.SendRpc(remote, Photon.Pun.PhotonView.Find(m.ViewID), "PUNCmdReceiveConnectedNoticeFromClient", remote);
+			// Its client loads the level and reports it (WarpartyPUNGameSettingsManager.LoadingRoutine).
+			if (to == remote && m.Kind == PhotonSim.MessageKind.Instantiate && m.Method == "Network/Game Settings Manager")
+				PhotonSim.SendRpc(remote, Photon.Pun.PhotonView.Find(m.ViewID), "PUNCmdConfirmLevelFinishedLoading", remote);
 		};
 		return remote;
 	}
@@ -154,5 +157,7 @@ internal static class OnlineTestSupport
 		start.onClick.Invoke();
 		string level = Data.LevelSettings.GetLevelTypeBySaveId(LobbySettingsHook.MapID).sceneName;
 		Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(level).isLoaded && WarpartyPUNRoomManager.GameHumanPlayers.Count == humans, 900), "the level did not load with the players");
+		// Every client has loaded: the server closes the loading windows and the match runs.
+		Assert.True(Engine.StepUntil(() => !WindowManager.Instance.IsLoadingWindowVisible, 900), "the loading window stays open");
 	}
 }

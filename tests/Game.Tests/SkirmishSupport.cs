@@ -117,6 +117,20 @@ internal sealed class SkirmishSession : IDisposable
 		Engine.Step(1);
 	}
 
+	/// <summary>A box dragged with the left mouse button between the screen points of two world points.</summary>
+	public void DragSelect(Vector3 worldFrom, Vector3 worldTo)
+	{
+		GameCamera.Instance.InstantFocusOnTargetLocation((worldFrom + worldTo) / 2f);
+		Engine.Step(1);
+		InputSim.SetMousePosition(GameCamera.MainCamera.WorldToScreenPoint(worldFrom));
+		InputSim.PressMouse(0);
+		Engine.Step(3);
+		InputSim.SetMousePosition(GameCamera.MainCamera.WorldToScreenPoint(worldTo));
+		Engine.Step(3);
+		InputSim.ReleaseMouse(0);
+		Engine.Step(2);
+	}
+
 	public void Dispose()
 	{
 		InputSim.Reset();

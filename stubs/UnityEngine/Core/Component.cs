@@ -10,6 +10,7 @@ namespace UnityEngine
 		internal GameObject m_GameObject;
 		// lifecycle state (kept by UnityStandIn.Runtime)
 		internal bool lc_Awoken;
+		internal bool lc_DestroySent;
 		internal bool lc_EnabledCalled;
 		internal bool lc_Started;
 		internal bool lc_StartQueued;

@@ -300,6 +300,15 @@ namespace UnityStandIn
 		static void DestroyComponent(Component c, bool remove)
 		{
 			if (c.m_Destroyed) return;
+			SendDestroyMessages(c);
+			c.m_Destroyed = true;
+			if (remove) c.m_GameObject?.m_Components.Remove(c);
+		}
+
+		static void SendDestroyMessages(Component c)
+		{
+			if (c.m_Destroyed || c.lc_DestroySent) return;
+			c.lc_DestroySent = true;
 			if (c.lc_EnabledCalled)
 			{
 				c.lc_EnabledCalled = false;
@@ -307,8 +316,6 @@ namespace UnityStandIn
 			}
 			if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
 			if (c.lc_Awoken) Messages.Call(c, "OnDestroy");
-			c.m_Destroyed = true;
-			if (remove) c.m_GameObject?.m_Components.Remove(c);
 		}
 
 		static void DestroyGameObject(GameObject go)
@@ -322,14 +329,26 @@ namespace UnityStandIn
 			if (t.m_Parent != null) { t.m_Parent.m_Children.Remove(t); t.m_Parent = null; }
 		}
 
+		// OnDestroy runs for the whole tree before any of its objects reads as destroyed, as in Unity.
 		static void DestroyTree(GameObject go)
 		{
-			foreach (var c in go.m_Components.ToArray()) if (!(c is Transform)) DestroyComponent(c, false);
-			foreach (var ch in go.transform.m_Children.ToArray()) DestroyTree(ch.gameObject);
-			go.transform.m_Destroyed = true;
-			go.m_Destroyed = true;
-			if (go.m_Registered) { s_Objects.Remove(go); go.m_Registered = false; }
-			if (go.m_IsAsset) Assets.Forget(go);
+			var tree = new List<GameObject>();
+			CollectTree(go, tree);
+			foreach (var g in tree)
+				foreach (var c in g.m_Components.ToArray()) if (!(c is Transform)) SendDestroyMessages(c);
+			foreach (var g in tree)
+			{
+				foreach (var c in g.m_Components) c.m_Destroyed = true;
+				g.m_Destroyed = true;
+				if (g.m_Registered) { s_Objects.Remove(g); g.m_Registered = false; }
+				if (g.m_IsAsset) Assets.Forget(g);
+			}
+		}
+
+		static void CollectTree(GameObject go, List<GameObject> tree)
+		{
+			tree.Add(go);
+			foreach (var ch in go.transform.m_Children.ToArray()) CollectTree(ch.gameObject, tree);
 		}
 
 		internal static void DontDestroyOnLoad(UnityEngine.Object target)
