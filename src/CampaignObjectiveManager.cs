@@ -93,7 +93,7 @@ public class CampaignObjectiveManager : MonoBehaviour
         CampaignObjectiveWindow.Instance.FormatText();
 
         // Victory fires when this object has no children. That relies on finished objectives being
-        // removed from under the manager, and it fires again on every frame afterwards.
+        // removed from under the manager; it fires once, while the local player is still playing.
         if(VictoryOnLastObjectiveComplete && WarpartyPlayer.Local && transform.childCount == 0 && WarpartyPlayer.Local.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Playing)
         {
             WarpartyPlayer.Local.SetVictorious();

@@ -175,9 +175,8 @@ public class ConstructionQueueIcon : MonoBehaviour
                                 if (item.oConstrucionAbilityTarget.UnitEntityType == queueItem.oConstrucionAbilityTarget.UnitEntityType &&
                                     item.oConstrucionAbilityTarget.BuildingEntityType == queueItem.oConstrucionAbilityTarget.BuildingEntityType)
                                 {
-                                    // The removal is sent for this icon's own collection object,
-                                    // using the index found in the other unit's queue.
-                                    WarpartyPlayer.Local.oConstructionManager.CmdRequestConstructionRemoval(constructionCollection.gameObject, i, true);
+                                    // The removal is sent for the unit whose queue holds the index.
+                                    WarpartyPlayer.Local.oConstructionManager.CmdRequestConstructionRemoval(unit.gameObject, i, true);
                                     break;
                                 }
                             }

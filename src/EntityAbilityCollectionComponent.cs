@@ -608,7 +608,7 @@ public class EntityConstructionAbilityCollectionComponent : BaseEntityComponent
                 if (player.bGodmode)
                     queueItem.fTimeRemaining -= Time.deltaTime * 30;
                 else
-                    queueItem.fTimeRemaining -= Time.deltaTime * (player.ProductionEfficiency * efficiencyIncrease * ProductionSpeedIncrease);
+                    queueItem.fTimeRemaining -= Time.deltaTime * (player.ProductionEfficiency * ProductionSpeedIncrease); // the boost already shortened the time (GetActualConstructionTime)
 
                 //Ok, we actually have constructed it so lets call whatever we need to call
                 if (queueItem.fTimeRemaining <= 0.0f)
@@ -683,7 +683,7 @@ public class EntityConstructionAbilityCollectionComponent : BaseEntityComponent
                 if (player.bGodmode)
                     queueItem.fTimeRemaining -= Time.deltaTime * 30;
                 else
-                    queueItem.fTimeRemaining -= Time.deltaTime * (player.ProductionEfficiency * efficiencyIncrease * ProductionSpeedIncrease);
+                    queueItem.fTimeRemaining -= Time.deltaTime * (player.ProductionEfficiency * ProductionSpeedIncrease); // the boost already shortened the time (GetActualConstructionTime)
 
                 bool valid = true;
                 if(abilityCA != null)

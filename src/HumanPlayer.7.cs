@@ -633,6 +633,8 @@ public partial class HumanPlayer : WarpartyPlayer
             if (!bWindowOpened)
             {
                 _endGameResult = "DEFEAT";
+                if (UnityAnalyticsDataManager.Instance != null)
+                    UnityAnalyticsDataManager.Instance.SendEndGameData();
                 WindowManager.Instance.OpenSecondaryWindow(OpenScoreWindow("DEFEAT", ScoreWindow.ScoreWindowState.SCORE_STATE));
                 bWindowOpened = true;
             }
@@ -700,6 +702,8 @@ public partial class HumanPlayer : WarpartyPlayer
             if (!bWindowOpened)
             {
                 _endGameResult = "VICTORY";
+                if (UnityAnalyticsDataManager.Instance != null)
+                    UnityAnalyticsDataManager.Instance.SendEndGameData();
                 if (GameState.campaignMode)
                 {
                     List<LevelType> availableTypes = Data.LevelSettings.GetAvailableLevelTypes(LevelType.MapType.Campaign);

@@ -325,7 +325,7 @@ public class UnitActiveAbility : WarpartyNetworkBehaviour
     {
         while (true)
         {
-            if (!_entity.HasAIBehaviour && _entity.AIBehaviour.MoveBehaviourAstar == null)
+            if (!_entity.HasAIBehaviour || _entity.AIBehaviour.MoveBehaviourAstar == null)
                 yield break;
 
             // This range test comes before the null checks below, so it runs with _entity and

@@ -241,6 +241,8 @@ public class WarpartyPUNManager : MonoBehaviour, IConnectionCallbacks
         PhotonNetwork.SendRate = Sendrate;
         PhotonNetwork.SerializationRate = SerializationRate;
         PhotonNetwork.MaxResendsBeforeDisconnect = MaxResendsBeforeDisconnect;
+        // The IConnectionCallbacks below (OnDisconnected) only run for a registered target.
+        PhotonNetwork.AddCallbackTarget(this);
     }
 
     /// <summary>

@@ -48,8 +48,11 @@ public class J24WikiCreditsTests
 				int prefabHealth = Resources.Load<GameObject>("Prefabs/Entities/" + faction + "/" + faction + " Warrior").GetComponent<EntityHealthComponent>().MaxHealth;
 				Assert.Equal(prefabHealth.ToString(), info.Find("Stats/Health/HealthNumber").GetComponent<TextMeshProUGUI>().text);
 				Assert.True(info.Find("Stats/Damage").gameObject.activeSelf);
-				if (wiki.Find("WikiButtons" + faction + "/Units/Warrior").GetComponent<WikiButton>().EntityConstructionAbility != null)
-					Assert.True(info.Find("Costs").gameObject.activeSelf);
+				BaseConstructionAbility training = wiki.Find("WikiButtons" + faction + "/Units/Warrior").GetComponent<WikiButton>().EntityConstructionAbility;
+				Assert.NotNull(training);
+				Assert.True(info.Find("Costs").gameObject.activeSelf);
+				Assert.True(info.Find("Costs/Food").gameObject.activeSelf);
+				Assert.Equal(training.GetFoodCost().ToString(), info.Find("Costs/Food/FoodNumber").GetComponent<TextMeshProUGUI>().text);
 				Assert.Equal(1, model.childCount);
 				Assert.Equal(faction + " Warrior Model(Clone)", model.GetChild(0).name);
 				Assert.Equal(1, info.Find("BuildByButtons/BuiltBy").childCount);
@@ -60,6 +63,18 @@ public class J24WikiCreditsTests
 				Assert.Equal(1, model.childCount);
 				Assert.Equal(faction + " Villager Model(Clone)", model.GetChild(0).name);
 				Assert.Equal(1, info.Find("BuildByButtons/BuiltBy").childCount);
+
+				// Every entry of the tab shows its name and its model alone.
+				foreach (Transform group in wiki.Find("WikiButtons" + faction))
+					foreach (Transform entry in group)
+					{
+						Click(entry);
+						Engine.Step(1);
+						Assert.True(info.Find("Name").gameObject.activeSelf, entry.name);
+						Assert.DoesNotContain("MISSING_NAMECODE", info.Find("Name").GetComponent<TextMeshProUGUI>().text);
+						Assert.Equal(1, model.childCount);
+						Assert.Equal(faction + " " + entry.GetComponent<WikiButton>().EntityPrefab.name.Substring(faction.Length + 1) + " Model(Clone)", model.GetChild(0).name);
+					}
 			}
 
 			// Neutral tab, then the bumper actions wrap the tabs around.

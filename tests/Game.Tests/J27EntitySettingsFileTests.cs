@@ -36,6 +36,10 @@ public class J27EntitySettingsFileTests
 		Assert.Equal(shippedHealth.ToString(), lines[health].Split(',')[4]);
 		int villagerHealth = Resources.Load<GameObject>("Prefabs/Entities/Mika/Mika Villager").GetComponent<EntityHealthComponent>().MaxHealth;
 		Assert.Contains(lines, l => l.Split(',')[0] == "Mika Villager");
+		// What the reader must take back: every written entity that has stats, with the same stat lists.
+		string[] withStats = written.aEntitySettings.Where(kv => kv.Value.oStatboostCollection.Count > 0)
+			.Select(kv => kv.Key + ":" + string.Join("+", kv.Value.oStatboostCollection.Keys.Select(t => t.Name).OrderBy(n => n))).OrderBy(k => k).ToArray();
+		Assert.NotEmpty(withStats);
 		Engine.Reset();
 
 		// One unit's health changed.
@@ -62,6 +66,8 @@ public class J27EntitySettingsFileTests
 			{
 				Assert.NotNull(placed);
 				Assert.NotNull(s.Human.oExternalEntitySettings);
+				Assert.Equal(withStats, s.Human.oExternalEntitySettings.aEntitySettings
+					.Select(kv => kv.Key + ":" + string.Join("+", kv.Value.oStatboostCollection.Keys.Select(t => t.Name).OrderBy(n => n))).OrderBy(k => k).ToArray());
 				Assert.True(s.Human.GetAlternateEntitySetting("Mika Warrior", out GameSettingsContainer.EntityBaseSettings settings));
 				Assert.True(settings.oStatboostCollection.ContainsKey(typeof(DefenseStatList)));
 

@@ -5,18 +5,14 @@ using Photon.Realtime;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>
 /// J7: the ranked quick match. The headless server program (its own start: headless/, first scene
-/// "Headless", the room name as its fourth argument) meets two ranked players (remote peers of the
+/// "Headless", the room name as its fourth argument; run here through its Program.Main) meets two ranked players (remote peers of the
 /// Photon stand-in) in a room of three; and on the client side LobbySearchQueue finds such a room.
 /// </summary>
 public class J7RankedQuickMatchTests
 {
-	readonly ITestOutputHelper output;
-	public J7RankedQuickMatchTests(ITestOutputHelper output) { this.output = output; }
-
 	static Player s_a, s_b;
 	static void TwoRankedPlayersWaitInARoom()
 	{
@@ -37,35 +33,48 @@ public class J7RankedQuickMatchTests
 	}
 
 	[Fact]
-	public void HeadlessServerTakesMasterBuildsTheLobbyAndStartsTheMatch()
+	public void HeadlessProgramRunsOneMatchAndQuitsWhenThePlayersLeave()
 	{
 		OnlineTestSupport.Run(() =>
 		{
 			PhotonSim.Reset();
 			Engine.OnReset += TwoRankedPlayersWaitInARoom;
-			// The server program's start: `headless <region> <port> <mode> <room>` (the room name is argument 4).
-			OnlineTestSupport.SetCommandLine(new[] { "headless", "eu", "5055", "ranked", "RankedRoom" });
-			int frames = 0, matchStartedAt = -1;
-			Action watch = () =>
+			bool started = false;
+			int frames = 0;
+			// Once the match runs (loading windows closed) both players leave; the server then leaves and quits.
+			Action leaveOnStart = null;
+			leaveOnStart = () =>
 			{
-				frames++;
-				if (matchStartedAt < 0 && PhotonSim.Received(s_a).Any(m => m.Method == "PUNTargetCloseLoadingWindow")) matchStartedAt = frames;
+				Engine.OnReset -= leaveOnStart;
+				PhotonSim.MessageReceived += (to, m) =>
+				{
+					if (!started && m.Method == "PUNTargetCloseLoadingWindow" && to == s_b)
+					{
+						started = true;
+						PhotonSim.RemoveRemotePlayer(s_a);
+						PhotonSim.RemoveRemotePlayer(s_b);
+					}
+				};
 			};
-			Engine.OnPostLateUpdate += watch;
-			try { Engine.Run(HeadlessProgramScene, new[] { "eu", "5055", "ranked", "RankedRoom" }, 900); }
-			finally { Engine.OnPostLateUpdate -= watch; }
-
+			Engine.OnReset += leaveOnStart; // the program's start resets the stand-ins (their handlers too)
+			Action watchdog = () => { if (++frames > 3000) Application.Quit(); };
+			Engine.OnPostLateUpdate += watchdog;
+			string[] args = { "eu", "5055", "ranked", "RankedRoom" };
+			OnlineTestSupport.SetCommandLine(new[] { "headless" }.Concat(args).ToArray());
+			int exitCode;
+			try { exitCode = Program.Main(args); }
+			finally { Engine.OnPostLateUpdate -= watchdog; }
 			string[] toAnn = PhotonSim.Received(s_a).Where(m => m.Kind != PhotonSim.MessageKind.Serialize).Select(m => m.Kind == PhotonSim.MessageKind.Rpc ? m.Method : m.Kind + " " + m.Method).ToArray();
-			output.WriteLine(string.Join("\n", toAnn.Distinct()));
 			// It took master, built a lobby player for each ranked player, counted down (1 s) and started the game.
 			Assert.Contains("MasterClientSwitched ", toAnn);
 			Assert.Equal(2, toAnn.Count(m => m == "Instantiate Network/Human Lobby Player"));
 			Assert.Contains("PUNRpcInitLevelGameState", toAnn);
 			Assert.Contains("PUNRpcSyncLevel", toAnn); // headless rooms don't sync the scene automatically
-			// Both clients' game players, bases, and the loading windows closed: the match runs (server-side).
+			// Both players' game players and bases; the loading windows closed: the match ran.
 			Assert.Equal(2, toAnn.Count(m => m == "Instantiate Network/Human Player"));
-			Assert.True(matchStartedAt > 0, "the server did not start the match");
-			Assert.Contains(PhotonSim.Received(s_b), m => m.Method == "PUNTargetCloseLoadingWindow");
+			Assert.True(started, "the match did not start");
+			Assert.True(frames < 3000, "the server did not quit after the players left");
+			Assert.Equal(0, exitCode);
 		});
 	}
 
@@ -134,5 +143,4 @@ public class J7RankedQuickMatchTests
 		});
 	}
 
-	const string HeadlessProgramScene = "Headless";
 }

@@ -82,6 +82,10 @@ internal static class OnlineTestSupport
 			PropertyInfo p = t.GetProperty("Instance", flags);
 			if (p != null && p.SetMethod != null && p.GetIndexParameters().Length == 0) p.SetValue(null, null);
 		}
+		// The language texts are read again from Resources (another test may have left other ones).
+		foreach (string name in new[] { "settings", "_currentTexts", "_defaultTexts" })
+			typeof(Language).GetField(name, flags).SetValue(null, null);
+		typeof(Language).GetField("_currentLanguage", flags).SetValue(null, LanguageCode.EN);
 		WarpartyNetworkBehaviour.s_levelHasLoaded = false;
 		GameState.campaignMode = false;
 		GameState.SurvivalMode = false;

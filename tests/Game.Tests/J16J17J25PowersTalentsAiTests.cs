@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+/// <summary>
+/// J16 god powers, J25 talents, J17 AI opponent: each in a skirmish against a medium AI, started
+/// from the main menu through "versus AI" (SkirmishSession).
+/// </summary>
+public class J16J17J25PowersTalentsAiTests
+{
+	const string HeroSkillArea = "Canvas/PlayerUI/BottomUIPanel/BottomPanelArt/HeroSkillArea/PowerAbility_0";
+	const string TalentBar = "Canvas/PlayerUI/TopUIPanel/TalentBar";
+
+	public J16J17J25PowersTalentsAiTests()
+	{
+		// Lazily made singletons (plain classes) start unmade, as in a new process: the analytics
+		// collector (SkirmishSession forgets its instance but not its "made" flag) and the input
+		// reader holding the Rewired player of an earlier match; the alert manager holding the
+		// (destroyed) alert prefab of an earlier boot.
+		typeof(AlertManager).GetField("alertManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		typeof(UnityAnalyticsDataManager).GetField("_initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		typeof(InputController).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+	}
+
+	static bool IsDamagingPower(Power p) => p is ThunderPower || p is DeathClawPower || p is TornadoPower;
+
+	[Fact]
+	public void PlayerCastsADamagingPowerAndTheCooldownBlocksASecondCast()
+	{
+		using (var s = new SkirmishSession())
+		{
+			PlayerPowersHandler powers = s.Human.PowerHandler;
+			Assert.True(Engine.StepUntil(() => powers.ChosenPowers.Count == 5 && GameObject.Find(HeroSkillArea + "0") != null, 300), "the faction's five powers did not arrive");
+			int index = powers.ChosenPowers.FindIndex(IsDamagingPower);
+			Assert.True(index >= 0, "no damaging power among " + string.Join(", ", powers.ChosenPowers.Select(p => p.PowerName)));
+			Power power = powers.ChosenPowers[index];
+			Button button = GameObject.Find(HeroSkillArea + index).GetComponent<Button>();
+
+			// Enemy warriors in sight of the player's base, the power's target.
+			Vector3 target = s.Human.oSpawnpoint.transform.position + new Vector3(8, 0, 0);
+			List<BaseEntity> foes = new List<BaseEntity> { s.Spawn(s.Enemy, "Warrior", target), s.Spawn(s.Enemy, "Warrior", target + new Vector3(1, 0, 1)) };
+			float full = foes[0].HealthComponent.GetHealth();
+			powers.SetPowerAmount(500);
+			Engine.Step(1);
+
+			// The HUD button starts aiming; a left click on the ground casts.
+			button.onClick.Invoke();
+			Assert.True(power.IsActivated && !power.IsPlaced, "the button did not start aiming the power");
+			s.ClickAt(0, target);
+			Assert.True(power.IsPlaced, "the click did not cast " + power.PowerName + ": activated " + power.IsActivated + ", input " + s.Human.eCurrentInputState);
+			Assert.Equal(500 - power.PowerUsageCost, powers.PowerAmount);
+			Assert.True(Engine.StepUntil(() => foes.All(f => f == null || f.HealthComponent.GetHealth() < full), 300), "the enemy units lost no health");
+
+			// The power ends and cools down; a second cast is refused by the HUD and by the host.
+			Assert.True(Engine.StepUntil(() => !power.IsActivated && power.CoolingDown, 900), "the power did not end and cool down");
+			int amount = powers.PowerAmount;
+			button.onClick.Invoke();
+			Assert.False(power.IsActivated, "the HUD let a cooling power aim");
+			power.ActivateAtTargetLocation(target);
+			Engine.Step(30);
+			Assert.False(power.IsActivated, "the host accepted a cast during the cooldown");
+			Assert.Equal(amount, powers.PowerAmount);
+		}
+	}
+
+	[Fact]
+	public void PlayerPicksATalentAndItsEffectShows()
+	{
+		using (var s = new SkirmishSession())
+		{
+			TalentManager talents = s.Human.PlayerTalentManager;
+			// The bar is built and the chieftain talent (phase 0) taken as the match starts.
+			Assert.True(Engine.StepUntil(() => TalentUIBar.Instance != null && talents.completedTalents.Any(t => t.phase == 0), 300), "the talent bar was not built");
+			Assert.Equal(1, talents.AtPhase());
+			Transform bar = GameObject.Find(TalentBar).transform;
+			int food = s.Human.oPlayerResources.iCurrentFood;
+			int crystal = s.Human.oPlayerResources.iCurrentCrystal;
+
+			// The pulsing talent button opens the banner with the phase's blue and red talents.
+			bar.Find("TalentBtn").GetComponent<Button>().onClick.Invoke();
+			Assert.True(bar.Find("BannerArt").gameObject.activeSelf);
+			Talent red = talents.GetRedTalent();
+			Assert.NotNull(red);
+			bar.Find("BannerArt/RedBannerBtn").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Engine.StepUntil(() => talents.CompletedPhaseOneResearch, 120), "the phase was not completed");
+
+			// The talent is listed, the phase is over, and its stores arrived.
+			Assert.Contains(talents.completedTalents, t => t.talentName == red.TalentName && t.phase == 1);
+			Assert.Equal(-1, talents.AtPhase());
+			Assert.True(s.Human.oPlayerResources.iCurrentFood >= food + 200, "food " + food + " -> " + s.Human.oPlayerResources.iCurrentFood);
+			Assert.True(s.Human.oPlayerResources.iCurrentCrystal >= crystal + 100, "crystal " + crystal + " -> " + s.Human.oPlayerResources.iCurrentCrystal);
+			Engine.Step(2);
+			Assert.Contains(bar.Find("PlayerPickedTalentList").Cast<Transform>(), t => t.name == red.TalentName);
+			Assert.False(bar.Find("TalentBtn").GetComponent<Button>().interactable);
+		}
+	}
+
+	[Fact]
+	public void MediumAiBuildsAnEconomyTrainsWarriorsAndAttacks()
+	{
+		using (var s = new SkirmishSession())
+		{
+			AIPlayer ai = s.Enemy.GetComponent<AIPlayer>();
+			Assert.Equal(AI_PlayerManager.DifficultyLevel.MEDIUM_AI, ai.GetDifficultyLevel());
+			List<BaseEntity> start = s.Entities(s.Enemy);
+			int villagers = start.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager);
+			int buildings = start.Count(e => e.HasBuildingComponent);
+			int food = s.Enemy.oPlayerResources.iCurrentFood;
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			float enemyHomeDistance = Vector3.Distance(home, s.Enemy.oSpawnpoint.transform.position);
+
+			// Some game minutes, four times faster than real time.
+			Time.timeScale = 4f;
+			bool grew = false, attacked = false;
+			for (int i = 0; i < 60 && !(grew && attacked); i++)
+			{
+				Engine.Step(150);
+				List<BaseEntity> now = s.Entities(s.Enemy);
+				grew = grew || (now.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && now.Count(e => e.HasBuildingComponent) > buildings);
+				attacked = attacked || now.Any(e => e.UnitEntityType == UnitEntityType.ET_Warrior && Vector3.Distance(e.transform.position, home) < enemyHomeDistance * 0.5f);
+			}
+			Time.timeScale = 1f;
+
+			Assert.True(grew, "the AI's villagers and buildings did not grow");
+			Assert.True(ai.PlayerManager.GetSettings().EconomySettings.PositionInList > 0, "the build order did not advance");
+			Assert.True(s.Enemy.PlayerTalentManager.completedTalents.Any(t => t.phase == 1), "the AI picked no talent");
+			Assert.True(attacked, "the AI's warriors were not sent at the player");
+			Assert.True(s.Enemy.oPlayerResources.iCurrentFood != food || s.Entities(s.Enemy).Count > start.Count);
+		}
+	}
+}

@@ -1,0 +1,243 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+/// <summary>
+/// J19 match end (victory, defeat, score window, back to the menu), J21 HUD (top bar, selection
+/// info, alerts), J22 sound (music volume follows the setting), J23 fog of war (an enemy out of
+/// sight is hidden until a unit comes near): each in a skirmish started from the main menu
+/// (SkirmishSession).
+/// </summary>
+public class J19J23MatchEndHudSoundFogTests
+{
+	/// <summary>
+	/// SkirmishSession, after dropping the statics its reset leaves from an earlier boot.
+	/// </summary>
+	internal static SkirmishSession NewSession()
+	{
+		ForgetLeftoverSingletons();
+		return new SkirmishSession();
+	}
+
+	/// <summary>
+	/// The plain (non-engine) singletons whose static field SkirmishSession's reset does not name:
+	/// each would keep engine objects destroyed by an earlier boot (alert prefab, pooled audio
+	/// sources) or stay half-cleared (texts, analytics).
+	/// </summary>
+	internal static void ForgetLeftoverSingletons()
+	{
+		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+		typeof(Language).GetField("_defaultTexts", flags).SetValue(null, null);
+		typeof(Language).GetField("_currentTexts", flags).SetValue(null, null);
+		typeof(AlertManager).GetField("alertManager", flags).SetValue(null, null);
+		typeof(SoundManager).GetField("soundManager", flags).SetValue(null, null);
+		typeof(UnityAnalyticsDataManager).GetField("_initialized", flags).SetValue(null, false);
+	}
+
+	static string Text(string path)
+	{
+		GameObject g = GameObject.Find(path);
+		Assert.True(g != null, "no view " + path);
+		return g.GetComponent<TMPro.TextMeshProUGUI>().text;
+	}
+
+	static Button ScoreWindowButton(string name) =>
+		GameObject.Find("Canvas/ScoreWindow").GetComponentsInChildren<Button>(true).First(b => b.name == name);
+
+	[Fact]
+	public void DestroyingTheEnemyBaseWinsAndContinueReturnsToTheMenu()
+	{
+		using (var s = NewSession())
+		{
+			BaseEntity settlement = s.Entities(s.Enemy).Single(e => e.HasBuildingComponent);
+			Vector3 at = settlement.transform.position;
+			BaseEntity w1 = s.Spawn(s.Human, "Warrior", at + new Vector3(6, 0, 0));
+			BaseEntity w2 = s.Spawn(s.Human, "Warrior", at + new Vector3(6, 0, 2));
+			BaseEntity w3 = s.Spawn(s.Human, "Warrior", at + new Vector3(-6, 0, 0));
+			BaseEntity w4 = s.Spawn(s.Human, "Warrior", at + new Vector3(-6, 0, 2));
+			// The game's god-mode cheat keeps the attackers alive against the defenders.
+			s.Human.bGodmode = true;
+			s.Human.SelectGroup(new List<BaseEntity> { w1, w2, w3, w4 });
+			s.ClickAt(1, settlement.GetCenterPosition());
+			Assert.True(Engine.StepUntil(() => settlement == null || settlement.HealthComponent.GetHealth() <= 0, 3000), "the enemy settlement was not destroyed: " + settlement.HealthComponent.GetHealth()
+				+ " w1 " + (w1 == null ? "dead" : w1.HealthComponent.GetHealth() + " at " + w1.transform.position) + " w2 " + (w2 == null ? "dead" : w2.HealthComponent.GetHealth() + "") + " s " + at + " " + s.Human.GetPlayerFactionType() + " vs " + s.Enemy.GetPlayerFactionType());
+
+			// The AI without buildings is defeated; the only one left playing wins.
+			Assert.True(Engine.StepUntil(() => s.Enemy.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Lost, 300), "the enemy was not defeated");
+			Assert.Equal(WarpartyPlayer.VictoryState.VS_Won, s.Human.eCurrentVictoryState);
+			Assert.True(Engine.StepUntil(() => ScoreWindow.Instance != null && ScoreWindow.Instance.Visible, 120), "the score window did not open");
+			Assert.Equal("VICTORY", ScoreWindow.Instance.Title);
+			// The match's analytics reached the Analytics service: the play time as the clock shows it.
+			UnityEngine.Analytics.AnalyticsEventRecord playTime = UnityEngine.Analytics.Analytics.SentEvents.Last(e => e.Name == "PlayTime");
+			Assert.Matches(@"\d\d:\d\d", (string)playTime.Data["Time"]);
+			Assert.Contains(UnityEngine.Analytics.Analytics.SentEvents, e => e.Name == "MaxPopulation");
+			Assert.False(GameObject.Find("Canvas/PlayerUI") != null && GameObject.Find("Canvas/PlayerUI").activeInHierarchy && s.Human.InputEnabled, "the HUD still takes input");
+
+			// The window shows the match's figures: the destroyed settlement counts for the player.
+			Engine.Step(40);
+			string table = Text("Canvas/ScoreWindow/ScoreTableText");
+			string[] human = table.Split('\n').First(l => l.Contains(s.Human.playerName)).Split('\t');
+			string[] enemy = table.Split('\n').First(l => l.Contains(s.Enemy.playerName)).Split('\t');
+			Assert.True(int.Parse(human[6]) > 0, "no destroyed building in the score: " + table);
+			Assert.Contains("defeated", enemy[2]);
+			Assert.Equal(s.Human.ScoreManager.PlayerData.Score.ToString(), human[3]);
+			ScoreWindowButton("EconomyTab").onClick.Invoke();
+			Assert.Equal(ScoreWindow.ScoreWindowState.ECONOMY_STATE, ScoreWindow.Instance.CurrentTab);
+			Assert.Contains("Food", Text("Canvas/ScoreWindow/ScoreTableText"));
+
+			// The result stays as it is on later frames.
+			Engine.Step(30);
+			Assert.Equal(WarpartyPlayer.VictoryState.VS_Won, s.Human.eCurrentVictoryState);
+			Assert.Equal(WarpartyPlayer.VictoryState.VS_Lost, s.Enemy.eCurrentVictoryState);
+
+			ScoreWindow window = ScoreWindow.Instance;
+			ScoreWindowButton("ContinueButton").onClick.Invoke();
+			Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenuScene"
+				&& MainMenuWindow.instance != null && GameObject.Find("Canvas/MainMenu") != null, 900), "Continue did not return to the main menu");
+			Assert.False(window.Visible);
+			Assert.Null(GameObject.Find("Canvas/ScoreWindow"));
+		}
+	}
+
+	[Fact]
+	public void LosingEveryBuildingIsDefeat()
+	{
+		using (var s = NewSession())
+		{
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", home + new Vector3(6, 0, 0));
+			foreach (BaseEntity b in s.Entities(s.Human).Where(e => e.HasBuildingComponent).ToList())
+				b.HealthComponent.ChangeHealth(-100000f, foe, EDamageType.DT_Passive);
+
+			Assert.True(Engine.StepUntil(() => s.Human.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Lost, 300), "the player without buildings was not defeated");
+			Assert.Equal(WarpartyPlayer.VictoryState.VS_Won, s.Enemy.eCurrentVictoryState);
+			Assert.True(Engine.StepUntil(() => ScoreWindow.Instance != null && ScoreWindow.Instance.Visible, 120), "the score window did not open");
+			Assert.Equal("DEFEAT", ScoreWindow.Instance.Title);
+			Assert.Equal("Defeat", Text("Canvas/ScoreWindow/TitleText"));
+			Assert.True(s.Human.ScoreManager.PlayerData.Dead);
+		}
+	}
+
+	[Fact]
+	public void CapturedShrineGivesPowerAndWinsKingOfTheHill()
+	{
+		using (var s = NewSession())
+		{
+			// A shrine between the bases, and the hill mode's counters (as a hill map has them).
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			Vector3 middle = (home + s.Enemy.oSpawnpoint.transform.position) / 2f;
+			BaseEntity shrinePrefab = Resources.Load<GameObject>("Prefabs/Entities/Neutral/Shrine").GetComponent<BaseEntity>();
+			ShrineCaptureLogic shrine = Utility.CreateEntity(middle, Quaternion.identity, shrinePrefab).GetComponent<ShrineCaptureLogic>();
+			KingOfTheHill hill = new GameObject("KingOfTheHill").AddComponent<KingOfTheHill>();
+			hill.StartingPoints = 20;
+			Engine.Step(2);
+			Assert.Equal(20, s.Human.KingOfTheHillPointValue);
+			Assert.True(GameObject.Find("Canvas/PlayerUI/TopUIPanel/KingOfTheHill/KingOfTheHillInfo/Local").activeInHierarchy);
+
+			int power = s.Human.PowerHandler.GetPowerAmount();
+			BaseEntity w = s.Spawn(s.Human, "Warrior", middle + new Vector3(2, 0, 0));
+			Assert.True(Engine.StepUntil(() => shrine.GetCaptureState() == ShrineCaptureLogic.CaptureState.CS_Capturing, 60), "the shrine is not being captured");
+			Assert.True(Engine.StepUntil(() => shrine.GetCaptureState() == ShrineCaptureLogic.CaptureState.CS_Captured, 200), "the shrine was not captured");
+			Assert.Equal(s.Human, shrine.GetCurrentOwner());
+			Assert.True(s.Human.OwnsKotHShrine);
+			Assert.True(Engine.StepUntil(() => Object.FindObjectsOfType<AlertMessage>().Any(a => a.AlertType == AlertManager.AlertType.ShrineCaptured), 30), "no shrine-captured alert");
+			Assert.True(Engine.StepUntil(() => s.Human.PowerHandler.GetPowerAmount() > power, 90), "the captured shrine gives no power");
+
+			// The shrine's owner counts down faster and wins the hill.
+			int enemyPoints = s.Enemy.KingOfTheHillPointValue;
+			Assert.True(Engine.StepUntil(() => s.Human.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing, 900), "the hill was not won");
+			Assert.Equal(WarpartyPlayer.VictoryState.VS_Won, s.Human.eCurrentVictoryState);
+			Assert.Equal(WarpartyPlayer.VictoryState.VS_Lost, s.Enemy.eCurrentVictoryState);
+			Assert.Equal(0, s.Human.KingOfTheHillPointValue);
+			Assert.True(s.Enemy.KingOfTheHillPointValue >= enemyPoints - 2, "the enemy's points fell while the player held the shrine");
+			Assert.True(Engine.StepUntil(() => ScoreWindow.Instance != null && ScoreWindow.Instance.Visible && ScoreWindow.Instance.Title == "VICTORY", 120), "no victory score window");
+		}
+	}
+
+	[Fact]
+	public void HudShowsResourcesPopulationSelectionAndAttackAlert()
+	{
+		using (var s = NewSession())
+		{
+			const string bar = "Canvas/PlayerUI/TopUIPanel/ResourceBar/";
+			Engine.Step(2);
+			Assert.Equal(s.Human.oPlayerResources.iCurrentFood.ToString(), Text(bar + "Food/Amount"));
+			s.Human.oPlayerResources.ChangeFoodAmount(75);
+			s.Human.oPlayerResources.ChangeCrystalAmount(20);
+			Engine.Step(2);
+			Assert.Equal(s.Human.oPlayerResources.iCurrentFood.ToString(), Text(bar + "Food/Amount"));
+			Assert.Equal(s.Human.oPlayerResources.iCurrentCrystal.ToString(), Text(bar + "Crystal/Amount"));
+
+			string pop = Text(bar + "Population/Amount");
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			BaseEntity w = s.Spawn(s.Human, "Warrior", home + new Vector3(8, 0, 0));
+			Assert.True(Engine.StepUntil(() => Text(bar + "Population/Amount") != pop, 60), "the population did not change: " + pop);
+			Assert.StartsWith(s.Human.oPopManager.CurrentPopulationCost + "/" + s.Human.oPopManager.currentPopulationCap, Text(bar + "Population/Amount").Replace("<color=#FF4D2FFF>", ""));
+			Engine.Step(60);
+			Assert.Matches(@"^\d\d:\d\d", Text("Canvas/PlayerUI/TopUIPanel/GameClockShell/GameClock/GameClock"));
+
+			// A selected unit shows its name and stats.
+			s.ClickAt(0, w.GetCenterPosition());
+			Engine.Step(2);
+			const string single = "Canvas/PlayerUI/BottomUIPanel/BottomPanelArt/SelectionArea/SingleSelectionPanel/";
+			Assert.True(GameObject.Find(single + "BasicInfo").activeInHierarchy);
+			Assert.Equal("Warrior", Text(single + "BasicInfo/ItemName"));
+			Assert.Equal(w.HealthComponent.GetHealth() + "/" + w.HealthComponent.GetMaxHealth(), Text(single + "BasicInfo/ItemHealth"));
+			Assert.StartsWith(w.WeaponComponent.GetFlatDamage().ToString(), Text(single + "StatInfo/Damage/Value").Trim());
+
+			// A unit hit by an enemy raises the under-attack alert.
+			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", home + new Vector3(10, 0, 0));
+			w.HealthComponent.ChangeHealth(-10f, foe, EDamageType.DT_Passive);
+			Assert.True(Engine.StepUntil(() => Object.FindObjectsOfType<AlertMessage>().Any(a => a.AlertType == AlertManager.AlertType.UnderAttack), 30), "no under-attack alert");
+			AlertMessage alert = Object.FindObjectsOfType<AlertMessage>().First(a => a.AlertType == AlertManager.AlertType.UnderAttack);
+			Assert.Equal("AlertMessageGroup", alert.transform.parent.name);
+			Assert.Contains("under attack", alert.text.text);
+		}
+	}
+
+	[Fact]
+	public void MusicVolumeFollowsTheSetting()
+	{
+		using (var s = NewSession())
+		{
+			AudioSource music = null;
+			Assert.True(Engine.StepUntil(() => (music = Object.FindObjectsOfType<AudioSource>().FirstOrDefault(a => a.isPlaying && a.clip != null && a.clip.name == "LevelMusic")) != null, 120), "the level music does not play: " + string.Join(", ", AudioLog.Played.Select(e => e.Source + ":" + e.Clip)) + " enabled " + SettingsSave.Instance.musicEnabled);
+			Assert.Contains(AudioLog.Played, e => e.Clip == "LevelMusic");
+			Engine.Step(120); // the fade-in (3 s)
+			float before = SettingsSave.Instance.musicVolume;
+			Assert.Equal(before, music.volume, 3);
+			// The music has the highest priority among the sources (Unity's 0).
+			Assert.Equal(0, music.priority);
+
+			SettingsSave.Instance.masterVolume = 1f;
+			SettingsSave.Instance.musicVolume = 0.25f;
+			Engine.Step(2);
+			Assert.Equal(0.25f, music.volume, 3);
+			SettingsSave.Instance.masterVolume = 0.5f;
+			Engine.Step(2);
+			Assert.Equal(0.125f, music.volume, 3);
+			SettingsSave.Instance.musicVolume = 0f;
+			Engine.Step(2);
+			Assert.Equal(0f, music.volume, 3);
+		}
+	}
+
+	[Fact]
+	public void EnemyOutOfSightIsHiddenUntilAUnitComesNear()
+	{
+		using (var s = NewSession())
+		{
+			Vector3 enemyHome = s.Enemy.oSpawnpoint.transform.position;
+			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", enemyHome + new Vector3(5, 0, 5));
+			Engine.Step(30);
+			Assert.False(foe.bIsVisible, "an enemy far from every own unit is visible");
+			BaseEntity scout = s.Spawn(s.Human, "Warrior", enemyHome + new Vector3(10, 0, 10));
+			Assert.True(Engine.StepUntil(() => foe.bIsVisible, 60), "the enemy did not become visible near the scout");
+			scout.HealthComponent.ChangeHealth(-100000f, foe, EDamageType.DT_Passive);
+			Assert.True(Engine.StepUntil(() => !foe.bIsVisible, 300), "the enemy stayed visible after the scout died");
+		}
+	}
+}
