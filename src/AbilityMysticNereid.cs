@@ -49,7 +49,7 @@ public class AbilityMysticNereid : UnitActiveAbility
 			// With the defaults the ticks deal 5, 10, 15, 20, 25, then 25 for every later tick.
 			float damage = Mathf.Min(MaximumDamage, MinimumDamage + DamageIncreasePerTick * i);
 			RaycastHit[] allHits;
-			allHits = Physics.SphereCastAll(position + Vector3.up, AbilityRadius, position, 5f, Utility.RayCastOnlyEntities);
+			allHits = Physics.SphereCastAll(position + Vector3.up, AbilityRadius, Vector3.down, 5f, Utility.RayCastOnlyEntities);
 
 			foreach (var hit in allHits)
 			{

@@ -100,11 +100,11 @@ public class AbilityPouncePanther : UnitActiveAbility
 		_entity.AIBehaviour.MoveBehaviourAstar.AddMoveSpeedModifier(gameObject, movementMod);
 
 		_entity.AnimatorHandler.ActivateSpecial(true);
-		// The move order is sent again every frame for pounceTime seconds, while the fixed speed
-		// is in force.
+		// The move order to the capped destination is sent again every frame for pounceTime
+		// seconds, while the fixed speed is in force.
 		while (Time.time - TimeStart <= pounceTime)
 		{
-			_entity.AIBehaviour.HandleClickCommand(pos);
+			_entity.AIBehaviour.HandleClickCommand(destination);
 			yield return null;
 		}
 

@@ -64,8 +64,7 @@ public class AmbientSceneSound : MonoBehaviour
             if (!WindowManager.Instance.IsLoadingWindowVisible && (Master.IsFocussedOnApplication || SettingsSave.Instance.playAudioInBackground))
             {
                 // Volume is reapplied only when the setting differs from oldVolume. PlaySound
-                // zeroes the source but sets oldVolume to the factor, so the volume stays at 0
-                // until the setting changes or the window branch below resets oldVolume.
+                // zeroes the source and clears oldVolume, so the next frame applies the volume.
                 if (SettingsSave.Instance != null && oldVolume != SettingsSave.Instance.AmbientVolumeFactor && ThisSource != null)
                 {
                     ThisSource.volume = volume * SettingsSave.Instance.AmbientVolumeFactor;
@@ -109,7 +108,8 @@ public class AmbientSceneSound : MonoBehaviour
             ThisSource.dopplerLevel = 0;
 
             ThisSource.Play();
-            oldVolume = SettingsSave.Instance.AmbientVolumeFactor;
+            // No volume applied yet: Update raises the silent source to the setting's volume.
+            oldVolume = -1f;
         }
     }
 }

@@ -18,7 +18,7 @@ public class ConstructionAbility_Chieftain : BaseConstructionAbility
         // radius, and gives it a random yaw.
         var newChief = Utility.CreateEntity<Entity_Unit>(
             attachedEntity.AbilityCollection.GetRandomSpawnLocation(oChieftainToConstruct.CalculateRadius()),
-            new Quaternion(0f, UnityEngine.Random.Range(0f, 1f), 0f, 0f),
+            Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f),
             oChieftainToConstruct, source, null, false, true
         );
 

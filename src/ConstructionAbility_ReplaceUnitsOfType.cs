@@ -173,7 +173,7 @@ public class ConstructionAbility_ReplaceUnitsOfType : BaseConstructionAbility
         BaseEntity actionTarget = toReplace.WarpartyBehaviour.GetActionTarget();
         // A single-target attack order is carried over directly with its target, detection and
         // attack state; otherwise a pending attack sequence is copied.
-        if (replacedEntity.WarpartyBehaviour.AttackSequenceTargets.Count == 1 && (bool)actionTarget)
+        if (toReplace.WarpartyBehaviour.AttackSequenceTargets.Count == 1 && (bool)actionTarget)
         {
             replacedEntity.WarpartyBehaviour.SetActionTarget(toReplace.WarpartyBehaviour.GetActionTarget());
             replacedEntity.WarpartyBehaviour.SetLastDetectedEntity(toReplace.WarpartyBehaviour.GetLastDetectedEntity());

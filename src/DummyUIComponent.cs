@@ -783,7 +783,6 @@ public class DummyUIComponent : MonoBehaviour
         icon.oAttachedEntity = this.LinkedEntity;
         
         icon.oRenderer.enabled = enableIcons;
-        icon.oRenderer.enabled = EntityUiType == EntityTypeToShow || EntityTypeToShow == EntityUIType.ET_None;
 
     }
 

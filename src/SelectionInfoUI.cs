@@ -1119,8 +1119,10 @@ public class SelectionInfoUI
         if (target.HasWeaponComponent)
         {
             
-            _unitsKilledLabel.gameObject.SetActive(true);
-            _unitsKilledLabel.text = "Units Killed: " + target.LinkedEntity.UnitsKilled;
+            // The ghost of a dead entity has no live entity left to count its kills.
+            _unitsKilledLabel.gameObject.SetActive(target.LinkedEntity != null);
+            if (target.LinkedEntity != null)
+                _unitsKilledLabel.text = "Units Killed: " + target.LinkedEntity.UnitsKilled;
             _damageValueLabel.transform.parent.gameObject.SetActive(true);
             _damageValueLabel.text = target.LatestStats.Damage + GetAddition(target.LatestStats.Damage, target.LatestStats.DamageOnSpawn);
             _armorPenetrationValueLabel.transform.parent.gameObject.SetActive(true);

@@ -33,9 +33,9 @@ public class SkillCreateObjectComponent : BaseSkillComponent {
 	{
 		if (oSkill.bVerboseSkillDebugging) { Debug.Log("Creating object for skill"); }
 
-		// Spawns at the caster when bSpawnAtTarget is set and at the target plus offset otherwise;
+		// Spawns at the target plus offset when bSpawnAtTarget is set and at the caster otherwise;
 		// the offset only applies to the target case.
-		Vector3 position = bSpawnAtTarget ? oSkill.oSkillUser.transform.position : oSkill.vTargetLocation + vPositionOffset;
+		Vector3 position = bSpawnAtTarget ? oSkill.vTargetLocation + vPositionOffset : oSkill.oSkillUser.transform.position;
 
 		// rotationOffset applies only when the caster's rotation is used.
 		Quaternion rotation = bUseObjectRotation ?

@@ -163,6 +163,9 @@ public class TornadoPower : Power
 
         base.DeactivateOnServer();
         ServerAffectedEntities.Clear();
+        // The next cast waits its InitialDelay again.
+        _initialDelayDone = false;
+        _timer = 0;
     }
 
     protected override void DeactivateOnClient()

@@ -1246,6 +1246,8 @@ public class WarpartyPlayer : WarpartyNetworkBehaviour {
 
                 while (!sr.EndOfStream) {
                     var line = sr.ReadLine();
+                    // Blank lines (an edited file's last line, say) carry no cells to read.
+                    if (line.Trim().Length == 0) continue;
                     var currentLine = line.Split(new[] {','});
                     aEntityDataRaw.Add(currentLine);
                 }
@@ -1264,7 +1266,8 @@ public class WarpartyPlayer : WarpartyNetworkBehaviour {
                     entityData.Add(entitySettingsLine);
                 }
 
-                container.ReadEntityFromCSV(entityData, 1);
+                // An empty file holds no entity.
+                if (entityData != null) container.ReadEntityFromCSV(entityData, 1);
             }
 
             return container;

@@ -34,7 +34,6 @@ namespace Pathfinding
 	/// <summary>Which nodes a nearest-node query may return.</summary>
 	public class NNConstraint
 	{
-		public bool constrainWalkability = true;
 		public bool walkable = true;
 
 		/// <summary>A new constraint that accepts walkable nodes.</summary>

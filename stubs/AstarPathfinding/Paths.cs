@@ -8,11 +8,8 @@ namespace Pathfinding
 
 	public enum PathCompleteState
 	{
-		NotCalculated = 0,
 		Error = 1,
-		Complete = 2,
-		Partial = 3
-	}
+		Complete = 2	}
 
 	/// <summary>A calculated path: the points to walk through, in order.</summary>
 	public class Path
@@ -23,11 +20,6 @@ namespace Pathfinding
 		public PathCompleteState CompleteState { get; internal set; }
 		public bool error { get { return CompleteState == PathCompleteState.Error; } }
 		public string errorLog { get; internal set; } = string.Empty;
-
-		public bool IsDone()
-		{
-			return CompleteState != PathCompleteState.NotCalculated;
-		}
 
 		internal virtual void Calculate()
 		{

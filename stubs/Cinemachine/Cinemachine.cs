@@ -9,30 +9,15 @@ namespace Cinemachine
 	public abstract class CinemachineVirtualCameraBase : MonoBehaviour
 	{
 		public int m_Priority = 10;
-		public Transform m_Follow;
-		public Transform m_LookAt;
 
 		public string Name { get { return name; } }
 		public virtual string Description { get { return ""; } }
 		public int Priority { get { return m_Priority; } set { m_Priority = value; } }
-		public virtual Transform LookAt { get { return m_LookAt; } set { m_LookAt = value; } }
-		public virtual Transform Follow { get { return m_Follow; } set { m_Follow = value; } }
-		public bool IsLive { get { return CinemachineBrain.IsLiveAnywhere(this); } }
-
-		public void MoveToTopOfPrioritySubqueue() { }
-	}
-
-	public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
-	{
-		public float m_LensFieldOfView = 60f;
 	}
 
 	/// <summary>On the camera: the active virtual camera is the enabled one with the highest priority; the camera follows its transform.</summary>
 	public class CinemachineBrain : MonoBehaviour
 	{
-		public bool m_ShowDebugText;
-		public bool m_IgnoreTimeScale;
-		public Transform m_WorldUpOverride;
 
 		public CinemachineVirtualCameraBase ActiveVirtualCamera
 		{
@@ -43,16 +28,6 @@ namespace Cinemachine
 					if (v.isActiveAndEnabled && (best == null || v.Priority > best.Priority)) best = v;
 				return best;
 			}
-		}
-
-		public bool IsBlending { get { return false; } }
-		public Camera OutputCamera { get { return GetComponent<Camera>(); } }
-
-		internal static bool IsLiveAnywhere(CinemachineVirtualCameraBase vcam)
-		{
-			foreach (CinemachineBrain b in FindObjectsOfType<CinemachineBrain>())
-				if (b.ActiveVirtualCamera == vcam) return true;
-			return false;
 		}
 
 		void LateUpdate()
@@ -70,13 +45,7 @@ namespace Cinemachine.Timeline
 	/// <summary>A Timeline clip asset naming the virtual camera to show.</summary>
 	public sealed class CinemachineShot : PlayableAsset
 	{
-		public string DisplayName;
 		public ExposedReference<CinemachineVirtualCameraBase> VirtualCamera;
-
-		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
-		{
-			return Playable.Create(graph);
-		}
 	}
 
 	/// <summary>The track mixer behaviour (in the package it blends the shots; here it holds nothing).</summary>
@@ -115,11 +84,6 @@ namespace Cinemachine.Utility
 			v1.Normalize();
 			v2.Normalize();
 			return Mathf.Atan2((v1 - v2).magnitude, (v1 + v2).magnitude) * Mathf.Rad2Deg * 2f;
-		}
-
-		public static bool IsUniform(this Vector3 v)
-		{
-			return Mathf.Approximately(v.x, v.y) && Mathf.Approximately(v.y, v.z);
 		}
 	}
 }

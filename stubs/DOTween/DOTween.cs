@@ -12,7 +12,6 @@ namespace DG.Tweening
 	public enum Ease
 	{
 		Unset = 0,
-		Linear = 1,
 		InQuad = 5,
 		OutQuad = 6,
 		InOutQuad = 7
@@ -50,20 +49,6 @@ namespace DG.Tweening
 			foreach (Tween t in _tweens.ToArray())
 			{
 				if (t.active && Equals(t.target, targetOrId))
-				{
-					t.Kill(complete);
-					count++;
-				}
-			}
-			return count;
-		}
-
-		public static int KillAll(bool complete = false)
-		{
-			int count = 0;
-			foreach (Tween t in _tweens.ToArray())
-			{
-				if (t.active)
 				{
 					t.Kill(complete);
 					count++;
@@ -122,11 +107,6 @@ namespace DG.Tweening
 		private float _elapsed;
 		private int _completedLoops;
 		private bool _started;
-
-		public bool IsActive()
-		{
-			return active;
-		}
 
 		/// <summary>Stops the tween; with complete, it first jumps to its end value and runs onComplete.</summary>
 		public void Kill(bool complete = false)
@@ -226,48 +206,6 @@ namespace DG.Tweening
 		internal override void Set(float easedPosition)
 		{
 			_setter(_start + (_end - _start) * easedPosition);
-		}
-	}
-
-	public static class TweenSettingsExtensions
-	{
-		public static T SetEase<T>(this T t, Ease ease) where T : Tween
-		{
-			t.ease = ease;
-			return t;
-		}
-
-		public static T SetDelay<T>(this T t, float delay) where T : Tween
-		{
-			t.delay = delay;
-			return t;
-		}
-
-		/// <summary>Plays the tween this many times (-1: forever).</summary>
-		public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
-		{
-			t.loops = loops == 0 ? 1 : loops;
-			t.loopType = loopType;
-			return t;
-		}
-
-		public static T SetTarget<T>(this T t, object target) where T : Tween
-		{
-			t.target = target;
-			return t;
-		}
-
-		/// <summary>With isIndependentUpdate the tween runs on unscaled time.</summary>
-		public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-		{
-			t.isIndependentUpdate = isIndependentUpdate;
-			return t;
-		}
-
-		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onComplete = action;
-			return t;
 		}
 	}
 }

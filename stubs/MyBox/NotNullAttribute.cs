@@ -1,4 +1,4 @@
-// Stand-in for MyBox (Unity attribute and extension toolkit): the [NotNull] field attribute that marks a reference that must be set.
+// Stand-in for MyBox (Unity attribute and extension toolkit): the MyBox namespace that src imports, with its [NotNull] field attribute (src's [NotNull] binds to the game's own global NotNullAttribute).
 using System;
 using UnityEngine;
 

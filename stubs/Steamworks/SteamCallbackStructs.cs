@@ -3,7 +3,6 @@ namespace Steamworks
 {
 	public struct GameOverlayActivated_t
 	{
-		public byte m_bActive;
 	}
 
 	public struct GetAuthSessionTicketResponse_t
@@ -43,8 +42,6 @@ namespace Steamworks
 	public struct LobbyEnter_t
 	{
 		public ulong m_ulSteamIDLobby;
-		public uint m_rgfChatPermissions;
-		public bool m_bLocked;
 		public uint m_EChatRoomEnterResponse;
 	}
 

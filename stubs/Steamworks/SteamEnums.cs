@@ -5,23 +5,17 @@ namespace Steamworks
 {
 	public enum EResult
 	{
-		k_EResultNone = 0,
 		k_EResultOK = 1,
 		k_EResultFail = 2,
-		k_EResultNoConnection = 3,
 		k_EResultInvalidParam = 8,
 		k_EResultFileNotFound = 9,
-		k_EResultAccessDenied = 15,
 		k_EResultLimitExceeded = 25,
 	}
 
 	public enum ELobbyType
 	{
-		k_ELobbyTypePrivate = 0,
 		k_ELobbyTypeFriendsOnly = 1,
 		k_ELobbyTypePublic = 2,
-		k_ELobbyTypeInvisible = 3,
-		k_ELobbyTypePrivateUnique = 4,
 	}
 
 	public enum ELobbyComparison
@@ -48,35 +42,18 @@ namespace Steamworks
 		k_EChatRoomEnterResponseDoesntExist = 2,
 		k_EChatRoomEnterResponseNotAllowed = 3,
 		k_EChatRoomEnterResponseFull = 4,
-		k_EChatRoomEnterResponseError = 5,
 	}
 
 	public enum EPersonaState
 	{
 		k_EPersonaStateOffline = 0,
 		k_EPersonaStateOnline = 1,
-		k_EPersonaStateBusy = 2,
-		k_EPersonaStateAway = 3,
-		k_EPersonaStateSnooze = 4,
-		k_EPersonaStateLookingToTrade = 5,
-		k_EPersonaStateLookingToPlay = 6,
-		k_EPersonaStateInvisible = 7,
 	}
 
 	[Flags]
 	public enum EFriendFlags
 	{
-		k_EFriendFlagNone = 0x00,
-		k_EFriendFlagBlocked = 0x01,
-		k_EFriendFlagFriendshipRequested = 0x02,
 		k_EFriendFlagImmediate = 0x04,
-		k_EFriendFlagClanMember = 0x08,
-		k_EFriendFlagOnGameServer = 0x10,
-		k_EFriendFlagRequestingFriendship = 0x80,
-		k_EFriendFlagRequestingInfo = 0x100,
-		k_EFriendFlagIgnored = 0x200,
-		k_EFriendFlagIgnoredFriend = 0x400,
-		k_EFriendFlagChatMember = 0x1000,
 		k_EFriendFlagAll = 0xFFFF,
 	}
 
@@ -85,7 +62,6 @@ namespace Steamworks
 		k_ELeaderboardDataRequestGlobal = 0,
 		k_ELeaderboardDataRequestGlobalAroundUser = 1,
 		k_ELeaderboardDataRequestFriends = 2,
-		k_ELeaderboardDataRequestUsers = 3,
 	}
 
 	public enum ELeaderboardUploadScoreMethod

@@ -46,17 +46,6 @@ namespace UnityStandIn
 		/// <summary>The file under Application.persistentDataPath that keeps stored stats, achievements and leaderboards.</summary>
 		public static string DataFileName = "steam_standin_stats.json";
 
-		/// <summary>Reads the settings from the environment again (they are read once, when the stand-in loads).</summary>
-		public static void ReloadSettings()
-		{
-			LocalUserId = ReadULong("STEAM_STANDIN_ID", DefaultUserId);
-			LocalPersonaName = ReadString("STEAM_STANDIN_NAME", DefaultPersonaName);
-			AppId = (uint)ReadULong("STEAM_STANDIN_APPID", DefaultAppId);
-			ClientRunning = !ReadBool("STEAM_STANDIN_OFFLINE");
-			WebApiHosts = ReadString("STEAM_STANDIN_WEB_HOSTS", DefaultWebApiHosts).Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			AppConfigPath = ReadString("STEAM_STANDIN_APPCONFIG", null);
-		}
-
 		private static string ReadString(string name, string def)
 		{
 			string v = Environment.GetEnvironmentVariable(name);
@@ -123,13 +112,6 @@ namespace UnityStandIn
 			}
 		}
 
-		/// <summary>Makes another (non-friend) user known by name.</summary>
-		public static void AddUser(ulong id, string name)
-		{
-			lock (SteamState.Sync)
-				SteamState.GetOrAddUser(id, name);
-		}
-
 		#endregion
 
 		#region lobbies
@@ -146,50 +128,6 @@ namespace UnityStandIn
 						l.Data[kv.Key] = kv.Value ?? string.Empty;
 				return l.Id;
 			}
-		}
-
-		/// <summary>Another user joins a lobby.</summary>
-		public static bool AddRemoteLobbyMember(ulong lobbyId, ulong memberId, string name)
-		{
-			lock (SteamState.Sync)
-			{
-				SteamState.Lobby l = SteamState.GetLobby(lobbyId);
-				if (l == null || l.Members.Contains(memberId) || l.Members.Count >= l.MaxMembers)
-					return false;
-				SteamState.GetOrAddUser(memberId, name);
-				l.Members.Add(memberId);
-				return true;
-			}
-		}
-
-		/// <summary>Another user leaves a lobby (ownership passes on as in Steam).</summary>
-		public static bool RemoveRemoteLobbyMember(ulong lobbyId, ulong memberId)
-		{
-			lock (SteamState.Sync)
-			{
-				SteamState.Lobby l = SteamState.GetLobby(lobbyId);
-				if (l == null || !l.Members.Contains(memberId))
-					return false;
-				SteamState.RemoveMember(l, memberId);
-				return true;
-			}
-		}
-
-		/// <summary>The remote owner changes lobby data; a local member gets LobbyDataUpdate_t.</summary>
-		public static bool SetRemoteLobbyData(ulong lobbyId, string key, string value)
-		{
-			bool notify;
-			lock (SteamState.Sync)
-			{
-				SteamState.Lobby l = SteamState.GetLobby(lobbyId);
-				if (l == null || string.IsNullOrEmpty(key))
-					return false;
-				l.Data[key] = value ?? string.Empty;
-				notify = l.Members.Contains(SteamState.LocalId);
-			}
-			if (notify)
-				SteamCallbackQueue.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = lobbyId, m_ulSteamIDMember = lobbyId, m_bSuccess = 1 });
-			return true;
 		}
 
 		/// <summary>The lobby's members (empty when it does not exist).</summary>
@@ -213,12 +151,6 @@ namespace UnityStandIn
 						fromFriendId = l.Owner;
 				}
 			SteamCallbackQueue.Post(new GameLobbyJoinRequested_t { m_steamIDLobby = new CSteamID(lobbyId), m_steamIDFriend = new CSteamID(fromFriendId) });
-		}
-
-		/// <summary>The local user joins a friend's game through rich presence: GameRichPresenceJoinRequested_t follows.</summary>
-		public static void PostRichPresenceJoin(ulong friendId, string connect)
-		{
-			SteamCallbackQueue.Post(new GameRichPresenceJoinRequested_t { m_steamIDFriend = new CSteamID(friendId), m_rgchConnect = connect ?? string.Empty });
 		}
 
 		#endregion
@@ -273,13 +205,6 @@ namespace UnityStandIn
 				LobbyInvitesSent.Clear();
 			}
 			SteamWebApiStandIn.Register();
-		}
-
-		/// <summary>Deletes the stored file (stats, achievements, leaderboards) and resets.</summary>
-		public static void ClearStoredData()
-		{
-			SteamState.DeleteFile();
-			Reset();
 		}
 
 		#endregion

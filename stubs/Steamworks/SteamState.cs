@@ -586,20 +586,6 @@ namespace Steamworks
 			}
 		}
 
-		internal static void DeleteFile()
-		{
-			try
-			{
-				string path = FilePath;
-				if (File.Exists(path))
-					File.Delete(path);
-			}
-			catch (Exception e)
-			{
-				UnityEngine.Debug.LogError("[Steam stand-in] could not delete " + SteamSim.DataFileName + ": " + e.Message);
-			}
-		}
-
 		#endregion
 
 		#region reset

@@ -54,16 +54,6 @@ namespace Steamworks
 		{
 			return !(x == y);
 		}
-
-		public static explicit operator CSteamID(ulong value)
-		{
-			return new CSteamID(value);
-		}
-
-		public static explicit operator ulong(CSteamID that)
-		{
-			return that.m_SteamID;
-		}
 	}
 
 	[Serializable]
@@ -85,11 +75,6 @@ namespace Steamworks
 		public AppId_t AppID()
 		{
 			return new AppId_t((uint)(m_GameID & 0xFFFFFFUL));
-		}
-
-		public bool IsValid()
-		{
-			return m_GameID != 0;
 		}
 
 		public override string ToString()
@@ -120,11 +105,6 @@ namespace Steamworks
 		public static bool operator !=(CGameID x, CGameID y)
 		{
 			return !(x == y);
-		}
-
-		public static explicit operator CGameID(ulong value)
-		{
-			return new CGameID(value);
 		}
 
 		public static explicit operator ulong(CGameID that)
@@ -174,16 +154,6 @@ namespace Steamworks
 		{
 			return !(x == y);
 		}
-
-		public static explicit operator AppId_t(uint value)
-		{
-			return new AppId_t(value);
-		}
-
-		public static explicit operator uint(AppId_t that)
-		{
-			return that.m_AppId;
-		}
 	}
 
 	[Serializable]
@@ -226,16 +196,6 @@ namespace Steamworks
 		public static bool operator !=(HAuthTicket x, HAuthTicket y)
 		{
 			return !(x == y);
-		}
-
-		public static explicit operator HAuthTicket(uint value)
-		{
-			return new HAuthTicket(value);
-		}
-
-		public static explicit operator uint(HAuthTicket that)
-		{
-			return that.m_HAuthTicket;
 		}
 	}
 
@@ -280,16 +240,6 @@ namespace Steamworks
 		{
 			return !(x == y);
 		}
-
-		public static explicit operator SteamAPICall_t(ulong value)
-		{
-			return new SteamAPICall_t(value);
-		}
-
-		public static explicit operator ulong(SteamAPICall_t that)
-		{
-			return that.m_SteamAPICall;
-		}
 	}
 
 	[Serializable]
@@ -331,16 +281,6 @@ namespace Steamworks
 		{
 			return !(x == y);
 		}
-
-		public static explicit operator SteamLeaderboard_t(ulong value)
-		{
-			return new SteamLeaderboard_t(value);
-		}
-
-		public static explicit operator ulong(SteamLeaderboard_t that)
-		{
-			return that.m_SteamLeaderboard;
-		}
 	}
 
 	[Serializable]
@@ -381,16 +321,6 @@ namespace Steamworks
 		public static bool operator !=(SteamLeaderboardEntries_t x, SteamLeaderboardEntries_t y)
 		{
 			return !(x == y);
-		}
-
-		public static explicit operator SteamLeaderboardEntries_t(ulong value)
-		{
-			return new SteamLeaderboardEntries_t(value);
-		}
-
-		public static explicit operator ulong(SteamLeaderboardEntries_t that)
-		{
-			return that.m_SteamLeaderboardEntries;
 		}
 	}
 }

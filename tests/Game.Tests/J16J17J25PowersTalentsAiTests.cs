@@ -109,27 +109,32 @@ public class J16J17J25PowersTalentsAiTests
 			List<BaseEntity> start = s.Entities(s.Enemy);
 			int villagers = start.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager);
 			int buildings = start.Count(e => e.HasBuildingComponent);
-			int food = s.Enemy.oPlayerResources.iCurrentFood;
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
 			float enemyHomeDistance = Vector3.Distance(home, s.Enemy.oSpawnpoint.transform.position);
 
 			// Some game minutes, four times faster than real time.
 			Time.timeScale = 4f;
 			bool grew = false, attacked = false;
-			for (int i = 0; i < 60 && !(grew && attacked); i++)
+			try
 			{
-				Engine.Step(150);
-				List<BaseEntity> now = s.Entities(s.Enemy);
-				grew = grew || (now.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && now.Count(e => e.HasBuildingComponent) > buildings);
-				attacked = attacked || now.Any(e => e.UnitEntityType == UnitEntityType.ET_Warrior && Vector3.Distance(e.transform.position, home) < enemyHomeDistance * 0.5f);
+				for (int i = 0; i < 60 && !(grew && attacked); i++)
+				{
+					Engine.Step(150);
+					List<BaseEntity> now = s.Entities(s.Enemy);
+					grew = grew || (now.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && now.Count(e => e.HasBuildingComponent) > buildings);
+					attacked = attacked || now.Any(e => e.UnitEntityType == UnitEntityType.ET_Warrior && Vector3.Distance(e.transform.position, home) < enemyHomeDistance * 0.5f);
+				}
 			}
-			Time.timeScale = 1f;
+			finally
+			{
+				Time.timeScale = 1f;
+			}
 
 			Assert.True(grew, "the AI's villagers and buildings did not grow");
 			Assert.True(ai.PlayerManager.GetSettings().EconomySettings.PositionInList > 0, "the build order did not advance");
 			Assert.True(s.Enemy.PlayerTalentManager.completedTalents.Any(t => t.phase == 1), "the AI picked no talent");
 			Assert.True(attacked, "the AI's warriors were not sent at the player");
-			Assert.True(s.Enemy.oPlayerResources.iCurrentFood != food || s.Entities(s.Enemy).Count > start.Count);
+			Assert.True(s.Enemy.ScoreManager.GetTotalFood() > 0, "the AI's villagers gathered no food");
 		}
 	}
 }

@@ -54,16 +54,18 @@ public class J19J23MatchEndHudSoundFogTests
 		{
 			BaseEntity settlement = s.Entities(s.Enemy).Single(e => e.HasBuildingComponent);
 			Vector3 at = settlement.transform.position;
-			BaseEntity w1 = s.Spawn(s.Human, "Warrior", at + new Vector3(6, 0, 0));
-			BaseEntity w2 = s.Spawn(s.Human, "Warrior", at + new Vector3(6, 0, 2));
-			BaseEntity w3 = s.Spawn(s.Human, "Warrior", at + new Vector3(-6, 0, 0));
-			BaseEntity w4 = s.Spawn(s.Human, "Warrior", at + new Vector3(-6, 0, 2));
+			List<BaseEntity> army = new List<BaseEntity>();
+			foreach (Vector3 offset in new[] { new Vector3(6, 0, 0), new Vector3(6, 0, 2), new Vector3(-6, 0, 0), new Vector3(-6, 0, 2) })
+				army.Add(s.Spawn(s.Human, "Warrior", at + offset));
 			// The game's god-mode cheat keeps the attackers alive against the defenders.
 			s.Human.bGodmode = true;
-			s.Human.SelectGroup(new List<BaseEntity> { w1, w2, w3, w4 });
+
+			s.Human.SelectGroup(army);
 			s.ClickAt(1, settlement.GetCenterPosition());
-			Assert.True(Engine.StepUntil(() => settlement == null || settlement.HealthComponent.GetHealth() <= 0, 3000), "the enemy settlement was not destroyed: " + settlement.HealthComponent.GetHealth()
-				+ " w1 " + (w1 == null ? "dead" : w1.HealthComponent.GetHealth() + " at " + w1.transform.position) + " w2 " + (w2 == null ? "dead" : w2.HealthComponent.GetHealth() + "") + " s " + at + " " + s.Human.GetPlayerFactionType() + " vs " + s.Enemy.GetPlayerFactionType());
+			Assert.True(Engine.StepUntil(() => settlement == null || settlement.HealthComponent.GetHealth() <= 0, 3000), "the enemy settlement was not destroyed");
+			// Buildings the AI started meanwhile (a house yard) fall to the same army.
+			foreach (BaseEntity b in s.Entities(s.Enemy).Where(e => e.HasBuildingComponent && e.HealthComponent.GetHealth() > 0).ToList())
+				b.HealthComponent.ChangeHealth(-100000f, army[0], EDamageType.DT_Passive);
 
 			// The AI without buildings is defeated; the only one left playing wins.
 			Assert.True(Engine.StepUntil(() => s.Enemy.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Lost, 300), "the enemy was not defeated");

@@ -87,6 +87,8 @@ public class J20SurvivalWavesTests
 		{
 			Time.timeScale = 1f;
 			Engine.Reset();
+			typeof(SkirmishSession).GetMethod("ForgetGameStatics", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+			GameState.SurvivalMode = false;
 			Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
 			try { Directory.Delete(dataPath, true); } catch (Exception) { }
 		}

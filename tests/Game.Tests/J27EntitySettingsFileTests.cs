@@ -47,7 +47,8 @@ public class J27EntitySettingsFileTests
 		string[] cells = lines[health].Split(',');
 		cells[4] = changedHealth.ToString();
 		lines[health] = string.Join(",", cells);
-		string text = string.Join("\n", lines) + "\n";
+		// Saved as an editor may leave it, with a blank last line.
+		string text = string.Join("\n", lines) + "\n\n";
 
 		// The file lies in the data folder before the game starts (first frame of the session).
 		string placed = null;

@@ -10,7 +10,7 @@ using Xunit;
 /// <summary>
 /// J2 settings and J3 key rebinding: changed in the options window, kept across a restart (a new boot
 /// on the same data folder, with the game's static singletons back at their start values).
-/// J26: the in-match pause menu stops and restarts time.
+/// J26: the in-match pause menu stops time, opens the options, continues, restarts the level and leaves it.
 /// </summary>
 public class J2J3J26SettingsTests
 {
@@ -25,6 +25,7 @@ public class J2J3J26SettingsTests
 
 			// Language: another code through the Game panel's dropdown (polled by GamePanel.Update).
 			Dropdown language = Find<Dropdown>(options, "GamePanel/LanguageDropdown");
+			Assert.Contains(language.options, o => o.text == "한국어");   // KR, CN and JP are offered too
 			int deutsch = language.options.FindIndex(o => o.text == "Deutsch");
 			Assert.True(deutsch > 0);
 			language.value = deutsch;
@@ -57,6 +58,9 @@ public class J2J3J26SettingsTests
 			Engine.Step(2);
 			Assert.False(options.gameObject.activeSelf);
 			Assert.True(GameObject.Find("Canvas/MainMenu").activeSelf);
+			string saved = System.IO.File.ReadAllText(AdvancedPlayerPrefs.MainSavePath);
+			Assert.Contains("\"settings\"", saved);
+			Assert.Contains("selectedLanguage", saved);
 
 			// Start again on the same data folder.
 			Restart();
@@ -121,6 +125,8 @@ public class J2J3J26SettingsTests
 
 			Find<Button>(options, "BackBtn").onClick.Invoke();
 			Engine.Step(2);
+			string keyboardMapKey = "WarParty|playerName=Player0|dataType=ControllerMap|controllerMapType=KeyboardMap|categoryId=0|layoutId=0|hardwareIdentifier=Keyboard";
+			Assert.StartsWith("<", PlayerPrefs.GetString(keyboardMapKey));
 
 			// Start again: ControlsPanel.LoadAllMaps at boot brings the saved maps back.
 			Restart();
@@ -259,6 +265,51 @@ public class J2J3J26SettingsTests
 		}
 	}
 
+	[Fact]
+	public void ThePauseMenuRestartsTheLevelAndLeavesIt()
+	{
+		ForgetSettingsStatics();
+		try
+		{
+			using (var s = new SkirmishSession())
+			{
+				GameObject pause = GameObject.Find("Canvas").transform.Find("PauseWindow").gameObject;
+				Transform buttons = pause.transform.Find("Background");
+
+				// Restart (Btn1): the level starts over with the same player, and the pause menu works again.
+				InputSim.Tap(KeyCode.F10);
+				Engine.Step(1);
+				Assert.True(pause.activeSelf);
+				buttons.Find("Btn1").GetComponent<Button>().onClick.Invoke();
+				Assert.False(pause.activeSelf);
+				Assert.Equal(1f, Time.timeScale);
+				Assert.True(WindowManager.Instance.LoadingWindowActive);
+				Assert.True(Engine.StepUntil(() => !WindowManager.Instance.LoadingWindowActive && WarpartyPUNGameSettingsManager.Instance != null && !WarpartyPUNGameSettingsManager.Instance.IsRestarting, 3000), "the restart did not finish");
+				Assert.Same(s.Human, WarpartyPlayer.Local);
+				Assert.Equal(WarpartyPlayer.VictoryState.VS_Playing, s.Human.eCurrentVictoryState);
+				Engine.Step(25);
+
+				// Leave (Btn5, "Surrender" for a player): asked first, then the player surrenders and time runs.
+				InputSim.Tap(KeyCode.F10);
+				Engine.Step(1);
+				Assert.True(pause.activeSelf);
+				Assert.Equal(Language.Get("SURRENDER"), buttons.Find("Btn5/Label").GetComponent<Text>().text);
+				buttons.Find("Btn5").GetComponent<Button>().onClick.Invoke();
+				GameObject message = GameObject.Find("Canvas/MessageWindow");
+				Assert.True(message != null && message.activeSelf, "leaving was not asked");
+				Assert.Equal(Language.Get("AISKIRMISH_EXIT_CONFIRMATION"), message.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+				ClickMessageButton("SmallButtonL");
+				Assert.False(pause.activeSelf);
+				Assert.Equal(1f, Time.timeScale);
+				Assert.Equal(WarpartyPlayer.VictoryState.VS_Lost, s.Human.eCurrentVictoryState);
+			}
+		}
+		finally
+		{
+			ForgetSettingsStatics();
+		}
+	}
+
 	#region Support
 	/// <summary>The keyboard key that player 0's default keyboard map binds to the action (None when unbound).</summary>
 	static KeyCode BoundKey(string action)
@@ -311,6 +362,15 @@ public class J2J3J26SettingsTests
 		SetStatic(typeof(Language), "_currentTexts", null);
 		SetStatic(typeof(Language), "_defaultTexts", null);
 		SetStatic(typeof(PauseWindow), "Instance", null);
+		// The sound pool of an earlier boot holds destroyed audio sources.
+		SetStatic(typeof(SoundManager), "soundManager", null);
+		SetStatic(typeof(LevelGameState), "_backgroundMusic", null);
+		// Another test's reset may drop the analytics instance but not its "created" flag; a restart needs it.
+		SetStatic(typeof(UnityAnalyticsDataManager), "_initialized", false);
+		PauseWindow.lastClosedFrame = 0;
+		PauseWindow.openedFrameCount = 0;
+		PauseWindow.wasClosedWithEscape = false;
+		PauseWindow.wasOpenedWithEscape = false;
 	}
 
 	static void Cleanup(string dataPath)

@@ -99,6 +99,9 @@ public class J6OnlineLobbyTests
 			// Two lobbies made by other players (Steam lobby with the keys a host writes + its PUN room).
 			Player host = PhotonSim.CreateRemotePlayer("Host");
 			PhotonSim.CreateRemoteRoom("HostRoom", new RoomOptions { MaxPlayers = 6 }, host);
+			// The host's lobby (CreateLobbyWindow → LobbySettingsManager.Init and its lobby player), kept in the room's cache.
+			int hostSettings = PhotonSim.Instantiate(host, "Network/Lobby Settings Manager", Vector3.zero, Quaternion.identity);
+			int hostLobbyPlayer = PhotonSim.Instantiate(host, "Network/Human Lobby Player", Vector3.zero, Quaternion.identity, new object[] { host });
 			OnlineTestSupport.CreateRemoteLobby(76561190000000010UL, "Host", "HostRoom", 100, "pw");
 			PhotonSim.CreateRemoteRoom("OtherRoom", new RoomOptions { MaxPlayers = 6 });
 			OnlineTestSupport.CreateRemoteLobby(76561190000000011UL, "Other", "OtherRoom", 7, "");
@@ -138,6 +141,15 @@ public class J6OnlineLobbyTests
 			Assert.Equal(2, PhotonNetwork.CurrentRoom.PlayerCount);
 			Assert.False(PhotonNetwork.IsMasterClient);
 			Assert.True(GameObject.Find("Canvas/LobbyWindow").activeSelf);
+			// The joining client gets the host's lobby objects from the room's cache; the host then makes its lobby player.
+			Assert.True(Engine.StepUntil(() => LobbySettingsManager.Instance != null, 30), "no lobby settings from the host");
+			Assert.Equal(hostSettings, LobbySettingsManager.Instance.photonView.ViewID);
+			Assert.Equal(host, LobbySettingsManager.Instance.photonView.Owner);
+			Assert.Contains(WarpartyLobbyPlayer.AllHuman, p => p.photonView.ViewID == hostLobbyPlayer && p.AssignedConnection == host);
+			int myLobbyPlayer = PhotonSim.Instantiate(host, "Network/Human Lobby Player", Vector3.zero, Quaternion.identity, new object[] { PhotonNetwork.LocalPlayer });
+			Assert.True(Engine.StepUntil(() => WarpartyLobbyPlayer.Local != null, 30), "no lobby player of this client");
+			Assert.Equal(myLobbyPlayer, WarpartyLobbyPlayer.Local.photonView.ViewID);
+			Assert.Equal(2, WarpartyLobbyPlayer.AllHuman.Count);
 		});
 	}
 }

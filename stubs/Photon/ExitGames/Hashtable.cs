@@ -50,16 +50,11 @@ namespace ExitGames.Client.Photon
 	public enum DeliveryMode : byte
 	{
 		Unreliable = 0,
-		Reliable = 1,
-		UnreliableUnsequenced = 2,
-		ReliableUnsequenced = 3
-	}
+		Reliable = 1	}
 
 	/// <summary>How an operation or event is sent (reliability, encryption, channel).</summary>
 	public struct SendOptions
 	{
-		public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-		public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
 
 		public DeliveryMode DeliveryMode;
 		public bool Encrypt;
@@ -74,11 +69,7 @@ namespace ExitGames.Client.Photon
 
 	public enum ConnectionProtocol : byte
 	{
-		Udp = 0,
-		Tcp = 1,
-		WebSocket = 4,
-		WebSocketSecure = 5
-	}
+		Udp = 0	}
 
 	public enum SerializationProtocol
 	{
@@ -90,7 +81,6 @@ namespace ExitGames.Client.Photon
 	{
 		Disconnected = 0,
 		Connecting = 1,
-		InitializingApplication = 10,
 		Connected = 3,
 		Disconnecting = 4
 	}

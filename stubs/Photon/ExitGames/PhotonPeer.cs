@@ -50,11 +50,9 @@ namespace ExitGames.Client.Photon
 		public SerializationProtocol SerializationProtocolType { get; set; } = SerializationProtocol.GpBinaryV18;
 		public ConnectionProtocol TransportProtocol { get; set; } = ConnectionProtocol.Udp;
 		public int SentCountAllowance { get; set; } = 7;
-		public int DisconnectTimeout { get; set; } = 10000;
 		public PeerStateValue PeerState { get; internal set; } = PeerStateValue.Disconnected;
 		/// <summary>Milliseconds a message takes to the server and back; the in-process server answers at once.</summary>
 		public int RoundTripTime { get; internal set; }
-		public int RoundTripTimeVariance { get; internal set; }
 
 		public static bool RegisterType(Type customType, byte code, SerializeMethod serializeMethod, DeserializeMethod constructor)
 		{
@@ -228,12 +226,6 @@ namespace ExitGames.Client.Photon
 		{
 			if (pos >= len) throw new EndOfStreamException("StreamBuffer.ReadByte() failed. Offset: " + pos + ". Length: " + len);
 			return buf[pos++];
-		}
-
-		public void WriteByte(byte value)
-		{
-			if (pos >= len) SetLength(pos + 1);
-			buf[pos++] = value;
 		}
 	}
 

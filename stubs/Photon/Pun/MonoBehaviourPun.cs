@@ -44,7 +44,6 @@ namespace Photon.Pun
 		public virtual void OnJoinRoomFailed(short returnCode, string message) { }
 		public virtual void OnCreatedRoom() { }
 		public virtual void OnJoinedLobby() { }
-		public virtual void OnLeftLobby() { }
 		public virtual void OnDisconnected(DisconnectCause cause) { }
 		public virtual void OnRegionListReceived(RegionHandler regionHandler) { }
 		public virtual void OnRoomListUpdate(List<RoomInfo> roomList) { }
@@ -58,6 +57,5 @@ namespace Photon.Pun
 		public virtual void OnFriendListUpdate(List<FriendInfo> friendList) { }
 		public virtual void OnCustomAuthenticationResponse(Dictionary<string, object> data) { }
 		public virtual void OnCustomAuthenticationFailed(string debugMessage) { }
-		public virtual void OnLobbyStatisticsUpdate(List<TypedLobbyInfo> lobbyStatistics) { }
 	}
 }

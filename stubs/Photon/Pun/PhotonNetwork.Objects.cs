@@ -35,8 +35,6 @@ namespace Photon.Pun
 
 		#region Views
 
-		public static IEnumerable<PhotonView> PhotonViewCollection { get { return photonViewList.Values; } }
-
 		public static PhotonView GetPhotonView(int viewID)
 		{
 			PhotonView result;
@@ -126,19 +124,97 @@ namespace Photon.Pun
 			return NetworkInstantiate(prefabName, position, rotation, group, data, true);
 		}
 
-		/// <summary>
-		/// Loads the Resources prefab, clones it inactive, gives every PhotonView in it a view id of the
-		/// owner's range, owner and instantiation data, then activates it (Awake sees all of that) and
-		/// calls IPunInstantiateMagicCallback.OnPhotonInstantiate.
-		/// </summary>
+		/// <summary>This client's instantiation: view ids of its range (or the room's), sent to the others, made here at once.</summary>
 		private static GameObject NetworkInstantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data, bool roomObject)
 		{
-			GameObject prefab = Resources.Load<GameObject>(prefabName);
-			if (prefab == null)
+			GameObject prefab = LoadNetworkPrefab(prefabName);
+			if (prefab == null) return null;
+			Player creator = LocalPlayer;
+			int owner = roomObject ? 0 : creator.ActorNumber;
+			int[] viewIds = AllocateInstantiationViewIDs(prefab, owner);
+			Room room = CurrentRoom;
+			// sent once the views are registered here, before the object wakes (its Awake may send RPCs)
+			Action send = () => UnityStandIn.PhotonSim.Deliver(room, null, new UnityStandIn.PhotonSim.Message
 			{
-				Debug.LogError("DefaultPool failed to load \"" + prefabName + "\". Make sure it's in a \"Resources\" folder.");
-				return null;
-			}
+				Kind = UnityStandIn.PhotonSim.MessageKind.Instantiate,
+				Sender = creator.ActorNumber,
+				ViewID = viewIds[0],
+				Method = prefabName,
+				Args = data
+			}, 0, true);
+			return InstantiateWithViewIDs(prefab, position, rotation, group, data, viewIds, owner, creator, ServerTimestamp, send);
+		}
+
+		/// <summary>
+		/// A remote player's instantiation (PhotonSim): its view ids come from the sender's range (the
+		/// room's for a room object); the server passes it to the room's other remote players and keeps
+		/// it in the room's cache; this client makes the object when the message arrives (next frame,
+		/// after a paused message queue runs again, or when it joins the room later). Returns the
+		/// instantiation id (the first view's id).
+		/// </summary>
+		internal static int RemoteInstantiate(Room room, Player creator, string prefabName, Vector3 position, Quaternion rotation, object[] data, bool roomObject)
+		{
+			GameObject prefab = LoadNetworkPrefab(prefabName);
+			if (prefab == null) throw new ArgumentException("No prefab \"" + prefabName + "\" in Resources.");
+			int owner = roomObject ? 0 : creator.ActorNumber;
+			int[] viewIds = AllocateInstantiationViewIDs(prefab, owner);
+			int timestamp = ServerTimestamp;
+			UnityStandIn.PhotonSim.Message message = new UnityStandIn.PhotonSim.Message
+			{
+				Kind = UnityStandIn.PhotonSim.MessageKind.Instantiate,
+				Sender = creator.ActorNumber,
+				ViewID = viewIds[0],
+				Method = prefabName,
+				Args = data,
+				Arrival = () => InstantiateWithViewIDs(prefab, position, rotation, 0, data, viewIds, owner, creator, timestamp, null)
+			};
+			UnityStandIn.PhotonSim.Deliver(room, null, message, creator.ActorNumber, true);
+			if (LocalIsIn(room)) EnqueueForConnection(message.Arrival);
+			return viewIds[0];
+		}
+
+		/// <summary>
+		/// A remote player's PhotonNetwork.Destroy (PhotonSim): the server drops the instantiation from the
+		/// room's cache and passes the destroy on; this client destroys its copy when the message arrives.
+		/// </summary>
+		internal static void RemoteDestroy(Room room, Player sender, int instantiationId)
+		{
+			UnityStandIn.PhotonSim.Deliver(room, null, new UnityStandIn.PhotonSim.Message
+			{
+				Kind = UnityStandIn.PhotonSim.MessageKind.Destroy,
+				Sender = sender.ActorNumber,
+				ViewID = instantiationId
+			}, sender.ActorNumber);
+			UnityStandIn.PhotonSim.RemoveFromCache(room, instantiationId);
+			if (!LocalIsIn(room)) return;
+			EnqueueForConnection(() =>
+			{
+				PhotonView view = GetPhotonView(instantiationId);
+				if (view != null) RemoveInstantiatedGO(view.gameObject, true);
+			});
+		}
+
+		private static GameObject LoadNetworkPrefab(string prefabName)
+		{
+			GameObject prefab = Resources.Load<GameObject>(prefabName);
+			if (prefab == null) Debug.LogError("DefaultPool failed to load \"" + prefabName + "\". Make sure it's in a \"Resources\" folder.");
+			return prefab;
+		}
+
+		/// <summary>One view id of the owner's range per PhotonView of the prefab (one when it has none).</summary>
+		private static int[] AllocateInstantiationViewIDs(GameObject prefab, int owner)
+		{
+			int[] viewIds = new int[Math.Max(1, prefab.GetComponentsInChildren<PhotonView>(true).Length)];
+			for (int i = 0; i < viewIds.Length; i++) viewIds[i] = AllocateViewID(owner);
+			return viewIds;
+		}
+
+		/// <summary>
+		/// Clones the prefab inactive, gives its PhotonViews the view ids, owner and instantiation data,
+		/// then activates it (Awake sees all of that) and calls IPunInstantiateMagicCallback.OnPhotonInstantiate.
+		/// </summary>
+		private static GameObject InstantiateWithViewIDs(GameObject prefab, Vector3 position, Quaternion rotation, byte group, object[] data, int[] viewIds, int owner, Player creator, int timestamp, Action beforeActivation)
+		{
 			bool wasActive = prefab.activeSelf;
 			if (wasActive) prefab.SetActive(false);
 			GameObject go = UnityEngine.Object.Instantiate(prefab, position, rotation);
@@ -147,20 +223,13 @@ namespace Photon.Pun
 			PhotonView[] views = go.GetComponentsInChildren<PhotonView>(true);
 			if (views.Length == 0)
 			{
-				Debug.LogWarning("Prefab \"" + prefabName + "\" has no PhotonView; the instance gets one (PUN needs it on the prefab).");
+				Debug.LogWarning("Prefab \"" + prefab.name + "\" has no PhotonView; the instance gets one (PUN needs it on the prefab).");
 				views = new PhotonView[] { go.AddComponent<PhotonView>() };
-			}
-			int creator = LocalPlayer.ActorNumber;
-			int owner = roomObject ? 0 : creator;
-			int[] viewIds = new int[views.Length];
-			for (int i = 0; i < views.Length; i++)
-			{
-				viewIds[i] = AllocateViewID(owner);
-				views[i].ViewID = viewIds[i];
 			}
 			for (int i = 0; i < views.Length; i++)
 			{
 				PhotonView view = views[i];
+				view.ViewID = viewIds[i];
 				view.OwnerActorNr = owner;
 				view.InstantiationId = viewIds[0];
 				view.InstantiationData = data;
@@ -168,19 +237,11 @@ namespace Photon.Pun
 				view.Group = group;
 				view.Prefix = currentLevelPrefix;
 			}
-
-			UnityStandIn.PhotonSim.Deliver(CurrentRoom, null, new UnityStandIn.PhotonSim.Message
-			{
-				Kind = UnityStandIn.PhotonSim.MessageKind.Instantiate,
-				Sender = creator,
-				ViewID = viewIds[0],
-				Method = prefabName,
-				Args = data
-			}, 0, true);
+			if (beforeActivation != null) beforeActivation();
 
 			if (wasActive) go.SetActive(true);
 
-			PhotonMessageInfo info = new PhotonMessageInfo(LocalPlayer, ServerTimestamp, views[0]);
+			PhotonMessageInfo info = new PhotonMessageInfo(creator, timestamp, views[0]);
 			foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
 			{
 				IPunInstantiateMagicCallback callback = behaviour as IPunInstantiateMagicCallback;
@@ -631,17 +692,6 @@ namespace Photon.Pun
 				if (observable != null && component != null) observable.OnPhotonSerializeView(stream, info);
 			}
 			return stream.ToArray();
-		}
-
-		internal static void DeserializeView(PhotonView view, object[] data, PhotonMessageInfo info)
-		{
-			if (view.ObservedComponents == null) return;
-			PhotonStream stream = new PhotonStream(false, data);
-			foreach (Component component in view.ObservedComponents)
-			{
-				IPunObservable observable = component as IPunObservable;
-				if (observable != null && component != null) observable.OnPhotonSerializeView(stream, info);
-			}
 		}
 
 		#endregion

@@ -117,8 +117,6 @@ namespace Photon.Pun
 			}
 		}
 
-		public static string AppVersion { get { return NetworkingClient.AppVersion; } }
-
 		public static string NickName
 		{
 			get { return NetworkingClient.NickName; }
@@ -138,11 +136,6 @@ namespace Photon.Pun
 		}
 
 		public static ServerConnection Server { get { return NetworkingClient.Server; } }
-
-		public static string ServerAddress
-		{
-			get { return NetworkingClient.CurrentServerAddress ?? "<not connected>"; }
-		}
 
 		public static bool IsConnected { get { return OfflineMode || NetworkingClient.IsConnected; } }
 
@@ -165,10 +158,6 @@ namespace Photon.Pun
 		}
 
 		public static bool InRoom { get { return NetworkClientState == ClientState.Joined; } }
-
-		public static bool InLobby { get { return NetworkingClient.InLobby; } }
-
-		public static TypedLobby CurrentLobby { get { return NetworkingClient.CurrentLobby; } }
 
 		public static bool IsMasterClient
 		{
@@ -199,30 +188,6 @@ namespace Photon.Pun
 				return room.Players.Values.OrderBy(p => p.ActorNumber).ToArray();
 			}
 		}
-
-		public static Player[] PlayerListOthers
-		{
-			get { return PlayerList.Where(p => !p.IsLocal).ToArray(); }
-		}
-
-		public static int CountOfRooms
-		{
-			get { return OnlineOnMasterOrInRoom ? InProcessServer.Rooms.Count(r => InProcessServer.RegionMatches(r, NetworkingClient.CloudRegion)) : 0; }
-		}
-
-		public static int CountOfPlayersInRooms
-		{
-			get { return OnlineOnMasterOrInRoom ? InProcessServer.Rooms.Where(r => InProcessServer.RegionMatches(r, NetworkingClient.CloudRegion)).Sum(r => r.PlayerCount) : 0; }
-		}
-
-		public static int CountOfPlayersOnMaster
-		{
-			get { return OnlineOnMasterOrInRoom && NetworkingClient.CurrentRoom == null ? 1 : 0; }
-		}
-
-		public static int CountOfPlayers { get { return CountOfPlayersInRooms + CountOfPlayersOnMaster; } }
-
-		private static bool OnlineOnMasterOrInRoom { get { return !OfflineMode && NetworkingClient.IsConnectedAndReady && NetworkingClient.Server != ServerConnection.NameServer; } }
 
 		public static bool AutomaticallySyncScene
 		{
@@ -824,18 +789,6 @@ namespace Photon.Pun
 			return true;
 		}
 
-		public static bool LeaveLobby()
-		{
-			if (!NetworkingClient.InLobby) return false;
-			NetworkingClient.State = ClientState.ConnectedToMasterServer;
-			EnqueueForConnection(() =>
-			{
-				NetworkingClient.CurrentLobby = TypedLobby.Default;
-				Callback<ILobbyCallbacks>(t => t.OnLeftLobby());
-			});
-			return true;
-		}
-
 		/// <summary>Asks the server for the rooms of a SQL lobby that match the filter; the answer comes as OnRoomListUpdate.</summary>
 		public static bool GetCustomRoomList(TypedLobby typedLobby, string sqlLobbyFilter)
 		{
@@ -932,19 +885,6 @@ namespace Photon.Pun
 			return LocalPlayer.SetCustomProperties(customProperties);
 		}
 
-		public static void RemovePlayerCustomProperties(string[] customPropertiesToDelete)
-		{
-			if (customPropertiesToDelete == null || customPropertiesToDelete.Length == 0 || LocalPlayer.CustomProperties == null)
-			{
-				LocalPlayer.CustomProperties = new Hashtable();
-				return;
-			}
-			foreach (string key in customPropertiesToDelete)
-			{
-				LocalPlayer.CustomProperties.Remove(key);
-			}
-		}
-
 		#endregion
 
 		#region Server side (in-process)
@@ -1000,6 +940,9 @@ namespace Photon.Pun
 			NotifyLobby(room);
 			if (created) Callback<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
 			Callback<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
+			// then the room's cache: what remote peers instantiated before this client came
+			foreach (UnityStandIn.PhotonSim.Message cached in room.EventCache.ToList())
+				if (cached.Arrival != null) EnqueueForConnection(cached.Arrival);
 			if (!created && automaticallySyncScene) LoadLevelIfSynced();
 		}
 

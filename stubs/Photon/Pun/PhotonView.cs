@@ -14,7 +14,6 @@ namespace Photon.Pun
 		[SerializeField] private int viewIdField = 0;
 		public int sceneViewId = 0;
 		public ViewSynchronization Synchronization = ViewSynchronization.UnreliableOnChange;
-		public OwnershipOption OwnershipTransfer = OwnershipOption.Fixed;
 		public List<Component> ObservedComponents;
 		public byte Group = 0;
 
@@ -98,12 +97,6 @@ namespace Photon.Pun
 			get { return IsOwnerActive ? Owner : PhotonNetwork.MasterClient; }
 		}
 
-		public int ControllerActorNr { get { Player controller = Controller; return controller != null ? controller.ActorNumber : -1; } }
-
-		public bool AmOwner { get { Player owner = Owner; return owner != null && owner.IsLocal; } }
-
-		public bool AmController { get { return IsMine; } }
-
 		public bool IsMine
 		{
 			get
@@ -162,16 +155,6 @@ namespace Photon.Pun
 		public void RPC(string methodName, Player targetPlayer, params object[] parameters)
 		{
 			PhotonNetwork.RPC(this, methodName, targetPlayer, false, parameters);
-		}
-
-		public void RpcSecure(string methodName, RpcTarget target, bool encrypt, params object[] parameters)
-		{
-			PhotonNetwork.RPC(this, methodName, target, encrypt, parameters);
-		}
-
-		public void RpcSecure(string methodName, Player targetPlayer, bool encrypt, params object[] parameters)
-		{
-			PhotonNetwork.RPC(this, methodName, targetPlayer, encrypt, parameters);
 		}
 
 		public static PhotonView Find(int viewID)

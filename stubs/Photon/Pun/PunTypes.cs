@@ -61,12 +61,7 @@ namespace Photon.Pun
 			photonView = view;
 		}
 
-		[Obsolete("Use SentServerTime instead.")]
-		public double timestamp { get { return SentServerTime; } }
-
 		public double SentServerTime { get { return (uint)timeInt / 1000.0d; } }
-
-		public int SentServerTimestamp { get { return timeInt; } }
 
 		public override string ToString()
 		{
@@ -105,16 +100,6 @@ namespace Photon.Pun
 			object obj = readData[currentItem];
 			currentItem++;
 			return obj;
-		}
-
-		public object PeekNext()
-		{
-			if (IsWriting)
-			{
-				UnityEngine.Debug.LogError("Error: you cannot read this stream that you are writing!");
-				return null;
-			}
-			return readData[currentItem];
 		}
 
 		public void SendNext(object obj)

@@ -16,10 +16,6 @@ namespace Photon.Pun
 	public class ServerSettings : ScriptableObject
 	{
 		public AppSettings AppSettings = new AppSettings();
-		public string DevRegion;
-		public PunLogLevel PunLogging = PunLogLevel.ErrorsOnly;
-		public bool EnableSupportLogger;
-		public bool RunInBackground = true;
 		public bool StartInOfflineMode;
 		public List<string> RpcList = new List<string>();
 

@@ -17,9 +17,7 @@ namespace Photon.Realtime
 	public interface ILobbyCallbacks
 	{
 		void OnJoinedLobby();
-		void OnLeftLobby();
 		void OnRoomListUpdate(List<RoomInfo> roomList);
-		void OnLobbyStatisticsUpdate(List<TypedLobbyInfo> lobbyStatistics);
 	}
 
 	public interface IMatchmakingCallbacks

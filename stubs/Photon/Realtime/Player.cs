@@ -15,8 +15,6 @@ namespace Photon.Realtime
 		private string nickName = string.Empty;
 
 		public readonly bool IsLocal;
-		public bool HasRejoined { get; internal set; }
-		public object TagObject;
 
 		protected internal Room RoomReference { get; set; }
 
@@ -66,11 +64,6 @@ namespace Photon.Realtime
 			actorNumber = newID;
 		}
 
-		internal void SetNickNameSilently(string name)
-		{
-			nickName = name ?? string.Empty;
-		}
-
 		/// <summary>Merges well-known and custom properties into this player's cache; a null value removes a key.</summary>
 		internal void InternalCacheProperties(Hashtable properties)
 		{
@@ -108,25 +101,6 @@ namespace Photon.Realtime
 			return RoomReference.GetPlayer(id);
 		}
 
-		/// <summary>The player with the next higher actor number, wrapping around.</summary>
-		public Player GetNext()
-		{
-			return GetNextFor(ActorNumber);
-		}
-
-		public Player GetNextFor(int currentPlayerId)
-		{
-			if (RoomReference == null || RoomReference.Players == null || RoomReference.Players.Count < 2) return null;
-			int next = int.MaxValue;
-			int lowest = currentPlayerId;
-			foreach (int id in RoomReference.Players.Keys)
-			{
-				if (id < lowest) lowest = id;
-				else if (id > currentPlayerId && id < next) next = id;
-			}
-			return next != int.MaxValue ? RoomReference.Players[next] : RoomReference.Players[lowest];
-		}
-
 		public override bool Equals(object p)
 		{
 			Player pp = p as Player;
@@ -141,11 +115,6 @@ namespace Photon.Realtime
 		public override string ToString()
 		{
 			return string.Format("#{0:00} '{1}'{2}", ActorNumber, NickName, IsInactive ? " (inactive)" : "");
-		}
-
-		public string ToStringFull()
-		{
-			return string.Format("#{0:00} '{1}'{2} {3}", ActorNumber, NickName, IsInactive ? " (inactive)" : "", CustomProperties);
 		}
 	}
 }

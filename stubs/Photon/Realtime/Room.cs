@@ -26,18 +26,11 @@ namespace Photon.Realtime
 		public string Name { get { return name; } }
 		public int PlayerCount { get; private set; }
 		public byte MaxPlayers { get { return maxPlayers; } }
-		public bool IsOpen { get { return isOpen; } }
-		public bool IsVisible { get { return isVisible; } }
 
 		protected internal RoomInfo(string roomName, Hashtable roomProperties)
 		{
 			name = roomName;
 			InternalCacheProperties(roomProperties);
-		}
-
-		internal void SetListedPlayerCount(int count)
-		{
-			PlayerCount = count;
 		}
 
 		/// <summary>Merges well-known (byte keys) and custom (string keys) properties; a null value removes a key.</summary>
@@ -161,21 +154,12 @@ namespace Photon.Realtime
 		public int MasterClientId { get { return masterClientId; } }
 		public string[] PropertiesListedInLobby { get { return propertiesListedInLobby ?? new string[0]; } private set { propertiesListedInLobby = value; } }
 		public bool AutoCleanUp { get { return autoCleanUp; } }
-		public int PlayerTtl { get { return playerTtl; } set { playerTtl = value; } }
-		public int EmptyRoomTtl { get { return emptyRoomTtl; } set { emptyRoomTtl = value; } }
 
 		/// <summary>Sets custom room properties; every client in the room gets OnRoomPropertiesUpdate.</summary>
 		public virtual bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null)
 		{
 			if (propertiesToSet == null || propertiesToSet.Count == 0) return false;
 			return PhotonNetwork.SetRoomProperties(this, propertiesToSet, expectedProperties);
-		}
-
-		public bool SetPropertiesListedInLobby(string[] lobbyProps)
-		{
-			propertiesListedInLobby = lobbyProps;
-			PhotonNetwork.SendRoomStateChange(this, new Hashtable { { GamePropertyKey.PropsListedInLobby, lobbyProps } });
-			return true;
 		}
 
 		/// <summary>Asks the server to make another player the master client.</summary>
@@ -237,11 +221,6 @@ namespace Photon.Realtime
 		public override string ToString()
 		{
 			return string.Format("Room: '{0}' {1},{2} {4}/{3} players.", name, isVisible ? "visible" : "hidden", isOpen ? "open" : "closed", maxPlayers, PlayerCount);
-		}
-
-		public string ToStringFull()
-		{
-			return string.Format("Room: '{0}' {1},{2} {4}/{3} players.\ncustomProps: {5}", name, isVisible ? "visible" : "hidden", isOpen ? "open" : "closed", maxPlayers, PlayerCount, CustomProperties);
 		}
 	}
 }

@@ -61,9 +61,7 @@ namespace Photon.Realtime
 	public enum LobbyType : byte
 	{
 		Default = 0,
-		SqlLobby = 2,
-		AsyncRandomLobby = 3
-	}
+		SqlLobby = 2	}
 
 	public enum MatchmakingMode : byte
 	{
@@ -74,40 +72,21 @@ namespace Photon.Realtime
 
 	public enum ReceiverGroup : byte
 	{
-		Others = 0,
 		All = 1,
 		MasterClient = 2
 	}
 
 	public enum EventCaching : byte
 	{
-		DoNotCache = 0,
-		MergeCache = 1,
-		ReplaceCache = 2,
-		RemoveCache = 3,
 		AddToRoomCache = 4,
-		AddToRoomCacheGlobal = 5,
-		RemoveFromRoomCache = 6,
-		RemoveFromRoomCacheForActorsLeft = 7,
-		SliceIncreaseIndex = 10,
-		SliceSetIndex = 11,
-		SlicePurgeIndex = 12,
-		SlicePurgeUpToIndex = 13
-	}
+		AddToRoomCacheGlobal = 5	}
 
 	public enum CustomAuthenticationType : byte
 	{
 		Custom = 0,
 		Steam = 1,
 		Facebook = 2,
-		Oculus = 3,
-		PlayStation4 = 4,
 		Xbox = 5,
-		Viveport = 10,
-		NintendoSwitch = 11,
-		PlayStation5 = 12,
-		Epic = 13,
-		FacebookGaming = 15,
 		None = byte.MaxValue
 	}
 
@@ -115,21 +94,11 @@ namespace Photon.Realtime
 	public static class ErrorCode
 	{
 		public const int Ok = 0;
-		public const int OperationNotAllowedInCurrentState = -3;
-		public const int InvalidOperation = -2;
-		public const int ServerFull = 32762;
-		public const int UserBlocked = 32761;
 		public const int NoRandomMatchFound = 32760;
 		public const int GameIdAlreadyExists = 32766;
 		public const int GameFull = 32765;
 		public const int GameClosed = 32764;
 		public const int GameDoesNotExist = 32758;
-		public const int InvalidRegion = 32756;
-		public const int JoinFailedPeerAlreadyJoined = 32750;
-		public const int JoinFailedFoundInactiveJoiner = 32749;
-		public const int JoinFailedWithRejoinerNotFound = 32748;
-		public const int JoinFailedFoundExcludedUserId = 32747;
-		public const int JoinFailedFoundActiveJoiner = 32746;
 	}
 
 	/// <summary>Well-known room property keys (bytes) as Photon sends them.</summary>
@@ -193,12 +162,6 @@ namespace Photon.Realtime
 		}
 	}
 
-	public class TypedLobbyInfo : TypedLobby
-	{
-		public int PlayerCount;
-		public int RoomCount;
-	}
-
 	/// <summary>Options for a new room.</summary>
 	public class RoomOptions
 	{
@@ -211,10 +174,6 @@ namespace Photon.Realtime
 		public Hashtable CustomRoomProperties;
 		public string[] CustomRoomPropertiesForLobby = new string[0];
 		public string[] Plugins;
-		public bool SuppressRoomEvents { get; set; }
-		public bool PublishUserId { get; set; }
-		public bool DeleteNullProperties { get; set; }
-		public bool BroadcastPropsChangeToAll { get; set; } = true;
 	}
 
 	/// <summary>Who receives a raised event, and how the server caches it.</summary>
@@ -223,19 +182,14 @@ namespace Photon.Realtime
 		public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 
 		public EventCaching CachingOption;
-		public byte InterestGroup;
 		public int[] TargetActors;
 		public ReceiverGroup Receivers;
-		public byte SequenceChannel;
 	}
 
 	/// <summary>Values the client authenticates with (user id, auth type, data).</summary>
 	public class AuthenticationValues
 	{
 		public CustomAuthenticationType AuthType = CustomAuthenticationType.None;
-		public string AuthGetParameters { get; set; }
-		public object AuthPostData { get; private set; }
-		public string Token { get; set; }
 		public string UserId { get; set; }
 
 		public AuthenticationValues() { }
@@ -243,17 +197,6 @@ namespace Photon.Realtime
 		public AuthenticationValues(string userId)
 		{
 			UserId = userId;
-		}
-
-		public virtual void SetAuthPostData(string stringData)
-		{
-			AuthPostData = string.IsNullOrEmpty(stringData) ? null : stringData;
-		}
-
-		public virtual void AddAuthParameter(string key, string value)
-		{
-			string ampersand = string.IsNullOrEmpty(AuthGetParameters) ? "" : "&";
-			AuthGetParameters = string.Format("{0}{1}{2}={3}", AuthGetParameters, ampersand, System.Uri.EscapeDataString(key), System.Uri.EscapeDataString(value));
 		}
 
 		public override string ToString()
@@ -267,24 +210,14 @@ namespace Photon.Realtime
 	public class AppSettings
 	{
 		public string AppIdRealtime;
-		public string AppIdFusion;
-		public string AppIdChat;
-		public string AppIdVoice;
 		public string AppVersion;
 		public bool UseNameServer = true;
 		public string FixedRegion;
-		public string BestRegionSummaryFromStorage;
 		public string Server;
 		public int Port;
-		public string ProxyServer;
 		public ConnectionProtocol Protocol = ConnectionProtocol.Udp;
-		public bool EnableProtocolFallback = true;
-		public bool EnableLobbyStatistics;
 
 		public bool IsMasterServerAddress { get { return !UseNameServer; } }
-		public bool IsBestRegion { get { return UseNameServer && string.IsNullOrEmpty(FixedRegion); } }
-		public bool IsDefaultNameServer { get { return UseNameServer && string.IsNullOrEmpty(Server); } }
-		public bool IsDefaultPort { get { return Port <= 0; } }
 
 		public override string ToString()
 		{
@@ -311,7 +244,6 @@ namespace Photon.Realtime
 	public class Region
 	{
 		public string Code { get; private set; }
-		public string Cluster { get; private set; }
 		public string HostAndPort { get; protected internal set; }
 		public int Ping { get; set; }
 
@@ -332,16 +264,6 @@ namespace Photon.Realtime
 	{
 		public List<Region> EnabledRegions { get; protected internal set; } = new List<Region>();
 
-		public string AvailableRegionCodes
-		{
-			get
-			{
-				List<string> codes = new List<string>();
-				foreach (Region region in EnabledRegions) codes.Add(region.Code);
-				return string.Join(",", codes);
-			}
-		}
-
 		public Region BestRegion
 		{
 			get
@@ -352,15 +274,6 @@ namespace Photon.Realtime
 					if (best == null || region.Ping < best.Ping) best = region;
 				}
 				return best;
-			}
-		}
-
-		public string SummaryToCache
-		{
-			get
-			{
-				Region best = BestRegion;
-				return best == null ? null : best.Code + ";" + best.Ping + ";" + AvailableRegionCodes;
 			}
 		}
 	}

@@ -5,6 +5,7 @@ using System.Linq;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
+using UnityEngine;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace UnityStandIn
@@ -41,6 +42,8 @@ namespace UnityStandIn
 			public byte Code;
 			public object[] Args;
 			public object Content;
+			/// <summary>What this client does when a remote peer's message reaches it (kept in the room's cache for a later join).</summary>
+			internal Action Arrival;
 
 			public override string ToString()
 			{
@@ -58,13 +61,6 @@ namespace UnityStandIn
 		public static event Action<Player, Message> MessageReceived;
 
 		private static readonly Dictionary<Player, List<Message>> inboxes = new Dictionary<Player, List<Message>>(ReferenceEqualityComparer.Instance);
-
-		/// <summary>Milliseconds to the server and back, as GetPing reports (0 by default: the server is in this process).</summary>
-		public static int RoundTripTime
-		{
-			get { return PhotonNetwork.NetworkingClient.LoadBalancingPeer.RoundTripTime; }
-			set { PhotonNetwork.NetworkingClient.LoadBalancingPeer.RoundTripTime = value; }
-		}
 
 		/// <summary>Forgets every Photon state: connection, rooms, views, callback targets, custom types, remote peers.</summary>
 		public static void Reset()
@@ -178,7 +174,12 @@ namespace UnityStandIn
 		/// <summary>A remote player calls an RPC on a view; it runs here on the next frame (arguments cross the wire).</summary>
 		public static void SendRpc(Player from, PhotonView view, string methodName, params object[] args)
 		{
-			int viewId = view.ViewID;
+			SendRpc(from, view.ViewID, methodName, args);
+		}
+
+		/// <summary>An RPC on the view with this id (e.g. one that Instantiate made and that arrives with the same message queue).</summary>
+		public static void SendRpc(Player from, int viewId, string methodName, params object[] args)
+		{
 			object[] wire = (object[])PhotonPeer.WireCopy(args ?? new object[0]);
 			int timestamp = PhotonNetwork.ServerTimestamp;
 			PhotonNetwork.Enqueue(() =>
@@ -189,56 +190,35 @@ namespace UnityStandIn
 			});
 		}
 
+		/// <summary>
+		/// A remote player's PhotonNetwork.Instantiate (InstantiateRoomObject when roomObject: master only):
+		/// on the next frame this client loads the Resources prefab and makes the object with view ids of
+		/// the sender's range, the sender as owner and the instantiation data (OnPhotonInstantiate is
+		/// called). A client that joins the room later makes it on joining (the room's cache). Returns the
+		/// instantiation's view id, as the sender knows it (for SendRpc).
+		/// </summary>
+		public static int Instantiate(Player from, string prefabName, Vector3 position, Quaternion rotation, object[] data = null, bool roomObject = false)
+		{
+			Room room = from.RoomReference;
+			if (room == null || from.IsLocal) throw new InvalidOperationException(from + " is not a remote player in a room.");
+			if (roomObject && room.MasterClientId != from.ActorNumber) throw new InvalidOperationException("Only the master client instantiates room objects.");
+			object[] wire = data == null ? null : (object[])PhotonPeer.WireCopy(data);
+			return PhotonNetwork.RemoteInstantiate(room, from, prefabName, position, rotation, wire, roomObject);
+		}
+
+		/// <summary>A remote player's PhotonNetwork.Destroy of what it instantiated (by instantiation id); this client destroys its copy on the next frame.</summary>
+		public static void Destroy(Player from, int instantiationId)
+		{
+			Room room = from.RoomReference;
+			if (room == null || from.IsLocal) throw new InvalidOperationException(from + " is not a remote player in a room.");
+			PhotonNetwork.RemoteDestroy(room, from, instantiationId);
+		}
+
 		/// <summary>A remote player raises an event to this client (delivered on the next frame).</summary>
 		public static void RaiseEvent(Player from, byte eventCode, object content)
 		{
 			object wire = PhotonPeer.WireCopy(content);
 			PhotonNetwork.Enqueue(() => PhotonNetwork.DeliverEvent(eventCode, wire, from.ActorNumber));
-		}
-
-		public static void SetPlayerProperties(Player remote, Hashtable properties, Hashtable expected = null)
-		{
-			Room room = remote.RoomReference;
-			if (room == null) throw new InvalidOperationException(remote + " is not in a room.");
-			Hashtable wire = (Hashtable)PhotonPeer.WireCopy(properties);
-			PhotonNetwork.Enqueue(() => PhotonNetwork.ServerSetPlayerProperties(room, remote, wire, expected));
-		}
-
-		public static void SetRoomProperties(Player from, Hashtable properties, Hashtable expected = null)
-		{
-			Room room = from.RoomReference;
-			if (room == null) throw new InvalidOperationException(from + " is not in a room.");
-			Hashtable wire = (Hashtable)PhotonPeer.WireCopy(properties);
-			PhotonNetwork.Enqueue(() => PhotonNetwork.ServerSetRoomProperties(room, wire, expected, from.ActorNumber));
-		}
-
-		/// <summary>A remote owner's OnPhotonSerializeView data reaches this client's copy of the view (reading stream).</summary>
-		public static void SendSerialize(Player from, PhotonView view, params object[] data)
-		{
-			int viewId = view.ViewID;
-			object[] wire = (object[])PhotonPeer.WireCopy(data ?? new object[0]);
-			int timestamp = PhotonNetwork.ServerTimestamp;
-			PhotonNetwork.Enqueue(() =>
-			{
-				PhotonView target = PhotonNetwork.GetPhotonView(viewId);
-				if (target != null) PhotonNetwork.DeserializeView(target, wire, new PhotonMessageInfo(from, timestamp, target));
-			});
-		}
-
-		/// <summary>The server drops this client's connection (OnDisconnected with the cause on the next frame).</summary>
-		public static void DropConnection(DisconnectCause cause = DisconnectCause.ServerTimeout)
-		{
-			if (!PhotonNetwork.NetworkingClient.IsConnected) return;
-			PhotonNetwork.Enqueue(() =>
-			{
-				if (PhotonNetwork.NetworkingClient.IsConnected) PhotonNetwork.CompleteDisconnect(cause);
-			});
-		}
-
-		/// <summary>Sends a value over the wire and back (registered custom types through their serialize/deserialize methods).</summary>
-		public static object WireRoundTrip(object value)
-		{
-			return PhotonPeer.WireCopy(value);
 		}
 
 		#endregion

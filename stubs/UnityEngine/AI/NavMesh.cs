@@ -8,7 +8,6 @@ namespace UnityEngine.AI
 	public enum NavMeshPathStatus
 	{
 		PathComplete = 0,
-		PathPartial = 1,
 		PathInvalid = 2
 	}
 
@@ -20,11 +19,6 @@ namespace UnityEngine.AI
 
 	public enum ObstacleAvoidanceType
 	{
-		NoObstacleAvoidance = 0,
-		LowQualityObstacleAvoidance = 1,
-		MedQualityObstacleAvoidance = 2,
-		GoodQualityObstacleAvoidance = 3,
-		HighQualityObstacleAvoidance = 4
 	}
 
 	public struct NavMeshHit
@@ -40,22 +34,7 @@ namespace UnityEngine.AI
 	{
 		internal Vector3[] m_Corners = new Vector3[0];
 		internal NavMeshPathStatus m_Status = NavMeshPathStatus.PathInvalid;
-
-		public Vector3[] corners { get { return (Vector3[])m_Corners.Clone(); } }
 		public NavMeshPathStatus status { get { return m_Status; } }
-
-		public int GetCornersNonAlloc(Vector3[] results)
-		{
-			int n = Math.Min(results.Length, m_Corners.Length);
-			Array.Copy(m_Corners, results, n);
-			return n;
-		}
-
-		public void ClearCorners()
-		{
-			m_Corners = new Vector3[0];
-			m_Status = NavMeshPathStatus.PathInvalid;
-		}
 
 		internal float Length
 		{
@@ -75,7 +54,6 @@ namespace UnityEngine.AI
 	public static class NavMesh
 	{
 		public const int AllAreas = -1;
-		static readonly string[] s_AreaNames = { "Walkable", "Not Walkable", "Jump" };
 		static readonly float[] s_AreaCosts = new float[32];
 
 		static NavMesh()
@@ -83,9 +61,6 @@ namespace UnityEngine.AI
 			for (int i = 0; i < s_AreaCosts.Length; i++) s_AreaCosts[i] = 1f;
 			s_AreaCosts[2] = 2f;
 		}
-
-		public static float avoidancePredictionTime = 2f;
-		public static int pathfindingIterationsPerFrame = 100;
 
 		/// <summary>The ground y at (x, z): the first enabled terrain covering it, else the given y.</summary>
 		internal static float GroundY(Vector3 p)
@@ -115,13 +90,6 @@ namespace UnityEngine.AI
 			return new Vector3(p.x, GroundY(p), p.z);
 		}
 
-		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
-		{
-			Vector3 p = OnGround(sourcePosition);
-			hit = new NavMeshHit { position = p, normal = Vector3.up, distance = Vector3.Distance(p, sourcePosition), mask = 1, hit = true };
-			return true;
-		}
-
 		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
 		{
 			if (path == null) throw new ArgumentNullException("path");
@@ -136,27 +104,6 @@ namespace UnityEngine.AI
 			hit = new NavMeshHit { position = targetPosition, normal = Vector3.zero, distance = Vector3.Distance(sourcePosition, targetPosition), mask = 1, hit = false };
 			return false;
 		}
-
-		public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask)
-		{
-			hit = new NavMeshHit { position = OnGround(sourcePosition), normal = Vector3.zero, distance = float.PositiveInfinity, mask = 1, hit = false };
-			return false;
-		}
-
-		public static int GetAreaFromName(string areaName)
-		{
-			return Array.IndexOf(s_AreaNames, areaName);
-		}
-
-		public static float GetAreaCost(int areaIndex)
-		{
-			return areaIndex >= 0 && areaIndex < 32 ? s_AreaCosts[areaIndex] : 1f;
-		}
-
-		public static void SetAreaCost(int areaIndex, float cost)
-		{
-			if (areaIndex >= 0 && areaIndex < 32) s_AreaCosts[areaIndex] = cost;
-		}
 	}
 
 	/// <summary>Holds its shape; carving has no effect on the open world.</summary>
@@ -167,11 +114,6 @@ namespace UnityEngine.AI
 		public Vector3 size = Vector3.one;
 		public float radius = 0.5f;
 		public float height = 1f;
-		public bool carving;
-		public bool carveOnlyStationary = true;
-		public float carvingMoveThreshold = 0.1f;
-		public float carvingTimeToStationary = 0.5f;
-		public Vector3 velocity;
 	}
 
 	/// <summary>A box that marks an area type (NavMeshComponents package); held, not baked.</summary>
@@ -180,7 +122,5 @@ namespace UnityEngine.AI
 		public Vector3 size = new Vector3(4f, 3f, 4f);
 		public Vector3 center = new Vector3(0f, 1f, 0f);
 		public int area;
-
-		public bool AffectsAgentType(int agentTypeID) { return true; }
 	}
 }

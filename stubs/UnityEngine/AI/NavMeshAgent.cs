@@ -15,21 +15,12 @@ namespace UnityEngine.AI
 
 		public float speed = 3.5f;
 		public float angularSpeed = 120f;
-		public float acceleration = 8f;
 		public float stoppingDistance;
-		public bool autoBraking = true;
-		public bool autoRepath = true;
-		public bool autoTraverseOffMeshLink = true;
 		public bool updatePosition = true;
 		public bool updateRotation = true;
-		public bool updateUpAxis = true;
 		public float radius = 0.5f;
 		public float height = 2f;
-		public float baseOffset;
-		public int avoidancePriority = 50;
-		public ObstacleAvoidanceType obstacleAvoidanceType = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
 		public int areaMask = NavMesh.AllAreas;
-		public int agentTypeID;
 
 		[NonSerialized] NavMeshPath m_Path = new NavMeshPath();
 		[NonSerialized] Vector3 m_Destination;
@@ -56,13 +47,6 @@ namespace UnityEngine.AI
 
 		bool Live { get { return SceneLive.Active(this); } }
 
-		public bool isOnNavMesh { get { return Live; } }
-		public bool isOnOffMeshLink { get { return false; } }
-		public bool pathPending { get { return false; } }
-		public bool hasPath { get { return m_HasPath; } }
-		public bool isPathStale { get { return false; } }
-		public NavMeshPathStatus pathStatus { get { return m_HasPath ? m_Path.status : NavMeshPathStatus.PathInvalid; } }
-
 		public bool isStopped
 		{
 			get { return m_Stopped; }
@@ -78,47 +62,6 @@ namespace UnityEngine.AI
 		{
 			get { return m_HasPath ? m_Destination : transform.position; }
 			set { SetDestination(value); }
-		}
-
-		public Vector3 velocity
-		{
-			get { return m_Velocity; }
-			set { m_Velocity = value; }
-		}
-
-		public Vector3 desiredVelocity
-		{
-			get
-			{
-				if (!m_HasPath || m_Stopped) return Vector3.zero;
-				Vector3 d = m_Destination - transform.position;
-				d.y = 0f;
-				if (d.magnitude <= stoppingDistance || d.magnitude < 1e-5f) return Vector3.zero;
-				return d.normalized * speed;
-			}
-		}
-
-		public Vector3 steeringTarget { get { return m_HasPath ? m_Destination : transform.position; } }
-
-		public Vector3 nextPosition
-		{
-			get { return m_NextPositionSet ? m_NextPosition : transform.position; }
-			set
-			{
-				m_NextPosition = value;
-				m_NextPositionSet = true;
-			}
-		}
-
-		public float remainingDistance
-		{
-			get
-			{
-				if (!m_HasPath) return 0f;
-				Vector3 d = m_Destination - transform.position;
-				d.y = 0f;
-				return d.magnitude;
-			}
 		}
 
 		public NavMeshPath path
@@ -162,26 +105,6 @@ namespace UnityEngine.AI
 			return true;
 		}
 
-		public bool CalculatePath(Vector3 targetPosition, NavMeshPath newPath)
-		{
-			return NavMesh.CalculatePath(transform.position, targetPosition, areaMask, newPath);
-		}
-
-		public void ResetPath()
-		{
-			m_HasPath = false;
-			m_Path.ClearCorners();
-			m_Velocity = Vector3.zero;
-		}
-
-		public bool Warp(Vector3 newPosition)
-		{
-			transform.position = NavMesh.OnGround(newPosition);
-			m_NextPositionSet = false;
-			ResetPath();
-			return true;
-		}
-
 		public void Move(Vector3 offset)
 		{
 			transform.position = transform.position + offset;
@@ -192,18 +115,6 @@ namespace UnityEngine.AI
 
 		[Obsolete("Set isStopped to false instead.")]
 		public void Resume() { isStopped = false; }
-
-		public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit)
-		{
-			Vector3 p = transform.position;
-			if (m_HasPath)
-			{
-				Vector3 d = m_Destination - p;
-				p += d.normalized * Mathf.Min(maxDistance, d.magnitude);
-			}
-			hit = new NavMeshHit { position = p, normal = Vector3.up, distance = Vector3.Distance(p, transform.position), mask = 1, hit = false };
-			return false;
-		}
 
 		public bool Raycast(Vector3 targetPosition, out NavMeshHit hit)
 		{

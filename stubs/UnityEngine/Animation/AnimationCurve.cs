@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		Default = 0,
 		Once = 1,
-		Clamp = 1,
 		Loop = 2,
 		PingPong = 4,
 		ClampForever = 8
@@ -76,8 +75,6 @@ namespace UnityEngine
 
 		public int length { get { return keys != null ? keys.Length : 0; } }
 
-		public Keyframe this[int index] { get { return keys[index]; } }
-
 		void Sort()
 		{
 			if (keys == null) { keys = new Keyframe[0]; return; }
@@ -140,68 +137,11 @@ namespace UnityEngine
 			return h00 * a.value + h10 * dt * a.outTangent + h01 * b.value + h11 * dt * b.inTangent;
 		}
 
-		public int AddKey(float time, float value)
-		{
-			return AddKey(new Keyframe(time, value));
-		}
-
-		public int AddKey(Keyframe key)
-		{
-			Sort();
-			for (int i = 0; i < keys.Length; i++)
-				if (keys[i].time == key.time) return -1;
-			var list = new List<Keyframe>(keys) { key };
-			list.Sort((a, b) => a.time.CompareTo(b.time));
-			keys = list.ToArray();
-			return Array.IndexOf(keys, key);
-		}
-
-		public int MoveKey(int index, Keyframe key)
-		{
-			var list = new List<Keyframe>(keys);
-			list.RemoveAt(index);
-			keys = list.ToArray();
-			int at = AddKey(key);
-			return at;
-		}
-
-		public void RemoveKey(int index)
-		{
-			var list = new List<Keyframe>(keys);
-			list.RemoveAt(index);
-			keys = list.ToArray();
-		}
-
-		public void ClearKeys()
-		{
-			keys = new Keyframe[0];
-		}
-
-		public void SmoothTangents(int index, float weight)
-		{
-			Sort();
-			if (index < 0 || index >= keys.Length) return;
-			float slope = 0f;
-			if (index > 0 && index < keys.Length - 1)
-			{
-				Keyframe p = keys[index - 1], q = keys[index + 1];
-				if (q.time > p.time) slope = (q.value - p.value) / (q.time - p.time);
-			}
-			keys[index].inTangent = slope;
-			keys[index].outTangent = slope;
-		}
-
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
 		{
 			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
 			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 		}
 
 		public static AnimationCurve Constant(float timeStart, float timeEnd, float value)

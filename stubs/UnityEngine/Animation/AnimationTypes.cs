@@ -16,23 +16,17 @@ namespace UnityEngine
 
 	public enum AnimatorCullingMode
 	{
-		AlwaysAnimate = 0,
-		CullUpdateTransforms = 1,
-		CullCompletely = 2
 	}
 
 	public enum AnimatorUpdateMode
 	{
 		Normal = 0,
-		AnimatePhysics = 1,
 		UnscaledTime = 2
 	}
 
 	public enum PlayMode
 	{
-		StopSameLayer = 0,
-		StopAll = 4
-	}
+		StopSameLayer = 0	}
 
 	/// <summary>A parameter of a controller: name, type and default. Data files list these in the controller.</summary>
 	[Serializable]
@@ -43,8 +37,6 @@ namespace UnityEngine
 		public float defaultFloat;
 		public int defaultInt;
 		public bool defaultBool;
-
-		public int nameHash { get { return Animator.StringToHash(name); } }
 
 		public override bool Equals(object o)
 		{
@@ -79,9 +71,6 @@ namespace UnityEngine
 		/// <summary>Alias of functionName (the stand-in's data files may write "function").</summary>
 		public string function { get { return functionName; } set { functionName = value; } }
 		public AnimatorStateInfo animatorStateInfo { get { return m_StateInfo; } }
-		public AnimationClip animatorClipInfoClip { get { return m_Clip; } }
-		public bool isFiredByAnimator { get { return true; } }
-		public bool isFiredByLegacy { get { return false; } }
 	}
 
 	public class Motion : Object
@@ -93,35 +82,16 @@ namespace UnityEngine
 	public class AnimationClip : Motion
 	{
 		public float length = 1f;
-		public float frameRate = 30f;
 		public bool loop;
 		public WrapMode wrapMode = WrapMode.Default;
-		public bool legacy;
 		public AnimationEvent[] events = new AnimationEvent[0];
-		public Bounds localBounds;
 
 		public override bool isLooping { get { return loop || wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; } }
 		public bool empty { get { return false; } }
-		public bool humanMotion { get { return false; } }
-
-		public void AddEvent(AnimationEvent evt)
-		{
-			if (evt == null) throw new ArgumentNullException("evt");
-			var list = new List<AnimationEvent>(events ?? new AnimationEvent[0]) { evt };
-			list.Sort((a, b) => a.time.CompareTo(b.time));
-			events = list.ToArray();
-		}
-
-		public void SampleAnimation(GameObject go, float time) { }
-		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { }
-		public void ClearCurves() { }
-		public void EnsureQuaternionContinuity() { }
 	}
 
 	public class Avatar : Object
 	{
-		public bool isValid { get { return true; } }
-		public bool isHuman { get { return false; } }
 	}
 
 	public struct AnimatorStateInfo
@@ -136,14 +106,10 @@ namespace UnityEngine
 		internal bool m_Loop;
 
 		public int fullPathHash { get { return m_FullPath; } }
-		[Obsolete("Use AnimatorStateInfo.fullPathHash instead.")]
-		public int nameHash { get { return m_FullPath; } }
 		public int shortNameHash { get { return m_ShortName; } }
-		public int tagHash { get { return m_Tag; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
 		public float speed { get { return m_Speed; } }
-		public float speedMultiplier { get { return m_SpeedMultiplier; } }
 		public bool loop { get { return m_Loop; } }
 
 		public bool IsName(string name)
@@ -151,31 +117,6 @@ namespace UnityEngine
 			int h = Animator.StringToHash(name);
 			return (h == m_FullPath || h == m_ShortName) && (m_FullPath != 0 || m_ShortName != 0);
 		}
-
-		public bool IsTag(string tag)
-		{
-			return m_Tag != 0 && Animator.StringToHash(tag) == m_Tag;
-		}
-	}
-
-	public struct AnimatorClipInfo
-	{
-		internal AnimationClip m_Clip;
-		internal float m_Weight;
-
-		public AnimationClip clip { get { return m_Clip; } }
-		public float weight { get { return m_Weight; } }
-	}
-
-	public struct AnimatorTransitionInfo
-	{
-		public int fullPathHash { get { return 0; } }
-		public int nameHash { get { return 0; } }
-		public int userNameHash { get { return 0; } }
-		public float normalizedTime { get { return 0f; } }
-		public bool anyState { get { return false; } }
-		public bool IsName(string name) { return false; }
-		public bool IsUserName(string name) { return false; }
 	}
 
 	/// <summary>
@@ -188,8 +129,6 @@ namespace UnityEngine
 		public AnimationClip[] clips = new AnimationClip[0];
 		public bool playAutomatically = true;
 		public WrapMode wrapMode = WrapMode.Default;
-		public bool animatePhysics;
-		public AnimationCullingType cullingType = AnimationCullingType.AlwaysAnimate;
 
 		[NonSerialized] AnimationClip m_Playing;
 		[NonSerialized] float m_Time;
@@ -199,8 +138,6 @@ namespace UnityEngine
 		{
 			AnimatorRuntime.RegisterLegacy(this);
 		}
-
-		public bool isPlaying { get { return m_Playing != null; } }
 
 		public bool IsPlaying(string name)
 		{
@@ -240,11 +177,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer)
-		{
-			Play(animation, mode);
-		}
-
 		public void Stop()
 		{
 			m_Playing = null;
@@ -254,31 +186,6 @@ namespace UnityEngine
 		public void Stop(string name)
 		{
 			if (IsPlaying(name)) Stop();
-		}
-
-		public void Rewind()
-		{
-			m_Time = 0f;
-		}
-
-		public void AddClip(AnimationClip newClip, string newName)
-		{
-			if (newClip == null) return;
-			newClip.name = newName;
-			var list = new List<AnimationClip>(clips ?? new AnimationClip[0]) { newClip };
-			clips = list.ToArray();
-		}
-
-		public void RemoveClip(string clipName)
-		{
-			var list = new List<AnimationClip>(clips ?? new AnimationClip[0]);
-			list.RemoveAll(c => c != null && c.name == clipName);
-			clips = list.ToArray();
-		}
-
-		public int GetClipCount()
-		{
-			return clips != null ? clips.Length : 0;
 		}
 
 		public IEnumerator GetEnumerator()
@@ -312,7 +219,5 @@ namespace UnityEngine
 
 	public enum AnimationCullingType
 	{
-		AlwaysAnimate = 0,
-		BasedOnRenderers = 1
 	}
 }

@@ -14,14 +14,10 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		public float speed = 1f;
-		public bool applyRootMotion;
-		public AnimatorCullingMode cullingMode = AnimatorCullingMode.AlwaysAnimate;
 		public AnimatorUpdateMode updateMode = AnimatorUpdateMode.Normal;
 		public Avatar avatar;
-		public bool keepAnimatorControllerStateOnDisable;
 		public bool fireEvents = true;
 		public bool logWarnings = true;
-		public bool stabilizeFeet;
 		[SerializeField] RuntimeAnimatorController m_Controller;
 
 		sealed class Param
@@ -124,31 +120,6 @@ namespace UnityEngine
 					m_Layers.Add(new LayerRun { Name = l.name, Weight = m_Layers.Count == 0 ? 1f : l.defaultWeight });
 			}
 		}
-
-		public void Rebind()
-		{
-			m_Layers = null;
-			m_Built = null;
-			foreach (Param p in m_ParamOrder)
-			{
-				if (p.Type == AnimatorControllerParameterType.Trigger) p.B = false;
-			}
-			EnsureBuilt();
-		}
-
-		public bool isInitialized { get { return m_Controller != null; } }
-		public bool hasBoundPlayables { get { return m_Controller != null; } }
-		public bool isHuman { get { return false; } }
-		public bool hasRootMotion { get { return false; } }
-		public bool isOptimizable { get { return false; } }
-		public float humanScale { get { return 1f; } }
-		public bool hasTransformHierarchy { get { return true; } }
-		public float playbackTime { get { return 0f; } }
-		public Vector3 deltaPosition { get { return Vector3.zero; } }
-		public Quaternion deltaRotation { get { return Quaternion.identity; } }
-		public Vector3 rootPosition { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rootRotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public Vector3 velocity { get { return Vector3.zero; } }
 		#endregion
 
 		#region Parameters
@@ -179,14 +150,6 @@ namespace UnityEngine
 			return GetOrAdd(name, type);
 		}
 
-		Param ForSet(int id, AnimatorControllerParameterType type)
-		{
-			// A hash names no string: only known parameters can be set by id.
-			Param p = Find(id);
-			if (p == null && logWarnings && m_Controller != null) Debug.LogWarning("Parameter '" + id + "' does not exist.");
-			return p;
-		}
-
 		public AnimatorControllerParameter[] parameters
 		{
 			get
@@ -213,66 +176,18 @@ namespace UnityEngine
 			}
 		}
 
-		public int parameterCount { get { EnsureBuilt(); return m_ParamOrder.Count; } }
-
-		public AnimatorControllerParameter GetParameter(int index)
-		{
-			AnimatorControllerParameter[] ps = parameters;
-			if (index < 0 || index >= ps.Length) throw new IndexOutOfRangeException("Index must be between 0 and " + ps.Length);
-			return ps[index];
-		}
-
 		public void SetBool(string name, bool value) { Param p = ForSet(name, AnimatorControllerParameterType.Bool); if (p != null) p.B = value; }
-		public void SetBool(int id, bool value) { Param p = ForSet(id, AnimatorControllerParameterType.Bool); if (p != null) p.B = value; }
 		public bool GetBool(string name) { Param p = Find(StringToHash(name)); return p != null && p.B; }
-		public bool GetBool(int id) { Param p = Find(id); return p != null && p.B; }
 
 		public void SetInteger(string name, int value) { Param p = ForSet(name, AnimatorControllerParameterType.Int); if (p != null) { p.I = value; p.F = value; } }
-		public void SetInteger(int id, int value) { Param p = ForSet(id, AnimatorControllerParameterType.Int); if (p != null) { p.I = value; p.F = value; } }
-		public int GetInteger(string name) { Param p = Find(StringToHash(name)); return p != null ? p.I : 0; }
-		public int GetInteger(int id) { Param p = Find(id); return p != null ? p.I : 0; }
 
 		public void SetFloat(string name, float value) { Param p = ForSet(name, AnimatorControllerParameterType.Float); if (p != null) { p.F = value; p.I = (int)value; } }
-		public void SetFloat(int id, float value) { Param p = ForSet(id, AnimatorControllerParameterType.Float); if (p != null) { p.F = value; p.I = (int)value; } }
-		public float GetFloat(string name) { Param p = Find(StringToHash(name)); return p != null ? p.F : 0f; }
-		public float GetFloat(int id) { Param p = Find(id); return p != null ? p.F : 0f; }
-
-		/// <summary>Damped set: moves the value toward the target as a critically damped step over dampTime.</summary>
-		public void SetFloat(string name, float value, float dampTime, float deltaTime)
-		{
-			float current = GetFloat(name);
-			SetFloat(name, Damp(current, value, dampTime, deltaTime));
-		}
-
-		public void SetFloat(int id, float value, float dampTime, float deltaTime)
-		{
-			float current = GetFloat(id);
-			SetFloat(id, Damp(current, value, dampTime, deltaTime));
-		}
-
-		static float Damp(float current, float target, float dampTime, float dt)
-		{
-			if (dampTime <= 0f || dt <= 0f) return target;
-			return Mathf.Lerp(current, target, Mathf.Clamp01(dt / (dampTime + dt)));
-		}
 
 		public void SetTrigger(string name) { Param p = ForSet(name, AnimatorControllerParameterType.Trigger); if (p != null) p.B = true; }
-		public void SetTrigger(int id) { Param p = ForSet(id, AnimatorControllerParameterType.Trigger); if (p != null) p.B = true; }
 		public void ResetTrigger(string name) { Param p = Find(StringToHash(name)); if (p != null) p.B = false; }
-		public void ResetTrigger(int id) { Param p = Find(id); if (p != null) p.B = false; }
 
-		public bool IsParameterControlledByCurve(string name) { return false; }
-		public bool IsParameterControlledByCurve(int id) { return false; }
 		#endregion
-
 		#region Layers
-		public int layerCount { get { EnsureBuilt(); return m_Layers.Count; } }
-
-		public string GetLayerName(int layerIndex)
-		{
-			EnsureBuilt();
-			return layerIndex >= 0 && layerIndex < m_Layers.Count ? m_Layers[layerIndex].Name : null;
-		}
 
 		public int GetLayerIndex(string layerName)
 		{
@@ -280,13 +195,6 @@ namespace UnityEngine
 			for (int i = 0; i < m_Layers.Count; i++)
 				if (m_Layers[i].Name == layerName) return i;
 			return -1;
-		}
-
-		public float GetLayerWeight(int layerIndex)
-		{
-			EnsureBuilt();
-			if (layerIndex == 0 && m_Layers.Count > 0) return 1f;
-			return layerIndex >= 0 && layerIndex < m_Layers.Count ? m_Layers[layerIndex].Weight : 0f;
 		}
 
 		public void SetLayerWeight(int layerIndex, float weight)
@@ -370,44 +278,6 @@ namespace UnityEngine
 			PlayState(layer, normalizedTime, l => FindState(stateNameHash, l), stateNameHash.ToString());
 		}
 
-		public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
-		{
-			PlayState(layer, float.NegativeInfinity, l => FindState(stateName, l), stateName);
-			if (!float.IsNegativeInfinity(fixedTime)) SetFixedTime(layer, fixedTime);
-		}
-
-		public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity)
-		{
-			PlayState(layer, float.NegativeInfinity, l => FindState(stateNameHash, l), stateNameHash.ToString());
-			if (!float.IsNegativeInfinity(fixedTime)) SetFixedTime(layer, fixedTime);
-		}
-
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity, float normalizedTransitionTime = 0f)
-		{
-			Play(stateName, layer, normalizedTimeOffset);
-		}
-
-		public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity, float normalizedTransitionTime = 0f)
-		{
-			Play(stateHashName, layer, normalizedTimeOffset);
-		}
-
-		public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f)
-		{
-			PlayInFixedTime(stateName, layer, fixedTimeOffset);
-		}
-
-		public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f)
-		{
-			PlayInFixedTime(stateHashName, layer, fixedTimeOffset);
-		}
-
-		void SetFixedTime(int layer, float seconds)
-		{
-			foreach (LayerRun run in m_Layers)
-				if (layer < 0 || m_Layers.IndexOf(run) == layer) run.Time = seconds;
-		}
-
 		void PlayState(int layer, float normalizedTime, Func<int, RuntimeAnimatorController.State> find, string what)
 		{
 			EnsureBuilt();
@@ -463,47 +333,6 @@ namespace UnityEngine
 			if (run != null && !run.Entered) Enter(run, DefaultState(layerIndex), 0f);
 			return Info(run);
 		}
-
-		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-		{
-			return new AnimatorStateInfo();
-		}
-
-		public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex)
-		{
-			return new AnimatorTransitionInfo();
-		}
-
-		public bool IsInTransition(int layerIndex)
-		{
-			return false;
-		}
-
-		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
-		{
-			EnsureBuilt();
-			LayerRun run = layerIndex >= 0 && layerIndex < m_Layers.Count ? m_Layers[layerIndex] : null;
-			if (run == null || run.State == null) return new AnimatorClipInfo[0];
-			AnimationClip clip = m_Controller.ResolveClip(run.State.clip);
-			if (clip == null) return new AnimatorClipInfo[0];
-			return new[] { new AnimatorClipInfo { m_Clip = clip, m_Weight = 1f } };
-		}
-
-		public int GetCurrentAnimatorClipInfoCount(int layerIndex)
-		{
-			return GetCurrentAnimatorClipInfo(layerIndex).Length;
-		}
-
-		public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
-		{
-			return new AnimatorClipInfo[0];
-		}
-
-		public bool HasState(int layerIndex, int stateID)
-		{
-			EnsureBuilt();
-			return layerIndex >= 0 && layerIndex < m_Layers.Count && FindState(stateID, layerIndex) != null;
-		}
 		#endregion
 
 		#region Evaluation
@@ -512,11 +341,6 @@ namespace UnityEngine
 		{
 			Tick(deltaTime * speed);
 		}
-
-		public void StopPlayback() { }
-		public void StartPlayback() { }
-		public void StartRecording(int frameCount) { }
-		public void StopRecording() { }
 
 		internal void Tick(float dt)
 		{

@@ -87,13 +87,6 @@ namespace UnityEngine
 		public List<State> states = new List<State>();
 		public List<Transition> anyStateTransitions = new List<Transition>();
 
-		/// <summary>Alias of anyStateTransitions (data files may write "anyState").</summary>
-		public List<Transition> anyState
-		{
-			get { return anyStateTransitions; }
-			set { anyStateTransitions = value; }
-		}
-
 		public virtual AnimationClip[] animationClips
 		{
 			get
@@ -157,8 +150,6 @@ namespace UnityEngine
 			get { return m_Controller != null ? m_Controller.Definition : this; }
 		}
 
-		public int overridesCount { get { return m_Controller != null ? m_Controller.animationClips.Length : 0; } }
-
 		public AnimationClip this[string name]
 		{
 			get
@@ -191,19 +182,6 @@ namespace UnityEngine
 				overrides.RemoveAll(o => o.original == clip);
 				if (value != null) overrides.Add(new Override { original = clip, replacement = value });
 			}
-		}
-
-		public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> list)
-		{
-			list.Clear();
-			if (m_Controller == null) return;
-			foreach (AnimationClip c in m_Controller.animationClips)
-				list.Add(new KeyValuePair<AnimationClip, AnimationClip>(c, this[c]));
-		}
-
-		public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> list)
-		{
-			foreach (var kv in list) this[kv.Key] = kv.Value;
 		}
 
 		public override AnimationClip[] animationClips

@@ -1,10 +1,10 @@
-// Stand-in for UnityEngine (Unity engine): AudioSource, AudioClip, AudioListener and UnityEngine.Audio.AudioMixerGroup - play state kept over frame time, no sound output.
+// Stand-in for UnityEngine (Unity engine): AudioSource, AudioClip, AudioListener and the UnityEngine.Audio namespace - play state kept over frame time, no sound output.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+	public enum AudioRolloffMode { Linear = 1, Custom = 2 }
 
 	/// <summary>Clip data: a length (samples / frequency). A blank clip (placeholder) has length 0.</summary>
 	public sealed class AudioClip : Object
@@ -29,8 +29,6 @@ namespace UnityEngine
 	public sealed class AudioListener : Behaviour
 	{
 		static float s_Volume = 1f;
-		/// <summary>Master volume (0..1).</summary>
-		public static float volume { get => s_Volume; set => s_Volume = Mathf.Clamp01(value); }
 		/// <summary>Pauses the playback clock of every AudioSource.</summary>
 		public static bool pause { get; set; }
 
@@ -70,7 +68,6 @@ namespace UnityEngine
 		public AudioRolloffMode rolloffMode { get; set; }
 		public float spread { get; set; }
 		public float dopplerLevel { get; set; } = 1f;
-		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
 		/// <summary>True while the clip (or a one-shot) is playing and not paused.</summary>
 		public bool isPlaying => !m_Paused && (m_Playing || m_OneShotsLeft.Count > 0);
@@ -100,7 +97,6 @@ namespace UnityEngine
 			m_OneShotsLeft.Clear();
 		}
 		public void Pause() { if (isPlaying) m_Paused = true; }
-		public void UnPause() { m_Paused = false; }
 
 		public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 		public void PlayOneShot(AudioClip clip, float volumeScale)
@@ -144,7 +140,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-	/// <summary>A mixer output an AudioSource can be routed to (kept; nothing is mixed).</summary>
+	/// <summary>A mixer output (src imports this namespace without using its members).</summary>
 	public class AudioMixerGroup : Object { }
 }
 

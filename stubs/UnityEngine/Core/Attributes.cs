@@ -38,50 +38,6 @@ namespace UnityEngine
 		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
 	}
 
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class MinAttribute : PropertyAttribute
-	{
-		public readonly float min;
-		public MinAttribute(float min) { this.min = min; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-	public class SpaceAttribute : PropertyAttribute
-	{
-		public readonly float height;
-		public SpaceAttribute() { height = 8f; }
-		public SpaceAttribute(float height) { this.height = height; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public class TextAreaAttribute : PropertyAttribute
-	{
-		public readonly int minLines;
-		public readonly int maxLines;
-		public TextAreaAttribute() { minLines = 3; maxLines = 3; }
-		public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class MultilineAttribute : PropertyAttribute
-	{
-		public readonly int lines;
-		public MultilineAttribute() { lines = 3; }
-		public MultilineAttribute(int lines) { this.lines = lines; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class ColorUsageAttribute : PropertyAttribute
-	{
-		public readonly bool showAlpha = true;
-		public readonly bool hdr;
-		public ColorUsageAttribute(bool showAlpha) { this.showAlpha = showAlpha; }
-		public ColorUsageAttribute(bool showAlpha, bool hdr) { this.showAlpha = showAlpha; this.hdr = hdr; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class DelayedAttribute : PropertyAttribute { }
-
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
@@ -97,43 +53,11 @@ namespace UnityEngine
 	public sealed class DisallowMultipleComponent : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-	public sealed class ExecuteInEditMode : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-	public sealed class ExecuteAlways : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-	public sealed class SelectionBaseAttribute : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-	public sealed class DefaultExecutionOrder : Attribute
-	{
-		public int order { get; }
-		public DefaultExecutionOrder(int order) { this.order = order; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-	public sealed class AddComponentMenu : Attribute
-	{
-		public string componentMenu { get; }
-		public int componentOrder { get; }
-		public AddComponentMenu(string menuName) { componentMenu = menuName; }
-		public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
 	public sealed class CreateAssetMenuAttribute : Attribute
 	{
 		public string menuName { get; set; }
 		public string fileName { get; set; }
 		public int order { get; set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-	public sealed class HelpURLAttribute : Attribute
-	{
-		public string URL { get; }
-		public HelpURLAttribute(string url) { URL = url; }
 	}
 
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
@@ -146,33 +70,6 @@ namespace UnityEngine
 		public ContextMenu(string itemName, bool isValidateFunction) { menuItem = itemName; validate = isValidateFunction; }
 		public ContextMenu(string itemName, bool isValidateFunction, int priority) { menuItem = itemName; validate = isValidateFunction; this.priority = priority; }
 	}
-
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public class ContextMenuItemAttribute : PropertyAttribute
-	{
-		public readonly string name;
-		public readonly string function;
-		public ContextMenuItemAttribute(string name, string function) { this.name = name; this.function = function; }
-	}
-
-	public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
-
-	[AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
-	public class RuntimeInitializeOnLoadMethodAttribute : Attribute
-	{
-		public RuntimeInitializeLoadType loadType { get; set; }
-		public RuntimeInitializeOnLoadMethodAttribute() { loadType = RuntimeInitializeLoadType.AfterSceneLoad; }
-		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate)]
-	public sealed class ImageEffectOpaque : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Method)]
-	public sealed class ImageEffectAllowedInSceneView : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = false)]
-	public sealed class PreferBinarySerialization : Attribute { }
 }
 
 namespace UnityEngine.Serialization
@@ -187,6 +84,4 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.Scripting
 {
-	[AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate, Inherited = false)]
-	public class PreserveAttribute : Attribute { }
 }

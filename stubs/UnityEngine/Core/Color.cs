@@ -33,47 +33,8 @@ namespace UnityEngine
 		public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
 		public static Color clear => new Color(0f, 0f, 0f, 0f);
 
-		public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-		public float maxColorComponent => Math.Max(Math.Max(r, g), b);
-		public Color linear => new Color(ToLinear(r), ToLinear(g), ToLinear(b), a);
-		public Color gamma => new Color(ToGamma(r), ToGamma(g), ToGamma(b), a);
-		static float ToLinear(float c) => c <= 0.04045f ? c / 12.92f : (float)Math.Pow((c + 0.055f) / 1.055f, 2.4f);
-		static float ToGamma(float c) => c <= 0.0031308f ? c * 12.92f : 1.055f * (float)Math.Pow(c, 1f / 2.4f) - 0.055f;
-
 		public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return LerpUnclamped(a, b, t); }
 		public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-
-		public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-		{
-			float max = Math.Max(rgbColor.r, Math.Max(rgbColor.g, rgbColor.b));
-			float min = Math.Min(rgbColor.r, Math.Min(rgbColor.g, rgbColor.b));
-			float d = max - min;
-			V = max;
-			S = max > 0f ? d / max : 0f;
-			if (d <= 0f) { H = 0f; return; }
-			float h;
-			if (max == rgbColor.r) h = (rgbColor.g - rgbColor.b) / d + (rgbColor.g < rgbColor.b ? 6f : 0f);
-			else if (max == rgbColor.g) h = (rgbColor.b - rgbColor.r) / d + 2f;
-			else h = (rgbColor.r - rgbColor.g) / d + 4f;
-			H = h / 6f;
-		}
-		public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-		public static Color HSVToRGB(float H, float S, float V, bool hdr)
-		{
-			if (S <= 0f) return new Color(V, V, V, 1f);
-			float h = (H - (float)Math.Floor(H)) * 6f;
-			int i = (int)Math.Floor(h);
-			float f = h - i, p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
-			switch (i % 6)
-			{
-				case 0: return new Color(V, t, p, 1f);
-				case 1: return new Color(q, V, p, 1f);
-				case 2: return new Color(p, V, t, 1f);
-				case 3: return new Color(p, q, V, 1f);
-				case 4: return new Color(t, p, V, 1f);
-				default: return new Color(V, p, q, 1f);
-			}
-		}
 
 		public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
 		public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
@@ -84,7 +45,6 @@ namespace UnityEngine
 		public static bool operator ==(Color lhs, Color rhs) => (Vector4)lhs == (Vector4)rhs;
 		public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
 		public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-		public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 
 		public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
 		public override bool Equals(object other) => other is Color c && Equals(c);
@@ -106,12 +66,6 @@ namespace UnityEngine
 
 		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
-		public byte this[int index]
-		{
-			get { switch (index) { case 0: return r; case 1: return g; case 2: return b; case 3: return a; default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!"); } }
-			set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!"); } }
-		}
-
 		static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
 		public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
 		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
@@ -128,11 +82,6 @@ namespace UnityEngine
 
 	public static class ColorUtility
 	{
-		public static string ToHtmlStringRGB(Color color)
-		{
-			Color32 c = color;
-			return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
-		}
 		public static string ToHtmlStringRGBA(Color color)
 		{
 			Color32 c = color;

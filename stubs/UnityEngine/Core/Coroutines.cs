@@ -308,12 +308,6 @@ namespace UnityStandIn
 			s_Entries.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			foreach (var e in s_Entries) if (e.owner == (object)owner && (method == null || e.method == method)) return true;
-			return false;
-		}
-
 		internal static void Tick()
 		{
 			if (s_Entries.Count == 0) return;

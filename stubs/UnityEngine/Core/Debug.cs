@@ -12,16 +12,9 @@ namespace UnityEngine
 
 	public interface ILogger : ILogHandler
 	{
-		ILogHandler logHandler { get; set; }
-		bool logEnabled { get; set; }
-		LogType filterLogType { get; set; }
-		bool IsLogTypeAllowed(LogType logType);
 		void Log(LogType logType, object message);
 		void Log(object message);
 		void Log(string tag, object message);
-		void LogWarning(string tag, object message);
-		void LogError(string tag, object message);
-		void LogException(Exception exception);
 	}
 
 	class DebugLogHandler : ILogHandler
@@ -52,11 +45,8 @@ namespace UnityEngine
 		public void Log(LogType logType, string tag, object message) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, "{0}: {1}", tag, S(message)); }
 		public void Log(object message) => Log(LogType.Log, message);
 		public void Log(string tag, object message) => Log(LogType.Log, tag, message);
-		public void LogWarning(string tag, object message) => Log(LogType.Warning, tag, message);
-		public void LogError(string tag, object message) => Log(LogType.Error, tag, message);
 		public void LogException(Exception exception) => LogException(exception, null);
 		public void LogException(Exception exception, Object context) { if (logEnabled) logHandler.LogException(exception, context); }
-		public void LogFormat(LogType logType, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, format, args); }
 		public void LogFormat(LogType logType, Object context, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, format, args); }
 	}
 
@@ -64,9 +54,6 @@ namespace UnityEngine
 	{
 		static readonly object s_Lock = new object();
 		static readonly Logger s_Logger = new Logger(new DebugLogHandler());
-		public static ILogger unityLogger => s_Logger;
-		public static bool isDebugBuild => false;
-		public static bool developerConsoleVisible { get; set; }
 
 		internal static void Write(LogType type, string message, string stackTrace)
 		{
@@ -93,39 +80,16 @@ namespace UnityEngine
 
 		public static void Log(object message) => s_Logger.Log(LogType.Log, message);
 		public static void Log(object message, Object context) => s_Logger.Log(LogType.Log, message);
-		public static void LogFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Log, format, args);
-		public static void LogFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Log, format, args);
 		public static void LogWarning(object message) => s_Logger.Log(LogType.Warning, message);
 		public static void LogWarning(object message, Object context) => s_Logger.Log(LogType.Warning, message);
-		public static void LogWarningFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Warning, format, args);
-		public static void LogWarningFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Warning, format, args);
 		public static void LogError(object message) => s_Logger.Log(LogType.Error, message);
 		public static void LogError(object message, Object context) => s_Logger.Log(LogType.Error, message);
-		public static void LogErrorFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Error, format, args);
-		public static void LogErrorFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Error, format, args);
 		public static void LogException(Exception exception) => s_Logger.LogException(exception);
-		public static void LogException(Exception exception, Object context) => s_Logger.LogException(exception);
-		public static void LogAssertion(object message) => s_Logger.Log(LogType.Assert, message);
-		public static void LogAssertion(object message, Object context) => s_Logger.Log(LogType.Assert, message);
-		public static void LogAssertionFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Assert, format, args);
 
 		public static void Assert(bool condition) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
 		public static void Assert(bool condition, string message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
 		public static void Assert(bool condition, Object context) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
 		public static void Assert(bool condition, object message, Object context) { if (!condition) s_Logger.Log(LogType.Assert, message); }
-		public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) s_Logger.LogFormat(LogType.Assert, format, args); }
-
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-		public static void Break() { }
-		public static void DebugBreak() { }
-		public static void ClearDeveloperConsole() { }
 	}
 }

@@ -27,9 +27,6 @@ namespace UnityStandIn
 		static bool s_FocusPending;
 
 		public static bool QuitRequested => s_Quit;
-		/// URLs that Application.OpenURL was asked to open (nothing is opened).
-		public static string[] OpenedUrls { get { lock (Application.s_OpenedUrls) return Application.s_OpenedUrls.ToArray(); } }
-		public static int ExitCode => s_ExitCode;
 
 		internal static void RequestQuit(int exitCode)
 		{
@@ -87,21 +84,6 @@ namespace UnityStandIn
 				Frame();
 			}
 			return cond();
-		}
-
-		/// Calls a message by reflection on a target (most-derived declaration with that many parameters); for other stand-ins.
-		public static bool CallMessage(object target, string method, params object[] args)
-		{
-			if (target == null) return false;
-			var m = Messages.Find(target.GetType(), method, args?.Length ?? 0) ?? (args != null && args.Length > 0 ? Messages.Find(target.GetType(), method, 0) : null);
-			if (m == null) return false;
-			try
-			{
-				var r = m.Invoke(target, m.GetParameters().Length == 0 ? null : args);
-				if (r is System.Collections.IEnumerator e && target is MonoBehaviour mb) Coroutines.Start(mb, e, null);
-			}
-			catch (System.Reflection.TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
-			return true;
 		}
 
 		static void Hook(Action a)

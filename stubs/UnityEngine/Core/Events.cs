@@ -11,9 +11,7 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
-
-	public enum PersistentListenerMode { EventDefined = 0, Void = 1, Object = 2, Int = 3, Float = 4, String = 5, Bool = 6 }
-	public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
+	public enum UnityEventCallState { Off = 0, RuntimeOnly = 2 }
 
 	// One persistent (serialized) call: target object + method name + optional constant argument.
 	[Serializable]
@@ -32,12 +30,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase : ISerializationCallbackReceiver
 	{
 		internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-
-		public int GetPersistentEventCount() => m_PersistentCalls.Count;
-		public string GetPersistentMethodName(int index) => m_PersistentCalls[index].methodName;
-		public Object GetPersistentTarget(int index) => m_PersistentCalls[index].target;
-		public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentCalls[index].callState = state;
-		public UnityEventCallState GetPersistentListenerState(int index) => m_PersistentCalls[index].callState;
 		public abstract void RemoveAllListeners();
 
 		internal void AddPersistentCall(Object target, string method, bool hasArg, object arg)
@@ -106,16 +98,6 @@ namespace UnityEngine.Events
 		void ISerializationCallbackReceiver.OnAfterDeserialize() { }
 
 		public override string ToString() => base.ToString() + " " + GetType().FullName;
-
-		public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes)
-		{
-			for (var t = obj.GetType(); t != null; t = t.BaseType)
-			{
-				var m = t.GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, argumentTypes, null);
-				if (m != null) return m;
-			}
-			return null;
-		}
 	}
 
 	[Serializable]
@@ -129,7 +111,6 @@ namespace UnityEngine.Events
 				if (m_Calls[i].Equals(call)) { m_Calls.RemoveAt(i); }
 		}
 		public override void RemoveAllListeners() => m_Calls.Clear();
-		internal int RuntimeCount => m_Calls.Count;
 		protected void InvokeAll(object[] args, Action<TDelegate> invoke)
 		{
 			InvokePersistent(args);
@@ -172,7 +153,6 @@ namespace UnityEngine.Events
 	{
 		public UnityEvent() { }
 		public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
-		public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
 		internal override Type[] ArgumentTypes => new[] { typeof(T0), typeof(T1), typeof(T2) };
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(new object[] { arg0, arg1, arg2 }, c => c(arg0, arg1, arg2));
 	}
@@ -181,8 +161,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0, T1, T2, T3> : UnityEventGeneric<UnityAction<T0, T1, T2, T3>>
 	{
 		public UnityEvent() { }
-		public void AddListener(UnityAction<T0, T1, T2, T3> call) => Add(call);
-		public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => Remove(call);
 		internal override Type[] ArgumentTypes => new[] { typeof(T0), typeof(T1), typeof(T2), typeof(T3) };
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) => InvokeAll(new object[] { arg0, arg1, arg2, arg3 }, c => c(arg0, arg1, arg2, arg3));
 	}

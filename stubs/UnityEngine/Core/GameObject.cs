@@ -72,7 +72,6 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)Runtime.AddComponent(this, typeof(T), true);
 
 		internal static bool Matches(Component c, Type type) => c != null && !c.m_Destroyed && type.IsInstanceOfType(c);
-		internal static bool MatchesName(Component c, string name) => c != null && !c.m_Destroyed && (c.GetType().Name == name || c.GetType().FullName == name);
 
 		public Component GetComponent(Type type)
 		{
@@ -80,24 +79,7 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-		public Component GetComponent(string type)
-		{
-			foreach (var c in m_Components) if (MatchesName(c, type)) return c;
-			return null;
-		}
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null;
-		}
-		public bool TryGetComponent(Type type, out Component component)
-		{
-			component = GetComponent(type);
-			return component != null;
-		}
-		public Component[] GetComponents(Type type) => Runtime.ToArray(type, m_Components.Where(c => Matches(c, type)));
 		public T[] GetComponents<T>() => m_Components.Where(c => Matches(c, typeof(T))).Cast<T>().ToArray();
-		public void GetComponents(Type type, List<Component> results) { results.Clear(); results.AddRange(m_Components.Where(c => Matches(c, type))); }
 		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
 		internal IEnumerable<Component> InChildren(Type type, bool includeInactive)
@@ -115,36 +97,19 @@ namespace UnityEngine
 				foreach (var c in t.gameObject.m_Components) if (Matches(c, type)) yield return c;
 			}
 		}
-
-		public Component GetComponentInChildren(Type type) => InChildren(type, false).FirstOrDefault();
-		public Component GetComponentInChildren(Type type, bool includeInactive) => InChildren(type, includeInactive).FirstOrDefault();
 		public T GetComponentInChildren<T>() => (T)(object)InChildren(typeof(T), false).FirstOrDefault();
 		public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)InChildren(typeof(T), includeInactive).FirstOrDefault();
-		public Component GetComponentInParent(Type type) => InParent(type, false).FirstOrDefault();
-		public Component GetComponentInParent(Type type, bool includeInactive) => InParent(type, includeInactive).FirstOrDefault();
 		public T GetComponentInParent<T>() => (T)(object)InParent(typeof(T), false).FirstOrDefault();
 		public T GetComponentInParent<T>(bool includeInactive) => (T)(object)InParent(typeof(T), includeInactive).FirstOrDefault();
-		public Component[] GetComponentsInChildren(Type type) => Runtime.ToArray(type, InChildren(type, false));
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) => Runtime.ToArray(type, InChildren(type, includeInactive));
 		public T[] GetComponentsInChildren<T>() => InChildren(typeof(T), false).Cast<T>().ToArray();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-		public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(InChildren(typeof(T), includeInactive).Cast<T>()); }
-		public Component[] GetComponentsInParent(Type type) => Runtime.ToArray(type, InParent(type, false));
-		public Component[] GetComponentsInParent(Type type, bool includeInactive) => Runtime.ToArray(type, InParent(type, includeInactive));
 		public T[] GetComponentsInParent<T>() => InParent(typeof(T), false).Cast<T>().ToArray();
-		public T[] GetComponentsInParent<T>(bool includeInactive) => InParent(typeof(T), includeInactive).Cast<T>().ToArray();
-		public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(InParent(typeof(T), includeInactive).Cast<T>()); }
 
 		// ---- messages ----
 		public void SendMessage(string methodName) => Messages.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, object value) => Messages.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => Messages.Send(this, methodName, value, true, options);
 		public void SendMessage(string methodName, SendMessageOptions options) => Messages.Send(this, methodName, null, false, options);
-		public void SendMessageUpwards(string methodName) => Messages.SendUpwards(this, methodName, null, false, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, object value) => Messages.SendUpwards(this, methodName, value, true, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => Messages.SendUpwards(this, methodName, value, true, options);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => Messages.SendUpwards(this, methodName, null, false, options);
 		public void BroadcastMessage(string methodName) => Messages.Broadcast(this, methodName, null, false, SendMessageOptions.RequireReceiver);
 		public void BroadcastMessage(string methodName, object parameter) => Messages.Broadcast(this, methodName, parameter, true, SendMessageOptions.RequireReceiver);
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => Messages.Broadcast(this, methodName, parameter, true, options);
@@ -152,8 +117,6 @@ namespace UnityEngine
 
 		// ---- find ----
 		public static GameObject Find(string name) => Runtime.FindGameObject(name);
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-		public static GameObject FindGameObjectWithTag(string tag) => Runtime.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.CompareTag(tag));
 		public static GameObject[] FindGameObjectsWithTag(string tag) => Runtime.LiveGameObjects().Where(g => g.activeInHierarchy && g.CompareTag(tag)).ToArray();
 
 		public static GameObject CreatePrimitive(PrimitiveType type)

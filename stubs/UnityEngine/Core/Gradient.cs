@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum GradientMode { Blend = 0, Fixed = 1 }
+	public enum GradientMode {  }
 
 	[Serializable]
 	public struct GradientColorKey
@@ -27,8 +27,6 @@ namespace UnityEngine
 		[SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
 		[SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 		public GradientMode mode;
-
-		public GradientColorKey[] colorKeys { get => (GradientColorKey[])m_ColorKeys.Clone(); set => m_ColorKeys = Sorted(value); }
 		public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])m_AlphaKeys.Clone(); set => m_AlphaKeys = Sorted(value); }
 
 		static GradientColorKey[] Sorted(GradientColorKey[] k)
@@ -48,48 +46,6 @@ namespace UnityEngine
 		{
 			m_ColorKeys = Sorted(colorKeys);
 			m_AlphaKeys = Sorted(alphaKeys);
-		}
-
-		public Color Evaluate(float time)
-		{
-			Color c = Color.white;
-			if (m_ColorKeys.Length > 0)
-			{
-				c = m_ColorKeys[m_ColorKeys.Length - 1].color;
-				if (time <= m_ColorKeys[0].time) c = m_ColorKeys[0].color;
-				else
-					for (int i = 0; i < m_ColorKeys.Length - 1; i++)
-					{
-						var a = m_ColorKeys[i]; var b = m_ColorKeys[i + 1];
-						if (time >= a.time && time <= b.time)
-						{
-							if (mode == GradientMode.Fixed) { c = b.color; break; }
-							float t = b.time > a.time ? (time - a.time) / (b.time - a.time) : 0f;
-							c = Color.LerpUnclamped(a.color, b.color, t);
-							break;
-						}
-					}
-			}
-			float alpha = 1f;
-			if (m_AlphaKeys.Length > 0)
-			{
-				alpha = m_AlphaKeys[m_AlphaKeys.Length - 1].alpha;
-				if (time <= m_AlphaKeys[0].time) alpha = m_AlphaKeys[0].alpha;
-				else
-					for (int i = 0; i < m_AlphaKeys.Length - 1; i++)
-					{
-						var a = m_AlphaKeys[i]; var b = m_AlphaKeys[i + 1];
-						if (time >= a.time && time <= b.time)
-						{
-							if (mode == GradientMode.Fixed) { alpha = b.alpha; break; }
-							float t = b.time > a.time ? (time - a.time) / (b.time - a.time) : 0f;
-							alpha = Mathf.LerpUnclamped(a.alpha, b.alpha, t);
-							break;
-						}
-					}
-			}
-			c.a = alpha;
-			return c;
 		}
 
 		public bool Equals(Gradient other) => ReferenceEquals(this, other);

@@ -13,7 +13,6 @@ namespace UnityEngine
 {
 	public static class JsonUtility
 	{
-		public static string ToJson(object obj) => ToJson(obj, false);
 		public static string ToJson(object obj, bool prettyPrint)
 		{
 			if (obj == null) return "";
@@ -81,13 +80,6 @@ namespace UnityEngine
 			object obj = SerialInfo.NewInstance(type);
 			using var doc = Parse(json);
 			return ReadInto(obj, doc.RootElement, 0);
-		}
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			if (string.IsNullOrEmpty(json)) return;
-			if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-			using var doc = Parse(json);
-			ReadInto(objectToOverwrite, doc.RootElement, 0);
 		}
 
 		static JsonDocument Parse(string json)

@@ -122,16 +122,6 @@ namespace UnityStandIn
 				Debug.LogError("SendMessage " + name + " has no receiver!");
 		}
 
-		internal static void SendUpwards(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
-		{
-			bool any = false;
-			for (var t = go.transform; t != null; t = t.m_Parent)
-				foreach (var c in t.gameObject.m_Components.ToArray())
-					if (c is MonoBehaviour && !c.m_Destroyed) any |= SendTo(c, name, value, hasValue);
-			if (!any && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + name + " has no receiver!");
-		}
-
 		internal static void Broadcast(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
 		{
 			bool any = BroadcastInner(go, name, value, hasValue);

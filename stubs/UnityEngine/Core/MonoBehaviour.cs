@@ -7,8 +7,6 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; } = true;
-		public bool runInEditMode { get; set; }
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -26,15 +24,11 @@ namespace UnityEngine
 
 		public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
 		public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
-		public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
 		public void StopAllCoroutines() => Coroutines.StopAll(this);
 
 		public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
-		public void CancelInvoke() => Invokes.Cancel(this, null);
 		public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
-		public bool IsInvoking() => Invokes.IsInvoking(this, null);
-		public bool IsInvoking(string methodName) => Invokes.IsInvoking(this, methodName);
 
 		public static void print(object message) => Debug.Log(message);
 	}

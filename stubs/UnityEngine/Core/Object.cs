@@ -9,22 +9,13 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61
-	}
+		None = 0	}
 
-	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+	public enum SendMessageOptions { RequireReceiver = 0 }
 
 	public enum Space { World = 0, Self = 1 }
 
-	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cube = 3, Plane = 4, Quad = 5 }
 
 	public class Object
 	{
@@ -99,20 +90,12 @@ namespace UnityEngine
 		public static void Destroy(Object obj) => Runtime.Destroy(obj, 0f);
 		public static void Destroy(Object obj, float t) => Runtime.Destroy(obj, t);
 		public static void DestroyImmediate(Object obj) => Runtime.DestroyImmediate(obj);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Runtime.DestroyImmediate(obj);
-		public static void DestroyObject(Object obj) => Runtime.Destroy(obj, 0f);
 		public static void DontDestroyOnLoad(Object target) => Runtime.DontDestroyOnLoad(target);
 
 		// ---- Find ----
 		public static T FindObjectOfType<T>() where T : Object => (T)Runtime.FindObjectsOfType(typeof(T), false).FirstOrDefault();
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)Runtime.FindObjectsOfType(typeof(T), includeInactive).FirstOrDefault();
-		public static Object FindObjectOfType(Type type) => Runtime.FindObjectsOfType(type, false).FirstOrDefault();
-		public static Object FindObjectOfType(Type type, bool includeInactive) => Runtime.FindObjectsOfType(type, includeInactive).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => Runtime.FindObjectsOfType(typeof(T), false).Cast<T>().ToArray();
 		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Runtime.FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
 		public static Object[] FindObjectsOfType(Type type) => Runtime.TypedArray(type, Runtime.FindObjectsOfType(type, false));
-		public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Runtime.TypedArray(type, Runtime.FindObjectsOfType(type, includeInactive));
-		public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-		public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
 	}
 }

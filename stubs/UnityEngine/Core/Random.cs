@@ -69,11 +69,5 @@ namespace UnityEngine
 		}
 		public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(Next01(), 1f / 3f);
 		public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-		public static Quaternion rotationUniform => rotation;
-		public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f);
-		public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
-		{
-			return Color.HSVToRGB(Range(hueMin, hueMax), Range(saturationMin, saturationMax), Range(valueMin, valueMax));
-		}
 	}
 }

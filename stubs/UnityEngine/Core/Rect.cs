@@ -17,7 +17,6 @@ namespace UnityEngine
 		public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
 
 		public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
 		public float x { get => m_XMin; set => m_XMin = value; }
 		public float y { get => m_YMin; set => m_YMin = value; }
@@ -27,7 +26,6 @@ namespace UnityEngine
 		public Vector2 size { get => new Vector2(m_Width, m_Height); set { m_Width = value.x; m_Height = value.y; } }
 		public Vector2 center { get => new Vector2(x + m_Width / 2f, y + m_Height / 2f); set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; } }
 		public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
-		public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
 		public float xMin { get => Math.Min(m_XMin, m_XMin + m_Width); set { float oldxmax = xMax; m_XMin = value; m_Width = oldxmax - m_XMin; } }
 		public float yMin { get => Math.Min(m_YMin, m_YMin + m_Height); set { float oldymax = yMax; m_YMin = value; m_Height = oldymax - m_YMin; } }
 		public float xMax { get => Math.Max(m_XMin, m_XMin + m_Width); set => m_Width = value - m_XMin; }
@@ -37,13 +35,6 @@ namespace UnityEngine
 		public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 		public bool Contains(Vector3 point) => Contains((Vector2)point);
 		public bool Contains(Vector3 point, bool allowInverse) => Contains((Vector2)point);
-		public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-		public bool Overlaps(Rect other, bool allowInverse) => Overlaps(other);
-		public static Vector2 NormalizedToPoint(Rect r, Vector2 n) => new Vector2(Mathf.Lerp(r.x, r.xMax, n.x), Mathf.Lerp(r.y, r.yMax, n.y));
-		public static Vector2 PointToNormalized(Rect r, Vector2 p) => new Vector2(Mathf.InverseLerp(r.x, r.xMax, p.x), Mathf.InverseLerp(r.y, r.yMax, p.y));
-
-		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 		public bool Equals(Rect o) => x == o.x && y == o.y && width == o.width && height == o.height;
 		public override bool Equals(object o) => o is Rect r && Equals(r);
 		public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
@@ -52,17 +43,5 @@ namespace UnityEngine
 			var c = CultureInfo.InvariantCulture;
 			return "(x:" + x.ToString("F2", c) + ", y:" + y.ToString("F2", c) + ", width:" + width.ToString("F2", c) + ", height:" + height.ToString("F2", c) + ")";
 		}
-	}
-
-	[Serializable]
-	public struct RectInt
-	{
-		public int x, y, width, height;
-		public RectInt(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-		public int xMin => Math.Min(x, x + width);
-		public int yMin => Math.Min(y, y + height);
-		public int xMax => Math.Max(x, x + width);
-		public int yMax => Math.Max(y, y + height);
-		public bool Contains(Vector2Int p) => p.x >= xMin && p.y >= yMin && p.x < xMax && p.y < yMax;
 	}
 }

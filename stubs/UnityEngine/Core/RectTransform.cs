@@ -5,11 +5,9 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 		public enum Axis { Horizontal = 0, Vertical = 1 }
 
 		public delegate void ReapplyDrivenProperties(RectTransform driven);
-		public static event ReapplyDrivenProperties reapplyDrivenProperties;
 
 		[SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		[SerializeField] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -28,9 +26,6 @@ namespace UnityEngine
 			Vector2 anchor = new Vector2(Mathf.LerpUnclamped(m_AnchorMin.x, m_AnchorMax.x, m_Pivot.x), Mathf.LerpUnclamped(m_AnchorMin.y, m_AnchorMax.y, m_Pivot.y));
 			return new Vector2(pr.x + pr.width * anchor.x, pr.y + pr.height * anchor.y);
 		}
-
-		public Vector2 anchorMin { get => m_AnchorMin; set { var ap = anchoredPosition; m_AnchorMin = value; anchoredPosition = ap; } }
-		public Vector2 anchorMax { get => m_AnchorMax; set { var ap = anchoredPosition; m_AnchorMax = value; anchoredPosition = ap; } }
 		public Vector2 pivot { get => m_Pivot; set { var ap = anchoredPosition; m_Pivot = value; anchoredPosition = ap; } }
 		public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
 
@@ -38,11 +33,6 @@ namespace UnityEngine
 		{
 			get { Vector2 r = AnchorReference(); return new Vector2(m_LocalPosition.x - r.x, m_LocalPosition.y - r.y); }
 			set { Vector2 r = AnchorReference(); localPosition = new Vector3(r.x + value.x, r.y + value.y, m_LocalPosition.z); }
-		}
-		public Vector3 anchoredPosition3D
-		{
-			get { var a = anchoredPosition; return new Vector3(a.x, a.y, m_LocalPosition.z); }
-			set { anchoredPosition = new Vector2(value.x, value.y); var lp = m_LocalPosition; lp.z = value.z; localPosition = lp; }
 		}
 
 		public Rect rect
@@ -57,27 +47,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector2 offsetMin
-		{
-			get => anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
-			set
-			{
-				Vector2 offset = value - (anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot));
-				m_SizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-			}
-		}
-		public Vector2 offsetMax
-		{
-			get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-			set
-			{
-				Vector2 offset = value - (anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot));
-				m_SizeDelta += offset;
-				anchoredPosition += Vector2.Scale(offset, m_Pivot);
-			}
-		}
-
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
 			int i = (int)axis;
@@ -85,20 +54,6 @@ namespace UnityEngine
 			Vector2 sd = m_SizeDelta;
 			sd[i] = size - parentSize[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
 			m_SizeDelta = sd;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			float value = end ? 1f : 0f;
-			Vector2 amin = m_AnchorMin, amax = m_AnchorMax;
-			amin[axis] = value; amax[axis] = value;
-			m_AnchorMin = amin; m_AnchorMax = amax;
-			Vector2 sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
-			Vector2 ap = anchoredPosition;
-			ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-			anchoredPosition = ap;
 		}
 
 		public void GetLocalCorners(Vector3[] fourCornersArray)
@@ -116,7 +71,5 @@ namespace UnityEngine
 			GetLocalCorners(fourCornersArray);
 			for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
 		}
-
-		public void ForceUpdateRectTransforms() { reapplyDrivenProperties?.Invoke(this); }
 	}
 }

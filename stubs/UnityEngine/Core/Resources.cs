@@ -27,12 +27,7 @@ namespace UnityEngine
 		public static Object Load(string path) => Assets.Load(path, typeof(Object));
 		public static T Load<T>(string path) where T : Object => Assets.Load(path, typeof(T)) as T;
 		public static Object Load(string path, Type systemTypeInstance) => Assets.Load(path, systemTypeInstance);
-
-		public static Object[] LoadAll(string path) => Assets.LoadAll(path, typeof(Object));
-		public static Object[] LoadAll(string path, Type systemTypeInstance) => Runtime.TypedArray(systemTypeInstance, Assets.LoadAll(path, systemTypeInstance));
 		public static T[] LoadAll<T>(string path) where T : Object => Assets.LoadAll(path, typeof(T)).Cast<T>().ToArray();
-
-		public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
@@ -41,9 +36,6 @@ namespace UnityEngine
 			s_Pending.Add(r);
 			return r;
 		}
-
-		public static T GetBuiltinResource<T>(string path) where T : Object => GetBuiltinResource(typeof(T), path) as T;
-		public static Object GetBuiltinResource(Type type, string path) => Assets.IsArtType(type) ? Assets.Load("__builtin__/" + path, type) : null;
 
 		public static Object[] FindObjectsOfTypeAll(Type type)
 		{
@@ -70,13 +62,6 @@ namespace UnityEngine
 				return;
 			}
 			Assets.Forget(assetToUnload);
-		}
-
-		public static AsyncOperation UnloadUnusedAssets()
-		{
-			var op = new AsyncOperation();
-			op.Complete();
-			return op;
 		}
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityStandIn
 		static readonly List<Component> s_PendingStart = new List<Component>();
 		static readonly List<(UnityEngine.Object obj, float at)> s_PendingDestroy = new List<(UnityEngine.Object, float)>();
 		static readonly List<ScriptableObject> s_Scriptables = new List<ScriptableObject>();
-		static readonly HashSet<Type> s_NoMessages = new HashSet<Type>();
 
 		internal static IEnumerable<GameObject> LiveGameObjects()
 		{
@@ -24,7 +23,6 @@ namespace UnityStandIn
 				if (!g.m_Destroyed) yield return g;
 			}
 		}
-		internal static int LiveCount => s_Objects.Count;
 
 		internal static void Register(GameObject go)
 		{
@@ -46,15 +44,6 @@ namespace UnityStandIn
 				if (g.transform.m_Parent == null && g.m_SceneHandle == t.gameObject.m_SceneHandle) i++;
 			}
 			return 0;
-		}
-
-		internal static Component[] ToArray(Type type, IEnumerable<Component> items)
-		{
-			var list = items.ToList();
-			Type el = typeof(Component).IsAssignableFrom(type) ? type : typeof(Component);
-			var arr = (Component[])Array.CreateInstance(el, list.Count);
-			for (int i = 0; i < list.Count; i++) arr[i] = list[i];
-			return arr;
 		}
 
 		// ---------------- components ----------------

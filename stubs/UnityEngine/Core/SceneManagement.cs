@@ -8,22 +8,6 @@ using UnityStandIn;
 namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode { Single = 0, Additive = 1 }
-	public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
-	[Flags] public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
-	public struct LoadSceneParameters
-	{
-		public LoadSceneMode loadSceneMode;
-		public LocalPhysicsMode localPhysicsMode;
-		public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-		public LoadSceneParameters(LoadSceneMode mode, LocalPhysicsMode physicsMode) { loadSceneMode = mode; localPhysicsMode = physicsMode; }
-	}
-
-	public struct CreateSceneParameters
-	{
-		public LocalPhysicsMode localPhysicsMode;
-		public CreateSceneParameters(LocalPhysicsMode physicsMode) { localPhysicsMode = physicsMode; }
-	}
 
 	[Serializable]
 	public struct Scene : IEquatable<Scene>
@@ -38,15 +22,7 @@ namespace UnityEngine.SceneManagement
 		public string path => Data?.path;
 		public int buildIndex => Data?.buildIndex ?? -1;
 		public bool isLoaded => Data?.loaded ?? false;
-		public bool isDirty => false;
-		public bool isSubScene { get => false; set { } }
-		public int rootCount => Data == null ? 0 : Data.Roots().Count();
 		public GameObject[] GetRootGameObjects() => Data == null ? new GameObject[0] : Data.Roots().ToArray();
-		public void GetRootGameObjects(List<GameObject> rootGameObjects)
-		{
-			rootGameObjects.Clear();
-			if (Data != null) rootGameObjects.AddRange(Data.Roots());
-		}
 
 		public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
 		public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
@@ -86,8 +62,6 @@ namespace UnityEngine.SceneManagement
 			public int frames;
 			public SceneData unloadTarget;
 		}
-
-		internal static int NextHandle() => s_NextHandle++;
 
 		internal static SceneData Get(int handle)
 		{
@@ -250,8 +224,6 @@ namespace UnityEngine.SceneManagement
 		}
 
 		public static int sceneCount => SceneList.s_Loaded.Count;
-		public static int loadedSceneCount => SceneList.s_Loaded.Count(s => s.loaded);
-		public static int sceneCountInBuildSettings => SceneList.BuildList.Length;
 
 		public static Scene GetActiveScene() => new Scene(SceneList.Active.handle);
 		public static bool SetActiveScene(Scene scene)
@@ -272,7 +244,6 @@ namespace UnityEngine.SceneManagement
 			foreach (var s in SceneList.s_Loaded) if (s.name == n || s.path == name) return new Scene(s.handle);
 			return default;
 		}
-		public static Scene GetSceneByPath(string scenePath) => GetSceneByName(scenePath);
 		public static Scene GetSceneByBuildIndex(int buildIndex)
 		{
 			foreach (var s in SceneList.s_Loaded) if (s.buildIndex == buildIndex) return new Scene(s.handle);
@@ -290,42 +261,23 @@ namespace UnityEngine.SceneManagement
 			}
 			return list[index];
 		}
-
-		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 		public static void LoadScene(string sceneName, LoadSceneMode mode)
 		{
 			SceneList.s_Pending.Add(new SceneList.PendingLoad { name = sceneName, mode = mode });
 		}
-		public static Scene LoadScene(string sceneName, LoadSceneParameters parameters)
-		{
-			LoadScene(sceneName, parameters.loadSceneMode);
-			return default;
-		}
-		public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-		{
-			var n = NameFromIndex(sceneBuildIndex);
-			if (n != null) LoadScene(n, mode);
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
 			var op = new AsyncOperation();
 			SceneList.s_Pending.Add(new SceneList.PendingLoad { name = sceneName, mode = mode, op = op });
 			return op;
 		}
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => LoadSceneAsync(sceneName, parameters.loadSceneMode);
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
 		{
 			var n = NameFromIndex(sceneBuildIndex);
 			return n == null ? null : LoadSceneAsync(n, mode);
 		}
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) => LoadSceneAsync(sceneBuildIndex, parameters.loadSceneMode);
 
 		public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
 		public static AsyncOperation UnloadSceneAsync(Scene scene)
 		{
 			var d = scene.Data;
@@ -335,40 +287,11 @@ namespace UnityEngine.SceneManagement
 			SceneList.s_Pending.Add(new SceneList.PendingLoad { name = d.name, unloadTarget = d, op = op });
 			return op;
 		}
-		public static AsyncOperation UnloadSceneAsync(string sceneName, UnloadSceneOptions options) => UnloadSceneAsync(sceneName);
-		public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene);
 		[Obsolete] public static bool UnloadScene(string sceneName) { var s = GetSceneByName(sceneName); if (!s.IsValid()) return false; SceneList.Unload(s.Data); return true; }
 		[Obsolete] public static bool UnloadScene(Scene scene) { if (!scene.IsValid()) return false; SceneList.Unload(scene.Data); return true; }
-
-		public static Scene CreateScene(string sceneName) => CreateScene(sceneName, default);
-		public static Scene CreateScene(string sceneName, CreateSceneParameters parameters)
-		{
-			var d = new SceneData { handle = SceneList.NextHandle(), name = sceneName, path = "", loaded = true };
-			SceneList.s_Loaded.Add(d);
-			SceneManager.RaiseLoaded(new Scene(d.handle), LoadSceneMode.Additive);
-			return new Scene(d.handle);
-		}
-
-		public static void MoveGameObjectToScene(GameObject go, Scene scene)
-		{
-			if (go == null || !scene.IsValid()) return;
-			if (go.transform.m_Parent != null) { Debug.LogError("Gameobject is not a root in a scene"); return; }
-			go.m_SceneHandle = scene.handle;
-		}
-		public static void MergeScenes(Scene sourceScene, Scene destinationScene)
-		{
-			foreach (var g in sourceScene.GetRootGameObjects()) g.m_SceneHandle = destinationScene.handle;
-			SceneList.Unload(sourceScene.Data);
-		}
 	}
 
 	public static class SceneUtility
 	{
-		public static int GetBuildIndexByScenePath(string scenePath) => Array.IndexOf(SceneList.BuildList, SceneList.NameOf(scenePath));
-		public static string GetScenePathByBuildIndex(int buildIndex)
-		{
-			var l = SceneList.BuildList;
-			return buildIndex >= 0 && buildIndex < l.Length ? "Assets/Scenes/" + l[buildIndex] + ".unity" : "";
-		}
 	}
 }

@@ -9,17 +9,6 @@ namespace UnityEngine
 	public class ScriptableObject : Object
 	{
 		public ScriptableObject() { }
-
-		public static ScriptableObject CreateInstance(string className)
-		{
-			var t = TypeIndex.Find(className);
-			if (t == null || !typeof(ScriptableObject).IsAssignableFrom(t))
-			{
-				Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-				return null;
-			}
-			return CreateInstance(t);
-		}
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
@@ -50,8 +39,6 @@ namespace UnityEngine
 		}
 
 		public string text => m_Text ??= DecodeText(m_Bytes);
-		public byte[] bytes => m_Bytes;
-		public long dataSize => m_Bytes.LongLength;
 
 		static string DecodeText(byte[] b)
 		{
@@ -66,23 +53,5 @@ namespace UnityEngine
 		public UnityException() { }
 		public UnityException(string message) : base(message) { }
 		public UnityException(string message, Exception innerException) : base(message, innerException) { }
-	}
-
-	public class MissingReferenceException : Exception
-	{
-		public MissingReferenceException() { }
-		public MissingReferenceException(string message) : base(message) { }
-	}
-
-	public class MissingComponentException : Exception
-	{
-		public MissingComponentException() { }
-		public MissingComponentException(string message) : base(message) { }
-	}
-
-	public class UnassignedReferenceException : Exception
-	{
-		public UnassignedReferenceException() { }
-		public UnassignedReferenceException(string message) : base(message) { }
 	}
 }

@@ -21,15 +21,10 @@ namespace UnityEngine
 		}
 
 		public static float time => s_InFixedStep ? s_FixedTime : s_Time;
-		public static double timeAsDouble => time;
 		public static float unscaledTime => s_UnscaledTime;
-		public static double unscaledTimeAsDouble => s_UnscaledTime;
 		public static float deltaTime => s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime;
 		public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-		public static float smoothDeltaTime => s_DeltaTime;
 		public static float fixedTime => s_FixedTime;
-		public static float fixedUnscaledTime => s_FixedUnscaledTime;
-		public static float fixedUnscaledDeltaTime => s_FixedDeltaTime;
 		public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = value > 0.0001f ? value : 0.0001f; }
 		public static float timeScale
 		{
@@ -41,13 +36,8 @@ namespace UnityEngine
 			}
 		}
 		public static float realtimeSinceStartup => s_Realtime;
-		public static double realtimeSinceStartupAsDouble => s_Realtime;
-		public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
 		public static int frameCount => s_FrameCount;
-		public static int renderedFrameCount => s_FrameCount;
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-		public static float maximumParticleDeltaTime { get; set; } = 0.03f;
 		public static int captureFramerate { get; set; }
-		public static bool inFixedTimeStep => s_InFixedStep;
 	}
 }

@@ -18,8 +18,6 @@ namespace UnityEngine.EventSystems
 	{
 		readonly EventSystem m_EventSystem;
 		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-		public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
 		public GameObject selectedObject
 		{
 			get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
@@ -44,10 +42,7 @@ namespace UnityEngine.EventSystems
 		public int depth;
 		public int sortingLayer;
 		public int sortingOrder;
-		public Vector3 worldPosition;
-		public Vector3 worldNormal;
 		public Vector2 screenPosition;
-		public int displayIndex;
 		public bool isValid => m_GameObject != null;
 		public void Clear() { this = default; }
 		public override string ToString() => isValid ? "Name: " + m_GameObject + "\nmodule: " + module + "\ndistance: " + distance : "";
@@ -95,10 +90,6 @@ namespace UnityEngine.EventSystems
 		public InputButton button { get; set; }
 
 		public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
-		public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
-
-		public Camera enterEventCamera => pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera;
-		public Camera pressEventCamera => pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera;
 
 		/// <summary>Setting a new press remembers the previous one in lastPress, as Unity's does.</summary>
 		public GameObject pointerPress

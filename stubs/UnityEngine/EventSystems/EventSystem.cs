@@ -13,7 +13,6 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnDisable() { }
 		protected virtual void OnDestroy() { }
 		public virtual bool IsActive() => isActiveAndEnabled;
-		public bool IsDestroyed() => this == null;
 	}
 
 	/// <summary>Routes input to the selected object and the object under the pointer. The first enabled EventSystem is current.</summary>
@@ -61,10 +60,8 @@ namespace UnityEngine.EventSystems
 
 		public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
 		public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
-		public BaseInputModule currentInputModule => m_CurrentInputModule;
 		public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
 		public GameObject currentSelectedGameObject => m_CurrentSelected;
-		public bool isFocused => true;
 		public bool alreadySelecting => m_SelectionGuard;
 
 		BaseEventData baseEventDataCache => m_DummyData ??= new BaseEventData(this);
@@ -128,16 +125,6 @@ namespace UnityEngine.EventSystems
 			var over = UnityStandIn.InputSim.PointerOver;
 			if (over != null && over.activeInHierarchy)
 				raycastResults.Insert(0, new RaycastResult { gameObject = over, distance = 0f, screenPosition = eventData.position, index = -1 });
-		}
-
-		public bool IsPointerOverGameObject() => IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
-		/// <summary>True when the input module's pointer is over a UI object, or when InputSim.SetPointerOverUI(true) says so.</summary>
-		public bool IsPointerOverGameObject(int pointerId)
-		{
-			if (UnityStandIn.InputState.pointerOverUI) return true;
-			var over = UnityStandIn.InputSim.PointerOver;
-			if (over != null && over.activeInHierarchy) return true;
-			return m_CurrentInputModule != null && m_CurrentInputModule.IsPointerOverGameObject(pointerId);
 		}
 
 		protected override void OnEnable()
@@ -217,7 +204,6 @@ namespace UnityEngine.EventSystems
 		[NonSerialized] BaseRaycaster m_RootRaycaster;
 
 		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
-		public abstract Camera eventCamera { get; }
 		public virtual int sortOrderPriority => int.MinValue;
 		public virtual int renderOrderPriority => int.MinValue;
 		public BaseRaycaster rootRaycaster

@@ -11,7 +11,6 @@ namespace UnityEngine.EventSystems
 		public virtual bool mousePresent => Input.mousePresent;
 		public virtual bool GetMouseButtonDown(int button) => Input.GetMouseButtonDown(button);
 		public virtual bool GetMouseButtonUp(int button) => Input.GetMouseButtonUp(button);
-		public virtual bool GetMouseButton(int button) => Input.GetMouseButton(button);
 		public virtual Vector2 mousePosition => Input.mousePosition;
 		public virtual Vector2 mouseScrollDelta => Input.mouseScrollDelta;
 		public virtual float GetAxisRaw(string axisName) => Input.GetAxisRaw(axisName);
@@ -44,7 +43,6 @@ namespace UnityEngine.EventSystems
 				return m_DefaultInput;
 			}
 		}
-		public BaseInput inputOverride { get => m_InputOverride; set => m_InputOverride = value; }
 
 		protected EventSystem eventSystem => m_EventSystem;
 
@@ -68,8 +66,6 @@ namespace UnityEngine.EventSystems
 			foreach (var c in candidates) if (c.gameObject != null) return c;
 			return new RaycastResult();
 		}
-
-		protected static MoveDirection DetermineMoveDirection(float x, float y) => DetermineMoveDirection(x, y, 0.6f);
 		protected static MoveDirection DetermineMoveDirection(float x, float y, float deadZone)
 		{
 			if (new Vector2(x, y).sqrMagnitude < deadZone * deadZone) return MoveDirection.None;
@@ -151,7 +147,6 @@ namespace UnityEngine.EventSystems
 		public const int kMouseLeftId = -1;
 		public const int kMouseRightId = -2;
 		public const int kMouseMiddleId = -3;
-		public const int kFakeTouchesId = -4;
 
 		[NonSerialized] protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
 
@@ -165,8 +160,6 @@ namespace UnityEngine.EventSystems
 			}
 			return false;
 		}
-
-		protected void RemovePointerData(PointerEventData data) => m_PointerData.Remove(data.pointerId);
 
 		protected void CopyFromTo(PointerEventData from, PointerEventData to)
 		{
@@ -196,17 +189,6 @@ namespace UnityEngine.EventSystems
 		protected class MouseState
 		{
 			readonly List<ButtonState> m_TrackedButtons = new List<ButtonState>();
-
-			public bool AnyPressesThisFrame()
-			{
-				foreach (var b in m_TrackedButtons) if (b.eventData.PressedThisFrame()) return true;
-				return false;
-			}
-			public bool AnyReleasesThisFrame()
-			{
-				foreach (var b in m_TrackedButtons) if (b.eventData.ReleasedThisFrame()) return true;
-				return false;
-			}
 			public ButtonState GetButtonState(PointerEventData.InputButton button)
 			{
 				foreach (var b in m_TrackedButtons) if (b.button == button) return b;
@@ -231,8 +213,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		[NonSerialized] readonly MouseState m_MouseState = new MouseState();
-
-		protected virtual MouseState GetMousePointerEventData() => GetMousePointerEventData(0);
 
 		/// <summary>The mouse's pointer data for this frame: position, delta, scroll and what the raycasts hit.</summary>
 		protected virtual MouseState GetMousePointerEventData(int id)
@@ -352,10 +332,6 @@ namespace UnityEngine.EventSystems
 		[SerializeField] float m_InputActionsPerSecond = 10;
 		[SerializeField] float m_RepeatDelay = 0.5f;
 		[SerializeField] bool m_ForceModuleActive;
-
-		public bool forceModuleActive { get => m_ForceModuleActive; set => m_ForceModuleActive = value; }
-		public float inputActionsPerSecond { get => m_InputActionsPerSecond; set => m_InputActionsPerSecond = value; }
-		public float repeatDelay { get => m_RepeatDelay; set => m_RepeatDelay = value; }
 		public string horizontalAxis { get => m_HorizontalAxis; set => m_HorizontalAxis = value; }
 		public string verticalAxis { get => m_VerticalAxis; set => m_VerticalAxis = value; }
 		public string submitButton { get => m_SubmitButton; set => m_SubmitButton = value; }
@@ -567,7 +543,5 @@ namespace UnityEngine.EventSystems
 				}
 			}
 		}
-
-		protected GameObject GetCurrentFocusedGameObject() => m_CurrentFocusedGameObject;
 	}
 }

@@ -8,14 +8,8 @@ namespace UnityEngine.Analytics
 	public enum AnalyticsResult
 	{
 		Ok = 0,
-		NotInitialized = 1,
 		AnalyticsDisabled = 2,
-		TooManyItems = 3,
-		SizeLimitReached = 4,
-		TooManyRequests = 5,
-		InvalidData = 6,
-		UnsupportedPlatform = 7
-	}
+		TooManyItems = 3	}
 
 	/// <summary>One recorded custom event: its name and a copy of its parameters.</summary>
 	public sealed class AnalyticsEventRecord
@@ -31,9 +25,6 @@ namespace UnityEngine.Analytics
 		static readonly List<AnalyticsEventRecord> s_Sent = new List<AnalyticsEventRecord>();
 
 		public static bool enabled { get; set; } = true;
-		public static bool initializeOnStartup { get; set; } = true;
-		public static bool limitUserTracking { get; set; }
-		public static bool deviceStatsEnabled { get; set; }
 
 		/// <summary>Every event recorded since the last Engine.Reset (or ClearSentEvents), oldest first.</summary>
 		public static IReadOnlyList<AnalyticsEventRecord> SentEvents { get { return s_Sent; } }
@@ -49,16 +40,6 @@ namespace UnityEngine.Analytics
 			Engine.OnReset += ClearSentEvents;
 		}
 
-		public static AnalyticsResult CustomEvent(string customEventName)
-		{
-			return CustomEvent(customEventName, (IDictionary<string, object>)null);
-		}
-
-		public static AnalyticsResult CustomEvent(string customEventName, Vector3 position)
-		{
-			return CustomEvent(customEventName, new Dictionary<string, object> { { "x", position.x }, { "y", position.y }, { "z", position.z } });
-		}
-
 		public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
 		{
 			if (string.IsNullOrEmpty(customEventName)) throw new ArgumentException("Cannot set custom event name to an empty or null string");
@@ -72,14 +53,10 @@ namespace UnityEngine.Analytics
 			});
 			return AnalyticsResult.Ok;
 		}
-
-		public static AnalyticsResult FlushEvents() { return AnalyticsResult.Ok; }
-		public static AnalyticsResult SetUserId(string userId) { return AnalyticsResult.Ok; }
 	}
 
 	public static class AnalyticsEvent
 	{
-		public static bool debugMode { get; set; }
 
 		public static AnalyticsResult Custom(string eventName, IDictionary<string, object> eventData = null)
 		{
@@ -90,6 +67,5 @@ namespace UnityEngine.Analytics
 	public static class PerformanceReporting
 	{
 		public static bool enabled { get; set; }
-		public static long graphicsInitializationFinishTime { get { return 0; } }
 	}
 }

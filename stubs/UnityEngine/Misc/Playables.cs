@@ -10,21 +10,15 @@ namespace UnityEngine
 		internal string m_Name;
 
 		public PropertyName(string name) { m_Name = name ?? ""; }
-		public static bool IsNullOrEmpty(PropertyName prop) { return string.IsNullOrEmpty(prop.m_Name); }
 		public bool Equals(PropertyName other) { return (m_Name ?? "") == (other.m_Name ?? ""); }
 		public override bool Equals(object other) { return other is PropertyName && Equals((PropertyName)other); }
 		public override int GetHashCode() { return (m_Name ?? "").GetHashCode(); }
-		public static bool operator ==(PropertyName a, PropertyName b) { return a.Equals(b); }
-		public static bool operator !=(PropertyName a, PropertyName b) { return !a.Equals(b); }
-		public static implicit operator PropertyName(string name) { return new PropertyName(name); }
 		public override string ToString() { return m_Name ?? ""; }
 	}
 
 	public interface IExposedPropertyTable
 	{
-		void SetReferenceValue(PropertyName id, Object value);
 		Object GetReferenceValue(PropertyName id, out bool idValid);
-		void ClearReferenceValue(PropertyName id);
 	}
 
 	/// <summary>A reference an asset holds by name; a scene's resolver table gives the object (else the default value).</summary>
@@ -55,38 +49,12 @@ namespace UnityEngine.Playables
 		Playing = 1
 	}
 
-	public enum DirectorWrapMode
-	{
-		Hold = 0,
-		Loop = 1,
-		None = 2
-	}
-
-	public enum DirectorUpdateMode
-	{
-		DSPClock = 0,
-		GameTime = 1,
-		UnscaledGameTime = 2,
-		Manual = 3
-	}
-
-	public struct FrameData
-	{
-		public float deltaTime { get; internal set; }
-		public float weight { get; internal set; }
-		public float effectiveSpeed { get { return 1f; } }
-	}
-
 	public interface IPlayableBehaviour
 	{
 		void OnGraphStart(Playable playable);
 		void OnGraphStop(Playable playable);
 		void OnPlayableCreate(Playable playable);
 		void OnPlayableDestroy(Playable playable);
-		void OnBehaviourPlay(Playable playable, FrameData info);
-		void OnBehaviourPause(Playable playable, FrameData info);
-		void PrepareFrame(Playable playable, FrameData info);
-		void ProcessFrame(Playable playable, FrameData info, object playerData);
 	}
 
 	[Serializable]
@@ -96,10 +64,6 @@ namespace UnityEngine.Playables
 		public virtual void OnGraphStop(Playable playable) { }
 		public virtual void OnPlayableCreate(Playable playable) { }
 		public virtual void OnPlayableDestroy(Playable playable) { }
-		public virtual void OnBehaviourPlay(Playable playable, FrameData info) { }
-		public virtual void OnBehaviourPause(Playable playable, FrameData info) { }
-		public virtual void PrepareFrame(Playable playable, FrameData info) { }
-		public virtual void ProcessFrame(Playable playable, FrameData info, object playerData) { }
 		public virtual object Clone() { return MemberwiseClone(); }
 	}
 
@@ -131,11 +95,7 @@ namespace UnityEngine.Playables
 		public static PlayableGraph Create(string name) { return new PlayableGraph { m_Data = new GraphData { Name = name } }; }
 
 		public bool IsValid() { return m_Data != null; }
-		public bool IsPlaying() { return m_Data != null && m_Data.Playing; }
 		public IExposedPropertyTable GetResolver() { return m_Data != null ? m_Data.Resolver : null; }
-		public void SetResolver(IExposedPropertyTable resolver) { if (m_Data != null) m_Data.Resolver = resolver; }
-		public int GetPlayableCount() { return m_Data != null ? m_Data.Nodes.Count : 0; }
-		public string GetEditorName() { return m_Data != null ? m_Data.Name : null; }
 
 		public void Play()
 		{
@@ -151,21 +111,6 @@ namespace UnityEngine.Playables
 			m_Data.Playing = false;
 			foreach (PlayableNode n in m_Data.Nodes.ToArray())
 				if (n.Behaviour != null) n.Behaviour.OnGraphStop(new Playable { m_Node = n });
-		}
-
-		public void Evaluate(float deltaTime = 0f)
-		{
-			if (m_Data == null) return;
-			foreach (PlayableNode n in m_Data.Nodes.ToArray())
-			{
-				if (n.Destroyed || n.State != PlayState.Playing) continue;
-				n.Time += deltaTime;
-				if (n.Behaviour == null) continue;
-				var info = new FrameData { deltaTime = deltaTime, weight = 1f };
-				var p = new Playable { m_Node = n };
-				n.Behaviour.PrepareFrame(p, info);
-				n.Behaviour.ProcessFrame(p, info, null);
-			}
 		}
 
 		public void Destroy()
@@ -188,30 +133,8 @@ namespace UnityEngine.Playables
 		{
 			return new Playable { m_Node = PlayableFactory.NewNode(graph, null, inputCount) };
 		}
-
-		public bool IsValid() { return m_Node != null && !m_Node.Destroyed; }
-		public bool IsNull() { return !IsValid(); }
-		public PlayableGraph GetGraph() { return m_Node != null ? m_Node.Graph : default(PlayableGraph); }
-		public int GetInputCount() { return m_Node != null ? m_Node.Inputs.Count : 0; }
-		public void SetInputCount(int value) { PlayableFactory.SetInputCount(m_Node, value); }
-		public Playable GetInput(int index) { return new Playable { m_Node = m_Node.Inputs[index] }; }
-		public float GetInputWeight(int index) { return m_Node.Weights[index]; }
-		public void SetInputWeight(int index, float weight) { m_Node.Weights[index] = weight; }
-		public double GetTime() { return m_Node != null ? m_Node.Time : 0d; }
-		public void SetTime(double value) { if (m_Node != null) m_Node.Time = value; }
-		public double GetDuration() { return m_Node != null ? m_Node.Duration : 0d; }
-		public void SetDuration(double value) { if (m_Node != null) m_Node.Duration = value; }
-		public PlayState GetPlayState() { return m_Node != null ? m_Node.State : PlayState.Paused; }
 		public void Play() { if (m_Node != null) m_Node.State = PlayState.Playing; }
 		public void Pause() { if (m_Node != null) m_Node.State = PlayState.Paused; }
-
-		public void ConnectInput(int inputIndex, Playable source, int sourceOutputIndex, float weight = 0f)
-		{
-			if (m_Node == null) return;
-			if (inputIndex >= m_Node.Inputs.Count) SetInputCount(inputIndex + 1);
-			m_Node.Inputs[inputIndex] = source.m_Node;
-			m_Node.Weights[inputIndex] = weight;
-		}
 
 		public void Destroy()
 		{
@@ -262,19 +185,9 @@ namespace UnityEngine.Playables
 			T behaviour = template == null ? new T() : (template is ICloneable c ? (T)c.Clone() : template);
 			return new ScriptPlayable<T> { m_Node = PlayableFactory.NewNode(graph, behaviour, inputCount) };
 		}
-
-		public T GetBehaviour() { return m_Node != null ? m_Node.Behaviour as T : null; }
-		public bool IsValid() { return m_Node != null && !m_Node.Destroyed; }
-		public int GetInputCount() { return m_Node != null ? m_Node.Inputs.Count : 0; }
 		public void SetInputCount(int value) { PlayableFactory.SetInputCount(m_Node, value); }
-		public PlayableGraph GetGraph() { return m_Node != null ? m_Node.Graph : default(PlayableGraph); }
-		public double GetTime() { return m_Node != null ? m_Node.Time : 0d; }
-		public void SetTime(double value) { if (m_Node != null) m_Node.Time = value; }
-		public double GetDuration() { return m_Node != null ? m_Node.Duration : 0d; }
-		public void SetDuration(double value) { if (m_Node != null) m_Node.Duration = value; }
 
 		public static implicit operator Playable(ScriptPlayable<T> playable) { return new Playable { m_Node = playable.m_Node }; }
-		public static explicit operator ScriptPlayable<T>(Playable playable) { return new ScriptPlayable<T> { m_Node = playable.m_Node }; }
 
 		public bool Equals(ScriptPlayable<T> other) { return ReferenceEquals(m_Node, other.m_Node); }
 		public override bool Equals(object obj) { return obj is ScriptPlayable<T> && Equals((ScriptPlayable<T>)obj); }
@@ -284,12 +197,10 @@ namespace UnityEngine.Playables
 	public interface IPlayableAsset
 	{
 		double duration { get; }
-		Playable CreatePlayable(PlayableGraph graph, GameObject owner);
 	}
 
 	public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
 	{
-		public abstract Playable CreatePlayable(PlayableGraph graph, GameObject owner);
 		public virtual double duration { get { return 0d; } }
 	}
 }

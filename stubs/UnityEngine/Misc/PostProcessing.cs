@@ -50,7 +50,6 @@ namespace UnityEngine.PostProcessing
 	/// <summary>A post-processing profile: which effects are on and their settings (depth of field, the one the game's camera tunes).</summary>
 	public class PostProcessingProfile : ScriptableObject
 	{
-		public DepthOfFieldModel depthOfField = new DepthOfFieldModel();
 	}
 
 	/// <summary>Holds the camera's profile (nothing is drawn).</summary>

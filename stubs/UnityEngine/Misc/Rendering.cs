@@ -4,24 +4,17 @@ namespace UnityEngine.Rendering
 	public enum ShadowCastingMode
 	{
 		Off = 0,
-		On = 1,
-		TwoSided = 2,
-		ShadowsOnly = 3
-	}
+		On = 1	}
 
 	public enum LightProbeUsage
 	{
 		Off = 0,
-		BlendProbes = 1,
-		UseProxyVolume = 2,
-		CustomProvided = 4
-	}
+		BlendProbes = 1	}
 
 	public enum ReflectionProbeUsage
 	{
 		Off = 0,
 		BlendProbes = 1,
-		BlendProbesAndSkybox = 2,
 		Simple = 3
 	}
 }

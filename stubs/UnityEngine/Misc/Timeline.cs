@@ -36,11 +36,9 @@ namespace UnityEngine.Timeline
 		public string displayName = "";
 		public double start;
 		public double duration = 5d;
-		public double clipIn;
 		public double timeScale = 1d;
 		public double end { get { return start + duration; } }
 		[NonSerialized] internal TrackAsset m_Parent;
-		public TrackAsset GetParentTrack() { return m_Parent; }
 	}
 
 	/// <summary>A track: its clips (data files list them in "m_Clips"); the mixer is a plain playable with one input per clip.</summary>
@@ -48,8 +46,6 @@ namespace UnityEngine.Timeline
 	public abstract class TrackAsset : PlayableAsset
 	{
 		[SerializeField] List<TimelineClip> m_Clips = new List<TimelineClip>();
-		public bool muted;
-		public bool locked;
 
 		public IEnumerable<TimelineClip> GetClips()
 		{
@@ -58,28 +54,9 @@ namespace UnityEngine.Timeline
 			return m_Clips.ToArray();
 		}
 
-		public bool hasClips { get { return m_Clips != null && m_Clips.Count > 0; } }
-
-		public TimelineClip CreateDefaultClip()
-		{
-			var clip = new TimelineClip { m_Parent = this };
-			double end = 0d;
-			foreach (TimelineClip c in GetClips()) end = Math.Max(end, c.end);
-			clip.start = end;
-			m_Clips.Add(clip);
-			return clip;
-		}
-
-		public bool DeleteClip(TimelineClip clip) { return m_Clips != null && m_Clips.Remove(clip); }
-
 		public virtual Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
 		{
 			return Playable.Create(graph, inputCount);
-		}
-
-		public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
-		{
-			return Playable.Create(graph);
 		}
 
 		public override double duration
@@ -97,9 +74,6 @@ namespace UnityEngine.Timeline
 	{
 		public List<TrackAsset> tracks = new List<TrackAsset>();
 
-		public IEnumerable<TrackAsset> GetOutputTracks() { return (tracks ?? new List<TrackAsset>()).ToArray(); }
-		public int outputTrackCount { get { return tracks != null ? tracks.Count : 0; } }
-
 		public override double duration
 		{
 			get
@@ -108,11 +82,6 @@ namespace UnityEngine.Timeline
 				if (tracks != null) foreach (TrackAsset t in tracks) if (t != null) end = Math.Max(end, t.duration);
 				return end;
 			}
-		}
-
-		public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
-		{
-			return Playable.Create(graph, outputTrackCount);
 		}
 	}
 }

@@ -14,27 +14,15 @@ namespace UnityEngine.Networking
 		public float sendInterval = 0.1f;
 	}
 
-	[AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { public int channel = 0; }
-	[AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { public int channel = 0; }
-	[AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { public int channel = 0; }
-	[AttributeUsage(AttributeTargets.Field)] public class SyncVarAttribute : Attribute { public string hook; }
-	[AttributeUsage(AttributeTargets.Method)] public class ServerAttribute : Attribute { }
-	[AttributeUsage(AttributeTargets.Method)] public class ServerCallbackAttribute : Attribute { }
-	[AttributeUsage(AttributeTargets.Method)] public class ClientAttribute : Attribute { }
-	[AttributeUsage(AttributeTargets.Method)] public class ClientCallbackAttribute : Attribute { }
-
 	[Serializable]
 	public struct NetworkInstanceId : IEquatable<NetworkInstanceId>
 	{
 		public NetworkInstanceId(uint value) { Value = value; }
 		public uint Value { get; }
-		public bool IsEmpty() { return Value == 0; }
 		public static NetworkInstanceId Invalid { get { return new NetworkInstanceId(uint.MaxValue); } }
 		public bool Equals(NetworkInstanceId other) { return Value == other.Value; }
 		public override bool Equals(object obj) { return obj is NetworkInstanceId && Equals((NetworkInstanceId)obj); }
 		public override int GetHashCode() { return (int)Value; }
-		public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.Value == b.Value; }
-		public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.Value != b.Value; }
 		public override string ToString() { return Value.ToString(); }
 	}
 
@@ -46,17 +34,11 @@ namespace UnityEngine.Networking
 	public sealed class NetworkIdentity : MonoBehaviour
 	{
 		public bool serverOnly;
-		public bool localPlayerAuthority;
 
 		public bool isServer { get { return isActiveAndEnabled; } }
 		public bool isClient { get { return isActiveAndEnabled && !serverOnly; } }
 		public bool isLocalPlayer { get { return false; } }
-		public bool hasAuthority { get { return isActiveAndEnabled; } }
 		public NetworkInstanceId netId { get { return new NetworkInstanceId((uint)gameObject.GetInstanceID()); } }
-		public short playerControllerId { get { return -1; } }
-		public NetworkConnection connectionToServer { get { return null; } }
-		public NetworkConnection connectionToClient { get { return null; } }
-		public NetworkConnection clientAuthorityOwner { get { return null; } }
 	}
 
 	public class NetworkBehaviour : MonoBehaviour
@@ -66,27 +48,12 @@ namespace UnityEngine.Networking
 		public bool isServer { get { return isActiveAndEnabled; } }
 		public bool isClient { get { return isActiveAndEnabled; } }
 		public bool isLocalPlayer { get { NetworkIdentity id = Identity; return id != null && id.isLocalPlayer; } }
-		public bool isServerOnly { get { return false; } }
-		public bool isClientOnly { get { return false; } }
-		public bool hasAuthority { get { return isActiveAndEnabled; } }
 		public NetworkInstanceId netId { get { return new NetworkInstanceId((uint)gameObject.GetInstanceID()); } }
-		public NetworkIdentity netIdentity { get { return Identity; } }
-		public short playerControllerId { get { return -1; } }
-		public NetworkConnection connectionToServer { get { return null; } }
-		public NetworkConnection connectionToClient { get { return null; } }
 
 		public virtual void OnStartServer() { }
 		public virtual void OnStartClient() { }
 		public virtual void OnStartLocalPlayer() { }
 		public virtual void OnStartAuthority() { }
-		public virtual void OnStopAuthority() { }
-		public virtual void OnNetworkDestroy() { }
-		public virtual bool OnSerialize(NetworkWriter writer, bool initialState) { return false; }
-		public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
-		public virtual int GetNetworkChannel() { return 0; }
-		public virtual float GetNetworkSendInterval() { return 0.1f; }
-		public void SetDirtyBit(uint dirtyBit) { }
-		public void ClearAllDirtyBits() { }
 	}
 
 	/// <summary>A binary message writer (strings and integers as in UNet: packed, little-endian).</summary>
@@ -99,19 +66,8 @@ namespace UnityEngine.Networking
 
 		public short Position { get { return (short)m_Stream.Position; } }
 		public byte[] ToArray() { m_Writer.Flush(); return m_Stream.ToArray(); }
-		public byte[] AsArray() { return ToArray(); }
 
 		public void WritePackedUInt32(uint value)
-		{
-			while (value >= 0x80)
-			{
-				m_Writer.Write((byte)(value | 0x80));
-				value >>= 7;
-			}
-			m_Writer.Write((byte)value);
-		}
-
-		public void WritePackedUInt64(ulong value)
 		{
 			while (value >= 0x80)
 			{
@@ -146,13 +102,6 @@ namespace UnityEngine.Networking
 
 		public void Write(byte[] buffer, int count)
 		{
-			m_Writer.Write(buffer, 0, count);
-		}
-
-		public void WriteBytesAndSize(byte[] buffer, int count)
-		{
-			if (buffer == null || count == 0) { Write((ushort)0); return; }
-			Write((ushort)count);
 			m_Writer.Write(buffer, 0, count);
 		}
 
@@ -228,19 +177,6 @@ namespace UnityEngine.Networking
 
 		public bool ReadBoolean() { return m_Reader.ReadBoolean(); }
 		public byte ReadByte() { return m_Reader.ReadByte(); }
-		public short ReadInt16() { return m_Reader.ReadInt16(); }
-		public ushort ReadUInt16() { return m_Reader.ReadUInt16(); }
-		public int ReadInt32() { return m_Reader.ReadInt32(); }
-		public uint ReadUInt32() { return m_Reader.ReadUInt32(); }
-		public long ReadInt64() { return m_Reader.ReadInt64(); }
-		public ulong ReadUInt64() { return m_Reader.ReadUInt64(); }
-		public float ReadSingle() { return m_Reader.ReadSingle(); }
-		public double ReadDouble() { return m_Reader.ReadDouble(); }
-		public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
-		public Quaternion ReadQuaternion() { return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
-		public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }
-		public byte[] ReadBytes(int count) { return m_Reader.ReadBytes(count); }
-		public byte[] ReadBytesAndSize() { ushort n = m_Reader.ReadUInt16(); return n == 0 ? new byte[0] : m_Reader.ReadBytes(n); }
 
 		public GameObject ReadGameObject()
 		{
@@ -253,13 +189,6 @@ namespace UnityEngine.Networking
 				if (!s_Objects.TryGetValue(id, out w) || !w.TryGetTarget(out go)) return null;
 			}
 			return go != null ? go : null;
-		}
-
-		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
-		{
-			var msg = new TMsg();
-			msg.Deserialize(this);
-			return msg;
 		}
 	}
 
@@ -327,31 +256,12 @@ namespace UnityEngine.Networking
 		}
 
 		public void RemoveAt(int index) { m_Objects.RemoveAt(index); Changed(Operation.OP_REMOVEAT, index); }
-		public void Dirty(int index) { Changed(Operation.OP_DIRTY, index); }
 		public IEnumerator<T> GetEnumerator() { return m_Objects.GetEnumerator(); }
 		IEnumerator IEnumerable.GetEnumerator() { return m_Objects.GetEnumerator(); }
-
-		public void OnSerializeAll(NetworkWriter writer)
-		{
-			writer.Write((ushort)m_Objects.Count);
-			foreach (T item in m_Objects) SerializeItem(writer, item);
-		}
-
-		public void OnDeserializeAll(NetworkReader reader)
-		{
-			ushort n = reader.ReadUInt16();
-			m_Objects.Clear();
-			for (int i = 0; i < n; i++) m_Objects.Add(DeserializeItem(reader));
-		}
 	}
 
 	public class NetworkConnection
 	{
-		public int connectionId = -1;
-		public int hostId = -1;
-		public string address = "localhost";
-		public bool isReady;
-		public bool isConnected { get { return false; } }
 		public virtual void Disconnect() { }
 		public virtual bool Send(short msgType, MessageBase msg) { return false; }
 	}
@@ -359,16 +269,6 @@ namespace UnityEngine.Networking
 	public class NetworkMessage
 	{
 		public short msgType;
-		public NetworkConnection conn;
-		public NetworkReader reader;
-		public int channelId;
-
-		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
-		{
-			var msg = new TMsg();
-			if (reader != null) msg.Deserialize(reader);
-			return msg;
-		}
 	}
 
 	public delegate void NetworkMessageDelegate(NetworkMessage netMsg);
@@ -377,13 +277,9 @@ namespace UnityEngine.Networking
 	public class NetworkClient
 	{
 		static readonly List<NetworkClient> s_Clients = new List<NetworkClient>();
-		readonly Dictionary<short, NetworkMessageDelegate> m_Handlers = new Dictionary<short, NetworkMessageDelegate>();
 
 		public NetworkClient() { s_Clients.Add(this); }
-
-		public static List<NetworkClient> allClients { get { return s_Clients; } }
 		public static bool active { get { return false; } }
-		public bool isConnected { get { return false; } }
 		public NetworkConnection connection { get { return null; } }
 		public string serverIp { get; private set; } = "";
 		public int serverPort { get; private set; }
@@ -393,99 +289,39 @@ namespace UnityEngine.Networking
 			this.serverIp = serverIp;
 			this.serverPort = serverPort;
 		}
-
-		public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
-		public void UnregisterHandler(short msgType) { m_Handlers.Remove(msgType); }
 		public bool Send(short msgType, MessageBase msg) { return false; }
 		public void Disconnect() { }
-		public void Shutdown() { s_Clients.Remove(this); }
 	}
 
 	public static class NetworkServer
 	{
 		public static bool active { get; private set; }
-		public static bool localClientActive { get { return false; } }
-		public static bool dontListen { get; set; }
 
 		public static bool Listen(int serverPort) { active = true; return true; }
-		public static void Shutdown() { active = false; }
 		public static void Spawn(GameObject obj) { }
-		public static void UnSpawn(GameObject obj) { }
 
 		/// <summary>Destroys the object on the server: here, the one process.</summary>
 		public static void Destroy(GameObject obj)
 		{
 			if (obj != null) Object.Destroy(obj);
 		}
-
-		public static void SendToAll(short msgType, MessageBase msg) { }
-		public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) { }
 	}
 
 	public class NetworkManager : MonoBehaviour
 	{
-		public static NetworkManager singleton;
-		public string networkAddress = "localhost";
-		public int networkPort = 7777;
 		public bool dontDestroyOnLoad = true;
-		public GameObject playerPrefab;
-		public string onlineScene = "";
-		public string offlineScene = "";
-		public int maxConnections = 4;
 		public NetworkClient client;
-
-		public bool isNetworkActive { get; private set; }
-
-		public virtual NetworkClient StartHost()
-		{
-			isNetworkActive = true;
-			NetworkServer.Listen(networkPort);
-			client = new NetworkClient();
-			return client;
-		}
-
-		public bool StartServer()
-		{
-			isNetworkActive = true;
-			return NetworkServer.Listen(networkPort);
-		}
-
-		public NetworkClient StartClient()
-		{
-			isNetworkActive = true;
-			client = new NetworkClient();
-			client.Connect(networkAddress, networkPort);
-			return client;
-		}
-
-		public void StopHost() { StopServer(); StopClient(); }
-		public void StopServer() { NetworkServer.Shutdown(); isNetworkActive = client != null; }
-
-		public void StopClient()
-		{
-			if (client != null) client.Shutdown();
-			client = null;
-			isNetworkActive = NetworkServer.active;
-		}
 	}
 
 	public class NetworkManagerHUD : MonoBehaviour
 	{
 		public NetworkManager manager;
-		public bool showGUI = true;
-		public int offsetX;
-		public int offsetY;
 	}
 
 	public class NetworkLobbyPlayer : NetworkBehaviour
 	{
-		public bool ShowLobbyGUI = true;
 		public byte slot;
 		public bool readyToBegin;
-
-		public void SendReadyToBeginMessage() { readyToBegin = true; }
-		public void SendNotReadyToBeginMessage() { readyToBegin = false; }
-		public void RemovePlayer() { }
 	}
 
 	/// <summary>
@@ -499,13 +335,8 @@ namespace UnityEngine.Networking
 		public int broadcastPort = 47777;
 		public int broadcastKey = 2222;
 		public int broadcastVersion = 1;
-		public int broadcastSubVersion = 1;
 		public int broadcastInterval = 1000;
-		public bool useNetworkManager;
 		public string broadcastData = "HELLO";
-		public bool showGUI = true;
-		public int offsetX;
-		public int offsetY;
 
 		[NonSerialized] bool m_Running;
 		[NonSerialized] bool m_IsServer;
@@ -517,7 +348,6 @@ namespace UnityEngine.Networking
 		public bool running { get { return m_Running; } set { m_Running = value; } }
 		public bool isServer { get { return m_IsServer; } set { m_IsServer = value; } }
 		public bool isClient { get { return m_IsClient; } set { m_IsClient = value; } }
-		public Dictionary<string, NetworkBroadcastResult> broadcastsReceived { get { return m_Received; } }
 
 		public bool Initialize()
 		{

@@ -18,8 +18,6 @@ namespace UnityEngine.Networking
 		internal byte[] m_Data;
 		internal string m_ContentType;
 		internal bool m_Done;
-
-		public bool isDone { get { return m_Done; } }
 		public string error { get { return null; } }
 		public byte[] data { get { return GetData(); } }
 		public string text { get { return GetText(); } }
@@ -62,10 +60,6 @@ namespace UnityEngine.Networking
 
 	public sealed class DownloadHandlerBuffer : DownloadHandler
 	{
-		public static string GetContent(UnityWebRequest www)
-		{
-			return www.downloadHandler != null ? www.downloadHandler.text : null;
-		}
 	}
 
 	public class UploadHandler : IDisposable
@@ -89,11 +83,6 @@ namespace UnityEngine.Networking
 	public class WWWForm
 	{
 		readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
-		readonly Dictionary<string, string> m_Headers = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
-
-		public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-		public Dictionary<string, string> headers { get { return new Dictionary<string, string>(m_Headers); } }
 		public byte[] data { get { return Encoding.UTF8.GetBytes(UnityWebRequest.SerializeSimpleFormString(m_Fields)); } }
 	}
 
@@ -109,15 +98,12 @@ namespace UnityEngine.Networking
 			InProgress = 0,
 			Success = 1,
 			ConnectionError = 2,
-			ProtocolError = 3,
-			DataProcessingError = 4
-		}
+			ProtocolError = 3		}
 
 		public const string kHttpVerbGET = "GET";
 		public const string kHttpVerbHEAD = "HEAD";
 		public const string kHttpVerbPOST = "POST";
 		public const string kHttpVerbPUT = "PUT";
-		public const string kHttpVerbCREATE = "CREATE";
 		public const string kHttpVerbDELETE = "DELETE";
 
 		static readonly List<UnityWebRequest> s_Pending = new List<UnityWebRequest>();
@@ -250,21 +236,10 @@ namespace UnityEngine.Networking
 			return sb.ToString();
 		}
 
-		public static byte[] SerializeSimpleForm(Dictionary<string, string> formFields)
-		{
-			return Encoding.UTF8.GetBytes(SerializeSimpleFormString(formFields ?? new Dictionary<string, string>()));
-		}
-
 		public static string EscapeURL(string s)
 		{
 			if (s == null) return null;
 			return Uri.EscapeDataString(s).Replace("%20", "+");
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			if (s == null) return null;
-			return Uri.UnescapeDataString(s.Replace("+", " "));
 		}
 		#endregion
 
@@ -277,12 +252,6 @@ namespace UnityEngine.Networking
 				ThrowIfSent();
 				m_Url = value;
 			}
-		}
-
-		public Uri uri
-		{
-			get { Uri u; return Uri.TryCreate(m_Url, UriKind.Absolute, out u) ? u : null; }
-			set { url = value != null ? value.AbsoluteUri : null; }
 		}
 
 		public string method
@@ -300,20 +269,12 @@ namespace UnityEngine.Networking
 		public UploadHandler uploadHandler { get; set; }
 		public int timeout { get; set; }
 		public int redirectLimit { get; set; } = 32;
-		public bool chunkedTransfer { get; set; }
-		public bool useHttpContinue { get; set; } = true;
 		public bool disposeDownloadHandlerOnDispose { get; set; } = true;
 		public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
 		public bool isDone { get { return m_Done; } }
-		public bool isModifiable { get { return !m_Sent; } }
 		public Result result { get { return m_Result; } }
 		public string error { get { return m_Error; } }
-		public long responseCode { get { return m_Code; } }
-		public float downloadProgress { get { return m_Done ? 1f : m_Sent ? 0f : -1f; } }
-		public float uploadProgress { get { return m_Done ? 1f : m_Sent ? 0f : -1f; } }
-		public ulong downloadedBytes { get { return m_Outcome != null && m_Outcome.Body != null ? (ulong)m_Outcome.Body.Length : 0UL; } }
-		public ulong uploadedBytes { get { return m_Done && uploadHandler != null && uploadHandler.data != null ? (ulong)uploadHandler.data.Length : 0UL; } }
 
 		[Obsolete("UnityWebRequest.isNetworkError is deprecated. Use (UnityWebRequest.result == UnityWebRequest.Result.ConnectionError) instead.")]
 		public bool isNetworkError { get { return m_Result == Result.ConnectionError; } }
@@ -329,23 +290,6 @@ namespace UnityEngine.Networking
 			if (string.IsNullOrEmpty(name)) throw new ArgumentException("Cannot set a Request Header with a null or empty name");
 			if (value == null) throw new ArgumentException("Cannot set a Request header with a null");
 			m_RequestHeaders[name] = value;
-		}
-
-		public string GetRequestHeader(string name)
-		{
-			string v;
-			return name != null && m_RequestHeaders.TryGetValue(name, out v) ? v : null;
-		}
-
-		public string GetResponseHeader(string name)
-		{
-			string v;
-			return name != null && m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out v) ? v : null;
-		}
-
-		public Dictionary<string, string> GetResponseHeaders()
-		{
-			return m_ResponseHeaders != null ? new Dictionary<string, string>(m_ResponseHeaders) : null;
 		}
 		#endregion
 

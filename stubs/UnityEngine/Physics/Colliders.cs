@@ -13,7 +13,6 @@ namespace UnityEngine
 	{
 		[SerializeField] internal bool m_Enabled = true;
 		public bool isTrigger;
-		public float contactOffset = 0.01f;
 
 		public Collider()
 		{
@@ -46,17 +45,6 @@ namespace UnityEngine
 		public Bounds bounds
 		{
 			get { return ComputeBounds(); }
-		}
-
-		public Vector3 ClosestPoint(Vector3 position)
-		{
-			return ClosestPointOnShape(position);
-		}
-
-		public Vector3 ClosestPointOnBounds(Vector3 position)
-		{
-			Bounds b = bounds;
-			return Vector3.Min(Vector3.Max(position, b.min), b.max);
 		}
 
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -150,7 +138,6 @@ namespace UnityEngine
 
 	public class MeshCollider : Collider
 	{
-		public bool convex;
 	}
 
 	public class SphereCollider : Collider
@@ -203,7 +190,6 @@ namespace UnityEngine
 	public enum CollisionFlags
 	{
 		None = 0,
-		Sides = 1,
 		Above = 2,
 		Below = 4
 	}
@@ -214,17 +200,11 @@ namespace UnityEngine
 		public Vector3 center = Vector3.zero;
 		public float radius = 0.5f;
 		public float height = 2f;
-		public float slopeLimit = 45f;
-		public float stepOffset = 0.3f;
 		public float skinWidth = 0.08f;
 		public float minMoveDistance = 0.001f;
-		public bool detectCollisions = true;
 
 		[NonSerialized] Vector3 m_Velocity;
 		[NonSerialized] bool m_Grounded;
-
-		public Vector3 velocity { get { return m_Velocity; } }
-		public bool isGrounded { get { return m_Grounded; } }
 		public CollisionFlags collisionFlags { get { return m_Grounded ? CollisionFlags.Below : CollisionFlags.None; } }
 
 		public CollisionFlags Move(Vector3 motion)
@@ -235,13 +215,6 @@ namespace UnityEngine
 			m_Velocity = dt > 0f ? motion / dt : Vector3.zero;
 			m_Grounded = motion.y <= 0f && Physics.Raycast(transform.TransformPoint(center), Vector3.down, height * 0.5f + skinWidth + 0.01f);
 			return collisionFlags;
-		}
-
-		public bool SimpleMove(Vector3 speed)
-		{
-			speed.y = 0f;
-			Move(speed * Time.deltaTime);
-			return m_Grounded;
 		}
 
 		internal override bool ShapeIsBoxLike { get { return false; } }
@@ -267,14 +240,7 @@ namespace UnityEngine
 		None = 0,
 		FreezePositionX = 2,
 		FreezePositionY = 4,
-		FreezePositionZ = 8,
-		FreezeRotationX = 16,
-		FreezeRotationY = 32,
-		FreezeRotationZ = 64,
-		FreezePosition = 14,
-		FreezeRotation = 112,
-		FreezeAll = 126
-	}
+		FreezePositionZ = 8	}
 
 	/// <summary>
 	/// Holds a body's state. Forces change the velocity plainly; each fixed step a non-kinematic body moves by its
@@ -283,14 +249,8 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity;
-		public Vector3 angularVelocity;
-		public float mass = 1f;
 		public float drag;
-		public float angularDrag = 0.05f;
-		public bool useGravity = true;
 		public bool isKinematic;
-		public bool detectCollisions = true;
-		public bool freezeRotation;
 		public RigidbodyConstraints constraints;
 
 		public Rigidbody()
@@ -310,50 +270,6 @@ namespace UnityEngine
 			set { transform.rotation = value; }
 		}
 
-		public void MovePosition(Vector3 position) { transform.position = position; }
-		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-		{
-			float m = mass > 0f ? mass : 1f;
-			float dt = Time.fixedDeltaTime;
-			switch (mode)
-			{
-				case ForceMode.Force: velocity += force * (dt / m); break;
-				case ForceMode.Acceleration: velocity += force * dt; break;
-				case ForceMode.Impulse: velocity += force / m; break;
-				case ForceMode.VelocityChange: velocity += force; break;
-			}
-			ApplyConstraints();
-		}
-
-		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force)
-		{
-			AddForce(new Vector3(x, y, z), mode);
-		}
-
-		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force)
-		{
-			AddForce(transform.TransformDirection(force), mode);
-		}
-
-		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
-		{
-			Vector3 d = transform.position - explosionPosition;
-			float dist = d.magnitude;
-			if (explosionRadius > 0f && dist > explosionRadius) return;
-			float falloff = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
-			Vector3 dir = dist > 1e-6f ? d / dist : Vector3.up;
-			dir.y += upwardsModifier;
-			AddForce(dir.normalized * (explosionForce * falloff), mode);
-		}
-
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-
-		public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-		public void WakeUp() { }
-		public bool IsSleeping() { return velocity == Vector3.zero; }
-
 		void ApplyConstraints()
 		{
 			if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0f;
@@ -369,37 +285,5 @@ namespace UnityEngine
 			ApplyConstraints();
 			if (velocity != Vector3.zero) transform.position = transform.position + velocity * dt;
 		}
-	}
-
-	public struct ContactPoint
-	{
-		internal Vector3 m_Point;
-		internal Vector3 m_Normal;
-		internal Collider m_This;
-		internal Collider m_Other;
-		internal float m_Separation;
-
-		public Vector3 point { get { return m_Point; } }
-		public Vector3 normal { get { return m_Normal; } }
-		public Collider thisCollider { get { return m_This; } }
-		public Collider otherCollider { get { return m_Other; } }
-		public float separation { get { return m_Separation; } }
-	}
-
-	public class Collision
-	{
-		internal Collider m_Collider;
-		internal Vector3 m_RelativeVelocity;
-		internal ContactPoint[] m_Contacts = new ContactPoint[0];
-
-		public Collider collider { get { return m_Collider; } }
-		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-		public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
-		public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
-		public ContactPoint[] contacts { get { return m_Contacts; } }
-		public int contactCount { get { return m_Contacts.Length; } }
-		public Vector3 impulse { get { return Vector3.zero; } }
-		public ContactPoint GetContact(int index) { return m_Contacts[index]; }
 	}
 }

@@ -12,14 +12,6 @@ namespace UnityEngine
 		Collide = 2
 	}
 
-	public enum ForceMode
-	{
-		Force = 0,
-		Impulse = 1,
-		VelocityChange = 2,
-		Acceleration = 5
-	}
-
 	public struct RaycastHit
 	{
 		internal Collider m_Collider;
@@ -40,7 +32,6 @@ namespace UnityEngine
 				return body != null ? body.transform : m_Collider.transform;
 			}
 		}
-		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 	}
 
 	/// <summary>
@@ -52,11 +43,7 @@ namespace UnityEngine
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
 		public const int AllLayers = ~0;
-
-		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 		public static bool queriesHitTriggers = true;
-		public static bool queriesHitBackfaces = false;
-		public static bool autoSimulation = true;
 
 		/// <summary>
 		/// Stand-in setting: Unity only reports trigger contacts when one side has a Rigidbody. The game's
@@ -121,28 +108,6 @@ namespace UnityEngine
 		{
 			return Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false, false).ToArray();
 		}
-
-		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
-		}
-
-		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Fill(Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false, false), results);
-		}
-
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			RaycastHit hit;
-			return Linecast(start, end, out hit, layerMask, queryTriggerInteraction);
-		}
-
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			Vector3 d = end - start;
-			return Raycast(start, d, out hitInfo, d.magnitude, layerMask, queryTriggerInteraction);
-		}
 		#endregion
 
 		#region SphereCast
@@ -150,12 +115,6 @@ namespace UnityEngine
 		{
 			// As in Unity, SphereCast does not report colliders that the sphere overlaps at its start.
 			return Nearest(Cast(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction, false, true), out hitInfo);
-		}
-
-		public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			RaycastHit hit;
-			return SphereCast(ray.origin, radius, ray.direction, out hit, maxDistance, layerMask, queryTriggerInteraction);
 		}
 
 		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -175,83 +134,16 @@ namespace UnityEngine
 			return SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
 		}
 
-		public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Fill(Cast(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction, true, true), results);
-		}
-
-		public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return SphereCastNonAlloc(ray.origin, radius, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
-		}
 		#endregion
-
 		#region Overlap
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return OverlapSphereList(position, radius, layerMask, queryTriggerInteraction).ToArray();
-		}
-
-		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Fill(OverlapSphereList(position, radius, layerMask, queryTriggerInteraction), results);
-		}
-
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return OverlapSphereList(position, radius, layerMask, queryTriggerInteraction).Count > 0;
-		}
-
-		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return OverlapBoxList(center, halfExtents, orientation, layerMask, queryTriggerInteraction).ToArray();
-		}
-
-		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
-		{
-			return OverlapBox(center, halfExtents, Quaternion.identity);
-		}
 
 		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return Fill(OverlapBoxList(center, halfExtents, orientation, mask, queryTriggerInteraction), results);
 		}
 
-		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results)
-		{
-			return OverlapBoxNonAlloc(center, halfExtents, results, Quaternion.identity);
-		}
-
-		public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layermask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return OverlapBoxList(center, halfExtents, orientation, layermask, queryTriggerInteraction).Count > 0;
-		}
 		#endregion
-
 		#region Collision filters
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-		{
-			PhysicsWorld.SetIgnored(collider1, collider2, ignore);
-		}
-
-		public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-		{
-			return PhysicsWorld.IsIgnored(collider1, collider2);
-		}
-
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-		{
-			if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31)
-				throw new ArgumentException("layer numbers must be between 0 and 31");
-			PhysicsWorld.SetLayerIgnored(layer1, layer2, ignore);
-		}
-
-		public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-		{
-			return PhysicsWorld.IsLayerIgnored(layer1, layer2);
-		}
-
-		public static void SyncTransforms() { }
 		#endregion
 
 		#region Internals
@@ -320,23 +212,6 @@ namespace UnityEngine
 			int n = Math.Min(list.Count, results.Length);
 			for (int i = 0; i < n; i++) results[i] = list[i];
 			return n;
-		}
-
-		static List<Collider> OverlapSphereList(Vector3 position, float radius, int layerMask, QueryTriggerInteraction qti)
-		{
-			var list = new List<Collider>();
-			bool triggers = HitTriggers(qti);
-			Bounds query = new Bounds(position, Vector3.one * (2f * radius));
-			List<Collider> all = PhysicsWorld.All;
-			for (int i = 0; i < all.Count; i++)
-			{
-				Collider c = all[i];
-				if (!Accepts(c, layerMask, triggers)) continue;
-				if (!ShapeMath.Overlaps(query, c.bounds)) continue;
-				Vector3 p = c.ClosestPointOnShape(position);
-				if ((p - position).sqrMagnitude <= radius * radius) list.Add(c);
-			}
-			return list;
 		}
 
 		static List<Collider> OverlapBoxList(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask, QueryTriggerInteraction qti)

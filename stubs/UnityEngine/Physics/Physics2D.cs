@@ -5,14 +5,11 @@ namespace UnityEngine
 	{
 		public Vector2 offset = Vector2.zero;
 		public bool isTrigger;
-		public float density = 1f;
-		public bool usedByEffector;
 	}
 
 	public class BoxCollider2D : Collider2D
 	{
 		public Vector2 size = Vector2.one;
-		public float edgeRadius;
 	}
 
 	public class CircleCollider2D : Collider2D
@@ -26,17 +23,10 @@ namespace UnityEngine
 		{
 			new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f)
 		};
-
-		public int pathCount { get { return 1; } }
-		public Vector2[] GetPath(int index) { return points; }
-		public void SetPath(int index, Vector2[] pts) { points = pts; }
 	}
 
 	public class EdgeCollider2D : Collider2D
 	{
 		public Vector2[] points = new Vector2[] { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-		public float edgeRadius;
-		public int pointCount { get { return points.Length; } }
-		public int edgeCount { get { return points.Length - 1; } }
 	}
 }

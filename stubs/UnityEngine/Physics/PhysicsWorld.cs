@@ -110,32 +110,6 @@ namespace UnityStandIn
 			return (x << 32) ^ (y & 0xffffffffL);
 		}
 
-		public static void SetIgnored(Collider a, Collider b, bool ignore)
-		{
-			if (a == null || b == null) throw new ArgumentNullException(a == null ? "collider1" : "collider2");
-			if (ignore) s_IgnoredPairs.Add(Key(a, b));
-			else s_IgnoredPairs.Remove(Key(a, b));
-		}
-
-		public static bool IsIgnored(Collider a, Collider b)
-		{
-			return a != null && b != null && s_IgnoredPairs.Contains(Key(a, b));
-		}
-
-		public static void SetLayerIgnored(int l1, int l2, bool ignore)
-		{
-			if (ignore)
-			{
-				s_LayerIgnore[l1] |= 1 << l2;
-				s_LayerIgnore[l2] |= 1 << l1;
-			}
-			else
-			{
-				s_LayerIgnore[l1] &= ~(1 << l2);
-				s_LayerIgnore[l2] &= ~(1 << l1);
-			}
-		}
-
 		public static bool IsLayerIgnored(int l1, int l2)
 		{
 			return (s_LayerIgnore[l1 & 31] & (1 << (l2 & 31))) != 0;

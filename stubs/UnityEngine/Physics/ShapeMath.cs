@@ -207,11 +207,6 @@ namespace UnityStandIn
 			return true;
 		}
 
-		public static bool CastBox(Vector3 origin, Vector3 dir, float max, float castRadius, Vector3 center, Quaternion rotation, Vector3 he, out float dist, out Vector3 normal, out bool inside)
-		{
-			return CastBox(origin, dir, max, castRadius, center, rotation, Quaternion.Inverse(rotation), he, out dist, out normal, out inside);
-		}
-
 		public static bool CastBox(Vector3 origin, Vector3 dir, float max, float castRadius, Vector3 center, Quaternion rotation, Quaternion inv, Vector3 he, out float dist, out Vector3 normal, out bool inside)
 		{
 			dist = 0f;

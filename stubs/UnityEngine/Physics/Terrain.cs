@@ -44,10 +44,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int heightmapWidth { get { return m_HeightmapResolution; } }
-		public int heightmapHeight { get { return m_HeightmapResolution; } }
-		public Vector3 heightmapScale { get { return new Vector3(size.x / (m_HeightmapResolution - 1), size.y, size.z / (m_HeightmapResolution - 1)); } }
-
 		internal bool HasHeights
 		{
 			get
@@ -68,14 +64,6 @@ namespace UnityEngine
 				if (m_Heights == null || m_Heights.Length != n) m_Heights = new float[n];
 				return m_Heights;
 			}
-		}
-
-		public float GetHeight(int x, int y)
-		{
-			int r = m_HeightmapResolution;
-			x = Mathf.Clamp(x, 0, r - 1);
-			y = Mathf.Clamp(y, 0, r - 1);
-			return m_Heights == null ? 0f : Heights[y * r + x] * size.y;
 		}
 
 		/// <summary>Bilinear height (world units above the terrain's y) at normalised coordinates.</summary>
@@ -206,11 +194,6 @@ namespace UnityEngine
 
 		/// <summary>Never null: a terrain starts with its own flat data, which the scene file may replace.</summary>
 		public TerrainData terrainData = new TerrainData { name = "TerrainData" };
-		public bool drawHeightmap = true;
-		public bool drawTreesAndFoliage = true;
-		public float basemapDistance = 1000f;
-		public float heightmapPixelError = 5f;
-		public Material materialTemplate;
 
 		public Terrain()
 		{
@@ -258,8 +241,6 @@ namespace UnityEngine
 			float nz = d.size.z > 0f ? p.z / d.size.z : 0f;
 			return d.GetInterpolatedHeight(nx, nz);
 		}
-
-		public void Flush() { }
 	}
 
 	/// <summary>A heightfield collider: the terrain's surface (its y plus its heights) over its rectangle.</summary>

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-	public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
-	[Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+	public enum RenderingPath { UsePlayerSettings = -1, Forward = 1 }
+	[Flags] public enum DepthTextureMode { None = 0, Depth = 1 }
 
 	public class Camera : Behaviour
 	{
@@ -14,7 +14,6 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public int cullingMask { get; set; } = -1;
 		public float depth { get; set; }
 		public RenderTexture targetTexture { get; set; }
@@ -61,17 +60,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Camera[] allCameras
-		{
-			get
-			{
-				var list = new List<Camera>();
-				foreach (var cam in Object.FindObjectsOfType<Camera>())
-					if (cam != null && cam.isActiveAndEnabled) list.Add(cam);
-				return list.ToArray();
-			}
-		}
-
 		/// <summary>Stand-in: nothing is drawn.</summary>
 		public void Render() { }
 
@@ -98,7 +86,6 @@ namespace UnityEngine
 		Vector3 CameraToWorld(Vector3 local) => transform.position + transform.rotation * local;
 
 		public Vector3 WorldToViewportPoint(Vector3 position) => CameraToViewport(WorldToCamera(position));
-		public Vector3 ViewportToWorldPoint(Vector3 position) => CameraToWorld(ViewportToCamera(position));
 
 		public Vector3 ViewportToScreenPoint(Vector3 position)
 		{
@@ -112,7 +99,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
 		/// <summary>A ray from the near plane through the viewport point.</summary>
 		public Ray ViewportPointToRay(Vector3 position)

@@ -3,9 +3,9 @@ using System;
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
-	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-	public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Ignore = 11, Used = 12 }
+	public enum TextAnchor { UpperCenter = 1, UpperRight = 2, MiddleCenter = 4 }
+	public enum FontStyle { Normal = 0 }
+	public enum EventType { KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Layout = 8, Ignore = 11, Used = 12 }
 
 	public class Font : Object
 	{
@@ -55,7 +55,6 @@ namespace UnityEngine
 		public static Event current { get; set; }
 		public EventType type { get; set; }
 		public KeyCode keyCode { get; set; }
-		public char character { get; set; }
 		public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
 		public void Use() { type = EventType.Used; }
 	}
@@ -80,7 +79,6 @@ namespace UnityEngine
 		public static bool Button(Rect position, string text) => false;
 		public static bool Button(Rect position, string text, GUIStyle style) => false;
 		public static string TextField(Rect position, string text) => text;
-		public static string TextField(Rect position, string text, GUIStyle style) => text;
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
 		public static void DrawTexture(Rect position, Texture image) { }
 	}

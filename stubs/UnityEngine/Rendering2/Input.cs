@@ -9,9 +9,6 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) => UnityStandIn.InputState.held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => UnityStandIn.InputState.down.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => UnityStandIn.InputState.up.Contains(key);
-		public static bool GetKey(string name) => GetKey(UnityStandIn.InputState.KeyFromName(name));
-		public static bool GetKeyDown(string name) => GetKeyDown(UnityStandIn.InputState.KeyFromName(name));
-		public static bool GetKeyUp(string name) => GetKeyUp(UnityStandIn.InputState.KeyFromName(name));
 
 		public static bool GetMouseButton(int button) => GetKey(UnityStandIn.InputState.MouseKey(button));
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(UnityStandIn.InputState.MouseKey(button));
@@ -27,11 +24,7 @@ namespace UnityEngine
 			float v = UnityStandIn.InputState.Axis(axisName);
 			return v > 0f ? 1f : v < 0f ? -1f : 0f;
 		}
-		public static bool GetButton(string buttonName) => UnityStandIn.InputState.Button(buttonName, UnityStandIn.InputState.held);
 		public static bool GetButtonDown(string buttonName) => UnityStandIn.InputState.Button(buttonName, UnityStandIn.InputState.down);
-		public static bool GetButtonUp(string buttonName) => UnityStandIn.InputState.Button(buttonName, UnityStandIn.InputState.up);
-
-		public static bool anyKey => UnityStandIn.InputState.held.Count > 0;
 		public static bool anyKeyDown => UnityStandIn.InputState.down.Count > 0;
 		public static string inputString => UnityStandIn.InputState.inputString;
 
@@ -98,20 +91,6 @@ namespace UnityStandIn
 			{ ",", KeyCode.Comma }, { ".", KeyCode.Period }, { "/", KeyCode.Slash }, { ";", KeyCode.Semicolon }, { "'", KeyCode.Quote },
 			{ "[", KeyCode.LeftBracket }, { "]", KeyCode.RightBracket }, { "\\", KeyCode.Backslash }, { "`", KeyCode.BackQuote },
 		};
-
-		/// <summary>Unity's key names ("a", "space", "left shift", "[1]", "f1", "mouse 0"); an unknown name throws as Unity does.</summary>
-		internal static KeyCode KeyFromName(string name)
-		{
-			if (string.IsNullOrEmpty(name)) throw new ArgumentException("Input Key named: " + name + " is unknown");
-			string n = name.Trim();
-			if (names.TryGetValue(n, out var k)) return k;
-			if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') return KeyCode.Alpha0 + (n[0] - '0');
-			if (n.Length == 3 && n[0] == '[' && n[2] == ']' && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
-			if (n.StartsWith("mouse ", StringComparison.OrdinalIgnoreCase) && int.TryParse(n.Substring(6), out int b)) return MouseKey(b);
-			if (n.StartsWith("joystick button ", StringComparison.OrdinalIgnoreCase) && int.TryParse(n.Substring(16), out int j)) return KeyCode.JoystickButton0 + j;
-			if (Enum.TryParse(n.Replace(" ", ""), true, out KeyCode parsed) && !int.TryParse(n, out _)) return parsed;
-			throw new ArgumentException("Input Key named: " + name + " is unknown");
-		}
 
 		static bool Any(HashSet<KeyCode> set, params KeyCode[] keys)
 		{
@@ -183,11 +162,6 @@ namespace UnityStandIn
 			InputState.held.Remove(key);
 		}
 
-		public static void ReleaseAll()
-		{
-			foreach (var k in new List<KeyCode>(InputState.held)) Release(k);
-		}
-
 		public static void SetMousePosition(Vector3 position) { InputState.Init(); InputState.mousePosition = new Vector3(position.x, position.y, 0f); }
 		public static void SetMousePosition(float x, float y) => SetMousePosition(new Vector3(x, y, 0f));
 
@@ -212,13 +186,7 @@ namespace UnityStandIn
 
 		/// <summary>Text typed this frame (Input.inputString): '\b' is backspace, '\n' or '\r' is return.</summary>
 		public static void Type(string text) { InputState.Init(); InputState.inputString += text; }
-
-		/// <summary>The UI object under the pointer (what EventSystem raycasts hit; null = nothing).</summary>
-		public static void SetPointerOver(GameObject uiObject) { InputState.Init(); InputState.pointerOver = uiObject; }
 		public static GameObject PointerOver => InputState.pointerOver;
-
-		/// <summary>Makes EventSystem.IsPointerOverGameObject() true without naming an object.</summary>
-		public static void SetPointerOverUI(bool over) { InputState.Init(); InputState.pointerOverUI = over; }
 
 		/// <summary>Clears every simulated device state.</summary>
 		public static void Reset() => InputState.Clear();

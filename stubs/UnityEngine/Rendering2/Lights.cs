@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine (Unity engine): Light and Projector components (settings kept, nothing lit or projected).
 namespace UnityEngine
 {
-	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
+	public enum LightType { Point = 2, Area = 3 }
 	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
 
 	public class Light : Behaviour

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-	public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-	public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+	public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoConstants = 3 }
+	public enum ParticleSystemGradientMode { Color = 0, Gradient = 1 }
 
 	/// <summary>The renderer of a particle system (code tells it apart from mesh renderers by type).</summary>
 	public sealed class ParticleSystemRenderer : Renderer { }
@@ -90,7 +90,6 @@ namespace UnityEngine
 		public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
 
 		public bool isPlaying => m_Playing && !m_Paused;
-		public bool isPaused => m_Paused;
 		public bool isStopped => !m_Playing && !m_Paused;
 		/// <summary>Playback position in seconds within the duration.</summary>
 		public float time { get => m_Time; set => m_Time = Mathf.Max(0f, value); }

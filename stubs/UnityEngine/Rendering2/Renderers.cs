@@ -5,7 +5,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-	public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3 }
+	public enum LineTextureMode { Tile = 1 }
 
 	public class Shader : Object
 	{
@@ -20,7 +20,6 @@ namespace UnityEngine
 			if (!s_Found.TryGetValue(name, out var s) || s == null) s_Found[name] = s = new Shader { name = name };
 			return s;
 		}
-		public bool isSupported => true;
 		public int renderQueue => 2000;
 	}
 
@@ -51,7 +50,6 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 		public int renderQueue { get => m_RenderQueue >= 0 ? m_RenderQueue : (shader != null ? shader.renderQueue : 2000); set => m_RenderQueue = value; }
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
 		public bool HasProperty(string name) => name == "_Color" || name == "_MainTex" || m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name) || m_Textures.ContainsKey(name);
 
@@ -59,15 +57,9 @@ namespace UnityEngine
 		public Color GetColor(string name) => m_Colors.TryGetValue(name, out var c) ? c : Color.clear;
 
 		public void SetFloat(string name, float value) => m_Floats[name] = value;
-		public float GetFloat(string name) => m_Floats.TryGetValue(name, out var f) ? f : 0f;
-		public void SetInt(string name, int value) => SetFloat(name, value);
-		public int GetInt(string name) => (int)GetFloat(name);
 
 		public void SetTexture(string name, Texture value) => m_Textures[name] = value;
 		public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out var t) ? t : null;
-
-		public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-		public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 	}
 
 	/// <summary>Mesh data kept as given.</summary>
@@ -104,9 +96,7 @@ namespace UnityEngine
 		public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
 
 		public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
-		public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
 		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs?.ToArray(); }
-		public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv = uvs; }
 		public void SetTriangles(List<int> inTriangles, int submesh) => SetTriangles(inTriangles?.ToArray(), submesh);
 		public void SetTriangles(int[] inTriangles, int submesh)
 		{
@@ -166,13 +156,11 @@ namespace UnityEngine
 		readonly HashSet<Material> m_Owned = new HashSet<Material>();
 
 		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-		public bool isVisible => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public bool receiveShadows { get; set; } = true;
 		public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
 		public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
 		public int sortingLayerID { get; set; }
-		public int sortingOrder { get; set; }
 
 		public Material sharedMaterial
 		{
@@ -256,7 +244,6 @@ namespace UnityEngine
 	{
 		public Mesh sharedMesh { get; set; }
 		public Transform[] bones { get; set; } = Array.Empty<Transform>();
-		public Transform rootBone { get; set; }
 		internal override Bounds LocalBoundsInternal()
 		{
 			if (sharedMesh != null && sharedMesh.vertexCount > 0) return sharedMesh.bounds;
@@ -286,15 +273,12 @@ namespace UnityEngine
 			if (index < 0 || index >= m_Positions.Length) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
 			m_Positions[index] = position;
 		}
-		public Vector3 GetPosition(int index) => index >= 0 && index < m_Positions.Length ? m_Positions[index] : Vector3.zero;
 		public void SetPositions(Vector3[] positions)
 		{
 			if (positions == null) return;
 			int n = Math.Min(positions.Length, m_Positions.Length);
 			Array.Copy(positions, m_Positions, n);
 		}
-
-		public bool useWorldSpace { get; set; } = true;
 		public bool loop { get; set; }
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;

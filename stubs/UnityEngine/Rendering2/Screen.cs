@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
 	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+	public enum CursorMode { Auto = 0 }
 
 	public struct Resolution
 	{
@@ -42,7 +42,6 @@ namespace UnityEngine
 
 		public static int width => s_Width;
 		public static int height => s_Height;
-		public static float dpi => 96f;
 
 		/// <summary>The supported resolutions, smallest first (a plain list of common sizes up to the 1920x1080 desktop).</summary>
 		public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
@@ -56,10 +55,6 @@ namespace UnityEngine
 			get => s_Mode != FullScreenMode.Windowed;
 			set => s_Mode = value ? (s_Mode == FullScreenMode.Windowed ? FullScreenMode.FullScreenWindow : s_Mode) : FullScreenMode.Windowed;
 		}
-		public static FullScreenMode fullScreenMode { get => s_Mode; set => s_Mode = value; }
-
-		public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
 		public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate = 0)
 		{
 			if (width <= 0 || height <= 0) return;
@@ -132,7 +127,6 @@ namespace UnityEngine
 	{
 		/// <summary>Stand-in: nothing is drawn, so the requests are only recorded.</summary>
 		public static readonly List<string> Requested = new List<string>();
-		public static void CaptureScreenshot(string filename) => CaptureScreenshot(filename, 1);
 		public static void CaptureScreenshot(string filename, int superSize) { Requested.Add(filename); }
 	}
 }

@@ -6,13 +6,11 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14,
-		RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63, RG16 = 62,
+		Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, R8 = 63
 	}
 	public enum RenderTextureFormat
 	{
-		ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8,
-		DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19,
+		Depth = 1, RGB565 = 4, Default = 7, RFloat = 14
 	}
 
 	public class Texture : Object
@@ -60,7 +58,6 @@ namespace UnityEngine
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
 			m_Pixels[y * m_Width + x] = color;
 		}
-		public Color[] GetPixels() => (Color[])m_Pixels.Clone();
 		public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors);
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{
@@ -102,29 +99,6 @@ namespace UnityEngine
 				m_Pixels[i] = new Color32(r, g, b, a);
 			}
 		}
-
-		/// <summary>Reads the size from a PNG header (pixels are not decoded: they stay white); other data gives a 1x1 texture. Returns false for empty data.</summary>
-		public bool LoadImage(byte[] data)
-		{
-			if (data == null || data.Length == 0) return false;
-			int w = 1, h = 1;
-			if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
-			{
-				w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-				h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-				if (w <= 0 || h <= 0 || w > 16384 || h > 16384) { w = 1; h = 1; }
-			}
-			Reinitialize(w, h);
-			return true;
-		}
-
-		bool Reinitialize(int width, int height)
-		{
-			m_Width = Math.Max(1, width);
-			m_Height = Math.Max(1, height);
-			m_Pixels = Fill(m_Width * m_Height, Color.white);
-			return true;
-		}
 	}
 
 	public class RenderTexture : Texture
@@ -142,11 +116,10 @@ namespace UnityEngine
 		public RenderTextureFormat format { get; set; }
 		bool m_Created;
 		public bool Create() { m_Created = true; return true; }
-		public bool IsCreated() => m_Created;
 		public void Release() { m_Created = false; }
 	}
 
-	public enum CustomRenderTextureUpdateMode { OnLoad = 0, Realtime = 1, OnDemand = 2 }
+	public enum CustomRenderTextureUpdateMode { Realtime = 1, OnDemand = 2 }
 	public enum CustomRenderTextureInitializationSource { TextureAndColor = 0, Material = 1 }
 
 	public class CustomRenderTexture : RenderTexture

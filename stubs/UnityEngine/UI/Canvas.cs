@@ -1,14 +1,9 @@
 // Stand-in for UnityEngine (Unity UI core): Canvas, CanvasGroup, CanvasRenderer, RenderMode and RectTransformUtility - state and plain geometry, nothing is drawn.
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
 	public sealed class Canvas : Behaviour
 	{
-		public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
-		public Camera worldCamera { get; set; }
-		public int sortingOrder { get; set; }
-		public float scaleFactor { get; set; } = 1f;
 	}
 
 	/// <summary>Alpha and interactivity for a UI subtree: Selectables read interactable from their groups.</summary>
@@ -16,13 +11,11 @@ namespace UnityEngine
 	{
 		[SerializeField] float m_Alpha = 1f;
 		[SerializeField] bool m_Interactable = true;
-		[SerializeField] bool m_BlocksRaycasts = true;
 		[SerializeField] bool m_IgnoreParentGroups;
 
 		/// <summary>0..1 (clamped).</summary>
 		public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
 		public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-		public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
 		public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
 	}
 
@@ -34,7 +27,6 @@ namespace UnityEngine
 		public void SetColor(Color color) => m_Color = color;
 		public Color GetColor() => m_Color;
 		public void SetAlpha(float alpha) => m_Color.a = alpha;
-		public float GetAlpha() => m_Color.a;
 	}
 
 	/// <summary>Screen/rectangle conversions with the Camera stand-in's projection (an overlay canvas, cam null, uses screen pixels as world units).</summary>

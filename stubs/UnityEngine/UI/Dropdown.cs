@@ -46,7 +46,6 @@ namespace UnityEngine.UI
 		protected Dropdown() { }
 
 		public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-		public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
 		public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
 		public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
@@ -55,8 +54,6 @@ namespace UnityEngine.UI
 			get => m_Value;
 			set => Set(value);
 		}
-
-		public void SetValueWithoutNotify(int input) => Set(input, false);
 
 		void Set(int value, bool sendCallback = true)
 		{
@@ -99,12 +96,6 @@ namespace UnityEngine.UI
 		public void AddOptions(List<OptionData> options)
 		{
 			this.options.AddRange(options);
-			RefreshShownValue();
-		}
-
-		public void AddOptions(List<string> options)
-		{
-			foreach (var s in options) this.options.Add(new OptionData(s));
 			RefreshShownValue();
 		}
 

@@ -13,7 +13,6 @@ namespace UnityEngine.UI
 
 		[SerializeField] protected Material m_Material;
 		[SerializeField] Color m_Color = Color.white;
-		[SerializeField] bool m_RaycastTarget = true;
 
 		[NonSerialized] CanvasRenderer m_CanvasRenderer;
 		[NonSerialized] Coroutine m_Tween;
@@ -21,7 +20,6 @@ namespace UnityEngine.UI
 		public static Material defaultGraphicMaterial => s_DefaultUI ??= new Material { name = "Default UI Material" };
 
 		public virtual Color color { get => m_Color; set => m_Color = value; }
-		public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
 		public RectTransform rectTransform => transform as RectTransform;
 		public Canvas canvas => GetComponentInParent<Canvas>();
 		public CanvasRenderer canvasRenderer
@@ -37,7 +35,6 @@ namespace UnityEngine.UI
 			}
 		}
 		public virtual Material material { get => m_Material != null ? m_Material : defaultGraphicMaterial; set => m_Material = value; }
-		public virtual Texture mainTexture => null;
 
 		protected override void OnEnable()
 		{
@@ -96,64 +93,40 @@ namespace UnityEngine.UI
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		[SerializeField] bool m_Maskable = true;
-		public bool maskable { get => m_Maskable; set => m_Maskable = value; }
 	}
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-		public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
+		public enum Type { Simple = 0, Filled = 3 }
+		public enum FillMethod { Horizontal = 0, Vertical = 1 }
 
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Type m_Type = Type.Simple;
-		[SerializeField] bool m_PreserveAspect;
-		[SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
 		[SerializeField, Range(0, 1)] float m_FillAmount = 1f;
-		[SerializeField] bool m_FillClockwise = true;
-		[SerializeField] int m_FillOrigin;
 		Sprite m_OverrideSprite;
 
 		public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
 		/// <summary>A sprite shown instead of sprite (selectable sprite swaps); reads back the active sprite.</summary>
 		public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set => m_OverrideSprite = value; }
 		public Type type { get => m_Type; set => m_Type = value; }
-		public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
-		public FillMethod fillMethod { get => m_FillMethod; set { m_FillMethod = value; m_FillOrigin = 0; } }
 		/// <summary>0..1 (clamped).</summary>
 		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-		public bool fillClockwise { get => m_FillClockwise; set => m_FillClockwise = value; }
-		public int fillOrigin { get => m_FillOrigin; set => m_FillOrigin = value; }
-		public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
 	}
 
 	public class RawImage : MaskableGraphic
 	{
 		[SerializeField] Texture m_Texture;
-		[SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
 		public Texture texture { get => m_Texture; set => m_Texture = value; }
-		public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
-		public override Texture mainTexture => m_Texture;
 	}
 
 	[Serializable]
 	public class FontData
 	{
 		[SerializeField] Font m_Font;
-		[SerializeField] int m_FontSize = 14;
-		[SerializeField] FontStyle m_FontStyle;
-		[SerializeField] TextAnchor m_Alignment = TextAnchor.UpperLeft;
-		[SerializeField] bool m_RichText = true;
-		[SerializeField] float m_LineSpacing = 1f;
 
 		public static FontData defaultFontData => new FontData();
 		public Font font { get => m_Font; set => m_Font = value; }
-		public int fontSize { get => m_FontSize; set => m_FontSize = value; }
-		public FontStyle fontStyle { get => m_FontStyle; set => m_FontStyle = value; }
-		public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
-		public bool richText { get => m_RichText; set => m_RichText = value; }
-		public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
 	}
 
 	/// <summary>A text label: the string and its font settings.</summary>
@@ -169,10 +142,5 @@ namespace UnityEngine.UI
 			set => m_Text = value ?? string.Empty;
 		}
 		public Font font { get => m_FontData.font; set => m_FontData.font = value; }
-		public int fontSize { get => m_FontData.fontSize; set => m_FontData.fontSize = value; }
-		public FontStyle fontStyle { get => m_FontData.fontStyle; set => m_FontData.fontStyle = value; }
-		public TextAnchor alignment { get => m_FontData.alignment; set => m_FontData.alignment = value; }
-		public bool supportRichText { get => m_FontData.richText; set => m_FontData.richText = value; }
-		public float lineSpacing { get => m_FontData.lineSpacing; set => m_FontData.lineSpacing = value; }
 	}
 }

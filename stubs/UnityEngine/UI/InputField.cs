@@ -9,17 +9,16 @@ namespace UnityEngine.UI
 	/// Return ends a single-line edit: onSubmit then onEndEdit); Escape cancels back to the text it had when focused.</summary>
 	public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
 	{
-		public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
-		public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
+		public enum ContentType { Standard = 0, Name = 5, Password = 7, Custom = 9 }
+		public enum InputType { Standard = 0, Password = 2 }
 		public enum CharacterValidation { None = 0, Integer = 1, Decimal = 2, Alphanumeric = 3, Name = 4, EmailAddress = 5 }
-		public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
+		public enum LineType { SingleLine = 0, MultiLineNewline = 2 }
 
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
 		[SerializeField] protected Text m_TextComponent;
 		[SerializeField] protected Graphic m_Placeholder;
-		[SerializeField] ContentType m_ContentType = ContentType.Standard;
 		[SerializeField] InputType m_InputType = InputType.Standard;
 		[SerializeField] char m_AsteriskChar = '*';
 		[SerializeField] LineType m_LineType = LineType.SingleLine;
@@ -38,19 +37,8 @@ namespace UnityEngine.UI
 		[NonSerialized] int m_CaretPosition, m_SelectAnchor;
 
 		protected InputField() { }
-
-		public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
 		public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-		public ContentType contentType { get => m_ContentType; set { m_ContentType = value; EnforceContentType(); } }
-		public InputType inputType { get => m_InputType; set => m_InputType = value; }
-		public char asteriskChar { get => m_AsteriskChar; set => m_AsteriskChar = value; }
-		public LineType lineType { get => m_LineType; set => m_LineType = value; }
-		public bool multiLine => m_LineType != LineType.SingleLine;
-		public CharacterValidation characterValidation { get => m_CharacterValidation; set => m_CharacterValidation = value; }
-		public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
 		public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-		public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
-		public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
 		/// <summary>The maximum number of characters (0 = unlimited); lowering it cuts the text.</summary>
 		public int characterLimit
@@ -65,16 +53,11 @@ namespace UnityEngine.UI
 
 		public bool isFocused => m_AllowInput;
 
-		/// <summary>Where typing inserts (0..text length).</summary>
-		public int caretPosition { get => m_CaretPosition; set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_SelectAnchor = m_CaretPosition; } }
-
 		public string text
 		{
 			get => m_Text;
 			set => SetText(value);
 		}
-
-		public void SetTextWithoutNotify(string input) => SetText(input, false);
 
 		void SetText(string value, bool sendCallback = true)
 		{
@@ -131,24 +114,6 @@ namespace UnityEngine.UI
 			}
 			return ch;
 		}
-
-		void EnforceContentType()
-		{
-			switch (contentType)
-			{
-				case ContentType.Standard: m_InputType = InputType.Standard; m_CharacterValidation = CharacterValidation.None; break;
-				case ContentType.IntegerNumber: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.Integer; break;
-				case ContentType.DecimalNumber: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.Decimal; break;
-				case ContentType.Alphanumeric: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.Alphanumeric; break;
-				case ContentType.Name: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.Name; break;
-				case ContentType.EmailAddress: m_LineType = LineType.SingleLine; m_CharacterValidation = CharacterValidation.EmailAddress; break;
-				case ContentType.Password: m_LineType = LineType.SingleLine; m_InputType = InputType.Password; m_CharacterValidation = CharacterValidation.None; break;
-				case ContentType.Pin: m_LineType = LineType.SingleLine; m_InputType = InputType.Password; m_CharacterValidation = CharacterValidation.Integer; break;
-			}
-		}
-
-		/// <summary>Shows the text (asterisks for passwords) in the text component; the placeholder shows when empty.</summary>
-		public void ForceLabelUpdate() => UpdateLabel();
 
 		protected void UpdateLabel()
 		{

@@ -67,8 +67,6 @@ namespace UnityEngine.UI
 		public bool Equals(ColorBlock other) => normalColor == other.normalColor && highlightedColor == other.highlightedColor && pressedColor == other.pressedColor && selectedColor == other.selectedColor && disabledColor == other.disabledColor && colorMultiplier == other.colorMultiplier && fadeDuration == other.fadeDuration;
 		public override bool Equals(object obj) => obj is ColorBlock c && Equals(c);
 		public override int GetHashCode() => normalColor.GetHashCode();
-		public static bool operator ==(ColorBlock a, ColorBlock b) => a.Equals(b);
-		public static bool operator !=(ColorBlock a, ColorBlock b) => !a.Equals(b);
 	}
 
 	[Serializable]
@@ -305,10 +303,8 @@ namespace UnityEngine.UI
 				case MoveDirection.Down: Navigate(eventData, FindSelectableOnDown()); break;
 			}
 		}
-		#endregion
 
-		protected bool IsHighlighted() => IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-		protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
+		#endregion
 
 		void EvaluateAndTransitionToSelectionState()
 		{

@@ -12,9 +12,6 @@ namespace UnityEngine.UI
 
 		[Serializable]
 		public class SliderEvent : UnityEvent<float> { }
-
-		[SerializeField] RectTransform m_FillRect;
-		[SerializeField] RectTransform m_HandleRect;
 		[SerializeField] Direction m_Direction = Direction.LeftToRight;
 		[SerializeField] float m_MinValue = 0f;
 		[SerializeField] float m_MaxValue = 1f;
@@ -23,9 +20,6 @@ namespace UnityEngine.UI
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
 		protected Slider() { }
-
-		public RectTransform fillRect { get => m_FillRect; set => m_FillRect = value; }
-		public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
 		public Direction direction { get => m_Direction; set => m_Direction = value; }
 		public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); } }
 		public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
@@ -37,8 +31,6 @@ namespace UnityEngine.UI
 			get => wholeNumbers ? Mathf.Round(m_Value) : m_Value;
 			set => Set(value);
 		}
-
-		public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
 		float stepSize => wholeNumbers ? 1f : (maxValue - minValue) * 0.1f;
 
@@ -108,8 +100,6 @@ namespace UnityEngine.UI
 
 		[Serializable]
 		public class ScrollEvent : UnityEvent<float> { }
-
-		[SerializeField] RectTransform m_HandleRect;
 		[SerializeField] Direction m_Direction = Direction.LeftToRight;
 		[SerializeField, Range(0f, 1f)] float m_Value;
 		[SerializeField, Range(0f, 1f)] float m_Size = 0.2f;
@@ -117,11 +107,7 @@ namespace UnityEngine.UI
 		[SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
 
 		protected Scrollbar() { }
-
-		public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
-		public Direction direction { get => m_Direction; set => m_Direction = value; }
 		public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-		public int numberOfSteps { get => m_NumberOfSteps; set { m_NumberOfSteps = value; Set(m_Value); } }
 		public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
 		public float value
@@ -197,22 +183,8 @@ namespace UnityEngine.UI
 		public RectTransform content { get => m_Content; set => m_Content = value; }
 		public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
 		public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-		public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
 		public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-		public Scrollbar horizontalScrollbar { get => m_HorizontalScrollbar; set => SetScrollbar(ref m_HorizontalScrollbar, value, SetHorizontalNormalizedPosition); }
-		public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => SetScrollbar(ref m_VerticalScrollbar, value, SetVerticalNormalizedPosition); }
 		public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-		void SetScrollbar(ref Scrollbar field, Scrollbar value, UnityAction<float> listener)
-		{
-			if (field != null) field.onValueChanged.RemoveListener(listener);
-			field = value;
-			if (field != null)
-			{
-				field.onValueChanged.AddListener(listener);
-				SyncScrollbars();
-			}
-		}
 
 		public Vector2 normalizedPosition
 		{

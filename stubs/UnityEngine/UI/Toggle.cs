@@ -182,17 +182,5 @@ namespace UnityEngine.UI
 		public bool AnyTogglesOn() => m_Toggles.Find(x => x.isOn) != null;
 		public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(x => x.isOn);
 		public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-
-		public void SetAllTogglesOff(bool sendCallback = true)
-		{
-			bool oldAllowSwitchOff = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (var t in m_Toggles.ToArray())
-			{
-				if (sendCallback) t.isOn = false;
-				else t.SetIsOnWithoutNotify(false);
-			}
-			m_AllowSwitchOff = oldAllowSwitchOff;
-		}
 	}
 }

@@ -40,14 +40,10 @@ namespace UnityEngine.Video
 		public VideoClip clip { get => m_VideoClip; set => m_VideoClip = value; }
 		public string url { get => m_Url; set => m_Url = value ?? ""; }
 		public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
-		public bool isLooping { get => m_Looping; set => m_Looping = value; }
 		public bool sendFrameReadyEvents { get; set; }
 		public float playbackSpeed { get; set; } = 1f;
 		public float targetCameraAlpha { get; set; } = 1f;
 		public RenderTexture targetTexture { get; set; }
-
-		public bool isPlaying => m_Playing && !m_Paused;
-		public bool isPaused => m_Paused;
 		double frameRate => source == VideoSource.VideoClip && clip != null ? clip.frameRate : 30.0;
 		/// <summary>Length in seconds: the clip's, or 0 for a URL (not decoded by the stand-in).</summary>
 		public double length => source == VideoSource.VideoClip && clip != null ? clip.length : 0.0;
@@ -55,9 +51,7 @@ namespace UnityEngine.Video
 		public long frame => m_Frame;
 
 		public void SetDirectAudioVolume(ushort trackIndex, float volume) => m_DirectVolumes[trackIndex] = Mathf.Clamp01(volume);
-		public float GetDirectAudioVolume(ushort trackIndex) => m_DirectVolumes.TryGetValue(trackIndex, out var v) ? v : 1f;
 		public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => m_TargetSources[trackIndex] = source;
-		public AudioSource GetTargetAudioSource(ushort trackIndex) => m_TargetSources.TryGetValue(trackIndex, out var s) ? s : null;
 
 		/// <summary>Starts from the beginning (or resumes when paused).</summary>
 		public void Play()

@@ -1,0 +1,304 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+/// <summary>
+/// J14 construction (train with cancel and refund and the rally point, research and upgrade, a
+/// villager placing a building) and J15 (an effect with stacks, a chieftain skill, a unit
+/// ability), each in an AI skirmish started from the main menu (SkirmishSession).
+/// </summary>
+public class J14J15ConstructionEffectsTests
+{
+	/// <summary>
+	/// A skirmish session; the alert manager (a plain singleton that keeps the alert prefab of an
+	/// earlier boot, which the engine's reset destroyed) starts again as in a new process.
+	/// </summary>
+	static SkirmishSession Start()
+	{
+		var s = new SkirmishSession();
+		typeof(AlertManager).GetField("alertManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		return s;
+	}
+
+	static BaseEntity Settlement(SkirmishSession s, WarpartyPlayer p) => s.Entities(p).Single(e => e.BuildingEntityType == BuildingEntityType.ET_Settlement);
+
+	/// <summary>Selects the entities and returns the HUD action button the panel linked to the named construction ability.</summary>
+	static ActionButton ActionButtonFor(SkirmishSession s, string abilityName, params BaseEntity[] selection)
+	{
+		s.Human.SelectGroup(selection.ToList());
+		ActionButton button = null;
+		Assert.True(Engine.StepUntil(() => (button = Object.FindObjectsOfType<ActionButton>(true)
+			.FirstOrDefault(b => b.ConstructionAbility != null && b.ConstructionAbility.sName == abilityName)) != null, 60),
+			"the action panel shows no button for " + abilityName);
+		return button;
+	}
+
+	/// <summary>Selects a villager, opens its build menu (the HUD's build button) and returns the button of the named building.</summary>
+	static ActionButton BuildButtonFor(SkirmishSession s, string abilityName, BaseEntity villager)
+	{
+		s.Human.SelectGroup(new List<BaseEntity> { villager });
+		Engine.Step(2);
+		GameObject.Find("Canvas/PlayerUI").GetComponentsInChildren<Button>(true).First(b => b.name == "BuildBtn").onClick.Invoke();
+		return ActionButtonFor(s, abilityName, villager);
+	}
+
+	static void Click(ActionButton b) => b.GetComponent<Button>().onClick.Invoke();
+
+	static int Food(WarpartyPlayer p) => p.oPlayerResources.iCurrentFood;
+
+	[Fact]
+	public void SettlementTrainsTwoWarriorsToTheRallyPointAndACancelRefunds()
+	{
+		using (var s = Start())
+		{
+			BaseEntity settlement = Settlement(s, s.Human);
+			EntityConstructionAbilityCollectionComponent queue = settlement.AbilityCollection;
+			s.Human.oPlayerResources.SetFoodAmount(200);
+			int warriorsBefore = s.Entities(s.Human).Count(e => e.UnitEntityType == UnitEntityType.ET_Warrior);
+
+			ActionButton train = ActionButtonFor(s, "ET_Warrior", settlement);
+			int cost = train.ConstructionAbility.ActualFoodCost(s.Human, settlement);
+			Assert.True(cost > 0);
+			Click(train);
+			Click(train);
+			Assert.Equal(2, queue.aConstructionqueue.Count);
+			Assert.Equal(200 - 2 * cost, Food(s.Human));
+
+			// A third one is queued and cancelled again (the command the queue icon and the
+			// button's right click send): its cost comes back.
+			Click(train);
+			Assert.Equal(3, queue.aConstructionqueue.Count);
+			Assert.Equal(200 - 3 * cost, Food(s.Human));
+			s.Human.oConstructionManager.CmdRequestConstructionRemoval(settlement.gameObject, 2, true);
+			Engine.Step(1);
+			Assert.Equal(2, queue.aConstructionqueue.Count);
+			Assert.Equal(200 - 2 * cost, Food(s.Human));
+
+			// Nothing is finished before the build time; after both build times two warriors
+			// stand at the rally point.
+			float buildTime = train.ConstructionAbility.GetActualConstructionTime(s.Human);
+			Engine.Step((int)(buildTime / Engine.FrameTime * 0.8f));
+			Assert.Equal(warriorsBefore, s.Entities(s.Human).Count(e => e.UnitEntityType == UnitEntityType.ET_Warrior));
+			Assert.True(Engine.StepUntil(() => queue.aConstructionqueue.Count == 0, (int)(2.5f * buildTime / Engine.FrameTime)), "the queue did not finish");
+			List<BaseEntity> warriors = s.Entities(s.Human).Where(e => e.UnitEntityType == UnitEntityType.ET_Warrior).ToList();
+			Assert.Equal(warriorsBefore + 2, warriors.Count);
+			Vector3 rally = queue.RallyPointPositionList[0].Position;
+			Assert.True(Engine.StepUntil(() => warriors.All(w => Vector3.Distance(w.transform.position, rally) < 4f), 600),
+				"the warriors did not reach the rally point " + rally + ": " + string.Join(", ", warriors.Select(w => w.transform.position)));
+		}
+	}
+
+	[Fact]
+	public void ResearchThenUpgradeRaisesTheStatOfExistingAndNewWarriors()
+	{
+		using (var s = Start())
+		{
+			BaseEntity settlement = Settlement(s, s.Human);
+			s.Human.oPlayerResources.SetFoodAmount(300);
+			BaseEntity before = s.Spawn(s.Human, "Warrior", s.Human.oSpawnpoint.transform.position + new Vector3(8, 0, 0));
+			float baseHealth = before.HealthComponent.MaxHealth;
+			byte baseArmor = before.HealthComponent.Armor;
+
+			// The upgrade needs the research first: its button does nothing yet.
+			ActionButton upgrade = ActionButtonFor(s, "UPGRADE_HARDENED_HIDES", settlement);
+			Click(upgrade);
+			Assert.Empty(settlement.AbilityCollection.aConstructionqueue);
+			Assert.Equal(300, Food(s.Human));
+
+			ActionButton research = ActionButtonFor(s, "RESEARCH_FORGING", settlement);
+			Click(research);
+			Assert.Single(settlement.AbilityCollection.aConstructionqueue);
+			Assert.True(Food(s.Human) < 300);
+			Assert.False(s.Human.oResearchComponent.HasCompletedResearch("Forging"));
+			Assert.True(Engine.StepUntil(() => s.Human.oResearchComponent.HasCompletedResearch("Forging"), 300), "the research did not complete: "
+				+ string.Join(", ", settlement.AbilityCollection.aConstructionqueue.Select(q => q.oConstrucionAbilityTarget.sName + " " + q.fTimeRemaining)));
+			Assert.Empty(settlement.AbilityCollection.aConstructionqueue);
+
+			int food = Food(s.Human);
+			upgrade = ActionButtonFor(s, "UPGRADE_HARDENED_HIDES", settlement);
+			Click(upgrade);
+			Assert.Single(settlement.AbilityCollection.aConstructionqueue);
+			Assert.Equal(food - upgrade.ConstructionAbility.ActualFoodCost(s.Human, settlement), Food(s.Human));
+			Assert.True(Engine.StepUntil(() => before.HealthComponent.MaxHealth > baseHealth, 300), "the upgrade did not reach the existing warrior");
+			Assert.True(s.Human.oResearchComponent.HasCompletedResearch("HardenedHides"));
+			Assert.Equal(baseHealth + 50, before.HealthComponent.MaxHealth);
+			Assert.Equal(baseArmor + 2, before.HealthComponent.Armor);
+
+			// A warrior made after the research gets it too; the enemy's do not.
+			BaseEntity after = s.Spawn(s.Human, "Warrior", s.Human.oSpawnpoint.transform.position + new Vector3(8, 0, 2));
+			Assert.Equal(baseHealth + 50, after.HealthComponent.MaxHealth);
+			Assert.Equal(baseArmor + 2, after.HealthComponent.Armor);
+			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", s.Enemy.oSpawnpoint.transform.position + new Vector3(8, 0, 0));
+			Assert.Equal(baseHealth, foe.HealthComponent.MaxHealth);
+		}
+	}
+
+	static int Stacks(EntityEffect e) => (byte)typeof(EntityEffect).GetField("m_iStacks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e);
+
+	[Fact]
+	public void StackingEffectStacksTicksAndExpires()
+	{
+		using (var s = Start())
+		{
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			BaseEntity source = s.Spawn(s.Human, "Warrior", home + new Vector3(8, 0, 0));
+			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", s.Enemy.oSpawnpoint.transform.position + new Vector3(8, 0, 0));
+			foe.HealthComponent.SetMaxHealth(2000);
+			foe.HealthComponent.SetHealth(2000);
+			EntityEffect bleeding = Resources.Load<GameObject>("Prefabs/Effects/Bleeding").GetComponent<EntityEffect>();
+
+			EntityEffect live = foe.ApplyEntityEffect(bleeding, source);
+			Assert.NotNull(live);
+			Assert.NotSame(bleeding, live);
+			Assert.Same(live, foe.GetEffectByName("EFFECT_BLEEDING"));
+			Assert.Equal(1, Stacks(live));
+			Assert.Equal(1995f, foe.HealthComponent.GetHealth());   // a tick on application
+
+			// Ticks each second; applying it again adds a stack (up to three) to the same effect
+			// and starts its time again.
+			Engine.Step((int)(1.5f / Engine.FrameTime));
+			Assert.Equal(1990f, foe.HealthComponent.GetHealth());
+			Assert.Same(live, foe.ApplyEntityEffect(bleeding, source));
+			Assert.Equal(2, Stacks(live));
+			foe.ApplyEntityEffect(bleeding, source);
+			foe.ApplyEntityEffect(bleeding, source);
+			Assert.Equal(3, Stacks(live));
+			Assert.Single(foe.GetActiveEffects());
+
+			// Not re-applied, it runs out after its lifetime (4 s) and the ticks stop.
+			Engine.Step((int)(3f / Engine.FrameTime));
+			Assert.NotNull(foe.GetEffectByName("EFFECT_BLEEDING"));
+			Assert.True(Engine.StepUntil(() => foe.GetEffectByName("EFFECT_BLEEDING") == null, (int)(2f / Engine.FrameTime)), "the effect did not expire");
+			float after = foe.HealthComponent.GetHealth();
+			Assert.True(after < 1990f);
+			Engine.Step((int)(2f / Engine.FrameTime));
+			Assert.Equal(after, foe.HealthComponent.GetHealth());
+			Assert.True(live == null, "the expired effect object was not destroyed");
+		}
+	}
+
+	[Fact]
+	public void ChieftainSkillHitsTheTargetedEnemyAndGoesOnCooldown()
+	{
+		using (var s = Start())
+		{
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			BaseEntity chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)
+				?? s.Spawn(s.Human, "Chieftain", home + new Vector3(8, 0, 0));
+			EntitySkillCollectionComponent skills = chieftain.GetComponent<EntitySkillCollectionComponent>();
+			Assert.True(skills.aSkills.ContainsKey("SKILL_CRUSHING_BLOW"), "the chieftain has no skill");
+			BaseSkill skill = skills.aSkills["SKILL_CRUSHING_BLOW"];
+			Assert.True(skill.CanCast());
+			chieftain.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
+			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", chieftain.transform.position + new Vector3(6, 0, 0));
+			foe.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
+			float full = foe.HealthComponent.GetHealth();
+
+			// The skill hotkey with the chieftain selected starts the targeting; the click on the
+			// enemy sends it to the host, and the skill prefab's wiring strikes, applies the
+			// bleeding and starts the cooldown.
+			s.Human.SelectGroup(new List<BaseEntity> { chieftain });
+			GameCamera.Instance.InstantFocusOnTargetLocation(foe.transform.position);
+			Engine.Step(1);
+			InputSim.SetMousePosition(GameCamera.MainCamera.WorldToScreenPoint(foe.GetCenterPosition()));
+			Engine.Step(2);
+			s.Human.HandleSkillCastInput(0);
+			Assert.True(skill.bIsActive);
+			Assert.Same(skill, skills.GetFloatingSkill());
+			Assert.Equal(full, foe.HealthComponent.GetHealth());
+			InputSim.PressMouse(0);
+			Engine.Step(1);
+			InputSim.ReleaseMouse(0);
+			Engine.Step(1);
+			Assert.True(foe.HealthComponent.GetHealth() < full, "the skill did no damage");
+			Assert.NotNull(foe.GetEffectByName("EFFECT_BLEEDING"));
+			Assert.False(skill.bIsActive);
+			Assert.Null(skills.GetFloatingSkill());
+			Assert.False(skill.CanCast());
+			float cooldown = skill.oSkillCost.fCooldownRemaining;
+			Assert.True(cooldown > 0);
+			Engine.Step(30);
+			Assert.True(skill.oSkillCost.fCooldownRemaining < cooldown);
+			Assert.True(Engine.StepUntil(() => skill.CanCast(), (int)(skill.oSkillCost.fCooldown / Engine.FrameTime) + 30), "the cooldown did not run out");
+		}
+	}
+
+	[Fact]
+	public void UnitAbilityAimedAtAnEnemyDamagesItAndCoolsDown()
+	{
+		using (var s = Start())
+		{
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			BaseEntity shamanPrefab = Resources.Load<GameObject>("Prefabs/Entities/Char/Char Dark Shaman").GetComponent<BaseEntity>();
+			BaseEntity shaman = Utility.CreateEntity(home + new Vector3(8, 0, 0), Quaternion.identity, shamanPrefab, s.Human);
+			Engine.Step(2);
+			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", home + new Vector3(20, 0, 0));
+			float full = foe.HealthComponent.GetHealth();
+			UnitActiveAbility ability = shaman.ActiveAbility;
+			Assert.NotNull(ability);
+			Assert.False(ability.IsOnCooldown);
+
+			// The HUD's ability button, then a click on the enemy: the shaman walks into range and
+			// curses it (three ticks).
+			s.Human.SelectGroup(new List<BaseEntity> { shaman });
+			Engine.Step(2);
+			GameObject.Find("Canvas/PlayerUI").GetComponentsInChildren<Button>(true).First(b => b.name == "UnitAbilityBtn").onClick.Invoke();
+			Assert.True(HumanPlayer.IsUsingAbility);
+			s.ClickAt(0, foe.GetCenterPosition());
+			Assert.True(ability.IsOnCooldown, "the click did not use the ability");
+			Assert.True(Engine.StepUntil(() => foe.HealthComponent.GetHealth() < full, 300), "the ability did no damage");
+			Assert.True(shaman.DistanceToEntity(foe) <= ability.AbilityRange + 1f);
+			Assert.True(Engine.StepUntil(() => foe.HealthComponent.GetHealth() <= full - 60f, 120), "not all ticks landed: " + foe.HealthComponent.GetHealth());
+			float timer = ability.GetCooldownTimer();
+			Engine.Step(30);
+			Assert.True(ability.GetCooldownTimer() < timer);
+			Assert.True(Engine.StepUntil(() => !ability.IsOnCooldown, (int)(ability.Cooldown / Engine.FrameTime)), "the cooldown did not run out");
+		}
+	}
+
+	[Fact]
+	public void VillagerPlacesAHouseWhoseYardBecomesTheBuilding()
+	{
+		using (var s = Start())
+		{
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			s.Human.oPlayerResources.SetFoodAmount(200);
+			BaseEntity villager = s.Entities(s.Human).First(e => e.UnitEntityType == UnitEntityType.ET_Villager);
+
+			// The build menu lists the house; its button opens the placement marker, and a left
+			// click on free ground places the order and pays.
+			ActionButton house = BuildButtonFor(s, "ET_House", villager);
+			Click(house);
+			Assert.NotNull(s.Human.oConstructionManager.oConstructionMarker);
+			// The marker follows the mouse over the ground and turns valid on free ground.
+			Vector3 site = home + new Vector3(-10, 0, 8);
+			GameCamera.Instance.InstantFocusOnTargetLocation(site);
+			Engine.Step(1);
+			InputSim.SetMousePosition(GameCamera.MainCamera.WorldToScreenPoint(site));
+			Engine.Step(2);
+			ConstructionMarker marker = s.Human.oConstructionManager.oConstructionMarker.GetComponent<ConstructionMarker>();
+			Assert.True(Vector3.Distance(marker.transform.position, site) < 0.5f, "the marker is at " + marker.transform.position);
+			Assert.True(Engine.StepUntil(() => marker.bHasValidPosition, 10), "the marker is not valid at " + marker.transform.position);
+			InputSim.ClickMouse(0, GameCamera.MainCamera.WorldToScreenPoint(site));
+			Engine.Step(1);
+			Assert.Equal(200 - house.ConstructionAbility.ActualFoodCost(s.Human, villager), Food(s.Human));
+			Assert.Single(villager.AbilityCollection.aConstructionqueue);
+			Vector3 ordered = villager.AbilityCollection.aConstructionqueue[0].vTargetLocation;
+			Assert.True(Vector3.Distance(ordered, site) < 1f, "the order is for " + ordered + ", not for " + site + "; marker at " + marker.transform.position);
+
+			// The villager walks there and puts up a yard, which becomes the house.
+			BaseEntity yard = null;
+			Assert.True(Engine.StepUntil(() => (yard = s.Entities(s.Human).FirstOrDefault(e => e.BuildingEntityType == BuildingEntityType.ET_House && e.HasRebuildableComponent)) != null, 900), "no yard appeared");
+			Assert.True(yard.RebuildableComponent.bConstructing, "the yard is not under construction");
+			Assert.True(Vector3.Distance(yard.transform.position, site) < 3f, "the yard stands at " + yard.transform.position + ", not at " + site);
+			Assert.True(Engine.StepUntil(() => s.Entities(s.Human).Any(e => e.BuildingEntityType == BuildingEntityType.ET_House && !e.HasRebuildableComponent), 900), "the yard did not become the house: "
+				+ (yard == null ? "gone" : yard.RebuildableComponent.fConstructionTimer + "/" + yard.RebuildableComponent.fTimeTillConstruct + " " + yard.RebuildableComponent.bConstructing
+				+ " villager " + villager.transform.position + " yard " + yard.transform.position + " " + villager.GetComponent<EntityAIBehaviourVillager>().GetCurrentVillagerState()));
+			Assert.True(Engine.StepUntil(() => yard == null, 90), "the yard was not removed");
+		}
+	}
+}
