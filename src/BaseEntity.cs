@@ -881,6 +881,10 @@ public class BaseEntity : WarpartyNetworkBehaviour, ITrigger
         RefreshAperturePlanes();
         SetVisible(CalculateVisibility());
 
+        // A trained unit or a finished building (not its yard) enters its owner's build order.
+        if (isClient && HasOwner && !HasRebuildableComponent)
+            GetOwner().RegisterBuildOrderEntry(UnitEntityType, BuildingEntityType, FactionType, this is Entity_Unit unit ? unit.iUnitcost : (HasBuildingComponent ? BuildingComponent.PopulationCost : 0), ActionTypeResearch.AT_None, ActionTypeResearchGroup.ATG_NONE);
+
         m_bClientInitPending = true;
     }
 

@@ -253,25 +253,10 @@ public static class Utility
     /// </summary>
     public static Transform FindDeepChild(this Transform aParent, string sName)
     {
-        if (aParent == null)
-            return null;
-
-        Queue<Transform> queue = new Queue<Transform>();
-        foreach (Transform child in aParent)
+        foreach (Transform current in DescendantsNearestFirst(aParent))
         {
-            queue.Enqueue(child);
-        }
-
-        while (queue.Count > 0)
-        {
-            Transform current = queue.Dequeue();
             if (current.name == sName)
                 return current;
-
-            foreach (Transform child in current)
-            {
-                queue.Enqueue(child);
-            }
         }
 
         return null;
@@ -283,8 +268,22 @@ public static class Utility
     public static List<Transform> FindDeepChildren(this Transform aParent, string sName)
     {
         List<Transform> result = new List<Transform>();
+        foreach (Transform current in DescendantsNearestFirst(aParent))
+        {
+            if (current.name == sName)
+                result.Add(current);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// The descendants of aParent breadth first: its children, then their children... (none for null).
+    /// </summary>
+    private static IEnumerable<Transform> DescendantsNearestFirst(Transform aParent)
+    {
         if (aParent == null)
-            return result;
+            yield break;
 
         Queue<Transform> queue = new Queue<Transform>();
         foreach (Transform child in aParent)
@@ -295,16 +294,13 @@ public static class Utility
         while (queue.Count > 0)
         {
             Transform current = queue.Dequeue();
-            if (current.name == sName)
-                result.Add(current);
+            yield return current;
 
             foreach (Transform child in current)
             {
                 queue.Enqueue(child);
             }
         }
-
-        return result;
     }
 
     /// <summary>

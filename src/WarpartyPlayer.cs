@@ -1021,7 +1021,7 @@ public class WarpartyPlayer : WarpartyNetworkBehaviour {
             (WindowManager.Instance != null && WindowManager.Instance.IsLoadingWindowVisible))
             return;
 
-        if (this.AchievementTracker) {
+        if (this.AchievementTracker && this == Local) {
             if (unitType == UnitEntityType.ET_Golem) {
                 if (faction == FactionType.FT_Char) {
                     AchievementTracker.AddGolemTrained();

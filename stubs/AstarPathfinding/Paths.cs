@@ -9,7 +9,8 @@ namespace Pathfinding
 	public enum PathCompleteState
 	{
 		Error = 1,
-		Complete = 2	}
+		Complete = 2
+	}
 
 	/// <summary>A calculated path: the points to walk through, in order.</summary>
 	public class Path

@@ -9,7 +9,8 @@ namespace Pathfinding.RVO
 	{
 		DefaultAgent = 1 << 0,
 		DefaultObstacle = 1 << 1,
-		Layer10 = 1 << 9	}
+		Layer10 = 1 << 9
+	}
 
 	/// <summary>Local-avoidance settings of an agent. A locked agent is held in place (AIPath does not move it).</summary>
 	public class RVOController : MonoBehaviour

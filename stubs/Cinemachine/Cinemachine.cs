@@ -1,5 +1,5 @@
 // Stand-in for Cinemachine (Unity Cinemachine package): virtual cameras and brain as holders, the Timeline shot asset and mixer, the Vector3 extensions. The project's own Cinemachine files declare CinemachineShotPlayable, CinemachineTrack and the Quaternion/Rect extensions; they are left out here.
-using System;
+
 using UnityEngine;
 using UnityEngine.Playables;
 

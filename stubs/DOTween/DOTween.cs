@@ -1,5 +1,5 @@
 // Stand-in for DOTween (tweening): DOTween.To, Tween/Tweener with ease, delay, loops and callbacks, run on the frame loop (src imports DG.Tweening but calls nothing yet; this is the plain core).
-using System;
+
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 // Stand-in for Rewired (input system): actions, input behaviors, map categories and layouts.
-using System;
+
 using System.Globalization;
 using System.Xml.Linq;
 

@@ -1,5 +1,5 @@
 // Stand-in for Rewired (input system): Player (action queries over its controller maps), its controller and map helpers, and its save data.
-using System;
+
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

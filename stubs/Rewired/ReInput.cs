@@ -1,5 +1,5 @@
 // Stand-in for Rewired (input system): ReInput, the entry point to players, the action/category/layout configuration, and the keyboard and mouse controllers with polling.
-using System;
+
 using System.Collections.Generic;
 using System.Linq;
 using Rewired.Data;

@@ -1,29 +1,8 @@
-// Stand-in for Rewired (input system): RewiredConsts, the constants exported from the input configuration (map and action category ids, layout ids).
+// Stand-in for Rewired (input system): the RewiredConsts namespace (constants exported from the input configuration), which src imports without using any of its members.
 namespace RewiredConsts
 {
-	/// <summary>Category ids of the configuration asset (Resources/Rewired/RewiredInputData).</summary>
+	/// <summary>Map category ids of the configuration asset (none is read).</summary>
 	public static class Category
 	{
-		public const int Default = 0;
-		public const int UI = 1;
-		public const int Commands = 2;
-		public const int Gameplay = 3;
-		public const int Camera = 4;
-		public const int ControlGroups = 5;
-		public const int Observer = 6;
-		public const int Console = 7;
-	}
-
-	public static class Layout
-	{
-		public static class Keyboard
-		{
-			public const int Default = 0;
-		}
-
-		public static class Mouse
-		{
-			public const int Default = 0;
-		}
 	}
 }

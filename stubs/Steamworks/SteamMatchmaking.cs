@@ -1,5 +1,5 @@
 // Stand-in for Steamworks.NET (Steam platform API): SteamMatchmaking (lobbies kept in memory: create, data, join, leave, list with filters, owner, invite).
-using System;
+
 using System.Collections.Generic;
 using System.Linq;
 
@@ -287,7 +287,6 @@ namespace Steamworks
 				default: return false;
 			}
 		}
-
 
 		#endregion
 	}

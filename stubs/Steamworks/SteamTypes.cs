@@ -72,11 +72,6 @@ namespace Steamworks
 			m_GameID = nAppID.m_AppId & 0xFFFFFFUL;
 		}
 
-		public AppId_t AppID()
-		{
-			return new AppId_t((uint)(m_GameID & 0xFFFFFFUL));
-		}
-
 		public override string ToString()
 		{
 			return m_GameID.ToString();

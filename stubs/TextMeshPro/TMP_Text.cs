@@ -1,19 +1,10 @@
 // Stand-in for TextMeshPro (TMPro namespace): TMP_Text, TextMeshProUGUI, the font and sprite assets and the text enums - text state kept, nothing is meshed or drawn.
-using System;
-using System.Globalization;
-using System.Text;
+
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-	public enum TextAlignmentOptions
-	{
-		Top = 258, Left = 513, Center = 514, Right = 516, Bottom = 1026, Converted = 65535
-	}
-
-	[Flags]
-	public enum FontStyles { Normal = 0, Highlight = 512 }
 
 	/// <summary>Base of the TextMeshPro assets. These are art: Resources.Load gives a blank named placeholder when there is no file.</summary>
 	public abstract class TMP_Asset : UnityEngine.Object
@@ -54,37 +45,6 @@ namespace TMPro
 		{
 			get => color.a;
 			set { var c = color; c.a = value; color = c; }
-		}
-
-		/// <summary>TMP's number placeholders: {n} (the number as written) and {n:d} (d decimals).</summary>
-		static string Format(string source, params float[] args)
-		{
-			if (string.IsNullOrEmpty(source)) return "";
-			var sb = new StringBuilder(source.Length + 16);
-			for (int i = 0; i < source.Length; i++)
-			{
-				char c = source[i];
-				if (c == '{' && i + 2 < source.Length && char.IsDigit(source[i + 1]))
-				{
-					int close = source.IndexOf('}', i + 1);
-					if (close > 0)
-					{
-						string[] parts = source.Substring(i + 1, close - i - 1).Split(':');
-						if (int.TryParse(parts[0], out int index) && index >= 0 && index < args.Length)
-						{
-							float v = args[index];
-							if (parts.Length > 1 && int.TryParse(parts[1], out int decimals))
-								sb.Append(v.ToString("F" + Mathf.Clamp(decimals, 0, 9), CultureInfo.InvariantCulture));
-							else
-								sb.Append(v.ToString(CultureInfo.InvariantCulture));
-							i = close;
-							continue;
-						}
-					}
-				}
-				sb.Append(c);
-			}
-			return sb.ToString();
 		}
 	}
 

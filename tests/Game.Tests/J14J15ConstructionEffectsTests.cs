@@ -13,17 +13,6 @@ using Xunit;
 /// </summary>
 public class J14J15ConstructionEffectsTests
 {
-	/// <summary>
-	/// A skirmish session; the alert manager (a plain singleton that keeps the alert prefab of an
-	/// earlier boot, which the engine's reset destroyed) starts again as in a new process.
-	/// </summary>
-	static SkirmishSession Start()
-	{
-		var s = new SkirmishSession();
-		typeof(AlertManager).GetField("alertManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		return s;
-	}
-
 	static BaseEntity Settlement(SkirmishSession s, WarpartyPlayer p) => s.Entities(p).Single(e => e.BuildingEntityType == BuildingEntityType.ET_Settlement);
 
 	/// <summary>Selects the entities and returns the HUD action button the panel linked to the named construction ability.</summary>
@@ -53,7 +42,7 @@ public class J14J15ConstructionEffectsTests
 	[Fact]
 	public void SettlementTrainsTwoWarriorsToTheRallyPointAndACancelRefunds()
 	{
-		using (var s = Start())
+		using (var s = new SkirmishSession())
 		{
 			BaseEntity settlement = Settlement(s, s.Human);
 			EntityConstructionAbilityCollectionComponent queue = settlement.AbilityCollection;
@@ -95,7 +84,7 @@ public class J14J15ConstructionEffectsTests
 	[Fact]
 	public void ResearchThenUpgradeRaisesTheStatOfExistingAndNewWarriors()
 	{
-		using (var s = Start())
+		using (var s = new SkirmishSession())
 		{
 			BaseEntity settlement = Settlement(s, s.Human);
 			s.Human.oPlayerResources.SetFoodAmount(300);
@@ -142,7 +131,7 @@ public class J14J15ConstructionEffectsTests
 	[Fact]
 	public void StackingEffectStacksTicksAndExpires()
 	{
-		using (var s = Start())
+		using (var s = new SkirmishSession())
 		{
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
 			BaseEntity source = s.Spawn(s.Human, "Warrior", home + new Vector3(8, 0, 0));
@@ -184,7 +173,7 @@ public class J14J15ConstructionEffectsTests
 	[Fact]
 	public void ChieftainSkillHitsTheTargetedEnemyAndGoesOnCooldown()
 	{
-		using (var s = Start())
+		using (var s = new SkirmishSession())
 		{
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
 			BaseEntity chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)
@@ -230,7 +219,7 @@ public class J14J15ConstructionEffectsTests
 	[Fact]
 	public void UnitAbilityAimedAtAnEnemyDamagesItAndCoolsDown()
 	{
-		using (var s = Start())
+		using (var s = new SkirmishSession())
 		{
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
 			BaseEntity shamanPrefab = Resources.Load<GameObject>("Prefabs/Entities/Char/Char Dark Shaman").GetComponent<BaseEntity>();
@@ -263,7 +252,7 @@ public class J14J15ConstructionEffectsTests
 	[Fact]
 	public void VillagerPlacesAHouseWhoseYardBecomesTheBuilding()
 	{
-		using (var s = Start())
+		using (var s = new SkirmishSession())
 		{
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
 			s.Human.oPlayerResources.SetFoodAmount(200);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -14,17 +13,6 @@ public class J16J17J25PowersTalentsAiTests
 {
 	const string HeroSkillArea = "Canvas/PlayerUI/BottomUIPanel/BottomPanelArt/HeroSkillArea/PowerAbility_0";
 	const string TalentBar = "Canvas/PlayerUI/TopUIPanel/TalentBar";
-
-	public J16J17J25PowersTalentsAiTests()
-	{
-		// Lazily made singletons (plain classes) start unmade, as in a new process: the analytics
-		// collector (SkirmishSession forgets its instance but not its "made" flag) and the input
-		// reader holding the Rewired player of an earlier match; the alert manager holding the
-		// (destroyed) alert prefab of an earlier boot.
-		typeof(AlertManager).GetField("alertManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		typeof(UnityAnalyticsDataManager).GetField("_initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-		typeof(InputController).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-	}
 
 	static bool IsDamagingPower(Power p) => p is ThunderPower || p is DeathClawPower || p is TornadoPower;
 

@@ -28,22 +28,10 @@ public class J18CampaignTests
 		s_Log = new System.Text.StringBuilder();
 		s_Victories = 0;
 		Engine.Reset();
-		ForgetGameStatics();
+		GameTestSupport.ForgetGameStatics();
 		Engine.Boot("GameScene");
 		Application.logMessageReceived += OnLog;
 		Assert.True(Engine.StepUntil(() => MainMenuWindow.instance != null && GameObject.Find("Canvas/MainMenu") != null, 600), "the main menu did not open");
-	}
-
-	/// The game's statics back to a new process's values: the skirmish tests' helper (SkirmishSupport.cs).
-	/// (From the second boot in a process that helper leaves Language's texts loaded empty; they are dropped so they load again.)
-	static void ForgetGameStatics()
-	{
-		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-		typeof(SkirmishSession).GetMethod("ForgetGameStatics", flags).Invoke(null, null);
-		typeof(Language).GetField("_defaultTexts", flags).SetValue(null, null);
-		typeof(Language).GetField("_currentTexts", flags).SetValue(null, null);
-		// (It drops UnityAnalyticsDataManager's instance but not its "created" flag.)
-		typeof(UnityAnalyticsDataManager).GetField("_initialized", flags).SetValue(null, false);
 	}
 
 	static void OnLog(string condition, string stack, LogType type)
@@ -58,7 +46,7 @@ public class J18CampaignTests
 		string log = s_Log?.ToString() ?? "";
 		_out.WriteLine(log.Length > 12000 ? log.Substring(0, 12000) : log);
 		Engine.Reset();
-		ForgetGameStatics();
+		GameTestSupport.ForgetGameStatics();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
 		try { Directory.Delete(s_DataPath, true); } catch (Exception) { }
 	}

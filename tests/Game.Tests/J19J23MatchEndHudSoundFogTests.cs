@@ -54,6 +54,9 @@ public class J19J23MatchEndHudSoundFogTests
 		{
 			BaseEntity settlement = s.Entities(s.Enemy).Single(e => e.HasBuildingComponent);
 			Vector3 at = settlement.transform.position;
+			// A raid first: the enemy's villagers fall, so no new building is started.
+			foreach (BaseEntity v in s.Entities(s.Enemy).Where(e => e.UnitEntityType == UnitEntityType.ET_Villager).ToList())
+				v.HealthComponent.ChangeHealth(-100000f, null, EDamageType.DT_Passive);
 			List<BaseEntity> army = new List<BaseEntity>();
 			foreach (Vector3 offset in new[] { new Vector3(6, 0, 0), new Vector3(6, 0, 2), new Vector3(-6, 0, 0), new Vector3(-6, 0, 2) })
 				army.Add(s.Spawn(s.Human, "Warrior", at + offset));
@@ -63,12 +66,15 @@ public class J19J23MatchEndHudSoundFogTests
 			s.Human.SelectGroup(army);
 			s.ClickAt(1, settlement.GetCenterPosition());
 			Assert.True(Engine.StepUntil(() => settlement == null || settlement.HealthComponent.GetHealth() <= 0, 3000), "the enemy settlement was not destroyed");
-			// Buildings the AI started meanwhile (a house yard) fall to the same army.
-			foreach (BaseEntity b in s.Entities(s.Enemy).Where(e => e.HasBuildingComponent && e.HealthComponent.GetHealth() > 0).ToList())
-				b.HealthComponent.ChangeHealth(-100000f, army[0], EDamageType.DT_Passive);
-
-			// The AI without buildings is defeated; the only one left playing wins.
-			Assert.True(Engine.StepUntil(() => s.Enemy.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Lost, 300), "the enemy was not defeated");
+			// The AI without buildings is defeated; the only one left playing wins. Buildings it
+			// starts meanwhile (houses) fall to the same army.
+			Assert.True(Engine.StepUntil(() =>
+			{
+				foreach (BaseEntity b in s.Entities(s.Enemy).Where(e => e.HasBuildingComponent && e.HealthComponent.GetHealth() > 0).ToList())
+					b.HealthComponent.ChangeHealth(-100000f, army[0], EDamageType.DT_Passive);
+				return s.Enemy.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Lost;
+			}, 300), "the enemy was not defeated; the AI still counts: " + string.Join(", ", s.Enemy.GetComponent<AIPlayer>().PlayerManager.GetSettings().BuildExpansionSettings.GetAllBuildings()
+				.Select(b => b == null ? "(destroyed)" : b.name + " hp " + b.oEntity.HealthComponent.GetHealth())));
 			Assert.Equal(WarpartyPlayer.VictoryState.VS_Won, s.Human.eCurrentVictoryState);
 			Assert.True(Engine.StepUntil(() => ScoreWindow.Instance != null && ScoreWindow.Instance.Visible, 120), "the score window did not open");
 			Assert.Equal("VICTORY", ScoreWindow.Instance.Title);
@@ -120,6 +126,26 @@ public class J19J23MatchEndHudSoundFogTests
 			Assert.Equal("DEFEAT", ScoreWindow.Instance.Title);
 			Assert.Equal("Defeat", Text("Canvas/ScoreWindow/TitleText"));
 			Assert.True(s.Human.ScoreManager.PlayerData.Dead);
+
+			// As a ranked loss: the profile records the Elo change (as ScoreManager.CalculateEloScores
+			// does in a ranked room); Continue shows the rank screen, whose scoreboard button goes back.
+			PlayerProfileData.Instance.rankedGame = true;
+			int elo = PlayerProfileData.Instance.ELOScore;
+			PlayerProfileData.Instance.SaveScore(false, elo, elo, true, true);
+			Assert.True(PlayerProfileData.Instance.LastEloPointsExtra < 0);
+			ScoreWindowButton("ContinueButton").onClick.Invoke();
+			Engine.Step(2);
+			GameObject rank = GameObject.Find("Canvas/RankScreen");
+			Assert.True(rank != null, "the rank screen did not open");
+			Assert.False(ScoreWindow.Instance.Visible);
+			Text Label(string name) => rank.GetComponentsInChildren<Text>(true).First(t => t.name == name);
+			Assert.Equal((elo + PlayerProfileData.Instance.LastEloPointsExtra).ToString(), Label("YourEloScore").text);
+			Assert.Equal(PlayerProfileData.Instance.LastEloPointsExtra.ToString(), Label("EloChangeScore").text);
+			Assert.Single(rank.GetComponentsInChildren<Image>().Where(i => i.name == PlayerProfileData.Instance.CurrentRank.ToString().ToUpper()));
+			rank.GetComponentsInChildren<Button>(true).First(b => b.name == "ScoreboardButton").onClick.Invoke();
+			Engine.Step(2);
+			Assert.True(ScoreWindow.Instance.Visible);
+			Assert.Null(GameObject.Find("Canvas/RankScreen"));
 		}
 	}
 
@@ -197,6 +223,8 @@ public class J19J23MatchEndHudSoundFogTests
 			AlertMessage alert = Object.FindObjectsOfType<AlertMessage>().First(a => a.AlertType == AlertManager.AlertType.UnderAttack);
 			Assert.Equal("AlertMessageGroup", alert.transform.parent.name);
 			Assert.Contains("under attack", alert.text.text);
+			// ... and flares its place on the minimap.
+			Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("minimapFlareIcon_"));
 		}
 	}
 

@@ -13,7 +13,7 @@ public class J1StartToMainMenuTests
 	public void GameSceneOpensTheMainMenuWithWiredButtons()
 	{
 		string dataPath = AchieveTestSupport.NewDataPath("j1");
-		AchieveTestSupport.ForgetGameStatics();
+		GameTestSupport.ForgetGameStatics();
 		try
 		{
 			Engine.Boot(Data.LevelSettings.game.sceneName);

@@ -64,6 +64,12 @@ public class J24WikiCreditsTests
 				Assert.Equal(faction + " Villager Model(Clone)", model.GetChild(0).name);
 				Assert.Equal(1, info.Find("BuildByButtons/BuiltBy").childCount);
 
+				// The settlement's can-build list shows the units it trains.
+				Click(wiki.Find("WikiButtons" + faction + "/Buildings/Settlement"));
+				Engine.Step(1);
+				Transform canBuild = info.Find("CanBuildButtons/CanBuild");
+				Assert.True(canBuild.gameObject.activeInHierarchy && canBuild.childCount == 2 && canBuild.Find("Warrior(Clone)") != null && canBuild.Find("Villager(Clone)") != null, "can build: " + canBuild.childCount);
+
 				// Every entry of the tab shows its name and its model alone.
 				foreach (Transform group in wiki.Find("WikiButtons" + faction))
 					foreach (Transform entry in group)

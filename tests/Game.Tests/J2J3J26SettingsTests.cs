@@ -79,7 +79,7 @@ public class J2J3J26SettingsTests
 		}
 		finally
 		{
-			Cleanup(dataPath);
+			AchieveTestSupport.Cleanup(dataPath);
 		}
 	}
 
@@ -151,7 +151,7 @@ public class J2J3J26SettingsTests
 		}
 		finally
 		{
-			Cleanup(dataPath);
+			AchieveTestSupport.Cleanup(dataPath);
 		}
 	}
 
@@ -214,99 +214,83 @@ public class J2J3J26SettingsTests
 		}
 		finally
 		{
-			Cleanup(dataPath);
+			AchieveTestSupport.Cleanup(dataPath);
 		}
 	}
 
 	[Fact]
 	public void ThePauseMenuStopsTimeInAMatchAndContinueStartsItAgain()
 	{
-		ForgetSettingsStatics();
-		try
+		using (var s = new SkirmishSession())
 		{
-			using (var s = new SkirmishSession())
-			{
-				// The Pause action (F10) opens the pause menu; time stands still (all players are local).
-				Assert.Equal(1f, Time.timeScale);
-				InputSim.Tap(KeyCode.F10);
-				Engine.Step(1);
-				Assert.IsType<PauseWindow>(WindowManager.Instance.activeWindow);
-				GameObject pause = GameObject.Find("Canvas/PauseWindow");
-				Assert.True(pause != null && pause.activeSelf);
-				Assert.Equal(0f, Time.timeScale);
-				float gameTime = Time.time;
-				Engine.Step(10);
-				Assert.Equal(gameTime, Time.time);
+			// The Pause action (F10) opens the pause menu; time stands still (all players are local).
+			Assert.Equal(1f, Time.timeScale);
+			InputSim.Tap(KeyCode.F10);
+			Engine.Step(1);
+			Assert.IsType<PauseWindow>(WindowManager.Instance.activeWindow);
+			GameObject pause = GameObject.Find("Canvas/PauseWindow");
+			Assert.True(pause != null && pause.activeSelf);
+			Assert.Equal(0f, Time.timeScale);
+			float gameTime = Time.time;
+			Engine.Step(10);
+			Assert.Equal(gameTime, Time.time);
 
-				// Options from the pause menu, and Back returns to the pause menu with time still stopped.
-				Transform buttons = pause.transform.Find("Background");
-				Assert.Equal(Language.Get("CONTINUE"), buttons.Find("Btn0/Label").GetComponent<Text>().text);
-				buttons.Find("Btn2").GetComponent<Button>().onClick.Invoke();
-				Assert.IsType<OptionsWindow>(WindowManager.Instance.activeWindow);
-				Assert.True(GameObject.Find("Canvas/OptionsMenu").activeSelf);
-				Assert.Equal(0f, Time.timeScale);
-				GameObject.Find("Canvas/OptionsMenu/BackBtn").GetComponent<Button>().onClick.Invoke();
-				Assert.IsType<PauseWindow>(WindowManager.Instance.activeWindow);
-				Assert.True(pause.activeSelf);
-				Assert.Equal(0f, Time.timeScale);
-				Engine.Step(2);
+			// Options from the pause menu, and Back returns to the pause menu with time still stopped.
+			Transform buttons = pause.transform.Find("Background");
+			Assert.Equal(Language.Get("CONTINUE"), buttons.Find("Btn0/Label").GetComponent<Text>().text);
+			buttons.Find("Btn2").GetComponent<Button>().onClick.Invoke();
+			Assert.IsType<OptionsWindow>(WindowManager.Instance.activeWindow);
+			Assert.True(GameObject.Find("Canvas/OptionsMenu").activeSelf);
+			Assert.Equal(0f, Time.timeScale);
+			GameObject.Find("Canvas/OptionsMenu/BackBtn").GetComponent<Button>().onClick.Invoke();
+			Assert.IsType<PauseWindow>(WindowManager.Instance.activeWindow);
+			Assert.True(pause.activeSelf);
+			Assert.Equal(0f, Time.timeScale);
+			Engine.Step(2);
 
-				// Continue: the menu closes and time runs again.
-				buttons.Find("Btn0").GetComponent<Button>().onClick.Invoke();
-				Assert.False(pause.activeSelf);
-				Assert.Equal(1f, Time.timeScale);
-				Engine.Step(10);
-				Assert.True(Time.time > gameTime);
-			}
-		}
-		finally
-		{
-			ForgetSettingsStatics();
+			// Continue: the menu closes and time runs again.
+			buttons.Find("Btn0").GetComponent<Button>().onClick.Invoke();
+			Assert.False(pause.activeSelf);
+			Assert.Equal(1f, Time.timeScale);
+			Engine.Step(10);
+			Assert.True(Time.time > gameTime);
 		}
 	}
 
 	[Fact]
 	public void ThePauseMenuRestartsTheLevelAndLeavesIt()
 	{
-		ForgetSettingsStatics();
-		try
+		using (var s = new SkirmishSession())
 		{
-			using (var s = new SkirmishSession())
-			{
-				GameObject pause = GameObject.Find("Canvas").transform.Find("PauseWindow").gameObject;
-				Transform buttons = pause.transform.Find("Background");
+			GameObject pause = GameObject.Find("Canvas").transform.Find("PauseWindow").gameObject;
+			Transform buttons = pause.transform.Find("Background");
 
-				// Restart (Btn1): the level starts over with the same player, and the pause menu works again.
-				InputSim.Tap(KeyCode.F10);
-				Engine.Step(1);
-				Assert.True(pause.activeSelf);
-				buttons.Find("Btn1").GetComponent<Button>().onClick.Invoke();
-				Assert.False(pause.activeSelf);
-				Assert.Equal(1f, Time.timeScale);
-				Assert.True(WindowManager.Instance.LoadingWindowActive);
-				Assert.True(Engine.StepUntil(() => !WindowManager.Instance.LoadingWindowActive && WarpartyPUNGameSettingsManager.Instance != null && !WarpartyPUNGameSettingsManager.Instance.IsRestarting, 3000), "the restart did not finish");
-				Assert.Same(s.Human, WarpartyPlayer.Local);
-				Assert.Equal(WarpartyPlayer.VictoryState.VS_Playing, s.Human.eCurrentVictoryState);
-				Engine.Step(25);
+			// Restart (Btn1): the level starts over with the same player, and the pause menu works again.
+			InputSim.Tap(KeyCode.F10);
+			Engine.Step(1);
+			Assert.True(pause.activeSelf);
+			buttons.Find("Btn1").GetComponent<Button>().onClick.Invoke();
+			Assert.False(pause.activeSelf);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.True(WindowManager.Instance.LoadingWindowActive);
+			Assert.True(Engine.StepUntil(() => !WindowManager.Instance.LoadingWindowActive && WarpartyPUNGameSettingsManager.Instance != null && !WarpartyPUNGameSettingsManager.Instance.IsRestarting, 3000), "the restart did not finish");
+			Assert.Same(s.Human, WarpartyPlayer.Local);
+			Assert.Equal(WarpartyPlayer.VictoryState.VS_Playing, s.Human.eCurrentVictoryState);
+			Engine.Step(25);
 
-				// Leave (Btn5, "Surrender" for a player): asked first, then the player surrenders and time runs.
-				InputSim.Tap(KeyCode.F10);
-				Engine.Step(1);
-				Assert.True(pause.activeSelf);
-				Assert.Equal(Language.Get("SURRENDER"), buttons.Find("Btn5/Label").GetComponent<Text>().text);
-				buttons.Find("Btn5").GetComponent<Button>().onClick.Invoke();
-				GameObject message = GameObject.Find("Canvas/MessageWindow");
-				Assert.True(message != null && message.activeSelf, "leaving was not asked");
-				Assert.Equal(Language.Get("AISKIRMISH_EXIT_CONFIRMATION"), message.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
-				ClickMessageButton("SmallButtonL");
-				Assert.False(pause.activeSelf);
-				Assert.Equal(1f, Time.timeScale);
-				Assert.Equal(WarpartyPlayer.VictoryState.VS_Lost, s.Human.eCurrentVictoryState);
-			}
-		}
-		finally
-		{
-			ForgetSettingsStatics();
+			// Leave (Btn5, "Surrender" for a player): asked first, then the player surrenders and time runs.
+			InputSim.Tap(KeyCode.F10);
+			Engine.Step(1);
+			Assert.True(pause.activeSelf);
+			Assert.Equal(Language.Get("SURRENDER"), buttons.Find("Btn5/Label").GetComponent<Text>().text);
+			buttons.Find("Btn5").GetComponent<Button>().onClick.Invoke();
+			GameObject message = GameObject.Find("Canvas/MessageWindow");
+			Assert.True(message != null && message.activeSelf, "leaving was not asked");
+			Assert.Equal(Language.Get("AISKIRMISH_EXIT_CONFIRMATION"), message.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+			ClickMessageButton("SmallButtonL");
+			Assert.False(pause.activeSelf);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Equal(WarpartyPlayer.VictoryState.VS_Lost, s.Human.eCurrentVictoryState);
 		}
 	}
 
@@ -349,41 +333,7 @@ public class J2J3J26SettingsTests
 	static void Restart()
 	{
 		Engine.Reset();
-		ForgetSettingsStatics();
 		AchieveTestSupport.BootToMainMenu();
-	}
-
-	static void ForgetSettingsStatics()
-	{
-		SettingsSave.ResetSettings();
-		SetStatic(typeof(InputController), "_instance", null);
-		SetStatic(typeof(Language), "settings", null);
-		SetStatic(typeof(Language), "_currentLanguage", LanguageCode.EN);
-		SetStatic(typeof(Language), "_currentTexts", null);
-		SetStatic(typeof(Language), "_defaultTexts", null);
-		SetStatic(typeof(PauseWindow), "Instance", null);
-		// The sound pool of an earlier boot holds destroyed audio sources.
-		SetStatic(typeof(SoundManager), "soundManager", null);
-		SetStatic(typeof(LevelGameState), "_backgroundMusic", null);
-		// Another test's reset may drop the analytics instance but not its "created" flag; a restart needs it.
-		SetStatic(typeof(UnityAnalyticsDataManager), "_initialized", false);
-		PauseWindow.lastClosedFrame = 0;
-		PauseWindow.openedFrameCount = 0;
-		PauseWindow.wasClosedWithEscape = false;
-		PauseWindow.wasOpenedWithEscape = false;
-	}
-
-	static void Cleanup(string dataPath)
-	{
-		AchieveTestSupport.Cleanup(dataPath);
-		ForgetSettingsStatics();
-	}
-
-	static void SetStatic(Type t, string name, object value)
-	{
-		FieldInfo f = t.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-		Assert.NotNull(f);
-		f.SetValue(null, value);
 	}
 
 	static Transform OpenOptionsFromMainMenu()

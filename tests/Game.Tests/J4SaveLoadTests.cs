@@ -30,6 +30,9 @@ public class J4SaveLoadTests
 	static string Units(SkirmishSession s, WarpartyPlayer p) =>
 		string.Join(",", s.Entities(p).Where(e => e.UnitEntityType != UnitEntityType.ET_None).Select(e => e.UnitEntityType.ToString()).OrderBy(x => x));
 
+	static string Nodes() => string.Join(",", LevelCollectionManager.Instance.aAllEntities.Where(e => e && (e.BuildingEntityType == BuildingEntityType.ET_BerryBush
+		|| e.BuildingEntityType == BuildingEntityType.ET_Crystal)).Select(e => e.BuildingEntityType + ":" + e.GatherComponent.iCurrentResource).OrderBy(x => x));
+
 	[Fact]
 	public void SavedSkirmishIsListedAndLoadsBack()
 	{
@@ -52,6 +55,8 @@ public class J4SaveLoadTests
 			Engine.Step(30);
 			Assert.Single(settlement.AbilityCollection.aConstructionqueue);
 			int food = s.Human.oPlayerResources.iCurrentFood;
+			string nodes = Nodes();
+			Assert.Contains("ET_Crystal", nodes);
 			string units = Units(s, s.Human);
 			Vector3 warriorAt = warrior.transform.position;
 			string humanName = s.Human.playerName, enemyName = s.Enemy.playerName;
@@ -113,6 +118,7 @@ public class J4SaveLoadTests
 				Assert.Equal(enemyName, enemy.playerName);
 				Assert.NotNull(enemy.GetComponent<AIPlayer>());
 				Assert.Equal(food, human.oPlayerResources.iCurrentFood);
+				Assert.Equal(nodes, Nodes());
 				Assert.Equal(units, Units(s, human));
 				Assert.Contains(s.Entities(human), e => e.UnitEntityType == UnitEntityType.ET_Warrior && Vector3.Distance(e.transform.position, warriorAt) < 1f);
 				Assert.Equal(buildings, s.Entities(human).Count(e => e.BuildingEntityType != BuildingEntityType.ET_None));

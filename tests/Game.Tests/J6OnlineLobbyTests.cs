@@ -150,6 +150,10 @@ public class J6OnlineLobbyTests
 			Assert.True(Engine.StepUntil(() => WarpartyLobbyPlayer.Local != null, 30), "no lobby player of this client");
 			Assert.Equal(myLobbyPlayer, WarpartyLobbyPlayer.Local.photonView.ViewID);
 			Assert.Equal(2, WarpartyLobbyPlayer.AllHuman.Count);
+			Assert.Equal(2, GameObject.Find("Canvas/LobbyWindow/PlayersListScrollRect/Viewport/Content").transform.childCount);
+			// Its lobby player tells the host (the master) this player's name.
+			Engine.Step(2);
+			Assert.Contains(PhotonSim.Received(host), m => m.Method == "PUNCmdChangeName" && m.ViewID == myLobbyPlayer);
 		});
 	}
 }

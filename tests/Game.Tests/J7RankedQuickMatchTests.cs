@@ -9,7 +9,8 @@ using Xunit;
 /// <summary>
 /// J7: the ranked quick match. The headless server program (its own start: headless/, first scene
 /// "Headless", the room name as its fourth argument; run here through its Program.Main) meets two ranked players (remote peers of the
-/// Photon stand-in) in a room of three; and on the client side LobbySearchQueue finds such a room.
+/// Photon stand-in) in a room of three; and on the client side LobbySearchQueue finds such a room, and the
+/// server (there a remote peer that instantiates through PhotonSim) builds the lobby and starts the match.
 /// </summary>
 public class J7RankedQuickMatchTests
 {
@@ -79,7 +80,7 @@ public class J7RankedQuickMatchTests
 	}
 
 	[Fact]
-	public void RankedQueueFindsAHeadlessRoomAndWaitsForTheServer()
+	public void RankedQueueFindsAHeadlessRoomAndLoadsTheMatchTheServerStarts()
 	{
 		OnlineTestSupport.Run(() =>
 		{
@@ -111,9 +112,51 @@ public class J7RankedQuickMatchTests
 			Assert.Equal(server, PhotonNetwork.MasterClient);
 			Assert.True(PhotonNetwork.InRoom); // a master switch does not end a headless room
 			Assert.True(queue.activeSelf);
-			// The server's side of the start (its LobbySettingsManager instantiated here, then its
-			// PUNRpcInitLevelGameState/PUNRpcSyncLevel) can't be played: the Photon stand-in has no call for a
-			// remote peer's PhotonNetwork.Instantiate. The server program's side is the test above.
+
+			// The server builds the lobby (WarpartyPUNHeadlessLauncher.StartLobby): its LobbySettingsManager and
+			// a lobby player for each ranked player, instantiated here through the server.
+			Player me = PhotonNetwork.LocalPlayer;
+			int settings = PhotonSim.Instantiate(server, "Network/Lobby Settings Manager", Vector3.zero, Quaternion.identity);
+			int annLobby = PhotonSim.Instantiate(server, "Network/Human Lobby Player", Vector3.zero, Quaternion.identity, new object[] { other });
+			int myLobby = PhotonSim.Instantiate(server, "Network/Human Lobby Player", Vector3.zero, Quaternion.identity, new object[] { me });
+			Engine.Step(2);
+			Assert.Equal(settings, LobbySettingsManager.Instance.photonView.ViewID);
+			Assert.Equal(server, LobbySettingsManager.Instance.photonView.Owner);
+			Assert.Equal(myLobby, WarpartyLobbyPlayer.Local.photonView.ViewID);
+			Assert.Equal(me, WarpartyLobbyPlayer.Local.AssignedConnection);
+			Assert.Equal(2, WarpartyLobbyPlayer.AllHuman.Count);
+			// Its countdown (StartGameCountdown(1)): lobby buttons off, the connection check that this client answers.
+			PhotonSim.SendRpc(server, annLobby, "PUNRpcDisableAllLobbyButtons");
+			PhotonSim.SendRpc(server, myLobby, "PUNRpcDisableAllLobbyButtons");
+			PhotonSim.SendRpc(server, settings, "PUNRpcVerifyConnection");
+			Assert.True(Engine.StepUntil(() => PhotonSim.Received(server).Any(m => m.Method == "PUNCmdReceiveConnectedNoticeFromClient" && m.ViewID == settings), 10), "no answer to the connection check");
+			// StartGame: the level game state, the level (headless rooms don't sync the scene), the game settings manager.
+			string level = Data.LevelSettings.GetLevelTypeBySaveId(LobbySettingsManager.Instance.selectedMapID).sceneName;
+			PhotonSim.SendRpc(server, settings, "PUNRpcInitLevelGameState", level, DifficultyTypeData.normal.SaveId);
+			PhotonSim.SendRpc(server, settings, "PUNRpcSyncLevel", level);
+			int gameSettings = PhotonSim.Instantiate(server, "Network/Game Settings Manager", Vector3.zero, Quaternion.identity,
+				new object[] { LobbySettingsHook.ResourceIncreaseType.RIT_Medium, (byte)4 });
+			// Each lobby player becomes a game player (TransferLobbyPlayerToGamePlayer), and the lobby player goes.
+			int annPlayer = PhotonSim.Instantiate(server, "Network/Human Player", Vector3.zero, Quaternion.identity,
+				WarpartyLobbyPlayer.CreateInitDataPackage(other, "Ann", 0, 76561190000000031UL, 1, 2, 0, ChooseFactionType.FactionType_FactionSuzn));
+			PhotonSim.Destroy(server, annLobby);
+			int myPlayer = PhotonSim.Instantiate(server, "Network/Human Player", Vector3.zero, Quaternion.identity,
+				WarpartyLobbyPlayer.CreateInitDataPackage(me, "Me", 0, 76561190000000030UL, 2, 1, 0, ChooseFactionType.FactionType_FactionChar));
+			PhotonSim.Destroy(server, myLobby);
+			// The client's message queue waits while the level loads; then the game settings manager and the players arrive.
+			Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(level).isLoaded, 600), "the client did not load the level");
+			Assert.True(WindowManager.Instance.IsLoadingWindowVisible);
+			Assert.True(GameObject.Find("Canvas").transform.Find("RankedLoadingWindow").gameObject.activeSelf); // a ranked game's loading window
+			Assert.True(Engine.StepUntil(() => PhotonSim.Received(server).Any(m => m.Method == "PUNCmdConfirmLevelFinishedLoading" && m.ViewID == gameSettings), 600), "the client did not report the level loaded");
+			Assert.Contains(PhotonSim.Received(other), m => m.Kind == PhotonSim.MessageKind.Instantiate && m.ViewID == annPlayer); // the other player got it too
+			Assert.Equal(myPlayer, WarpartyPlayer.Local.photonView.ViewID);
+			Assert.Equal(me, WarpartyPlayer.Local.AssignedConnection);
+			Assert.Equal(2, WarpartyPUNRoomManager.GameHumanPlayers.Count);
+			Assert.Contains(WarpartyPUNRoomManager.GameHumanPlayers, p => p.photonView.ViewID == annPlayer && p.AssignedConnection == other);
+			Assert.Empty(WarpartyLobbyPlayer.AllHuman);
+			// Every client has loaded: the server closes this client's loading window and the match runs.
+			PhotonSim.SendRpc(server, myPlayer, "PUNTargetCloseLoadingWindow");
+			Assert.True(Engine.StepUntil(() => !WindowManager.Instance.IsLoadingWindowVisible, 60), "the loading window stays open");
 		});
 	}
 

@@ -94,6 +94,9 @@ public class J9AchievementsStatsTests
 			// The next match's win counts on from the stored value.
 			player = StartSkirmish();
 			tracker = player.AchievementTracker;
+			// A Sage house yard (Sage build without builders) becomes the house: it enters the build order and the structure set.
+			Utility.CreateEntity(player.oSpawnpoint.transform.position + new Vector3(-10, 0, 8), Quaternion.identity, Resources.Load<GameObject>("Prefabs/Entities/Sage/Sage House Yard").GetComponent<BaseEntity>(), player);
+			Assert.True(Engine.StepUntil(() => player.BuildOrder.Any(e => e.faction == FactionType.FT_Sage && e.buildingType == BuildingEntityType.ET_House), 300), "the finished house is not in the build order");
 			WinSkirmish(player);
 			Assert.Equal(2, Stats.milestoneTrackers[Stats.MilestoneTrackerID.SKIRMISH_WINS]);
 			Assert.Equal(2, FactionWins());
@@ -101,9 +104,9 @@ public class J9AchievementsStatsTests
 			Assert.True(SteamUserStats.GetStat("SkirmishWon", out steamWins));
 			Assert.Equal(2, steamWins);
 
-			// That match's Sage structures (Sage have no watch tower) complete the set.
+			// That match's other Sage structures (Sage have no watch tower) complete the set.
 			foreach (BuildingEntityType b in buildings)
-				if (b != BuildingEntityType.ET_None && b != BuildingEntityType.ET_AllBuildings && b != BuildingEntityType.ET_WatchTower && (4095 & (int)b) == (int)b)
+				if (b != BuildingEntityType.ET_None && b != BuildingEntityType.ET_AllBuildings && b != BuildingEntityType.ET_WatchTower && b != BuildingEntityType.ET_House && (4095 & (int)b) == (int)b)
 				{
 					Assert.False(SteamAchieved(AchievementManager.AchievementId.BUILD_ALL_STRUCTURES));
 					tracker.BuiltBuilding(FactionType.FT_Sage, b);

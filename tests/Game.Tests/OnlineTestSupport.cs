@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,10 +7,9 @@ using UnityStandIn;
 using Xunit;
 
 /// <summary>
-/// Support for the online tests (J6, J7, J8, J30): a fresh data folder, the game's own static
-/// singletons put back as a new process has them (Engine.Reset clears only the engine's state),
-/// booting behind the version check (from the game scene, as J1 does) and playing the remote side
-/// through the stand-ins' own calls (PhotonSim, SteamSim).
+/// Support for the online tests (J6, J7, J8, J30): a fresh data folder, the game's statics as a
+/// new process has them (GameTestSupport), booting behind the version check (from the game scene,
+/// as J1 does) and playing the remote side through the stand-ins' own calls (PhotonSim, SteamSim).
 /// </summary>
 internal static class OnlineTestSupport
 {
@@ -21,7 +19,7 @@ internal static class OnlineTestSupport
 	{
 		string dataPath = Path.Combine(Path.GetTempPath(), "online-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
-		ForgetGameStatics();
+		GameTestSupport.ForgetGameStatics();
 		try
 		{
 			body();
@@ -30,7 +28,7 @@ internal static class OnlineTestSupport
 		{
 			SetCommandLine(null);
 			Engine.Reset();
-			ForgetGameStatics();
+			GameTestSupport.ForgetGameStatics();
 			Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
 			try { Directory.Delete(dataPath, true); } catch (Exception) { }
 		}
@@ -50,48 +48,6 @@ internal static class OnlineTestSupport
 		f.SetValue(null, args ?? s_realArgs);
 	}
 	static string[] s_realArgs;
-
-	static readonly Type[] s_singletonOwners =
-	{
-		typeof(Data), typeof(UIManager), typeof(WindowManager), typeof(SteamConnect), typeof(MainMenuWindow), typeof(LobbyWindow),
-		typeof(LobbySettingsManager), typeof(WarpartyPUNManager), typeof(WarpartyPUNRoomManager), typeof(PlayerProfileData),
-		typeof(SurvivalPlayerProfileData), typeof(GameState), typeof(LevelGameState), typeof(Master), typeof(AchievementManager),
-		typeof(WarpartyPUNGameSettingsManager), typeof(WarpartyPUNSystemChatManager), typeof(LevelCoroutineHelper),
-	};
-
-	/// <summary>Puts the game's static singletons back to their start values, as a new process has them.</summary>
-	public static void ForgetGameStatics()
-	{
-		const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly;
-		// The old SteamConnect's Steam callbacks would answer too.
-		object steam = typeof(SteamConnect).GetField("instance", flags).GetValue(null);
-		if (steam != null)
-			foreach (FieldInfo cb in typeof(SteamConnect).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-				if (cb.GetValue(steam) is IDisposable d) d.Dispose();
-		foreach (Type t in s_singletonOwners)
-			foreach (FieldInfo f in t.GetFields(flags))
-			{
-				if (f.IsLiteral || f.IsInitOnly) continue;
-				object v = f.GetValue(null);
-				if (v is IList list && !(v is Array)) list.Clear();
-				else if (v is UnityEngine.Object || s_singletonOwners.Contains(f.FieldType) || f.Name.Contains("cached") || (v != null && v.GetType().Name.Contains("UIWindow"))) f.SetValue(null, null);
-			}
-		typeof(Data).GetField("inited", flags).SetValue(null, false);
-		foreach (Type t in s_singletonOwners)
-		{
-			PropertyInfo p = t.GetProperty("Instance", flags);
-			if (p != null && p.SetMethod != null && p.GetIndexParameters().Length == 0) p.SetValue(null, null);
-		}
-		// The language texts are read again from Resources (another test may have left other ones).
-		foreach (string name in new[] { "settings", "_currentTexts", "_defaultTexts" })
-			typeof(Language).GetField(name, flags).SetValue(null, null);
-		typeof(Language).GetField("_currentLanguage", flags).SetValue(null, LanguageCode.EN);
-		WarpartyNetworkBehaviour.s_levelHasLoaded = false;
-		GameState.campaignMode = false;
-		GameState.SurvivalMode = false;
-		GameState.queueRanked = false;
-		GameState.loadFromSave = false;
-	}
 
 	/// <summary>A Steam lobby made by another player, with the data keys a host writes (SteamConnect.OnLobbyCreated).</summary>
 	public static ulong CreateRemoteLobby(ulong ownerId, string ownerName, string punRoom, int mapId, string password, int playerSize = 2, int villagers = 4)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -46,39 +45,8 @@ internal sealed class SkirmishSession : IDisposable
 		Enemy = WarpartyPlayer.AllGamePlayers.First(p => p != Human);
 	}
 
-	/// <summary>
-	/// Puts the game's static state back as a new process has it, as far as the match needs: the
-	/// singletons and data (OnlineTestSupport), every static reference to an engine object (destroyed
-	/// by the engine's reset) or to a game singleton, the static registries (lists, dictionaries),
-	/// the level-loaded flags, and the scene events without the listeners of an earlier boot.
-	/// </summary>
-	static void ForgetGameStatics()
-	{
-		OnlineTestSupport.ForgetGameStatics();
-		const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-		Assembly game = typeof(BaseEntity).Assembly;
-		foreach (Type t in game.GetTypes())
-		{
-			if (t.ContainsGenericParameters || t == typeof(Stats)) continue;
-			foreach (FieldInfo f in t.GetFields(flags))
-			{
-				if (f.IsLiteral || f.IsInitOnly) continue;
-				object v = f.GetValue(null);
-				if (v is UnityEngine.Object || (v != null && f.FieldType.Assembly == game && f.FieldType.IsClass && f.Name.ToLowerInvariant().Contains("instance")))
-					f.SetValue(null, null);
-				else if (v is System.Collections.ICollection && !(v is Array))
-					v.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
-			}
-		}
-		WarpartyNetworkBehaviour.s_levelHasLoaded = false;
-		foreach (string name in new[] { "_isInitialized", "isInit" })
-		{
-			FieldInfo f = typeof(GridSystem).GetField(name, flags);
-			if (f != null && !f.IsInitOnly && f.FieldType == typeof(bool)) f.SetValue(null, false);
-		}
-		foreach (string name in new[] { "sceneLoaded", "sceneUnloaded", "activeSceneChanged" })
-			typeof(UnityEngine.SceneManagement.SceneManager).GetField(name, flags)?.SetValue(null, null);
-	}
+	/// <summary>The game's statics as a new process has them (J20 calls this by name).</summary>
+	static void ForgetGameStatics() => GameTestSupport.ForgetGameStatics();
 
 	static Button StartButton()
 	{

@@ -50,7 +50,8 @@ namespace ExitGames.Client.Photon
 	public enum DeliveryMode : byte
 	{
 		Unreliable = 0,
-		Reliable = 1	}
+		Reliable = 1
+	}
 
 	/// <summary>How an operation or event is sent (reliability, encryption, channel).</summary>
 	public struct SendOptions
@@ -69,7 +70,8 @@ namespace ExitGames.Client.Photon
 
 	public enum ConnectionProtocol : byte
 	{
-		Udp = 0	}
+		Udp = 0
+	}
 
 	public enum SerializationProtocol
 	{

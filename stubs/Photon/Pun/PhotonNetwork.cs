@@ -952,6 +952,7 @@ namespace Photon.Pun
 			if (room == null || room.IsOffline || !room.Players.ContainsKey(player.ActorNumber) || room.Players[player.ActorNumber] != player) return;
 			bool wasMaster = room.MasterClientId == player.ActorNumber;
 			room.RemovePlayer(player);
+			if (room.AutoCleanUp) room.EventCache.RemoveAll(m => m.Sender == player.ActorNumber); // a leaver's cached events go (CleanupCacheOnLeave)
 			UnityStandIn.PhotonSim.Deliver(room, null, new UnityStandIn.PhotonSim.Message { Kind = UnityStandIn.PhotonSim.MessageKind.PlayerLeft, Sender = player.ActorNumber });
 			if (room.Players.Count == 0)
 			{

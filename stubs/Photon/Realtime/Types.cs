@@ -61,7 +61,8 @@ namespace Photon.Realtime
 	public enum LobbyType : byte
 	{
 		Default = 0,
-		SqlLobby = 2	}
+		SqlLobby = 2
+	}
 
 	public enum MatchmakingMode : byte
 	{
@@ -79,7 +80,8 @@ namespace Photon.Realtime
 	public enum EventCaching : byte
 	{
 		AddToRoomCache = 4,
-		AddToRoomCacheGlobal = 5	}
+		AddToRoomCacheGlobal = 5
+	}
 
 	public enum CustomAuthenticationType : byte
 	{

@@ -1,7 +1,5 @@
 // Stand-in for UnityEngine.AI (Unity navigation): NavMesh queries on an open walkable world (the ground is the terrain), NavMeshHit, NavMeshPath, obstacles and modifier volumes.
 using System;
-using System.Collections.Generic;
-using UnityEngine;
 
 namespace UnityEngine.AI
 {
@@ -15,10 +13,6 @@ namespace UnityEngine.AI
 	{
 		Capsule = 0,
 		Box = 1
-	}
-
-	public enum ObstacleAvoidanceType
-	{
 	}
 
 	public struct NavMeshHit

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity animation): AnimationCurve with Hermite interpolation between Keyframes, WrapMode.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -135,18 +134,6 @@ namespace UnityEngine
 			float h01 = -2f * t3 + 3f * t2;
 			float h11 = t3 - t2;
 			return h00 * a.value + h10 * dt * a.outTangent + h01 * b.value + h11 * dt * b.inTangent;
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-		}
-
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-		{
-			return Linear(timeStart, value, timeEnd, value);
 		}
 
 		public override bool Equals(object o)

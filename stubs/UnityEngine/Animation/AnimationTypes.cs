@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine (Unity animation): AnimationClip, AnimationEvent, AnimatorControllerParameter, AnimatorStateInfo, legacy Animation, Avatar.
 using System;
 using System.Collections;
-using System.Collections.Generic;
+
 using UnityStandIn;
 
 namespace UnityEngine
@@ -14,10 +14,6 @@ namespace UnityEngine
 		Trigger = 9
 	}
 
-	public enum AnimatorCullingMode
-	{
-	}
-
 	public enum AnimatorUpdateMode
 	{
 		Normal = 0,
@@ -26,7 +22,8 @@ namespace UnityEngine
 
 	public enum PlayMode
 	{
-		StopSameLayer = 0	}
+		StopSameLayer = 0
+	}
 
 	/// <summary>A parameter of a controller: name, type and default. Data files list these in the controller.</summary>
 	[Serializable]
@@ -70,7 +67,6 @@ namespace UnityEngine
 
 		/// <summary>Alias of functionName (the stand-in's data files may write "function").</summary>
 		public string function { get { return functionName; } set { functionName = value; } }
-		public AnimatorStateInfo animatorStateInfo { get { return m_StateInfo; } }
 	}
 
 	public class Motion : Object
@@ -104,8 +100,6 @@ namespace UnityEngine
 		internal float m_Speed;
 		internal float m_SpeedMultiplier;
 		internal bool m_Loop;
-
-		public int fullPathHash { get { return m_FullPath; } }
 		public int shortNameHash { get { return m_ShortName; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
@@ -215,9 +209,5 @@ namespace UnityEngine
 			AnimatorRuntime.FireEvents(gameObject, c.events, null, prev, m_Time, len, loops, default(AnimatorStateInfo), c);
 			if (!loops && m_Time >= len && m_Playing == c) Stop();
 		}
-	}
-
-	public enum AnimationCullingType
-	{
 	}
 }

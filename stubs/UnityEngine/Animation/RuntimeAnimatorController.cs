@@ -139,12 +139,6 @@ namespace UnityEngine
 			m_Controller = controller;
 		}
 
-		public RuntimeAnimatorController runtimeAnimatorController
-		{
-			get { return m_Controller; }
-			set { m_Controller = value; }
-		}
-
 		internal override RuntimeAnimatorController Definition
 		{
 			get { return m_Controller != null ? m_Controller.Definition : this; }

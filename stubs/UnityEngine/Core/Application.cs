@@ -77,7 +77,6 @@ namespace UnityEngine
 		}
 
 		public static void Quit() => Engine.RequestQuit(0);
-		public static void Unload() => Engine.RequestQuit(0);
 
 		public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneList.Exists(levelName);
 	}

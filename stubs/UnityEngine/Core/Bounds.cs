@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity engine): Bounds, Ray, Plane and LayerMask.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -14,7 +13,6 @@ namespace UnityEngine
 
 		public Vector3 center { get => m_Center; set => m_Center = value; }
 		public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
-		public Vector3 extents { get => m_Extents; set => m_Extents = value; }
 		public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
 		public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
 
@@ -23,7 +21,6 @@ namespace UnityEngine
 			m_Extents = (max - min) * 0.5f;
 			m_Center = min + m_Extents;
 		}
-		public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
 		public bool Equals(Bounds o) => m_Center.Equals(o.m_Center) && m_Extents.Equals(o.m_Extents);
 		public override bool Equals(object o) => o is Bounds b && Equals(b);
 		public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);

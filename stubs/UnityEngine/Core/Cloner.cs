@@ -31,6 +31,7 @@ namespace UnityStandIn
 					var clone = (ScriptableObject)SerialInfo.NewInstance(so.GetType());
 					var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [so] = clone };
 					CopyFields(so, clone, map);
+					SerialInfo.FillDefaults(clone);
 					clone.name = so.name + "(Clone)";
 					Runtime.RegisterScriptable(clone);
 					Messages.Call(clone, "Awake");
@@ -83,6 +84,8 @@ namespace UnityStandIn
 				t.m_LocalScale = new Vector3(ps.x != 0 ? srcWorldScale.x / ps.x : 0, ps.y != 0 ? srcWorldScale.y / ps.y : 0, ps.z != 0 ? srcWorldScale.z / ps.z : 0);
 			}
 			foreach (var (s, d) in pairs) CopyFields(s, d, map);
+			// the copy goes through the serializer in Unity: no null list, array, string or plain object in it
+			foreach (var (_, d) in pairs) if (!(d is Transform)) SerialInfo.FillDefaults(d);
 			if (!root.m_IsAsset && root.activeInHierarchy) Runtime.ActivateTree(root);
 			return root;
 		}
@@ -147,7 +150,9 @@ namespace UnityStandIn
 			var t = v.GetType();
 			if (t.IsPrimitive || t.IsEnum || v is string || v is decimal) return v;
 			if (v is UnityEngine.Object o) return map.TryGetValue(o, out var m) ? m : o;
-			if (depth > 10) return null;
+			// cycles of plain objects go through the map below; this only stops runaway nesting, and keeps the
+			// value (shared) rather than turning a non-null value into null in the copy
+			if (depth > 64) return v;
 			if (v is UnityEventBase ev)
 			{
 				var copy = (UnityEventBase)SerialInfo.NewInstance(t);

@@ -69,11 +69,6 @@ namespace UnityEngine
 		static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
 		public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
 		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-		public static Color32 Lerp(Color32 a, Color32 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-		}
 		public bool Equals(Color32 o) => r == o.r && g == o.g && b == o.b && a == o.a;
 		public override bool Equals(object o) => o is Color32 c && Equals(c);
 		public override int GetHashCode() => r | (g << 8) | (b << 16) | (a << 24);

@@ -12,9 +12,6 @@ namespace UnityEngine
 
 	public interface ILogger : ILogHandler
 	{
-		void Log(LogType logType, object message);
-		void Log(object message);
-		void Log(string tag, object message);
 	}
 
 	class DebugLogHandler : ILogHandler
@@ -41,10 +38,6 @@ namespace UnityEngine
 		}
 		static string S(object m) => m == null ? "Null" : m.ToString();
 		public void Log(LogType logType, object message) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, "{0}", S(message)); }
-		public void Log(LogType logType, object message, Object context) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, "{0}", S(message)); }
-		public void Log(LogType logType, string tag, object message) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, "{0}: {1}", tag, S(message)); }
-		public void Log(object message) => Log(LogType.Log, message);
-		public void Log(string tag, object message) => Log(LogType.Log, tag, message);
 		public void LogException(Exception exception) => LogException(exception, null);
 		public void LogException(Exception exception, Object context) { if (logEnabled) logHandler.LogException(exception, context); }
 		public void LogFormat(LogType logType, Object context, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, format, args); }

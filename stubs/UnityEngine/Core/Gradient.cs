@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum GradientMode {  }
+	public enum GradientMode { }
 
 	[Serializable]
 	public struct GradientColorKey

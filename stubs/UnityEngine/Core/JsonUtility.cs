@@ -131,15 +131,7 @@ namespace UnityEngine
 					if (e.ValueKind != JsonValueKind.Array) return current;
 					var items = new List<object>();
 					foreach (var x in e.EnumerateArray()) items.Add(ReadValue(el, x, el.IsValueType ? Activator.CreateInstance(el) : null, depth + 1));
-					if (t.IsArray)
-					{
-						var arr = Array.CreateInstance(el, items.Count);
-						for (int i = 0; i < items.Count; i++) arr.SetValue(items[i], i);
-						return arr;
-					}
-					var list = (IList)Activator.CreateInstance(t);
-					foreach (var x in items) list.Add(x);
-					return list;
+					return SerialInfo.MakeCollection(t, el, items);
 				}
 				if (e.ValueKind != JsonValueKind.Object) return current;
 				object target = current ?? SerialInfo.NewInstance(t);

@@ -51,10 +51,8 @@ namespace UnityEngine
 		}
 
 		public static Matrix4x4 zero => new Matrix4x4();
-		public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
 		public Vector4 GetColumn(int i) => new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
-		public static Matrix4x4 Scale(Vector3 v) { var m = identity; m.m00 = v.x; m.m11 = v.y; m.m22 = v.z; return m; }
 		public bool Equals(Matrix4x4 o)
 		{
 			for (int i = 0; i < 16; i++) if (this[i] != o[i]) return false;

@@ -30,8 +30,6 @@ namespace UnityStandIn
 			return null;
 		});
 
-		internal static bool Has(Type type, string name) => Find(type, name, 0) != null;
-
 		static object Invoke(MethodInfo m, object target, object[] args)
 		{
 			try { return m.Invoke(target, args); }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (Unity engine): Object base class (identity, destroyed-is-null, Instantiate, Destroy, Find).
 using System;
-using System.Collections.Generic;
+
 using System.Linq;
 using UnityStandIn;
 
@@ -9,7 +9,8 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0	}
+		None = 0
+	}
 
 	public enum SendMessageOptions { RequireReceiver = 0 }
 

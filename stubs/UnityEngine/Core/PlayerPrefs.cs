@@ -28,33 +28,39 @@ namespace UnityEngine
 			{
 				if (s_Values != null) return s_Values;
 				s_Path = Path.Combine(Application.persistentDataPath, FileName);
-				s_Values = new Dictionary<string, object>();
-				try
+				s_Values = Read(s_Path);
+				return s_Values;
+			}
+		}
+
+		static Dictionary<string, object> Read(string path)
+		{
+			var values = new Dictionary<string, object>();
+			try
+			{
+				if (File.Exists(path))
 				{
-					if (File.Exists(s_Path))
+					using var doc = JsonDocument.Parse(File.ReadAllText(path));
+					foreach (var p in doc.RootElement.EnumerateObject())
 					{
-						using var doc = JsonDocument.Parse(File.ReadAllText(s_Path));
-						foreach (var p in doc.RootElement.EnumerateObject())
+						var v = p.Value;
+						if (v.ValueKind != JsonValueKind.Object) continue;
+						string t = v.TryGetProperty("type", out var te) ? te.GetString() : "string";
+						if (!v.TryGetProperty("value", out var ve)) continue;
+						switch (t)
 						{
-							var v = p.Value;
-							if (v.ValueKind != JsonValueKind.Object) continue;
-							string t = v.TryGetProperty("type", out var te) ? te.GetString() : "string";
-							if (!v.TryGetProperty("value", out var ve)) continue;
-							switch (t)
-							{
-								case "int": s_Values[p.Name] = ve.GetInt32(); break;
-								case "float": s_Values[p.Name] = (float)ve.GetDouble(); break;
-								default: s_Values[p.Name] = ve.GetString() ?? ""; break;
-							}
+							case "int": values[p.Name] = ve.GetInt32(); break;
+							case "float": values[p.Name] = (float)ve.GetDouble(); break;
+							default: values[p.Name] = ve.GetString() ?? ""; break;
 						}
 					}
 				}
-				catch (Exception e)
-				{
-					Debug.LogWarning("PlayerPrefs: could not read " + s_Path + ": " + e.Message);
-				}
-				return s_Values;
 			}
+			catch (Exception e)
+			{
+				Debug.LogWarning("PlayerPrefs: could not read " + path + ": " + e.Message);
+			}
+			return values;
 		}
 
 		public static void SetInt(string key, int value) { lock (s_Lock) Values[key] = value; }
@@ -68,33 +74,51 @@ namespace UnityEngine
 		{
 			lock (s_Lock)
 			{
-				var values = Values;
-				try
+				var values = Values;   // sets s_Path
+				Write(s_Path, values);
+			}
+		}
+
+		/// Sets ints and writes only those keys to the file at once (the player's own settings, e.g. the screen
+		/// size, which a standalone player keeps whether or not the game saves its preferences).
+		internal static void SetIntsAndKeep(params (string key, int value)[] pairs)
+		{
+			lock (s_Lock)
+			{
+				var values = Values;   // sets s_Path
+				var onDisk = Read(s_Path);
+				foreach (var (key, value) in pairs) values[key] = onDisk[key] = value;
+				Write(s_Path, onDisk);
+			}
+		}
+
+		static void Write(string path, Dictionary<string, object> values)
+		{
+			try
+			{
+				using var ms = new MemoryStream();
+				using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = true }))
 				{
-					using var ms = new MemoryStream();
-					using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = true }))
+					w.WriteStartObject();
+					foreach (var kv in values)
 					{
-						w.WriteStartObject();
-						foreach (var kv in values)
+						w.WriteStartObject(kv.Key);
+						switch (kv.Value)
 						{
-							w.WriteStartObject(kv.Key);
-							switch (kv.Value)
-							{
-								case int i: w.WriteString("type", "int"); w.WriteNumber("value", i); break;
-								case float f: w.WriteString("type", "float"); w.WriteNumber("value", f); break;
-								default: w.WriteString("type", "string"); w.WriteString("value", (string)kv.Value); break;
-							}
-							w.WriteEndObject();
+							case int i: w.WriteString("type", "int"); w.WriteNumber("value", i); break;
+							case float f: w.WriteString("type", "float"); w.WriteNumber("value", f); break;
+							default: w.WriteString("type", "string"); w.WriteString("value", (string)kv.Value); break;
 						}
 						w.WriteEndObject();
 					}
-					Directory.CreateDirectory(Path.GetDirectoryName(s_Path));
-					File.WriteAllBytes(s_Path, ms.ToArray());
+					w.WriteEndObject();
 				}
-				catch (Exception e)
-				{
-					Debug.LogWarning("PlayerPrefs: could not write " + s_Path + ": " + e.Message);
-				}
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllBytes(path, ms.ToArray());
+			}
+			catch (Exception e)
+			{
+				Debug.LogWarning("PlayerPrefs: could not write " + path + ": " + e.Message);
 			}
 		}
 

@@ -32,9 +32,6 @@ namespace UnityEngine
 		public float yMax { get => Math.Max(m_YMin, m_YMin + m_Height); set => m_Height = value - m_YMin; }
 
 		public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
-		public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		public bool Contains(Vector3 point) => Contains((Vector2)point);
-		public bool Contains(Vector3 point, bool allowInverse) => Contains((Vector2)point);
 		public bool Equals(Rect o) => x == o.x && y == o.y && width == o.width && height == o.height;
 		public override bool Equals(object o) => o is Rect r && Equals(r);
 		public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);

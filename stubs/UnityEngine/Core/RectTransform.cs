@@ -1,13 +1,10 @@
 // Stand-in for UnityEngine (Unity engine): RectTransform (anchors, pivot, size; no layout pass).
-using System;
 
 namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
 		public enum Axis { Horizontal = 0, Vertical = 1 }
-
-		public delegate void ReapplyDrivenProperties(RectTransform driven);
 
 		[SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		[SerializeField] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);

@@ -290,8 +290,4 @@ namespace UnityEngine.SceneManagement
 		[Obsolete] public static bool UnloadScene(string sceneName) { var s = GetSceneByName(sceneName); if (!s.IsValid()) return false; SceneList.Unload(s.Data); return true; }
 		[Obsolete] public static bool UnloadScene(Scene scene) { if (!scene.IsValid()) return false; SceneList.Unload(scene.Data); return true; }
 	}
-
-	public static class SceneUtility
-	{
-	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine): which fields Unity serializes (used by JsonUtility, Instantiate and the data loader).
+// Stand-in for UnityEngine (Unity engine): which fields Unity serializes, and the values its serializer never leaves null (used by JsonUtility, Instantiate and the data loader).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -60,6 +60,20 @@ namespace UnityStandIn
 			return null;
 		}
 
+		// The array or List<T> of type t (element type el) holding items in order.
+		internal static object MakeCollection(Type t, Type el, System.Collections.Generic.List<object> items)
+		{
+			if (t.IsArray)
+			{
+				var arr = Array.CreateInstance(el, items.Count);
+				for (int i = 0; i < items.Count; i++) arr.SetValue(items[i], i);
+				return arr;
+			}
+			var list = (System.Collections.IList)Activator.CreateInstance(t);
+			foreach (var x in items) list.Add(x);
+			return list;
+		}
+
 		internal static bool IsSerializableType(Type t, bool relaxed)
 		{
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal)) return true;
@@ -92,6 +106,78 @@ namespace UnityStandIn
 			// stand-in types: m_Name / _name conventions for a public property name
 			return null;
 		});
+
+		/// Unity's serializer keeps no null in a serialized field of a list, array, string or [Serializable] plain
+		/// class or struct type: what the data does not give comes back as an empty list/array, "" and a new
+		/// instance whose own serialized fields are filled the same way. Applied to loaded components and
+		/// ScriptableObjects (and their copies) before Awake. Unity's rule for the fields (public or [SerializeField],
+		/// not [NonSerialized], not [SerializeReference], which may hold null); UnityEngine.Object references stay
+		/// null. Nesting stops at Unity's serialization depth limit (10), which also ends composition cycles.
+		internal const int DepthLimit = 10;
+
+		internal static void FillDefaults(object target, int depth = 0)
+		{
+			if (target == null || depth > DepthLimit) return;
+			foreach (var f in Fields(target.GetType(), true))
+			{
+				if (f.IsDefined(typeof(SerializeReference), true)) continue;
+				object v = f.GetValue(target);
+				object n = Fill(v, f.FieldType, depth);
+				if (!ReferenceEquals(n, v) || f.FieldType.IsValueType && n != null) f.SetValue(target, n);
+			}
+		}
+
+		static readonly ConcurrentDictionary<Type, bool> s_NeedsFill = new ConcurrentDictionary<Type, bool>();
+
+		// Whether a value of this type may hold something that Fill changes (a string, list, array or plain object).
+		static bool NeedsFill(Type t) => s_NeedsFill.GetOrAdd(t, x =>
+		{
+			if (x == typeof(string)) return true;
+			if (x.IsPrimitive || x.IsEnum || x == typeof(decimal) || typeof(UnityEngine.Object).IsAssignableFrom(x)) return false;
+			if (ElementType(x) != null) return true;
+			if (x.IsValueType)
+			{
+				if (IsStubType(x) || !IsSerializableType(x, false)) return false;
+				return Fields(x, true).Any(f => NeedsFill(f.FieldType));   // a struct cannot hold itself by value
+			}
+			return IsSerializableType(x, false) && !x.IsAbstract;
+		});
+
+		static object Fill(object v, Type t, int depth)
+		{
+			if (!NeedsFill(t)) return v;
+			if (t == typeof(string)) return v ?? "";
+			var el = ElementType(t);
+			if (el != null)
+			{
+				if (!IsSerializableType(t, false)) return v;
+				if (v == null) v = t.IsArray ? Array.CreateInstance(el, 0) : Activator.CreateInstance(t);
+				if (NeedsFill(el))
+				{
+					var list = (IList)v;
+					for (int i = 0; i < list.Count; i++)
+					{
+						object item = list[i];
+						object n = Fill(item, el, depth + 1);
+						if (!ReferenceEquals(n, item) || el.IsValueType) list[i] = n;
+					}
+				}
+				return v;
+			}
+			if (depth >= DepthLimit) return v;
+			if (v == null)
+			{
+				if (t.IsValueType) v = Activator.CreateInstance(t);
+				else
+				{
+					try { v = NewInstance(t); }
+					catch (Exception) { return null; }
+				}
+			}
+			else if (v.GetType() != t && !IsSerializableType(v.GetType(), false)) return v;
+			FillDefaults(v, depth + 1);   // a struct arrives boxed here and is written back by the caller
+			return v;
+		}
 
 		internal static object NewInstance(Type t)
 		{

@@ -9,7 +9,8 @@ namespace UnityEngine.Analytics
 	{
 		Ok = 0,
 		AnalyticsDisabled = 2,
-		TooManyItems = 3	}
+		TooManyItems = 3
+	}
 
 	/// <summary>One recorded custom event: its name and a copy of its parameters.</summary>
 	public sealed class AnalyticsEventRecord

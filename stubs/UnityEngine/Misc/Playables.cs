@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Playables (Unity playables): graphs of playables with script behaviours, exposed references resolved through a table, playable assets.
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace UnityEngine
 {

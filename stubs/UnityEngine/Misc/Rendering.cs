@@ -4,12 +4,14 @@ namespace UnityEngine.Rendering
 	public enum ShadowCastingMode
 	{
 		Off = 0,
-		On = 1	}
+		On = 1
+	}
 
 	public enum LightProbeUsage
 	{
 		Off = 0,
-		BlendProbes = 1	}
+		BlendProbes = 1
+	}
 
 	public enum ReflectionProbeUsage
 	{

@@ -87,23 +87,6 @@ namespace UnityEngine.Networking
 		}
 
 		public void Write(bool value) { m_Writer.Write(value); }
-		public void Write(byte value) { m_Writer.Write(value); }
-		public void Write(short value) { m_Writer.Write(value); }
-		public void Write(ushort value) { m_Writer.Write(value); }
-		public void Write(int value) { m_Writer.Write(value); }
-		public void Write(uint value) { m_Writer.Write(value); }
-		public void Write(long value) { m_Writer.Write(value); }
-		public void Write(ulong value) { m_Writer.Write(value); }
-		public void Write(float value) { m_Writer.Write(value); }
-		public void Write(double value) { m_Writer.Write(value); }
-		public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
-		public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
-		public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
-
-		public void Write(byte[] buffer, int count)
-		{
-			m_Writer.Write(buffer, 0, count);
-		}
 
 		/// <summary>A GameObject travels as its instance id (one process: the reader finds the same object).</summary>
 		public void Write(GameObject value)
@@ -113,8 +96,6 @@ namespace UnityEngine.Networking
 			NetworkReader.Remember(id, value);
 			WritePackedUInt32(id);
 		}
-
-		public void Write(MessageBase msg) { msg.Serialize(this); }
 	}
 
 	public class NetworkReader
@@ -271,8 +252,6 @@ namespace UnityEngine.Networking
 		public short msgType;
 	}
 
-	public delegate void NetworkMessageDelegate(NetworkMessage netMsg);
-
 	/// <summary>A client that never connects: there is no UNet network in this process.</summary>
 	public class NetworkClient
 	{
@@ -296,8 +275,6 @@ namespace UnityEngine.Networking
 	public static class NetworkServer
 	{
 		public static bool active { get; private set; }
-
-		public static bool Listen(int serverPort) { active = true; return true; }
 		public static void Spawn(GameObject obj) { }
 
 		/// <summary>Destroys the object on the server: here, the one process.</summary>
@@ -309,7 +286,6 @@ namespace UnityEngine.Networking
 
 	public class NetworkManager : MonoBehaviour
 	{
-		public bool dontDestroyOnLoad = true;
 		public NetworkClient client;
 	}
 

@@ -98,12 +98,12 @@ namespace UnityEngine.Networking
 			InProgress = 0,
 			Success = 1,
 			ConnectionError = 2,
-			ProtocolError = 3		}
+			ProtocolError = 3
+		}
 
 		public const string kHttpVerbGET = "GET";
 		public const string kHttpVerbHEAD = "HEAD";
 		public const string kHttpVerbPOST = "POST";
-		public const string kHttpVerbPUT = "PUT";
 		public const string kHttpVerbDELETE = "DELETE";
 
 		static readonly List<UnityWebRequest> s_Pending = new List<UnityWebRequest>();
@@ -176,21 +176,6 @@ namespace UnityEngine.Networking
 			return new UnityWebRequest(uri, kHttpVerbDELETE);
 		}
 
-		public static UnityWebRequest Head(string uri)
-		{
-			return new UnityWebRequest(uri, kHttpVerbHEAD);
-		}
-
-		public static UnityWebRequest Put(string uri, byte[] bodyData)
-		{
-			return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData) { contentType = "application/octet-stream" });
-		}
-
-		public static UnityWebRequest Put(string uri, string bodyData)
-		{
-			return Put(uri, Encoding.UTF8.GetBytes(bodyData ?? ""));
-		}
-
 		public static UnityWebRequest Post(string uri, string postData)
 		{
 			byte[] body = string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(EscapeURL(postData));
@@ -241,18 +226,9 @@ namespace UnityEngine.Networking
 			if (s == null) return null;
 			return Uri.EscapeDataString(s).Replace("%20", "+");
 		}
-		#endregion
 
+		#endregion
 		#region Properties
-		public string url
-		{
-			get { return m_Url; }
-			set
-			{
-				ThrowIfSent();
-				m_Url = value;
-			}
-		}
 
 		public string method
 		{

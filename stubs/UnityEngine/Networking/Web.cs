@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Networking (Unity web requests): UnityStandIn.Web — in-process hosts, real loopback HTTP, every other host unreachable.
 using System;
 using System.Collections.Generic;
-using System.Linq;
+
 using System.Net;
 using System.Net.Http;
 using System.Threading;

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (Unity physics): Collider family (box, sphere, capsule, mesh, character controller), Rigidbody, Collision, ContactPoint.
 using System;
-using System.Collections.Generic;
+
 using UnityStandIn;
 
 namespace UnityEngine
@@ -240,7 +240,8 @@ namespace UnityEngine
 		None = 0,
 		FreezePositionX = 2,
 		FreezePositionY = 4,
-		FreezePositionZ = 8	}
+		FreezePositionZ = 8
+	}
 
 	/// <summary>
 	/// Holds a body's state. Forces change the velocity plainly; each fixed step a non-kinematic body moves by its

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity engine): Camera with a real perspective/orthographic projection from its transform (nothing is rendered).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -261,7 +261,8 @@ namespace UnityEngine
 	/// <summary>A line's points and look, kept.</summary>
 	public sealed class LineRenderer : Renderer
 	{
-		Vector3[] m_Positions = Array.Empty<Vector3>();
+		// a new LineRenderer has two points, (0,0,0) and (0,0,1), as Unity's does
+		Vector3[] m_Positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
 
 		public int positionCount
 		{

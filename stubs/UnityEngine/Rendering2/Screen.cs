@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine): Screen, Resolution, Cursor, QualitySettings, SystemInfo and ScreenCapture as settable state (no window).
+// Stand-in for UnityEngine (Unity engine): Screen (size and mode kept in the PlayerPrefs file), Resolution, Cursor, QualitySettings, SystemInfo and ScreenCapture as settable state (no window).
 using System;
 using System.Collections.Generic;
 
@@ -21,6 +21,20 @@ namespace UnityEngine
 	{
 		static int s_Width = 1920, s_Height = 1080;
 		static FullScreenMode s_Mode = FullScreenMode.FullScreenWindow;
+		static bool s_Loaded;
+
+		// A standalone player keeps the last size and mode in its preferences under these keys and starts with them.
+		const string WidthKey = "Screenmanager Resolution Width", HeightKey = "Screenmanager Resolution Height", ModeKey = "Screenmanager Fullscreen mode";
+
+		static void Load()
+		{
+			if (s_Loaded) return;
+			s_Loaded = true;
+			int w = PlayerPrefs.GetInt(WidthKey, 0), h = PlayerPrefs.GetInt(HeightKey, 0);
+			if (w > 0 && h > 0) { s_Width = w; s_Height = h; }
+			int m = PlayerPrefs.GetInt(ModeKey, -1);
+			if (Enum.IsDefined(typeof(FullScreenMode), m)) s_Mode = (FullScreenMode)m;
+		}
 
 		static readonly Resolution[] s_Resolutions = Make(
 			800, 600, 1024, 768, 1280, 720, 1280, 800, 1280, 1024, 1366, 768, 1440, 900, 1600, 900, 1680, 1050, 1920, 1080);
@@ -36,31 +50,30 @@ namespace UnityEngine
 		{
 			UnityStandIn.Engine.OnReset += () =>
 			{
-				s_Width = 1920; s_Height = 1080; s_Mode = FullScreenMode.FullScreenWindow;
+				s_Width = 1920; s_Height = 1080; s_Mode = FullScreenMode.FullScreenWindow; s_Loaded = false;
 			};
 		}
 
-		public static int width => s_Width;
-		public static int height => s_Height;
+		public static int width { get { Load(); return s_Width; } }
+		public static int height { get { Load(); return s_Height; } }
 
 		/// <summary>The supported resolutions, smallest first (a plain list of common sizes up to the 1920x1080 desktop).</summary>
 		public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
 		/// <summary>The display's mode: the set size in exclusive full screen, else the 1920x1080 desktop (as Unity reports the desktop in windowed modes).</summary>
-		public static Resolution currentResolution => s_Mode == FullScreenMode.ExclusiveFullScreen
+		public static Resolution currentResolution => Mode == FullScreenMode.ExclusiveFullScreen
 			? new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }
 			: new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+		static FullScreenMode Mode { get { Load(); return s_Mode; } }
 
-		public static bool fullScreen
-		{
-			get => s_Mode != FullScreenMode.Windowed;
-			set => s_Mode = value ? (s_Mode == FullScreenMode.Windowed ? FullScreenMode.FullScreenWindow : s_Mode) : FullScreenMode.Windowed;
-		}
+		/// <summary>Sets the size and mode and keeps them in the player's preferences file, so the next start uses them.</summary>
 		public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate = 0)
 		{
 			if (width <= 0 || height <= 0) return;
+			s_Loaded = true;
 			s_Width = width;
 			s_Height = height;
 			s_Mode = fullscreenMode;
+			PlayerPrefs.SetIntsAndKeep((WidthKey, width), (HeightKey, height), (ModeKey, (int)fullscreenMode));
 		}
 	}
 

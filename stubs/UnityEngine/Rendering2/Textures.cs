@@ -1,16 +1,15 @@
 // Stand-in for UnityEngine (Unity engine): Texture, Texture2D (pixels kept in memory), RenderTexture, CustomRenderTexture, Sprite and their format enums.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, R8 = 63
+		Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, R8 = 63,
 	}
 	public enum RenderTextureFormat
 	{
-		Depth = 1, RGB565 = 4, Default = 7, RFloat = 14
+		Depth = 1, RGB565 = 4, Default = 7, RFloat = 14,
 	}
 
 	public class Texture : Object
@@ -42,8 +41,6 @@ namespace UnityEngine
 		public TextureFormat format { get; private set; }
 		public override int width { get => m_Width; set => throw new NotSupportedException("Texture2D width is read-only."); }
 		public override int height { get => m_Height; set => throw new NotSupportedException("Texture2D height is read-only."); }
-
-		static Color[] Fill(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
 
 		int Index(int x, int y)
 		{

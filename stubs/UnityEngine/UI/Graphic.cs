@@ -21,7 +21,6 @@ namespace UnityEngine.UI
 
 		public virtual Color color { get => m_Color; set => m_Color = value; }
 		public RectTransform rectTransform => transform as RectTransform;
-		public Canvas canvas => GetComponentInParent<Canvas>();
 		public CanvasRenderer canvasRenderer
 		{
 			get
@@ -98,7 +97,6 @@ namespace UnityEngine.UI
 	public class Image : MaskableGraphic
 	{
 		public enum Type { Simple = 0, Filled = 3 }
-		public enum FillMethod { Horizontal = 0, Vertical = 1 }
 
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Type m_Type = Type.Simple;

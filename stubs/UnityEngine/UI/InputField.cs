@@ -9,7 +9,6 @@ namespace UnityEngine.UI
 	/// Return ends a single-line edit: onSubmit then onEndEdit); Escape cancels back to the text it had when focused.</summary>
 	public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
 	{
-		public enum ContentType { Standard = 0, Name = 5, Password = 7, Custom = 9 }
 		public enum InputType { Standard = 0, Password = 2 }
 		public enum CharacterValidation { None = 0, Integer = 1, Decimal = 2, Alphanumeric = 3, Name = 4, EmailAddress = 5 }
 		public enum LineType { SingleLine = 0, MultiLineNewline = 2 }

@@ -28,8 +28,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode {  }
-		public enum ScreenMatchMode {  }
 		[SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800, 600);
 		public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
 	}
