@@ -46,6 +46,8 @@ public class J20SurvivalWavesTests
 			_out.WriteLine("teams " + human.iTeamID + " " + ai.iTeamID);
 			const string info = "Canvas/PlayerUI/TopUIPanel/SurvivalMode/SurvivalInfo/";
 			Assert.True(GameObject.Find(info + "Wave/Counter") != null, "the survival counters are not shown");
+			// The base's bars are grouped under the map's bar parents.
+			Assert.True(Engine.StepUntil(() => GameObject.Find("HPBars/BuildingHPBars").transform.childCount > 0, 300), "the base has no health bar");
 
 			// The waves: time runs 8x (the game's speed control) to reach them quickly.
 			Time.timeScale = 8f;

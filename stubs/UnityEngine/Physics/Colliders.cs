@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity physics): Collider family (box, sphere, capsule, mesh, character controller), Rigidbody, Collision, ContactPoint.
+// Stand-in for UnityEngine (Unity physics): Collider family (box, sphere, capsule, mesh, character controller), Rigidbody.
 using System;
 
 using UnityStandIn;

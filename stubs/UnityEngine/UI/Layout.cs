@@ -1,10 +1,10 @@
-// Stand-in for UnityEngine.UI (Unity UI): layout components as setting holders (no layout is computed), LayoutRebuilder, CanvasScaler, GraphicRaycaster, Shadow/Outline.
+// Stand-in for UnityEngine.UI (Unity UI): layout components as setting holders (no layout is computed), CanvasScaler, GraphicRaycaster, Shadow/Outline.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	/// <summary>Base of the layout groups: holds its settings; children keep the positions they are given.</summary>
+	/// <summary>Base of the layout groups: children keep the positions they are given.</summary>
 	public abstract class LayoutGroup : UIBehaviour
 	{
 	}
