@@ -34,7 +34,6 @@ namespace Pathfinding
 	/// <summary>Which nodes a nearest-node query may return.</summary>
 	public class NNConstraint
 	{
-
 		/// <summary>A new constraint that accepts walkable nodes.</summary>
 		public static NNConstraint Default { get { return new NNConstraint(); } }
 	}

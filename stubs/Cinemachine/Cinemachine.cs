@@ -18,7 +18,6 @@ namespace Cinemachine
 	/// <summary>On the camera: the active virtual camera is the enabled one with the highest priority; the camera follows its transform.</summary>
 	public class CinemachineBrain : MonoBehaviour
 	{
-
 		public CinemachineVirtualCameraBase ActiveVirtualCamera
 		{
 			get

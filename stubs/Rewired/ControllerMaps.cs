@@ -208,20 +208,6 @@ namespace Rewired
 			_elementMaps.Add(m);
 		}
 
-		internal ControllerMap Clone(int newControllerId)
-		{
-			ControllerMap copy = Create(controllerType, newControllerId, categoryId, layoutId);
-			copy.enabled = enabled;
-			foreach (ActionElementMap m in _elementMaps)
-			{
-				ActionElementMap c = new ActionElementMap();
-				c.Set(m.actionId, m.elementType, m.elementIdentifierId, m.axisRange, m.axisContribution, m.invert, m.keyCode, m.modifierKeyFlags);
-				c.enabled = m.enabled;
-				copy.AddElementMap(c);
-			}
-			return copy;
-		}
-
 		private ControllerElementType ElementTypeFor(ElementAssignment a)
 		{
 			if (controllerType == ControllerType.Mouse)

@@ -42,11 +42,6 @@ namespace Rewired
 		public float buttonDeadZone { get; set; }
 		public float buttonDoubleClickSpeed { get; set; } = 0.3f;
 
-		internal InputBehavior Clone()
-		{
-			return (InputBehavior)MemberwiseClone();
-		}
-
 		public string ToXmlString()
 		{
 			XElement e = new XElement("InputBehavior",

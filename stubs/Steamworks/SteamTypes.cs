@@ -61,11 +61,6 @@ namespace Steamworks
 	{
 		public ulong m_GameID;
 
-		public CGameID(ulong GameID)
-		{
-			m_GameID = GameID;
-		}
-
 		public CGameID(AppId_t nAppID)
 		{
 			// An app's game id keeps the app id in the low 24 bits (type "app" is 0 in the high bits).

@@ -1,15 +1,13 @@
-// Stand-in for TextMeshPro (TMPro namespace): TMP_Text, TextMeshProUGUI, the font and sprite assets and the text enums - text state kept, nothing is meshed or drawn.
+// Stand-in for TextMeshPro (TMPro namespace): TMP_Text, TextMeshProUGUI, the font and sprite assets - text state kept, nothing is meshed or drawn.
 
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-
 	/// <summary>Base of the TextMeshPro assets. These are art: Resources.Load gives a blank named placeholder when there is no file.</summary>
 	public abstract class TMP_Asset : UnityEngine.Object
 	{
-		public Material material;
 	}
 
 	public class TMP_FontAsset : TMP_Asset

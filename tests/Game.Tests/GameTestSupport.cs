@@ -112,9 +112,10 @@ internal static class GameTestSupport
 		}
 	}
 
-	/// <summary>The Steam callbacks of a dropped singleton (SteamConnect, the profiles) would answer too.</summary>
+	/// <summary>A dropped Steam callback, or those of a dropped singleton (SteamConnect, the profiles), would answer too.</summary>
 	static void DisposeSteamCallbacks(object dropped)
 	{
+		if (dropped is IDisposable callback && dropped.GetType().Namespace == "Steamworks") callback.Dispose();
 		if (dropped == null || dropped.GetType().Assembly != s_game) return;
 		for (Type t = dropped.GetType(); t != null && t.Assembly == s_game; t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(Members))

@@ -13,30 +13,6 @@ using Xunit;
 /// </summary>
 public class J19J23MatchEndHudSoundFogTests
 {
-	/// <summary>
-	/// SkirmishSession, after dropping the statics its reset leaves from an earlier boot.
-	/// </summary>
-	internal static SkirmishSession NewSession()
-	{
-		ForgetLeftoverSingletons();
-		return new SkirmishSession();
-	}
-
-	/// <summary>
-	/// The plain (non-engine) singletons whose static field SkirmishSession's reset does not name:
-	/// each would keep engine objects destroyed by an earlier boot (alert prefab, pooled audio
-	/// sources) or stay half-cleared (texts, analytics).
-	/// </summary>
-	internal static void ForgetLeftoverSingletons()
-	{
-		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-		typeof(Language).GetField("_defaultTexts", flags).SetValue(null, null);
-		typeof(Language).GetField("_currentTexts", flags).SetValue(null, null);
-		typeof(AlertManager).GetField("alertManager", flags).SetValue(null, null);
-		typeof(SoundManager).GetField("soundManager", flags).SetValue(null, null);
-		typeof(UnityAnalyticsDataManager).GetField("_initialized", flags).SetValue(null, false);
-	}
-
 	static string Text(string path)
 	{
 		GameObject g = GameObject.Find(path);
@@ -50,7 +26,7 @@ public class J19J23MatchEndHudSoundFogTests
 	[Fact]
 	public void DestroyingTheEnemyBaseWinsAndContinueReturnsToTheMenu()
 	{
-		using (var s = NewSession())
+		using (var s = new SkirmishSession())
 		{
 			BaseEntity settlement = s.Entities(s.Enemy).Single(e => e.HasBuildingComponent);
 			Vector3 at = settlement.transform.position;
@@ -113,7 +89,7 @@ public class J19J23MatchEndHudSoundFogTests
 	[Fact]
 	public void LosingEveryBuildingIsDefeat()
 	{
-		using (var s = NewSession())
+		using (var s = new SkirmishSession())
 		{
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
 			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", home + new Vector3(6, 0, 0));
@@ -152,7 +128,7 @@ public class J19J23MatchEndHudSoundFogTests
 	[Fact]
 	public void CapturedShrineGivesPowerAndWinsKingOfTheHill()
 	{
-		using (var s = NewSession())
+		using (var s = new SkirmishSession())
 		{
 			// A shrine between the bases, and the hill mode's counters (as a hill map has them).
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
@@ -188,7 +164,7 @@ public class J19J23MatchEndHudSoundFogTests
 	[Fact]
 	public void HudShowsResourcesPopulationSelectionAndAttackAlert()
 	{
-		using (var s = NewSession())
+		using (var s = new SkirmishSession())
 		{
 			const string bar = "Canvas/PlayerUI/TopUIPanel/ResourceBar/";
 			Engine.Step(2);
@@ -231,7 +207,7 @@ public class J19J23MatchEndHudSoundFogTests
 	[Fact]
 	public void MusicVolumeFollowsTheSetting()
 	{
-		using (var s = NewSession())
+		using (var s = new SkirmishSession())
 		{
 			AudioSource music = null;
 			Assert.True(Engine.StepUntil(() => (music = Object.FindObjectsOfType<AudioSource>().FirstOrDefault(a => a.isPlaying && a.clip != null && a.clip.name == "LevelMusic")) != null, 120), "the level music does not play: " + string.Join(", ", AudioLog.Played.Select(e => e.Source + ":" + e.Clip)) + " enabled " + SettingsSave.Instance.musicEnabled);
@@ -258,7 +234,7 @@ public class J19J23MatchEndHudSoundFogTests
 	[Fact]
 	public void EnemyOutOfSightIsHiddenUntilAUnitComesNear()
 	{
-		using (var s = NewSession())
+		using (var s = new SkirmishSession())
 		{
 			Vector3 enemyHome = s.Enemy.oSpawnpoint.transform.position;
 			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", enemyHome + new Vector3(5, 0, 5));

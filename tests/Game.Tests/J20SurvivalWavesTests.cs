@@ -29,11 +29,8 @@ public class J20SurvivalWavesTests
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
 		try
 		{
-			// Booted and reset as the skirmish tests do (SkirmishSession's statics reset).
-			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-			J19J23MatchEndHudSoundFogTests.ForgetLeftoverSingletons();
 			Engine.Reset();
-			typeof(SkirmishSession).GetMethod("ForgetGameStatics", flags).Invoke(null, null);
+			GameTestSupport.ForgetGameStatics();
 			Engine.Boot("GameScene");
 			Assert.True(Engine.StepUntil(() => MainMenuWindow.instance != null && GameObject.Find("Canvas/MainMenu") != null, 600), "the main menu did not open");
 
@@ -89,7 +86,7 @@ public class J20SurvivalWavesTests
 		{
 			Time.timeScale = 1f;
 			Engine.Reset();
-			typeof(SkirmishSession).GetMethod("ForgetGameStatics", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+			GameTestSupport.ForgetGameStatics();
 			GameState.SurvivalMode = false;
 			Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
 			try { Directory.Delete(dataPath, true); } catch (Exception) { }

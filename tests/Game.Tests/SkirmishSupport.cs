@@ -29,7 +29,7 @@ internal sealed class SkirmishSession : IDisposable
 		// The game's singletons and loaded data start as in a new process (assets of an earlier
 		// boot are destroyed by the engine's reset).
 		Engine.Reset();
-		ForgetGameStatics();
+		GameTestSupport.ForgetGameStatics();
 		Engine.Boot("GameScene");
 		Assert.True(Engine.StepUntil(() => MainMenuWindow.instance != null && GameObject.Find("Canvas/MainMenu") != null, 600), "the main menu did not open");
 
@@ -44,9 +44,6 @@ internal sealed class SkirmishSession : IDisposable
 		Human = (HumanPlayer)WarpartyPlayer.Local;
 		Enemy = WarpartyPlayer.AllGamePlayers.First(p => p != Human);
 	}
-
-	/// <summary>The game's statics as a new process has them (J20 calls this by name).</summary>
-	static void ForgetGameStatics() => GameTestSupport.ForgetGameStatics();
 
 	static Button StartButton()
 	{
@@ -103,7 +100,7 @@ internal sealed class SkirmishSession : IDisposable
 	{
 		InputSim.Reset();
 		Engine.Reset();
-		ForgetGameStatics();
+		GameTestSupport.ForgetGameStatics();
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
 		try { Directory.Delete(_dataPath, true); } catch (Exception) { }
 	}

@@ -56,7 +56,6 @@ namespace ExitGames.Client.Photon
 	/// <summary>How an operation or event is sent (reliability, encryption, channel).</summary>
 	public struct SendOptions
 	{
-
 		public DeliveryMode DeliveryMode;
 		public bool Encrypt;
 		public byte Channel;

@@ -15,30 +15,11 @@ namespace UnityEngine.AI
 		Box = 1
 	}
 
-	public struct NavMeshHit
-	{
-		public Vector3 position { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
-		public int mask { get; set; }
-		public bool hit { get; set; }
-	}
-
 	public sealed class NavMeshPath
 	{
 		internal Vector3[] m_Corners = new Vector3[0];
 		internal NavMeshPathStatus m_Status = NavMeshPathStatus.PathInvalid;
 		public NavMeshPathStatus status { get { return m_Status; } }
-
-		internal float Length
-		{
-			get
-			{
-				float len = 0f;
-				for (int i = 1; i < m_Corners.Length; i++) len += Vector3.Distance(m_Corners[i - 1], m_Corners[i]);
-				return len;
-			}
-		}
 	}
 
 	/// <summary>
@@ -90,13 +71,6 @@ namespace UnityEngine.AI
 			path.m_Corners = new[] { OnGround(sourcePosition), OnGround(targetPosition) };
 			path.m_Status = NavMeshPathStatus.PathComplete;
 			return true;
-		}
-
-		/// <summary>Nothing blocks the way: returns false with the hit at the target.</summary>
-		public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
-		{
-			hit = new NavMeshHit { position = targetPosition, normal = Vector3.zero, distance = Vector3.Distance(sourcePosition, targetPosition), mask = 1, hit = false };
-			return false;
 		}
 	}
 

@@ -58,12 +58,6 @@ namespace UnityEngine.AI
 			}
 		}
 
-		public Vector3 destination
-		{
-			get { return m_HasPath ? m_Destination : transform.position; }
-			set { SetDestination(value); }
-		}
-
 		public NavMeshPath path
 		{
 			get
@@ -115,11 +109,6 @@ namespace UnityEngine.AI
 
 		[Obsolete("Set isStopped to false instead.")]
 		public void Resume() { isStopped = false; }
-
-		public bool Raycast(Vector3 targetPosition, out NavMeshHit hit)
-		{
-			return NavMesh.Raycast(transform.position, targetPosition, out hit, areaMask);
-		}
 
 		static void TickAll()
 		{

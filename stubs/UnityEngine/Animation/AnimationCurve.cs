@@ -6,18 +6,9 @@ namespace UnityEngine
 	public enum WrapMode
 	{
 		Default = 0,
-		Once = 1,
 		Loop = 2,
 		PingPong = 4,
 		ClampForever = 8
-	}
-
-	public enum WeightedMode
-	{
-		None = 0,
-		In = 1,
-		Out = 2,
-		Both = 3
 	}
 
 	[Serializable]
@@ -27,29 +18,6 @@ namespace UnityEngine
 		public float value;
 		public float inTangent;
 		public float outTangent;
-		public float inWeight;
-		public float outWeight;
-		public WeightedMode weightedMode;
-
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			this.time = time;
-			this.value = value;
-			this.inTangent = inTangent;
-			this.outTangent = outTangent;
-			inWeight = 1f / 3f;
-			outWeight = 1f / 3f;
-			weightedMode = WeightedMode.None;
-		}
-
-		public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
-			: this(time, value, inTangent, outTangent)
-		{
-			this.inWeight = inWeight;
-			this.outWeight = outWeight;
-		}
 	}
 
 	/// <summary>
@@ -65,12 +33,6 @@ namespace UnityEngine
 		public WrapMode postWrapMode = WrapMode.ClampForever;
 
 		public AnimationCurve() { }
-
-		public AnimationCurve(params Keyframe[] keys)
-		{
-			this.keys = keys != null ? (Keyframe[])keys.Clone() : new Keyframe[0];
-			Sort();
-		}
 
 		public int length { get { return keys != null ? keys.Length : 0; } }
 

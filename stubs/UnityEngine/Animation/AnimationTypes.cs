@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity animation): AnimationClip, AnimationEvent, AnimatorControllerParameter, AnimatorStateInfo, legacy Animation, Avatar.
+// Stand-in for UnityEngine (Unity animation): AnimationClip, AnimationEvent, AnimatorControllerParameter, AnimatorStateInfo, legacy Animation.
 using System;
 using System.Collections;
 
@@ -18,11 +18,6 @@ namespace UnityEngine
 	{
 		Normal = 0,
 		UnscaledTime = 2
-	}
-
-	public enum PlayMode
-	{
-		StopSameLayer = 0
 	}
 
 	/// <summary>A parameter of a controller: name, type and default. Data files list these in the controller.</summary>
@@ -64,9 +59,6 @@ namespace UnityEngine
 
 		[NonSerialized] internal AnimatorStateInfo m_StateInfo;
 		[NonSerialized] internal AnimationClip m_Clip;
-
-		/// <summary>Alias of functionName (the stand-in's data files may write "function").</summary>
-		public string function { get { return functionName; } set { functionName = value; } }
 	}
 
 	public class Motion : Object
@@ -83,11 +75,6 @@ namespace UnityEngine
 		public AnimationEvent[] events = new AnimationEvent[0];
 
 		public override bool isLooping { get { return loop || wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; } }
-		public bool empty { get { return false; } }
-	}
-
-	public class Avatar : Object
-	{
 	}
 
 	public struct AnimatorStateInfo
@@ -103,7 +90,6 @@ namespace UnityEngine
 		public int shortNameHash { get { return m_ShortName; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
-		public float speed { get { return m_Speed; } }
 		public bool loop { get { return m_Loop; } }
 
 		public bool IsName(string name)
@@ -133,53 +119,10 @@ namespace UnityEngine
 			AnimatorRuntime.RegisterLegacy(this);
 		}
 
-		public bool IsPlaying(string name)
-		{
-			return m_Playing != null && m_Playing.name == name;
-		}
-
-		AnimationClip Find(string name)
-		{
-			if (clip != null && clip.name == name) return clip;
-			if (clips != null)
-				foreach (AnimationClip c in clips)
-					if (c != null && c.name == name) return c;
-			return null;
-		}
-
-		public bool Play()
-		{
-			return Play(PlayMode.StopSameLayer);
-		}
-
-		public bool Play(PlayMode mode)
-		{
-			if (clip == null) return false;
-			Start(clip);
-			return true;
-		}
-
-		public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
-		{
-			AnimationClip c = Find(animation);
-			if (c == null)
-			{
-				Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
-				return false;
-			}
-			Start(c);
-			return true;
-		}
-
 		public void Stop()
 		{
 			m_Playing = null;
 			m_Time = 0f;
-		}
-
-		public void Stop(string name)
-		{
-			if (IsPlaying(name)) Stop();
 		}
 
 		public IEnumerator GetEnumerator()

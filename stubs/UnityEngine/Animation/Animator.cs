@@ -15,7 +15,6 @@ namespace UnityEngine
 	{
 		public float speed = 1f;
 		public AnimatorUpdateMode updateMode = AnimatorUpdateMode.Normal;
-		public Avatar avatar;
 		public bool fireEvents = true;
 		public bool logWarnings = true;
 		[SerializeField] RuntimeAnimatorController m_Controller;

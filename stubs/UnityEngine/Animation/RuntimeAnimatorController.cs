@@ -134,11 +134,6 @@ namespace UnityEngine
 
 		public AnimatorOverrideController() { }
 
-		public AnimatorOverrideController(RuntimeAnimatorController controller)
-		{
-			m_Controller = controller;
-		}
-
 		internal override RuntimeAnimatorController Definition
 		{
 			get { return m_Controller != null ? m_Controller.Definition : this; }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum AudioRolloffMode { Linear = 1, Custom = 2 }
+	public enum AudioRolloffMode { Linear = 1 }
 
 	/// <summary>Clip data: a length (samples / frequency). A blank clip (placeholder) has length 0.</summary>
 	public sealed class AudioClip : Object
@@ -13,17 +13,8 @@ namespace UnityEngine
 		public AudioClip() { }
 
 		public int samples { get; private set; }
-		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
 		public float length => frequency > 0 ? (float)samples / frequency : 0f;
-
-		/// <summary>A silent clip of the given length in samples.</summary>
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-		{
-			if (channels <= 0) throw new ArgumentException("Number of channels must be greater than zero.");
-			if (frequency <= 0) throw new ArgumentException("Frequency must be greater than zero.");
-			return new AudioClip { name = name, samples = Math.Max(0, lengthSamples), channels = channels, frequency = frequency };
-		}
 	}
 
 	public sealed class AudioListener : Behaviour

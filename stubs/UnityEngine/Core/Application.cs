@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, PS4 = 25, Switch = 32
+		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, Switch = 32
 	}
 
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
@@ -63,18 +63,12 @@ namespace UnityEngine
 		public static string version => ProjectSettings.Version;
 		public static string productName => ProjectSettings.ProductName;
 		public static string companyName => ProjectSettings.CompanyName;
-		public static string identifier => "com." + companyName + "." + productName;
 		public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
 		public static bool isEditor => false;
 		public static bool isFocused { get; internal set; } = true;
 		public static int targetFrameRate { get; set; } = -1;
 
 		internal static readonly System.Collections.Generic.List<string> s_OpenedUrls = new System.Collections.Generic.List<string>();
-		public static void OpenURL(string url)
-		{
-			lock (s_OpenedUrls) s_OpenedUrls.Add(url);
-			Debug.Log("[Application.OpenURL] " + url);
-		}
 
 		public static void Quit() => Engine.RequestQuit(0);
 

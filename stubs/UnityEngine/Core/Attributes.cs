@@ -6,7 +6,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public abstract class PropertyAttribute : Attribute
 	{
-		public int order { get; set; }
 	}
 
 	public sealed class SerializeField : Attribute { }
@@ -46,7 +45,6 @@ namespace UnityEngine
 		public Type m_Type2;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
@@ -64,11 +62,8 @@ namespace UnityEngine
 	public sealed class ContextMenu : Attribute
 	{
 		public readonly string menuItem;
-		public readonly bool validate;
 		public readonly int priority;
 		public ContextMenu(string itemName) { menuItem = itemName; }
-		public ContextMenu(string itemName, bool isValidateFunction) { menuItem = itemName; validate = isValidateFunction; }
-		public ContextMenu(string itemName, bool isValidateFunction, int priority) { menuItem = itemName; validate = isValidateFunction; this.priority = priority; }
 	}
 }
 

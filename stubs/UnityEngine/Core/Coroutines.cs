@@ -92,16 +92,6 @@ namespace UnityEngine
 		public int priority { get; set; }
 		public bool allowSceneActivation { get => m_AllowActivation; set => m_AllowActivation = value; }
 
-		public event Action<AsyncOperation> completed
-		{
-			add
-			{
-				if (m_IsDone) value(this);
-				else m_Completed += value;
-			}
-			remove => m_Completed -= value;
-		}
-
 		internal void Complete()
 		{
 			if (m_IsDone) return;
@@ -259,11 +249,6 @@ namespace UnityStandIn
 		internal static void Stop(MonoBehaviour owner, Coroutine routine)
 		{
 			if (routine != null && s_Running.Contains(routine)) Finish(routine);
-		}
-		internal static void Stop(MonoBehaviour owner, string methodName)
-		{
-			foreach (var co in s_Running.ToArray())
-				if (co.m_Owner == (object)owner && co.m_MethodName == methodName) Finish(co);
 		}
 		internal static void StopAll(MonoBehaviour owner)
 		{

@@ -69,8 +69,6 @@ namespace UnityEngine
 			catch (Exception e) { Console.Out.WriteLine("[Exception] in log callback: " + e); }
 		}
 
-		static string S(object m) => m == null ? "Null" : m.ToString();
-
 		public static void Log(object message) => s_Logger.Log(LogType.Log, message);
 		public static void Log(object message, Object context) => s_Logger.Log(LogType.Log, message);
 		public static void LogWarning(object message) => s_Logger.Log(LogType.Warning, message);
@@ -78,11 +76,5 @@ namespace UnityEngine
 		public static void LogError(object message) => s_Logger.Log(LogType.Error, message);
 		public static void LogError(object message, Object context) => s_Logger.Log(LogType.Error, message);
 		public static void LogException(Exception exception) => s_Logger.LogException(exception);
-
-		public static void Assert(bool condition) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
-		public static void Assert(bool condition, string message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
-		public static void Assert(bool condition, Object context) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
-		public static void Assert(bool condition, object message, Object context) { if (!condition) s_Logger.Log(LogType.Assert, message); }
 	}
 }

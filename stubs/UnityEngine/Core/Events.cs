@@ -162,7 +162,6 @@ namespace UnityEngine.Events
 	{
 		public UnityEvent() { }
 		internal override Type[] ArgumentTypes => new[] { typeof(T0), typeof(T1), typeof(T2), typeof(T3) };
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) => InvokeAll(new object[] { arg0, arg1, arg2, arg3 }, c => c(arg0, arg1, arg2, arg3));
 	}
 }
 

@@ -19,7 +19,6 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false, null) { }
-		public GameObject(string name, params Type[] components) : this(name, false, components) { }
 
 		internal GameObject(string name, bool asset, Type[] components)
 		{

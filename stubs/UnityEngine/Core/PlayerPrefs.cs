@@ -8,7 +8,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-
 	public class PlayerPrefs
 	{
 		static readonly object s_Lock = new object();

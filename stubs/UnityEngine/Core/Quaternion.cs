@@ -22,7 +22,6 @@ namespace UnityEngine
 			get => ToEuler(this);
 			set => this = Euler(value);
 		}
-		public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
 
 		public static Quaternion Normalize(Quaternion q)
 		{

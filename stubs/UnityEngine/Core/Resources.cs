@@ -53,15 +53,5 @@ namespace UnityEngine
 			return Runtime.TypedArray(type, list);
 		}
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
-
-		public static void UnloadAsset(Object assetToUnload)
-		{
-			if (assetToUnload is GameObject || assetToUnload is Component)
-			{
-				Debug.LogError("UnloadAsset may only be used on individual assets and can not be used on GameObject's / Components / AssetBundles or GameManagers");
-				return;
-			}
-			Assets.Forget(assetToUnload);
-		}
 	}
 }

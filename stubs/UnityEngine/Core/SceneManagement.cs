@@ -15,8 +15,6 @@ namespace UnityEngine.SceneManagement
 		[SerializeField] int m_Handle;
 		internal Scene(int handle) { m_Handle = handle; }
 		internal SceneData Data => SceneList.Get(m_Handle);
-
-		public int handle => m_Handle;
 		public bool IsValid() => Data != null && Data.valid;
 		public string name { get => Data?.name; set { if (Data != null) Data.name = value; } }
 		public string path => Data?.path;

@@ -9,14 +9,10 @@ namespace UnityEngine
 		public int x;
 		public int y;
 		public Vector2Int(int x, int y) { this.x = x; this.y = y; }
-		public static Vector2Int zero => new Vector2Int(0, 0);
-		public static Vector2Int one => new Vector2Int(1, 1);
 		public static Vector2Int up => new Vector2Int(0, 1);
 		public static Vector2Int down => new Vector2Int(0, -1);
 		public static Vector2Int left => new Vector2Int(-1, 0);
 		public static Vector2Int right => new Vector2Int(1, 0);
-		public float magnitude => (float)Math.Sqrt(x * x + y * y);
-		public static float Distance(Vector2Int a, Vector2Int b) => (a - b).magnitude;
 		public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
 		public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
 		public static Vector2Int operator *(Vector2Int a, int d) => new Vector2Int(a.x * d, a.y * d);
@@ -35,10 +31,6 @@ namespace UnityEngine
 		public int y;
 		public int z;
 		public Vector3Int(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
-		public static Vector3Int zero => new Vector3Int(0, 0, 0);
-		public static Vector3Int one => new Vector3Int(1, 1, 1);
-		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
-		public static float Distance(Vector3Int a, Vector3Int b) => (a - b).magnitude;
 		public static Vector3Int operator +(Vector3Int a, Vector3Int b) => new Vector3Int(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3Int operator *(Vector3Int a, int d) => new Vector3Int(a.x * d, a.y * d, a.z * d);

@@ -58,7 +58,6 @@ namespace UnityEngine.Analytics
 
 	public static class AnalyticsEvent
 	{
-
 		public static AnalyticsResult Custom(string eventName, IDictionary<string, object> eventData = null)
 		{
 			return Analytics.CustomEvent(eventName, eventData);

@@ -7,8 +7,6 @@ namespace UnityEngine
 	public struct PropertyName : IEquatable<PropertyName>
 	{
 		internal string m_Name;
-
-		public PropertyName(string name) { m_Name = name ?? ""; }
 		public bool Equals(PropertyName other) { return (m_Name ?? "") == (other.m_Name ?? ""); }
 		public override bool Equals(object other) { return other is PropertyName && Equals((PropertyName)other); }
 		public override int GetHashCode() { return (m_Name ?? "").GetHashCode(); }
@@ -50,19 +48,13 @@ namespace UnityEngine.Playables
 
 	public interface IPlayableBehaviour
 	{
-		void OnGraphStart(Playable playable);
-		void OnGraphStop(Playable playable);
 		void OnPlayableCreate(Playable playable);
-		void OnPlayableDestroy(Playable playable);
 	}
 
 	[Serializable]
 	public abstract class PlayableBehaviour : IPlayableBehaviour, ICloneable
 	{
-		public virtual void OnGraphStart(Playable playable) { }
-		public virtual void OnGraphStop(Playable playable) { }
 		public virtual void OnPlayableCreate(Playable playable) { }
-		public virtual void OnPlayableDestroy(Playable playable) { }
 		public virtual object Clone() { return MemberwiseClone(); }
 	}
 
@@ -75,14 +67,12 @@ namespace UnityEngine.Playables
 		public double Time;
 		public double Duration = double.MaxValue;
 		public PlayState State = PlayState.Playing;
-		public bool Destroyed;
 	}
 
 	internal sealed class GraphData
 	{
 		public IExposedPropertyTable Resolver;
 		public readonly List<PlayableNode> Nodes = new List<PlayableNode>();
-		public bool Playing;
 		public string Name;
 	}
 
@@ -90,36 +80,8 @@ namespace UnityEngine.Playables
 	{
 		internal GraphData m_Data;
 
-		public static PlayableGraph Create() { return Create(null); }
-		public static PlayableGraph Create(string name) { return new PlayableGraph { m_Data = new GraphData { Name = name } }; }
-
 		public bool IsValid() { return m_Data != null; }
 		public IExposedPropertyTable GetResolver() { return m_Data != null ? m_Data.Resolver : null; }
-
-		public void Play()
-		{
-			if (m_Data == null || m_Data.Playing) return;
-			m_Data.Playing = true;
-			foreach (PlayableNode n in m_Data.Nodes.ToArray())
-				if (n.Behaviour != null) n.Behaviour.OnGraphStart(new Playable { m_Node = n });
-		}
-
-		public void Stop()
-		{
-			if (m_Data == null || !m_Data.Playing) return;
-			m_Data.Playing = false;
-			foreach (PlayableNode n in m_Data.Nodes.ToArray())
-				if (n.Behaviour != null) n.Behaviour.OnGraphStop(new Playable { m_Node = n });
-		}
-
-		public void Destroy()
-		{
-			if (m_Data == null) return;
-			Stop();
-			foreach (PlayableNode n in m_Data.Nodes.ToArray()) new Playable { m_Node = n }.Destroy();
-			m_Data.Nodes.Clear();
-			m_Data = null;
-		}
 	}
 
 	public struct Playable : IEquatable<Playable>
@@ -132,15 +94,7 @@ namespace UnityEngine.Playables
 		{
 			return new Playable { m_Node = PlayableFactory.NewNode(graph, null, inputCount) };
 		}
-		public void Play() { if (m_Node != null) m_Node.State = PlayState.Playing; }
 		public void Pause() { if (m_Node != null) m_Node.State = PlayState.Paused; }
-
-		public void Destroy()
-		{
-			if (m_Node == null || m_Node.Destroyed) return;
-			m_Node.Destroyed = true;
-			if (m_Node.Behaviour != null) m_Node.Behaviour.OnPlayableDestroy(this);
-		}
 
 		public bool Equals(Playable other) { return ReferenceEquals(m_Node, other.m_Node); }
 		public override bool Equals(object obj) { return obj is Playable && Equals((Playable)obj); }
@@ -178,12 +132,6 @@ namespace UnityEngine.Playables
 		{
 			return new ScriptPlayable<T> { m_Node = PlayableFactory.NewNode(graph, new T(), inputCount) };
 		}
-
-		public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
-		{
-			T behaviour = template == null ? new T() : (template is ICloneable c ? (T)c.Clone() : template);
-			return new ScriptPlayable<T> { m_Node = PlayableFactory.NewNode(graph, behaviour, inputCount) };
-		}
 		public void SetInputCount(int value) { PlayableFactory.SetInputCount(m_Node, value); }
 
 		public static implicit operator Playable(ScriptPlayable<T> playable) { return new Playable { m_Node = playable.m_Node }; }
@@ -195,11 +143,9 @@ namespace UnityEngine.Playables
 
 	public interface IPlayableAsset
 	{
-		double duration { get; }
 	}
 
 	public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
 	{
-		public virtual double duration { get { return 0d; } }
 	}
 }

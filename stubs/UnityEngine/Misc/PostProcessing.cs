@@ -1,9 +1,8 @@
-// Stand-in for UnityEngine.PostProcessing (Post Processing Stack v1): the profile asset with its effect models, and the camera behaviour holding it.
+// Stand-in for UnityEngine.PostProcessing (Post Processing Stack v1): the profile asset and the camera behaviour holding it.
 
 namespace UnityEngine.PostProcessing
 {
-
-	/// <summary>A post-processing profile: which effects are on and their settings (depth of field, the one the game's camera tunes).</summary>
+	/// <summary>A post-processing profile asset (no effect settings are read).</summary>
 	public class PostProcessingProfile : ScriptableObject
 	{
 	}

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Timeline (Unity Timeline package): tracks holding clips of playable assets, the track attributes, a timeline asset.
+// Stand-in for UnityEngine.Timeline (Unity Timeline package): tracks holding clips of playable assets, and the track attributes.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Playables;
@@ -36,7 +36,6 @@ namespace UnityEngine.Timeline
 		public string displayName = "";
 		public double start;
 		public double duration = 5d;
-		public double timeScale = 1d;
 		public double end { get { return start + duration; } }
 		[NonSerialized] internal TrackAsset m_Parent;
 	}
@@ -57,31 +56,6 @@ namespace UnityEngine.Timeline
 		public virtual Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
 		{
 			return Playable.Create(graph, inputCount);
-		}
-
-		public override double duration
-		{
-			get
-			{
-				double end = 0d;
-				foreach (TimelineClip c in GetClips()) end = Math.Max(end, c.end);
-				return end;
-			}
-		}
-	}
-
-	public class TimelineAsset : PlayableAsset
-	{
-		public List<TrackAsset> tracks = new List<TrackAsset>();
-
-		public override double duration
-		{
-			get
-			{
-				double end = 0d;
-				if (tracks != null) foreach (TrackAsset t in tracks) if (t != null) end = Math.Max(end, t.duration);
-				return end;
-			}
 		}
 	}
 }

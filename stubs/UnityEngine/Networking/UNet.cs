@@ -19,7 +19,6 @@ namespace UnityEngine.Networking
 	{
 		public NetworkInstanceId(uint value) { Value = value; }
 		public uint Value { get; }
-		public static NetworkInstanceId Invalid { get { return new NetworkInstanceId(uint.MaxValue); } }
 		public bool Equals(NetworkInstanceId other) { return Value == other.Value; }
 		public override bool Equals(object obj) { return obj is NetworkInstanceId && Equals((NetworkInstanceId)obj); }
 		public override int GetHashCode() { return (int)Value; }
@@ -37,23 +36,14 @@ namespace UnityEngine.Networking
 
 		public bool isServer { get { return isActiveAndEnabled; } }
 		public bool isClient { get { return isActiveAndEnabled && !serverOnly; } }
-		public bool isLocalPlayer { get { return false; } }
 		public NetworkInstanceId netId { get { return new NetworkInstanceId((uint)gameObject.GetInstanceID()); } }
 	}
 
 	public class NetworkBehaviour : MonoBehaviour
 	{
-		NetworkIdentity Identity { get { return GetComponent<NetworkIdentity>(); } }
-
 		public bool isServer { get { return isActiveAndEnabled; } }
 		public bool isClient { get { return isActiveAndEnabled; } }
-		public bool isLocalPlayer { get { NetworkIdentity id = Identity; return id != null && id.isLocalPlayer; } }
 		public NetworkInstanceId netId { get { return new NetworkInstanceId((uint)gameObject.GetInstanceID()); } }
-
-		public virtual void OnStartServer() { }
-		public virtual void OnStartClient() { }
-		public virtual void OnStartLocalPlayer() { }
-		public virtual void OnStartAuthority() { }
 	}
 
 	/// <summary>A binary message writer (strings and integers as in UNet: packed, little-endian).</summary>
@@ -63,9 +53,6 @@ namespace UnityEngine.Networking
 		readonly BinaryWriter m_Writer;
 
 		public NetworkWriter() { m_Writer = new BinaryWriter(m_Stream, new UTF8Encoding(false)); }
-
-		public short Position { get { return (short)m_Stream.Position; } }
-		public byte[] ToArray() { m_Writer.Flush(); return m_Stream.ToArray(); }
 
 		public void WritePackedUInt32(uint value)
 		{
@@ -110,16 +97,12 @@ namespace UnityEngine.Networking
 		}
 
 		public NetworkReader() : this(new byte[0]) { }
-		public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
 
 		public NetworkReader(byte[] buffer)
 		{
 			m_Stream = new MemoryStream(buffer ?? new byte[0], false);
 			m_Reader = new BinaryReader(m_Stream, new UTF8Encoding(false));
 		}
-
-		public uint Position { get { return (uint)m_Stream.Position; } }
-		public int Length { get { return (int)m_Stream.Length; } }
 
 		public uint ReadPackedUInt32()
 		{
@@ -135,20 +118,6 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		public ulong ReadPackedUInt64()
-		{
-			ulong result = 0;
-			int shift = 0;
-			while (true)
-			{
-				byte b = m_Reader.ReadByte();
-				result |= (ulong)(b & 0x7F) << shift;
-				if ((b & 0x80) == 0) return result;
-				shift += 7;
-				if (shift > 63) throw new IndexOutOfRangeException("ReadPackedUInt64() failure");
-			}
-		}
-
 		public string ReadString()
 		{
 			ushort n = m_Reader.ReadUInt16();
@@ -157,7 +126,6 @@ namespace UnityEngine.Networking
 		}
 
 		public bool ReadBoolean() { return m_Reader.ReadBoolean(); }
-		public byte ReadByte() { return m_Reader.ReadByte(); }
 
 		public GameObject ReadGameObject()
 		{
@@ -241,12 +209,6 @@ namespace UnityEngine.Networking
 		IEnumerator IEnumerable.GetEnumerator() { return m_Objects.GetEnumerator(); }
 	}
 
-	public class NetworkConnection
-	{
-		public virtual void Disconnect() { }
-		public virtual bool Send(short msgType, MessageBase msg) { return false; }
-	}
-
 	public class NetworkMessage
 	{
 		public short msgType;
@@ -259,23 +221,11 @@ namespace UnityEngine.Networking
 
 		public NetworkClient() { s_Clients.Add(this); }
 		public static bool active { get { return false; } }
-		public NetworkConnection connection { get { return null; } }
-		public string serverIp { get; private set; } = "";
-		public int serverPort { get; private set; }
-
-		public void Connect(string serverIp, int serverPort)
-		{
-			this.serverIp = serverIp;
-			this.serverPort = serverPort;
-		}
-		public bool Send(short msgType, MessageBase msg) { return false; }
-		public void Disconnect() { }
 	}
 
 	public static class NetworkServer
 	{
 		public static bool active { get; private set; }
-		public static void Spawn(GameObject obj) { }
 
 		/// <summary>Destroys the object on the server: here, the one process.</summary>
 		public static void Destroy(GameObject obj)
@@ -286,12 +236,10 @@ namespace UnityEngine.Networking
 
 	public class NetworkManager : MonoBehaviour
 	{
-		public NetworkClient client;
 	}
 
 	public class NetworkManagerHUD : MonoBehaviour
 	{
-		public NetworkManager manager;
 	}
 
 	public class NetworkLobbyPlayer : NetworkBehaviour

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking (Unity web requests): UnityWebRequest, its async operation, download/upload handlers, WWWForm.
+// Stand-in for UnityEngine.Networking (Unity web requests): UnityWebRequest, its async operation, download/upload handlers.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -19,7 +19,6 @@ namespace UnityEngine.Networking
 		internal string m_ContentType;
 		internal bool m_Done;
 		public string error { get { return null; } }
-		public byte[] data { get { return GetData(); } }
 		public string text { get { return GetText(); } }
 
 		protected virtual byte[] GetData() { return m_Data; }
@@ -79,13 +78,6 @@ namespace UnityEngine.Networking
 		}
 	}
 
-	/// <summary>Form fields sent as application/x-www-form-urlencoded.</summary>
-	public class WWWForm
-	{
-		readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
-		public byte[] data { get { return Encoding.UTF8.GetBytes(UnityWebRequest.SerializeSimpleFormString(m_Fields)); } }
-	}
-
 	/// <summary>
 	/// A web request. SendWebRequest starts it and completes it on a later frame: a registered host
 	/// (UnityStandIn.Web) answers in-process; a loopback address gets a real HTTP request; any other host
@@ -104,7 +96,6 @@ namespace UnityEngine.Networking
 		public const string kHttpVerbGET = "GET";
 		public const string kHttpVerbHEAD = "HEAD";
 		public const string kHttpVerbPOST = "POST";
-		public const string kHttpVerbDELETE = "DELETE";
 
 		static readonly List<UnityWebRequest> s_Pending = new List<UnityWebRequest>();
 
@@ -142,16 +133,12 @@ namespace UnityEngine.Networking
 		}
 
 		public UnityWebRequest() { }
-		public UnityWebRequest(string url) { m_Url = url; }
-		public UnityWebRequest(Uri uri) { m_Url = uri != null ? uri.AbsoluteUri : null; }
 
 		public UnityWebRequest(string url, string method)
 		{
 			m_Url = url;
 			this.method = method;
 		}
-
-		public UnityWebRequest(Uri uri, string method) : this(uri != null ? uri.AbsoluteUri : null, method) { }
 
 		public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
 			: this(url, method)
@@ -166,40 +153,12 @@ namespace UnityEngine.Networking
 			return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
 		}
 
-		public static UnityWebRequest Get(Uri uri)
-		{
-			return Get(uri.AbsoluteUri);
-		}
-
-		public static UnityWebRequest Delete(string uri)
-		{
-			return new UnityWebRequest(uri, kHttpVerbDELETE);
-		}
-
-		public static UnityWebRequest Post(string uri, string postData)
-		{
-			byte[] body = string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(EscapeURL(postData));
-			return PostRaw(uri, body, "application/x-www-form-urlencoded");
-		}
-
-		public static UnityWebRequest Post(string uri, string postData, string contentType)
-		{
-			byte[] body = string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(postData);
-			return PostRaw(uri, body, contentType);
-		}
-
 		public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
 		{
 			var list = new List<KeyValuePair<string, string>>();
 			if (formFields != null) list.AddRange(formFields);
 			byte[] body = list.Count == 0 ? null : Encoding.UTF8.GetBytes(SerializeSimpleFormString(list));
 			return PostRaw(uri, body, "application/x-www-form-urlencoded");
-		}
-
-		public static UnityWebRequest Post(string uri, WWWForm formData)
-		{
-			var r = PostRaw(uri, formData != null ? formData.data : null, "application/x-www-form-urlencoded");
-			return r;
 		}
 
 		static UnityWebRequest PostRaw(string uri, byte[] body, string contentType)

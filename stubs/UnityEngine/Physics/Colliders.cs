@@ -47,24 +47,6 @@ namespace UnityEngine
 			get { return ComputeBounds(); }
 		}
 
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-		{
-			hitInfo = default(RaycastHit);
-			float len = ray.direction.magnitude;
-			if (len < 1e-12f || maxDistance < 0f) return false;
-			Vector3 dir = ray.direction / len;
-			float max = float.IsInfinity(maxDistance) || maxDistance > 1e7f ? 1e7f : maxDistance;
-			float dist;
-			Vector3 normal;
-			bool inside;
-			if (!CastShape(ray.origin, dir, max, 0f, out dist, out normal, out inside) || inside) return false;
-			hitInfo.m_Collider = this;
-			hitInfo.m_Distance = dist;
-			hitInfo.m_Point = ray.origin + dir * dist;
-			hitInfo.m_Normal = normal;
-			return true;
-		}
-
 		#region Shape (overridden per collider type)
 		[NonSerialized] internal WorldShape m_World;
 
@@ -190,7 +172,6 @@ namespace UnityEngine
 	public enum CollisionFlags
 	{
 		None = 0,
-		Above = 2,
 		Below = 4
 	}
 

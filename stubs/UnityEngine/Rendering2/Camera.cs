@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 	public enum RenderingPath { UsePlayerSettings = -1, Forward = 1 }
 	[Flags] public enum DepthTextureMode { None = 0, Depth = 1 }
 
@@ -58,9 +58,6 @@ namespace UnityEngine
 				return s_MainCache;
 			}
 		}
-
-		/// <summary>Stand-in: nothing is drawn.</summary>
-		public void Render() { }
 
 		#region projection
 		float TanHalfFov => Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);

@@ -4,14 +4,13 @@ using System;
 namespace UnityEngine
 {
 	public enum TextAnchor { UpperCenter = 1, UpperRight = 2, MiddleCenter = 4 }
-	public enum FontStyle { Normal = 0 }
-	public enum EventType { KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Layout = 8, Ignore = 11, Used = 12 }
+	public enum FontStyle { }
+	public enum EventType { KeyDown = 4, KeyUp = 5 }
 
 	public class Font : Object
 	{
 		/// <summary>A blank placeholder font (what Resources.Load gives for art without a file).</summary>
 		public Font() { }
-		public Font(string name) { this.name = name; }
 	}
 
 	[Serializable]
@@ -43,7 +42,6 @@ namespace UnityEngine
 
 	public sealed class GUISkin : ScriptableObject
 	{
-		public Font font { get; set; }
 		public GUIStyle box { get; set; } = new GUIStyle { name = "box", alignment = TextAnchor.UpperCenter };
 		public GUIStyle label { get; set; } = new GUIStyle { name = "label", wordWrap = true };
 		public GUIStyle button { get; set; } = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter };
@@ -56,7 +54,6 @@ namespace UnityEngine
 		public EventType type { get; set; }
 		public KeyCode keyCode { get; set; }
 		public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-		public void Use() { type = EventType.Used; }
 	}
 
 	/// <summary>Immediate-mode GUI: nothing is drawn; controls return their input unchanged (buttons are not pressed).</summary>
@@ -74,7 +71,6 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static void Box(Rect position, string text) { }
 		public static void Box(Rect position, string text, GUIStyle style) { }
 		public static bool Button(Rect position, string text) => false;
 		public static bool Button(Rect position, string text, GUIStyle style) => false;

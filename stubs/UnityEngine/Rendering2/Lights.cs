@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine (Unity engine): Light and Projector components (settings kept, nothing lit or projected).
 namespace UnityEngine
 {
-	public enum LightType { Point = 2, Area = 3 }
-	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+	public enum LightType { Point = 2 }
+	public enum LightShadows { None = 0, Soft = 2 }
 
 	public class Light : Behaviour
 	{

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-	public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoConstants = 3 }
+	public enum ParticleSystemCurveMode { Constant = 0 }
 	public enum ParticleSystemGradientMode { Color = 0, Gradient = 1 }
 
 	/// <summary>The renderer of a particle system (code tells it apart from mesh renderers by type).</summary>
@@ -23,7 +23,6 @@ namespace UnityEngine
 			public float constantMax;
 
 			public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; }
-			public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
 
 			public float constant { get => constantMax; set { constantMax = value; constantMin = value; } }
 			public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);

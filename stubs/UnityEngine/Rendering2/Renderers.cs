@@ -87,7 +87,6 @@ namespace UnityEngine
 			}
 			set { m_SubMeshes.Clear(); m_SubMeshes.Add(value != null ? (int[])value.Clone() : Array.Empty<int>()); }
 		}
-		public int vertexCount => m_Vertices.Length;
 		public int subMeshCount
 		{
 			get => m_SubMeshes.Count;
@@ -215,27 +214,6 @@ namespace UnityEngine
 				foreach (var m in m_Materials) if (m != null) m_Owned.Add(m);
 			}
 		}
-
-		/// <summary>World bounds: the mesh bounds (if any) placed by the transform, else a unit box scaled by the transform.</summary>
-		public virtual Bounds bounds
-		{
-			get
-			{
-				var t = transform;
-				if (t == null) return default;
-				Bounds local = LocalBoundsInternal();
-				Vector3 s = t.lossyScale;
-				Vector3 size = new Vector3(Mathf.Abs(local.size.x * s.x), Mathf.Abs(local.size.y * s.y), Mathf.Abs(local.size.z * s.z));
-				return new Bounds(t.TransformPoint(local.center), size);
-			}
-		}
-
-		internal virtual Bounds LocalBoundsInternal()
-		{
-			var mf = gameObject != null ? gameObject.GetComponent<MeshFilter>() : null;
-			if (mf != null && mf.sharedMesh != null && mf.sharedMesh.vertexCount > 0) return mf.sharedMesh.bounds;
-			return new Bounds(Vector3.zero, Vector3.one);
-		}
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -244,18 +222,12 @@ namespace UnityEngine
 	{
 		public Mesh sharedMesh { get; set; }
 		public Transform[] bones { get; set; } = Array.Empty<Transform>();
-		internal override Bounds LocalBoundsInternal()
-		{
-			if (sharedMesh != null && sharedMesh.vertexCount > 0) return sharedMesh.bounds;
-			return base.LocalBoundsInternal();
-		}
 	}
 
 	public sealed class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		internal override Bounds LocalBoundsInternal() => sprite != null ? sprite.bounds : base.LocalBoundsInternal();
 	}
 
 	/// <summary>A line's points and look, kept.</summary>

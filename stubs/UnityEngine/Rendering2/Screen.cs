@@ -113,8 +113,6 @@ namespace UnityEngine
 			};
 		}
 
-		public static string[] names => (string[])s_Names.Clone();
-
 		public static int GetQualityLevel() => s_Level;
 		public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges)

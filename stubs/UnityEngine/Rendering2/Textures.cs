@@ -9,7 +9,7 @@ namespace UnityEngine
 	}
 	public enum RenderTextureFormat
 	{
-		Depth = 1, RGB565 = 4, Default = 7, RFloat = 14,
+		RGB565 = 4, Default = 7, RFloat = 14,
 	}
 
 	public class Texture : Object
@@ -28,7 +28,6 @@ namespace UnityEngine
 		/// <summary>A blank placeholder texture (what Resources.Load gives for art without a file): 1x1 white.</summary>
 		public Texture2D() : this(1, 1) { }
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
 		{
 			m_Width = Math.Max(1, width);
@@ -117,7 +116,7 @@ namespace UnityEngine
 	}
 
 	public enum CustomRenderTextureUpdateMode { Realtime = 1, OnDemand = 2 }
-	public enum CustomRenderTextureInitializationSource { TextureAndColor = 0, Material = 1 }
+	public enum CustomRenderTextureInitializationSource { TextureAndColor = 0 }
 
 	public class CustomRenderTexture : RenderTexture
 	{

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine (Unity UI core): Canvas, CanvasGroup, CanvasRenderer, RenderMode and RectTransformUtility - state and plain geometry, nothing is drawn.
 namespace UnityEngine
 {
-
 	public sealed class Canvas : Behaviour
 	{
 	}

@@ -18,7 +18,6 @@ namespace UnityEngine.UI
 			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 			public OptionData(Sprite image) { this.image = image; }
-			public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
 
 			public string text { get => m_Text; set => m_Text = value; }
 			public Sprite image { get => m_Image; set => m_Image = value; }

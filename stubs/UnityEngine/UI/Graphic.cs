@@ -9,15 +9,10 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour
 	{
-		static Material s_DefaultUI;
-
-		[SerializeField] protected Material m_Material;
 		[SerializeField] Color m_Color = Color.white;
 
 		[NonSerialized] CanvasRenderer m_CanvasRenderer;
 		[NonSerialized] Coroutine m_Tween;
-
-		public static Material defaultGraphicMaterial => s_DefaultUI ??= new Material { name = "Default UI Material" };
 
 		public virtual Color color { get => m_Color; set => m_Color = value; }
 		public RectTransform rectTransform => transform as RectTransform;
@@ -33,7 +28,6 @@ namespace UnityEngine.UI
 				return m_CanvasRenderer;
 			}
 		}
-		public virtual Material material { get => m_Material != null ? m_Material : defaultGraphicMaterial; set => m_Material = value; }
 
 		protected override void OnEnable()
 		{
@@ -96,7 +90,7 @@ namespace UnityEngine.UI
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple = 0, Filled = 3 }
+		public enum Type { Simple = 0 }
 
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Type m_Type = Type.Simple;

@@ -36,7 +36,6 @@ namespace UnityEngine.UI
 		[NonSerialized] int m_CaretPosition, m_SelectAnchor;
 
 		protected InputField() { }
-		public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
 		public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
 
 		/// <summary>The maximum number of characters (0 = unlimited); lowering it cuts the text.</summary>

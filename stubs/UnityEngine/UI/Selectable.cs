@@ -91,7 +91,7 @@ namespace UnityEngine.UI
 	/// selection through the EventSystem, pointer state and the colour-tint / sprite-swap transitions.</summary>
 	public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
 	{
-		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2 }
 		protected enum SelectionState { Normal = 0, Highlighted = 1, Pressed = 2, Selected = 3, Disabled = 4 }
 
 		static readonly List<Selectable> s_Selectables = new List<Selectable>();

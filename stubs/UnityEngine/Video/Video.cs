@@ -48,7 +48,6 @@ namespace UnityEngine.Video
 		/// <summary>Length in seconds: the clip's, or 0 for a URL (not decoded by the stand-in).</summary>
 		public double length => source == VideoSource.VideoClip && clip != null ? clip.length : 0.0;
 		public double time { get => m_Time; set { m_Time = value < 0 ? 0 : value; m_Frame = (long)(m_Time * frameRate); } }
-		public long frame => m_Frame;
 
 		public void SetDirectAudioVolume(ushort trackIndex, float volume) => m_DirectVolumes[trackIndex] = Mathf.Clamp01(volume);
 		public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => m_TargetSources[trackIndex] = source;
