@@ -58,7 +58,6 @@ namespace ExitGames.Client.Photon
 	{
 		public DeliveryMode DeliveryMode;
 		public bool Encrypt;
-		public byte Channel;
 
 		public bool Reliability
 		{
@@ -81,7 +80,6 @@ namespace ExitGames.Client.Photon
 	public enum PeerStateValue : byte
 	{
 		Disconnected = 0,
-		Connecting = 1,
 		Connected = 3,
 		Disconnecting = 4
 	}
@@ -104,16 +102,6 @@ namespace ExitGames.Client.Photon
 				return value;
 			}
 			set { Parameters[key] = value; }
-		}
-
-		/// <summary>Actor number of the sender, or -1 when the server sent it.</summary>
-		public int Sender
-		{
-			get
-			{
-				object value = this[SenderKey];
-				return value != null ? (int)value : -1;
-			}
 		}
 
 		public object CustomData { get { return this[CustomDataKey]; } }

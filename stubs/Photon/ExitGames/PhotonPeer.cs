@@ -171,21 +171,6 @@ namespace ExitGames.Client.Photon
 			len = buf.Length;
 		}
 
-		public int Length { get { return len; } }
-
-		public int Position
-		{
-			get { return pos; }
-			set
-			{
-				pos = value;
-				if (len < pos)
-				{
-					SetLength(pos);
-				}
-			}
-		}
-
 		public byte[] ToArray()
 		{
 			byte[] result = new byte[len];
@@ -220,12 +205,6 @@ namespace ExitGames.Client.Photon
 			if (end > len) SetLength(end);
 			Buffer.BlockCopy(buffer, srcOffset, buf, pos, count);
 			pos = end;
-		}
-
-		public byte ReadByte()
-		{
-			if (pos >= len) throw new EndOfStreamException("StreamBuffer.ReadByte() failed. Offset: " + pos + ". Length: " + len);
-			return buf[pos++];
 		}
 	}
 

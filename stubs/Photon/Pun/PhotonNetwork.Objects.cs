@@ -84,17 +84,6 @@ namespace Photon.Pun
 			throw new Exception(string.Format("AllocateViewID() failed. The user {0} is out of view IDs. It seems all available are in use.", ownerId));
 		}
 
-		public static bool AllocateViewID(PhotonView view)
-		{
-			if (view.ViewID != 0)
-			{
-				Debug.LogError("AllocateViewID() can't be used for PhotonViews that already have a viewID. This view is: " + view);
-				return false;
-			}
-			view.ViewID = AllocateViewID(LocalPlayer.ActorNumber);
-			return true;
-		}
-
 		#endregion
 
 		#region Instantiate and Destroy
@@ -107,21 +96,6 @@ namespace Photon.Pun
 				return null;
 			}
 			return NetworkInstantiate(prefabName, position, rotation, group, data, false);
-		}
-
-		public static GameObject InstantiateRoomObject(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
-		{
-			if (CurrentRoom == null)
-			{
-				Debug.LogError("Can not Instantiate before the client joined/created a room.");
-				return null;
-			}
-			if (!IsMasterClient)
-			{
-				Debug.LogError("Failed to InstantiateRoomObject prefab: " + prefabName + ". Client is not the MasterClient in this room.");
-				return null;
-			}
-			return NetworkInstantiate(prefabName, position, rotation, group, data, true);
 		}
 
 		/// <summary>This client's instantiation: view ids of its range (or the room's), sent to the others, made here at once.</summary>
@@ -248,12 +222,6 @@ namespace Photon.Pun
 				if (callback != null) callback.OnPhotonInstantiate(info);
 			}
 			return go;
-		}
-
-		public static void Destroy(PhotonView targetView)
-		{
-			if (targetView != null) RemoveInstantiatedGO(targetView.gameObject, !InRoom);
-			else Debug.LogError("Destroy(targetPhotonView) failed, cause targetPhotonView is null.");
 		}
 
 		public static void Destroy(GameObject targetGo)

@@ -432,48 +432,6 @@ namespace Photon.Pun
 			return StartConnect(new ConnectRequest { UseNameServer = true, Region = string.IsNullOrEmpty(appSettings.FixedRegion) ? null : appSettings.FixedRegion });
 		}
 
-		public static bool ConnectToRegion(string region)
-		{
-			if (NetworkingClient.LoadBalancingPeer.PeerState != PeerStateValue.Disconnected && NetworkingClient.Server != ServerConnection.NameServer)
-			{
-				Debug.LogWarning("ConnectToRegion() failed. Can only connect while in state 'Disconnected'. Current state: " + NetworkingClient.LoadBalancingPeer.PeerState);
-				return false;
-			}
-			if (string.IsNullOrEmpty(region)) return ConnectToBestCloudServer();
-			if (OfflineMode) OfflineMode = false;
-			return StartConnect(new ConnectRequest { UseNameServer = true, Region = region });
-		}
-
-		public static bool ConnectToBestCloudServer()
-		{
-			if (NetworkingClient.LoadBalancingPeer.PeerState != PeerStateValue.Disconnected)
-			{
-				Debug.LogWarning("ConnectToBestCloudServer() failed. Can only connect while in state 'Disconnected'. Current state: " + NetworkingClient.LoadBalancingPeer.PeerState);
-				return false;
-			}
-			if (OfflineMode) OfflineMode = false;
-			return StartConnect(new ConnectRequest { UseNameServer = true });
-		}
-
-		/// <summary>Connects again to the server of the last connection (after a disconnect).</summary>
-		public static bool Reconnect()
-		{
-			if (lastConnect == null)
-			{
-				Debug.LogWarning("Reconnect() failed. It seems the client wasn't connected before?! Current state: " + NetworkClientState);
-				return false;
-			}
-			if (NetworkingClient.LoadBalancingPeer.PeerState != PeerStateValue.Disconnected)
-			{
-				Debug.LogWarning("Reconnect() failed. Can only connect while in state 'Disconnected'. Current state: " + NetworkingClient.LoadBalancingPeer.PeerState);
-				return false;
-			}
-			if (OfflineMode) OfflineMode = false;
-			ConnectRequest request = lastConnect;
-			if (request.UseNameServer && request.Region == null) request = new ConnectRequest { UseNameServer = true, Region = NetworkingClient.CloudRegion };
-			return StartConnect(request);
-		}
-
 		private static bool StartConnect(ConnectRequest request)
 		{
 			lastConnect = request;
@@ -762,29 +720,6 @@ namespace Photon.Pun
 					NetworkingClient.State = ClientState.ConnectedToMasterServer;
 					Callback<IConnectionCallbacks>(t => t.OnConnectedToMaster());
 				});
-			});
-			return true;
-		}
-
-		public static bool JoinLobby(TypedLobby typedLobby = null)
-		{
-			if (OfflineMode || NetworkingClient.Server != ServerConnection.MasterServer || !NetworkingClient.IsConnectedAndReady)
-			{
-				Debug.LogWarning("JoinLobby() failed. Can only join Lobby when connected to Master Server (and not offline). State: " + NetworkClientState);
-				return false;
-			}
-			TypedLobby lobby = typedLobby ?? TypedLobby.Default;
-			NetworkingClient.State = ClientState.JoiningLobby;
-			EnqueueForConnection(() =>
-			{
-				NetworkingClient.CurrentLobby = lobby;
-				NetworkingClient.State = ClientState.JoinedLobby;
-				Callback<ILobbyCallbacks>(t => t.OnJoinedLobby());
-				if (lobby.Type == LobbyType.Default)
-				{
-					List<RoomInfo> list = InProcessServer.InLobby(lobby, NetworkingClient.CloudRegion).Where(r => r.IsVisible).Select(r => r.ToListing(false)).ToList();
-					Callback<ILobbyCallbacks>(t => t.OnRoomListUpdate(list));
-				}
 			});
 			return true;
 		}

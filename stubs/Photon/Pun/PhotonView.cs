@@ -167,11 +167,6 @@ namespace Photon.Pun
 			return component.GetComponentInParent<PhotonView>(true);
 		}
 
-		public static PhotonView Get(GameObject gameObj)
-		{
-			return gameObj.GetComponentInParent<PhotonView>(true);
-		}
-
 		public override string ToString()
 		{
 			return string.Format("View {0}{3} on {1} {2}", ViewID, this != null && gameObject != null ? gameObject.name : "GO==null", IsRoomView ? "(scene)" : string.Empty, Prefix > 0 ? "lvl" + Prefix : "");

@@ -30,13 +30,6 @@ namespace Photon.Pun
 		UnreliableOnChange
 	}
 
-	public enum OwnershipOption
-	{
-		Fixed,
-		Takeover,
-		Request
-	}
-
 	public interface IPunObservable
 	{
 		void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
@@ -116,12 +109,6 @@ namespace Photon.Pun
 		public object[] ToArray()
 		{
 			return IsWriting ? (writeData == null ? new object[0] : writeData.ToArray()) : readData;
-		}
-
-		public void Serialize<T>(ref T value)
-		{
-			if (IsWriting) SendNext(value);
-			else if (readData != null && readData.Length > currentItem) value = (T)ReceiveNext();
 		}
 	}
 }

@@ -5,12 +5,6 @@ using UnityEngine;
 
 namespace Photon.Pun
 {
-	public enum PunLogLevel
-	{
-		ErrorsOnly,
-		Informational,
-		Full
-	}
 
 	/// <summary>Connection settings; PhotonNetwork loads it from Resources "PhotonServerSettings" or makes a default one.</summary>
 	public class ServerSettings : ScriptableObject

@@ -59,16 +59,6 @@ namespace Photon.Realtime
 			set { LocalPlayer.NickName = value; }
 		}
 
-		public string UserId
-		{
-			get { return AuthValues != null ? AuthValues.UserId : null; }
-			set
-			{
-				if (AuthValues == null) AuthValues = new AuthenticationValues(value);
-				else AuthValues.UserId = value;
-			}
-		}
-
 		public bool IsConnected
 		{
 			get { return state != ClientState.PeerCreated && state != ClientState.Disconnected; }

@@ -94,13 +94,6 @@ namespace Photon.Realtime
 			return PhotonNetwork.SetPlayerProperties(this, propertiesToSet, expectedValues);
 		}
 
-		/// <summary>The player with that actor number in the same room.</summary>
-		public Player Get(int id)
-		{
-			if (RoomReference == null) return null;
-			return RoomReference.GetPlayer(id);
-		}
-
 		public override bool Equals(object p)
 		{
 			Player pp = p as Player;

@@ -85,17 +85,12 @@ namespace Photon.Realtime
 
 	public enum CustomAuthenticationType : byte
 	{
-		Custom = 0,
-		Steam = 1,
-		Facebook = 2,
-		Xbox = 5,
 		None = byte.MaxValue
 	}
 
 	/// <summary>The server's operation return codes that the stand-in's server answers with.</summary>
 	public static class ErrorCode
 	{
-		public const int Ok = 0;
 		public const int NoRandomMatchFound = 32760;
 		public const int GameIdAlreadyExists = 32766;
 		public const int GameFull = 32765;
@@ -138,15 +133,6 @@ namespace Photon.Realtime
 		{
 			Name = name;
 			Type = type;
-		}
-
-		public TypedLobby(TypedLobby original = null)
-		{
-			if (original != null)
-			{
-				Name = original.Name;
-				Type = original.Type;
-			}
 		}
 
 		public bool IsDefault { get { return string.IsNullOrEmpty(Name); } }
