@@ -111,8 +111,7 @@ namespace UnityEngine.EventSystems
 			return lhs.index.CompareTo(rhs.index);
 		}
 
-		/// <summary>Asks every enabled raycaster (graphic raycasters hit nothing: there is no layout);
-		/// the stand-in adds the object that UnityStandIn.InputSim.SetPointerOver names, nearest first.</summary>
+		/// <summary>Asks every enabled raycaster (graphic raycasters hit nothing: there is no layout), nearest first.</summary>
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
 		{
 			raycastResults.Clear();
@@ -122,9 +121,6 @@ namespace UnityEngine.EventSystems
 				module.Raycast(eventData, raycastResults);
 			}
 			raycastResults.Sort(RaycastComparer);
-			var over = UnityStandIn.InputSim.PointerOver;
-			if (over != null && over.activeInHierarchy)
-				raycastResults.Insert(0, new RaycastResult { gameObject = over, distance = 0f, screenPosition = eventData.position, index = -1 });
 		}
 
 		protected override void OnEnable()

@@ -284,10 +284,9 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		/// <summary>True when the pointer's last pass entered a UI object (or UnityStandIn.InputSim.SetPointerOverUI(true) says so).</summary>
+		/// <summary>True when the pointer's last pass entered a UI object.</summary>
 		public override bool IsPointerOverGameObject(int pointerId)
 		{
-			if (UnityStandIn.InputState.pointerOverUI) return true;
 			var lastPointer = GetLastPointerEventData(pointerId);
 			return lastPointer != null && lastPointer.pointerEnter != null;
 		}

@@ -47,8 +47,6 @@ namespace UnityStandIn
 		internal static Vector3 lastFrameMousePosition;
 		internal static Vector2 scrollDelta;
 		internal static string inputString = "";
-		internal static GameObject pointerOver;
-		internal static bool pointerOverUI;
 
 		static InputState()
 		{
@@ -71,7 +69,7 @@ namespace UnityStandIn
 		{
 			held.Clear(); down.Clear(); up.Clear(); axes.Clear();
 			mousePosition = Vector3.zero; lastFrameMousePosition = Vector3.zero; scrollDelta = Vector2.zero;
-			inputString = ""; pointerOver = null; pointerOverUI = false;
+			inputString = "";
 		}
 
 		internal static KeyCode MouseKey(int button) => button >= 0 && button <= 6 ? KeyCode.Mouse0 + button : KeyCode.None;
@@ -186,7 +184,6 @@ namespace UnityStandIn
 
 		/// <summary>Text typed this frame (Input.inputString): '\b' is backspace, '\n' or '\r' is return.</summary>
 		public static void Type(string text) { InputState.Init(); InputState.inputString += text; }
-		public static GameObject PointerOver => InputState.pointerOver;
 
 		/// <summary>Clears every simulated device state.</summary>
 		public static void Reset() => InputState.Clear();

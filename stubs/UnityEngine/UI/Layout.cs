@@ -32,8 +32,7 @@ namespace UnityEngine.UI
 		public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
 	}
 
-	/// <summary>Raycasts against graphics: with no layout there are no screen rectangles, so it hits nothing
-	/// (tests point at UI objects through UnityStandIn.InputSim.SetPointerOver).</summary>
+	/// <summary>Raycasts against graphics: with no layout there are no screen rectangles, so it hits nothing.</summary>
 	[RequireComponent(typeof(Canvas))]
 	public class GraphicRaycaster : BaseRaycaster
 	{
