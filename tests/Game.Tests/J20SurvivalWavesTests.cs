@@ -81,6 +81,7 @@ public class J20SurvivalWavesTests
 			Transform results = GameObject.Find("Canvas/SurvivalResultScreen").transform;
 			Assert.Equal(waves.ToString(), results.GetComponentsInChildren<Text>(true).First(t => t.name == "ReachedWaveText").text);
 			Assert.Equal(ai.GetFinalScore().ToString(), results.GetComponentsInChildren<Text>(true).First(t => t.name == "ScoreText").text);
+			Assert.True(Engine.StepUntil(() => SteamSim.GetLeaderboardScore("SurvivalLeaderboard", SteamSim.LocalUserId) == waves, 300), "the reached wave was not uploaded");
 		}
 		finally
 		{

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.UI;
@@ -47,6 +48,33 @@ public class J9AchievementsStatsTests
 			+ Stats.milestoneTrackers[Stats.MilestoneTrackerID.SAGE_WINS];
 	}
 
+	/// <summary>The twelve player building types, in the order AchievementTracker lists them.</summary>
+	static BuildingEntityType[] PlayerBuildings()
+	{
+		return Utility.GetAllEnumValues<BuildingEntityType>().Where(b => b != BuildingEntityType.ET_None && b != BuildingEntityType.ET_AllBuildings
+			&& (4095 & (int)b) == (int)b).ToArray();
+	}
+
+	/// <summary>Resources path of a faction's building prefab ("Prefabs/Entities/Sage/Sage Gather Hut"), a yard's with " Yard".</summary>
+	static string BuildingPrefabPath(FactionType faction, BuildingEntityType b, string suffix = "")
+	{
+		string f = faction.ToString().Substring(3);
+		return "Prefabs/Entities/" + f + "/" + f + " " + Regex.Replace(b.ToString().Substring(3), "(?<=[a-z])(?=[A-Z])", " ") + suffix;
+	}
+
+	/// <summary>Creates the prefab for the player in a row in front of its spawn, as the game spawns entities.</summary>
+	static void CreateFor(HumanPlayer player, string prefabPath, int column, int row)
+	{
+		GameObject prefab = Resources.Load<GameObject>(prefabPath);
+		Assert.True(prefab != null, prefabPath + " is not shipped");
+		Utility.CreateEntity(player.oSpawnpoint.transform.position + new Vector3(-24 + 4 * column, 0, 12 + 4 * row), Quaternion.identity, prefab.GetComponent<BaseEntity>(), player);
+	}
+
+	static bool InBuildOrder(HumanPlayer player, FactionType faction, BuildingEntityType b)
+	{
+		return player.BuildOrder.Any(e => e.faction == faction && e.buildingType == b);
+	}
+
 	static bool SteamAchieved(AchievementManager.AchievementId id)
 	{
 		bool achieved;
@@ -61,7 +89,18 @@ public class J9AchievementsStatsTests
 		{
 			AchieveTestSupport.BootToMainMenu();
 			HumanPlayer player = StartSkirmish();
-			AchievementTracker tracker = player.AchievementTracker;
+
+			// This match's structures: every Mika and Char one, spawned finished for the player (as a done yard spawns its building); each
+			// registers through its client init (build order → AchievementTracker.BuiltBuilding).
+			BuildingEntityType[] buildings = PlayerBuildings();
+			Assert.Equal(12, buildings.Length);
+			FactionType[] firstFactions = { FactionType.FT_Mika, FactionType.FT_Char };
+			for (int row = 0; row < firstFactions.Length; ++row)
+				for (int i = 0; i < buildings.Length; ++i)
+					CreateFor(player, BuildingPrefabPath(firstFactions[row], buildings[i]), i, row);
+			Assert.True(Engine.StepUntil(() => firstFactions.All(f => buildings.All(b => InBuildOrder(player, f, b))), 60), "not every Mika and Char structure is in the build order: missing "
+				+ string.Join(", ", firstFactions.SelectMany(f => buildings.Where(b => !InBuildOrder(player, f, b)).Select(b => f + ":" + b))));
+			Assert.False(SteamAchieved(AchievementManager.AchievementId.BUILD_ALL_STRUCTURES));
 
 			// A skirmish win: the win milestones count up and are written to the local stats save.
 			WinSkirmish(player);
@@ -75,14 +114,6 @@ public class J9AchievementsStatsTests
 			Assert.True(AchievementManager.Instance.achievements[AchievementManager.AchievementId.KILL_25_TREX].Achieved);
 			Assert.True(SteamAchieved(AchievementManager.AchievementId.KILL_25_TREX));
 
-			// This match's structures: every Mika and Char one.
-			BuildingEntityType[] buildings = Utility.GetAllEnumValues<BuildingEntityType>();
-			foreach (FactionType faction in new[] { FactionType.FT_Mika, FactionType.FT_Char })
-				foreach (BuildingEntityType b in buildings)
-					if (b != BuildingEntityType.ET_None && b != BuildingEntityType.ET_AllBuildings && (4095 & (int)b) == (int)b)
-						tracker.BuiltBuilding(faction, b);
-			Assert.False(SteamAchieved(AchievementManager.AchievementId.BUILD_ALL_STRUCTURES));
-
 			// Restart: stats and achievement flags come back from the stats save and Steam.
 			Engine.Reset();
 			AchieveTestSupport.BootToMainMenu();
@@ -93,10 +124,19 @@ public class J9AchievementsStatsTests
 
 			// The next match's win counts on from the stored value.
 			player = StartSkirmish();
-			tracker = player.AchievementTracker;
-			// A Sage house yard (Sage build without builders) becomes the house: it enters the build order and the structure set.
-			Utility.CreateEntity(player.oSpawnpoint.transform.position + new Vector3(-10, 0, 8), Quaternion.identity, Resources.Load<GameObject>("Prefabs/Entities/Sage/Sage House Yard").GetComponent<BaseEntity>(), player);
-			Assert.True(Engine.StepUntil(() => player.BuildOrder.Any(e => e.faction == FactionType.FT_Sage && e.buildingType == BuildingEntityType.ET_House), 300), "the finished house is not in the build order");
+			// That match's Sage structures (Sage have no watch tower): a settlement, and a yard of every
+			// other kind, which (Sage build without builders) becomes the building and so enters the
+			// build order and the structure set; the set is complete only when the last yard is done.
+			BuildingEntityType[] sageBuildings = buildings.Where(b => b != BuildingEntityType.ET_WatchTower).ToArray();
+			for (int i = 0; i < sageBuildings.Length; ++i)
+				CreateFor(player, BuildingPrefabPath(FactionType.FT_Sage, sageBuildings[i], sageBuildings[i] == BuildingEntityType.ET_Settlement ? "" : " Yard"), i, 0);
+			Assert.True(Engine.StepUntil(() => InBuildOrder(player, FactionType.FT_Sage, BuildingEntityType.ET_Settlement), 30), "the Sage settlement is not in the build order");
+			Assert.False(InBuildOrder(player, FactionType.FT_Sage, BuildingEntityType.ET_House), "a yard counted before it was finished");
+			Assert.False(SteamAchieved(AchievementManager.AchievementId.BUILD_ALL_STRUCTURES));
+			Assert.True(Engine.StepUntil(() => sageBuildings.All(b => InBuildOrder(player, FactionType.FT_Sage, b)), 300), "not every finished Sage structure is in the build order: missing "
+				+ string.Join(", ", sageBuildings.Where(b => !InBuildOrder(player, FactionType.FT_Sage, b))));
+			Assert.True(SteamAchieved(AchievementManager.AchievementId.BUILD_ALL_STRUCTURES));
+			Assert.True(AchievementManager.Instance.achievements[AchievementManager.AchievementId.BUILD_ALL_STRUCTURES].Achieved);
 			WinSkirmish(player);
 			Assert.Equal(2, Stats.milestoneTrackers[Stats.MilestoneTrackerID.SKIRMISH_WINS]);
 			Assert.Equal(2, FactionWins());
@@ -104,15 +144,8 @@ public class J9AchievementsStatsTests
 			Assert.True(SteamUserStats.GetStat("SkirmishWon", out steamWins));
 			Assert.Equal(2, steamWins);
 
-			// That match's other Sage structures (Sage have no watch tower) complete the set.
-			foreach (BuildingEntityType b in buildings)
-				if (b != BuildingEntityType.ET_None && b != BuildingEntityType.ET_AllBuildings && b != BuildingEntityType.ET_WatchTower && b != BuildingEntityType.ET_House && (4095 & (int)b) == (int)b)
-				{
-					Assert.False(SteamAchieved(AchievementManager.AchievementId.BUILD_ALL_STRUCTURES));
-					tracker.BuiltBuilding(FactionType.FT_Sage, b);
-				}
+			// Still unlocked after the match's end.
 			Assert.True(SteamAchieved(AchievementManager.AchievementId.BUILD_ALL_STRUCTURES));
-			Assert.True(AchievementManager.Instance.achievements[AchievementManager.AchievementId.BUILD_ALL_STRUCTURES].Achieved);
 		}
 		finally
 		{
