@@ -188,8 +188,8 @@ public class MessageWindow : UIWindow
     public override void Update()
     {
         base.Update();
-        smallButtonL.gameObject.GetComponentInChildren<Text>().text = leftButtonText;
-        smallButtonR.gameObject.GetComponentInChildren<Text>().text = rightButtonText;
+        smallButtonL.gameObject.GetComponentInChildren<Text>(true).text = leftButtonText;
+        smallButtonR.gameObject.GetComponentInChildren<Text>(true).text = rightButtonText;
 
         if (secondsTillClosure != 0.0f)
         {

@@ -508,7 +508,7 @@ public class SteamConnect
 
 			#region Version & Platform
 
-			SetLobbyData(SteamConnect.LOBBYNAME_KEY, this.m_LocalUserSteamname);
+			SetLobbyData(SteamConnect.LOBBYNAME_KEY, LobbySettingsHook.LobbyName);
 			BuildVersion version = new BuildVersion(UnityEngine.Application.version);
 			SetLobbyData(SteamConnect.VERSION_NUMBER_KEY, version.versionNumberString);
 			SetLobbyData(SteamConnect.VERSION_KEY, version.versionString);

@@ -27,6 +27,7 @@ public class J6OnlineLobbyTests
 			Assert.True(PhotonNetwork.IsMasterClient);
 			Assert.Equal(room.Name, SteamMatchmaking.GetLobbyData(lobby, "PUNLobbyID"));
 			Assert.Equal("secret", SteamMatchmaking.GetLobbyData(lobby, "Password"));
+			Assert.Equal("Test Lobby", SteamMatchmaking.GetLobbyData(lobby, "LobbyName")); // the typed name, as other players' lobby lists show it
 			Assert.Equal("100", SteamMatchmaking.GetLobbyData(lobby, "MapIndex"));
 			Assert.Equal("4", SteamMatchmaking.GetLobbyData(lobby, "VillagerAmount"));
 

@@ -24,6 +24,24 @@ public class J8ChatTests
 		return Object.FindObjectsOfType<AudioSource>().Count(a => a.clip != null && a.clip.name == "ChatMessage");
 	}
 
+	/// <summary>In the match: Return (Ctrl+Return for the team) opens the chat input, the text is typed, Return sends it.</summary>
+	static void Say(string text, bool team)
+	{
+		if (team) InputSim.Press(KeyCode.LeftControl);
+		InputSim.Press(KeyCode.Return);
+		Engine.Step();
+		InputSim.Release(KeyCode.Return);
+		Engine.Step();
+		if (team) InputSim.Release(KeyCode.LeftControl);
+		Engine.Step();
+		InputSim.Type(text);
+		Engine.Step();
+		InputSim.Press(KeyCode.Return);
+		Engine.Step();
+		InputSim.Release(KeyCode.Return);
+		Engine.Step(10); // the chat opens again only after a short delay
+	}
+
 	[Fact]
 	public void LobbyAndInGameChatLinesReachTheRightPlayers()
 	{
@@ -60,17 +78,21 @@ public class J8ChatTests
 			const string gamePanel = "Canvas/IngameChatUI/ChatPanel";
 			PhotonSim.ClearReceived(remote);
 
-			// All: everyone (the master fans it out on every human's chat manager).
-			local.PlayerChatManager.CmdSendMessageToALL("all hi", local.gameObject);
-			Engine.Step(2);
-			Assert.Contains("[" + Language.Get("ALL").ToUpper() + "] " + local.playerName + ": all hi", Lines(gamePanel));
+			// All, typed: everyone (the master fans it out on every human's chat manager).
+			Say("push mid", false);
+			Assert.Contains("[" + Language.Get("ALL").ToUpper() + "] " + local.playerName + ": push mid", Lines(gamePanel));
 			Assert.Contains(PhotonSim.Received(remote), m => m.Method == "PUNRpcSendMessageToALL" && m.ViewID == other.photonView.ViewID);
 
-			// Team: shown to the sender's team only; the other player (other team) is sent the line with the sender's team id, which its client filters out.
-			local.PlayerChatManager.CmdSendMessageToTeam("team hi", local.gameObject);
-			Engine.Step(2);
-			Assert.Contains("[" + Language.Get("TEAM").ToUpper() + "] " + local.playerName + ": team hi", Lines(gamePanel));
+			// Team, typed with Ctrl+Return: shown to the sender's team only; the other player (other team) is sent the line with the sender's team id, which its client filters out.
+			Say("guard the shrine", true);
+			Assert.Contains("[" + Language.Get("TEAM").ToUpper() + "] " + local.playerName + ": guard the shrine", Lines(gamePanel));
 			Assert.Contains(PhotonSim.Received(remote), m => m.Method == "PUNRpcSendMessageToTeam" && (int)m.Args[1] == local.iTeamID);
+			// An empty message sends nothing.
+			int linesBefore = Lines(gamePanel).Length;
+			PhotonSim.ClearReceived(remote);
+			Say("", false);
+			Assert.Equal(linesBefore, Lines(gamePanel).Length);
+			Assert.DoesNotContain(PhotonSim.Received(remote), m => m.Method != null && m.Method.StartsWith("PUNRpcSendMessageTo"));
 			PhotonSim.SendRpc(remote, other.photonView, "PUNCmdSendMessageToTeam", "their plan", other.gameObject);
 			int soundsBefore = ChatSounds();
 			PhotonSim.SendRpc(remote, other.photonView, "PUNCmdSendMessageToALL", "gg", other.gameObject);

@@ -142,10 +142,13 @@ namespace UnityStandIn
 
 				Hook(OnPreUpdate);
 				Runtime.RunStarts();
+				foreach (KeyCode key in InputState.down.ToArray()) OnGui(EventType.KeyDown, key);
+				foreach (KeyCode key in InputState.up.ToArray()) OnGui(EventType.KeyUp, key);
 				Runtime.Dispatch("Update");
 				Invokes.Tick();
 				Coroutines.Tick(0);
 				Runtime.Dispatch("LateUpdate");
+				OnGui(EventType.Repaint, KeyCode.None);
 				Hook(OnPostLateUpdate);
 				Coroutines.Tick(2);
 				Runtime.FlushDestroys(false);
@@ -153,6 +156,16 @@ namespace UnityStandIn
 				Resources.Step();
 			}
 			finally { s_InFrame = false; }
+		}
+
+		/// IMGUI: OnGUI on every active, enabled behaviour with Event.current holding the event; the frame's key events
+		/// go out before Update (mouse and joystick buttons are no key events), the repaint after LateUpdate.
+		static void OnGui(EventType type, KeyCode key)
+		{
+			if (key >= KeyCode.Mouse0) return;
+			Event.current = new Event { type = type, keyCode = key };
+			Runtime.Dispatch("OnGUI");
+			Event.current = null;
 		}
 
 		static void Shutdown()

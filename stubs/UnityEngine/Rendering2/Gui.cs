@@ -1,11 +1,11 @@
-// Stand-in for UnityEngine (Unity engine): IMGUI (GUI, GUIStyle, GUISkin, Event), Gizmos, Font and TextAnchor/FontStyle - state only, nothing is drawn (OnGUI/OnDrawGizmos are never called).
+// Stand-in for UnityEngine (Unity engine): IMGUI (GUI, GUIStyle, GUISkin, Event), Gizmos, Font and TextAnchor/FontStyle - state only, nothing is drawn (OnDrawGizmos is never called; Engine calls OnGUI).
 using System;
 
 namespace UnityEngine
 {
 	public enum TextAnchor { UpperCenter = 1, UpperRight = 2, MiddleCenter = 4 }
 	public enum FontStyle { }
-	public enum EventType { KeyDown = 4, KeyUp = 5 }
+	public enum EventType { KeyDown = 4, KeyUp = 5, Repaint = 7 }
 
 	public class Font : Object
 	{
@@ -47,7 +47,7 @@ namespace UnityEngine
 		public GUIStyle button { get; set; } = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter };
 	}
 
-	/// <summary>IMGUI event. OnGUI is not called by the stand-in, so there is no current event outside one (null).</summary>
+	/// <summary>IMGUI event: the one that OnGUI is called for (null outside OnGUI).</summary>
 	public sealed class Event
 	{
 		public static Event current { get; set; }
