@@ -53,10 +53,13 @@ public class J5SkirmishTests
 			GameObject.Find("Canvas/PlayerUI/BottomUIPanel/BottomPanelArt/ControlGroups/ControlGroup_01").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(2, s.Human.oSelected.Count);
 
-			Vector3 target = home + new Vector3(15, 0, 10);
-			s.ClickAt(1, target);
-			Assert.True(Engine.StepUntil(() => Vector3.Distance(w1.transform.position, target) < 3f && Vector3.Distance(w2.transform.position, target) < 3f, 600),
-				"the warriors did not reach the clicked point: " + w1.transform.position + ", " + w2.transform.position);
+			// Three right-clicks in turn: the warriors reach each point (the move marker is shown again).
+			foreach (Vector3 target in new[] { home + new Vector3(15, 0, 10), home + new Vector3(5, 0, 16), home + new Vector3(18, 0, 3) })
+			{
+				s.ClickAt(1, target);
+				Assert.True(Engine.StepUntil(() => Vector3.Distance(w1.transform.position, target) < 3f && Vector3.Distance(w2.transform.position, target) < 3f, 600),
+					"the warriors did not reach the clicked point " + target + ": " + w1.transform.position + ", " + w2.transform.position);
+			}
 		}
 	}
 
