@@ -55,14 +55,39 @@ public class J16J17J25PowersTalentsAiTests
 		}
 	}
 
+	static BaseEntity Chieftain(SkirmishSession s, WarpartyPlayer p) => s.Entities(p).SingleOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain);
+
+	/// <summary>The banner's talent of the open phase picked through the talent bar.</summary>
+	static void PickTalent(Transform bar, string banner)
+	{
+		bar.Find("TalentBtn").GetComponent<Button>().onClick.Invoke();
+		Assert.True(bar.Find("BannerArt").gameObject.activeSelf);
+		bar.Find("BannerArt/" + banner).GetComponent<Button>().onClick.Invoke();
+	}
+
+	/// <summary>The settlement selected and its HUD action button for the named ability clicked.</summary>
+	static void ClickSettlementAction(SkirmishSession s, BaseEntity settlement, string abilityName)
+	{
+		s.Human.SelectGroup(new List<BaseEntity> { settlement });
+		ActionButton button = null;
+		Assert.True(Engine.StepUntil(() => (button = Object.FindObjectsOfType<ActionButton>(true)
+			.FirstOrDefault(b => b.ConstructionAbility != null && b.ConstructionAbility.sName == abilityName)) != null, 60), "the settlement offers no " + abilityName);
+		button.GetComponent<Button>().onClick.Invoke();
+		Assert.Single(settlement.AbilityCollection.aConstructionqueue);
+	}
+
 	[Fact]
-	public void PlayerPicksATalentAndItsEffectShows()
+	public void ChieftainTalentThenSettlementUpgradesOpenTheLaterTalentPhases()
 	{
 		using (var s = new SkirmishSession())
 		{
 			TalentManager talents = s.Human.PlayerTalentManager;
-			// The bar is built and the chieftain talent (phase 0) taken as the match starts.
+			// The bar is built and the chieftain talent (phase 0) taken as the match starts: it
+			// brings each player's chieftain at the settlement.
 			Assert.True(Engine.StepUntil(() => TalentUIBar.Instance != null && talents.completedTalents.Any(t => t.phase == 0), 300), "the talent bar was not built");
+			Assert.True(Engine.StepUntil(() => Chieftain(s, s.Human) != null && Chieftain(s, s.Enemy) != null, 300), "the phase-0 talent brought no chieftain");
+			BaseEntity settlement = s.Entities(s.Human).Single(e => e.BuildingEntityType == BuildingEntityType.ET_Settlement);
+			Assert.True(Vector3.Distance(Chieftain(s, s.Human).transform.position, settlement.transform.position) < 15f);
 			Assert.Equal(1, talents.AtPhase());
 			Transform bar = GameObject.Find(TalentBar).transform;
 			int food = s.Human.oPlayerResources.iCurrentFood;
@@ -84,6 +109,21 @@ public class J16J17J25PowersTalentsAiTests
 			Engine.Step(2);
 			Assert.Contains(bar.Find("PlayerPickedTalentList").Cast<Transform>(), t => t.name == red.TalentName);
 			Assert.False(bar.Find("TalentBtn").GetComponent<Button>().interactable);
+
+			// The settlement's first upgrade opens phase 2; its talent also upgrades the chieftain.
+			ClickSettlementAction(s, settlement, "SETTLEMENT_UPGRADE_1");
+			Assert.True(Engine.StepUntil(() => talents.AtPhase() == 2 && bar.Find("TalentBtn").GetComponent<Button>().interactable, 600), "the first settlement upgrade did not open phase 2");
+			PickTalent(bar, "RedBannerBtn");
+			Assert.True(Engine.StepUntil(() => talents.CompletedPhaseTwoResearch && s.Human.oResearchComponent.HasCompletedResearch("ChieftainUpgrade"), 120), "phase 2 was not completed");
+			Assert.Equal(-1, talents.AtPhase());
+
+			// The second upgrade, offered once the first is done, opens phase 3.
+			ClickSettlementAction(s, settlement, "SETTLEMENT_UPGRADE_2");
+			Assert.True(Engine.StepUntil(() => talents.AtPhase() == 3, 900), "the second settlement upgrade did not open phase 3");
+			PickTalent(bar, "BlueBannerBtn");
+			Assert.True(Engine.StepUntil(() => talents.CompletedPhaseThreeResearch, 120), "phase 3 was not completed");
+			Assert.Equal(-1, talents.AtPhase());
+			Assert.Equal(new[] { 0, 1, 2, 3 }, talents.completedTalents.Select(t => t.phase).OrderBy(x => x));
 		}
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -92,6 +93,18 @@ public class J18CampaignTests
 	static BaseEntity FirstOwned(string namePrefix) =>
 		LevelGameState.Instance.LevelCollection.aAllEntities.FirstOrDefault(e => e && e.GetOwner() == WarpartyPlayer.Local && e.name.StartsWith(namePrefix));
 
+	static List<BaseEntity> Owned(UnitEntityType type) =>
+		LevelCollectionManager.Instance.GetPlayerEntities(WarpartyPlayer.Local).Where(e => e && e.UnitEntityType == type).ToList();
+
+	/// A right click at the screen point where the game camera sees the world point.
+	static void RightClickAt(Vector3 world)
+	{
+		GameCamera.Instance.InstantFocusOnTargetLocation(world);
+		Engine.Step(1);
+		InputSim.ClickMouse(1, GameCamera.MainCamera.WorldToScreenPoint(world));
+		Engine.Step(1);
+	}
+
 	static string DialogText()
 	{
 		GameObject dialog = GameObject.Find("Canvas/DialogWindowStandard/Dialog");
@@ -139,13 +152,19 @@ public class J18CampaignTests
 			Assert.True(Engine.StepUntil(() => ObjectivesText().Contains("Gather food"), 300), "the food objective did not appear: " + ObjectivesText());
 			Assert.True(Engine.StepUntil(() => DialogText().Contains("Gather food, then"), 600), "the dialog's second line did not play");
 
-			// Gather food: the objective completes and its action spawns a reinforcement for the player; its cutscene
-			// dialog takes the camera over the raider camp and gives it back where it was.
-			Vector3 cameraBefore = GameCamera.Instance.transform.position;
+			// Gather food: the villagers, sent by a right click to a berry bush of the map, bring the food; the objective
+			// completes and its action spawns a reinforcement for the player; its cutscene dialog takes the camera over
+			// the raider camp and gives it back where it was.
 			Vector3 spot = GameObject.Find("CutsceneSpots/RaiderCamp").transform.position;
-			WarpartyPlayer.Local.oPlayerResources.ChangeFoodAmount(150);
-			Assert.True(Engine.StepUntil(() => CampaignDialog.IsPlayingCutsceneDialog && (GameCamera.Instance.transform.position - spot).magnitude < 0.5f, 600),
+			Vector3 home = FirstOwned("Mika Settlement").transform.position;
+			EntityFoodGatherComponent bush = UnityEngine.Object.FindObjectsOfType<EntityFoodGatherComponent>().OrderBy(b => Vector3.Distance(b.transform.position, home)).First();
+			int berries = bush.iCurrentResource;
+			WarpartyPlayer.Local.SelectGroup(Owned(UnitEntityType.ET_Villager));
+			RightClickAt(bush.transform.position + Vector3.up * 0.5f);
+			Vector3 cameraBefore = GameCamera.Instance.transform.position;
+			Assert.True(Engine.StepUntil(() => CampaignDialog.IsPlayingCutsceneDialog && (GameCamera.Instance.transform.position - spot).magnitude < 0.5f, 9000),
 				"the cutscene did not move the camera; it is at " + GameCamera.Instance.transform.position);
+			Assert.True(WarpartyPlayer.Local.oPlayerResources.iCurrentFood >= 200 && bush.iCurrentResource <= berries - 100, "food " + WarpartyPlayer.Local.oPlayerResources.iCurrentFood + ", bush " + bush.iCurrentResource);
 			Assert.Contains("The raiders camp beyond the river", GameObject.Find("Canvas/DialogWindowCutscene/Dialog").GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 			Assert.True(Engine.StepUntil(() => !CampaignDialog.IsPlayingCutsceneDialog && !CampaignDialog.IsFading, 900), "the cutscene did not end");
 			Assert.True((GameCamera.Instance.transform.position - cameraBefore).magnitude < 0.01f, "the camera was not restored: " + GameCamera.Instance.transform.position + " instead of " + cameraBefore);
@@ -153,11 +172,13 @@ public class J18CampaignTests
 			Assert.True(Engine.StepUntil(() => ObjectivesText().Contains("Defeat the raider warrior"), 300), "the last objective did not appear: " + ObjectivesText());
 			Assert.NotNull(FirstOwned("Mika Warrior"));
 
-			// The mission lasts the minimum game time that counts a win, then the raider warrior falls.
+			// The mission lasts the minimum game time that counts a win; the player's warriors and chieftain, sent by a
+			// right click, fell the raider warrior.
 			Assert.True(Engine.StepUntil(() => WarpartyPUNGameSettingsManager.Instance.GetCurrentGameTime() >= 61, 3000));
-			MapEntitySpawner raiders = GameObject.Find("RaiderSpawner").GetComponent<MapEntitySpawner>();
-			raiders.oSpawnedEntity.HealthComponent.SetHealth(0);
-			Assert.True(Engine.StepUntil(() => WarpartyPlayer.Local.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Won, 300), "the mission was not won");
+			BaseEntity raider = GameObject.Find("RaiderSpawner").GetComponent<MapEntitySpawner>().oSpawnedEntity;
+			WarpartyPlayer.Local.SelectGroup(Owned(UnitEntityType.ET_Warrior).Concat(Owned(UnitEntityType.ET_Chieftain)).ToList());
+			RightClickAt(raider.GetCenterPosition());
+			Assert.True(Engine.StepUntil(() => WarpartyPlayer.Local.eCurrentVictoryState == WarpartyPlayer.VictoryState.VS_Won, 3000), "the mission was not won");
 			Assert.Equal(1, AdvancedPlayerPrefs.GetInt("UnlockedCampaignNumberMika"));
 
 			// Victory window: Quit / Continue, opened once.

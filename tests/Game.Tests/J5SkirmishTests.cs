@@ -76,7 +76,8 @@ public class J5SkirmishTests
 			s.ClickAt(1, foe.GetCenterPosition());
 			Assert.True(Engine.StepUntil(() => foe == null || foe.HealthComponent.GetHealth() < full, 300), "no hit landed");
 			Assert.True(Engine.StepUntil(() => foe == null || foe.HealthComponent.GetHealth() <= 0, 900), "the enemy unit did not die");
-			Assert.Equal(1, w1.UnitsKilled + w2.UnitsKilled);
+			// The kill is credited to the one who landed it: a warrior, or the chieftain standing by.
+			Assert.Equal(1, s.Entities(s.Human).Sum(e => e.UnitsKilled));
 			Assert.True(Engine.StepUntil(() => foe == null, 600), "the dead unit was not cleaned up");
 			Assert.DoesNotContain(s.Entities(s.Enemy), e => e == foe);
 		}
