@@ -802,6 +802,14 @@ public class BaseEntity : WarpartyNetworkBehaviour, ITrigger
                 else if (UnitEntityType.CompareSourceToBitmask(UnitEntityType.ET_AllWarpartyUnits))
                     GetOwner().MilitaryUnitCount++;
             }
+            // A unit that a building's queue made counts as trained in the end-game stats.
+            if (this is Entity_Unit && oOriginalSpawningSource != null && oOriginalSpawningSource.HasAbilityCollection)
+            {
+                if (UnitEntityType == UnitEntityType.ET_Villager)
+                    GetOwner().EndGameStatsManager.AddVillagerTrained();
+                else if (UnitEntityType.CompareSourceToBitmask(UnitEntityType.ET_AllWarpartyUnits))
+                    GetOwner().EndGameStatsManager.AddArmyUnitTrained();
+            }
         }
 
         m_bServerInitPending = true;
@@ -1253,6 +1261,9 @@ public class BaseEntity : WarpartyNetworkBehaviour, ITrigger
         {
             RpcOthers("PUNRpcOnKillEntity", GetViewId(oKillSource));
         }
+        // An army unit that dies counts as lost for its owner in the end-game stats.
+        if (isServer && HasOwner && this is Entity_Unit && UnitEntityType.CompareSourceToBitmask(UnitEntityType.ET_AllWarpartyUnits))
+            GetOwner().EndGameStatsManager.AddArmyUnitLost();
         HandleEntityKilled(oKillSource);
 
         // Hunted creatures leave their food: dropped as nodes, or straight to the killer's owner
