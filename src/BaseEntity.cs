@@ -807,7 +807,7 @@ public class BaseEntity : WarpartyNetworkBehaviour, ITrigger
             {
                 if (UnitEntityType == UnitEntityType.ET_Villager)
                     GetOwner().EndGameStatsManager.AddVillagerTrained();
-                else if (UnitEntityType.CompareSourceToBitmask(UnitEntityType.ET_AllWarpartyUnits))
+                else if (UnitEntityType.CompareSourceToBitmask(UnitEntityType.ET_AllSpawnableMilitaryUnits))
                     GetOwner().EndGameStatsManager.AddArmyUnitTrained();
             }
         }

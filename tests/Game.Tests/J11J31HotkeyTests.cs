@@ -31,9 +31,11 @@ public class J11J31HotkeyTests
 			BaseEntity w2 = s.Spawn(s.Human, "Warrior", home + new Vector3(12, 0, 2));
 			Assert.Contains(s.Entities(s.Human), e => e.UnitEntityType == UnitEntityType.ET_Villager);
 
-			// Ctrl+M: the military units, no villager.
+			// Ctrl+M: the military units (the chieftain that the phase-0 talent brings among them), no villager.
+			Assert.True(Engine.StepUntil(() => s.Entities(s.Human).Any(e => e.UnitEntityType == UnitEntityType.ET_Chieftain), 300), "no chieftain came");
+			BaseEntity chieftain = s.Entities(s.Human).Single(e => e.UnitEntityType == UnitEntityType.ET_Chieftain);
 			CtrlTap(KeyCode.M);
-			Assert.Equal(new[] { w1, w2 }.OrderBy(e => e.GetInstanceID()), s.Human.oSelected.OrderBy(e => e.GetInstanceID()));
+			Assert.Equal(new[] { w1, w2, chieftain }.OrderBy(e => e.GetInstanceID()), s.Human.oSelected.OrderBy(e => e.GetInstanceID()));
 
 			// End (the settlement key), seen from away: the settlement is selected and the camera centres on it.
 			BaseEntity settlement = s.Entities(s.Human).Single(e => e.BuildingEntityType == BuildingEntityType.ET_Settlement);

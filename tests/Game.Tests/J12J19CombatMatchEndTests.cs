@@ -37,8 +37,11 @@ public class J12J19CombatMatchEndTests
 			SettingsSave.Instance.displayDamageNumbersEnabled = true;
 			EntityHealthComponent.LabelsChanged = true;
 
-			// Two archers trained at a barracks.
+			// Two archers trained at a barracks; the chieftain that the phase-0 talent brings stays out of the fight.
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			BaseEntity chieftain = null;
+			Assert.True(Engine.StepUntil(() => (chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)) != null, 300), "no chieftain came");
+			chieftain.AIBehaviour.SetCCState(ECrowdControl.CC_Stun, 600f);
 			BaseEntity barracks = s.Spawn(s.Human, "Barracks", home + new Vector3(12, 0, 0));
 			s.Human.oPlayerResources.SetFoodAmount(200);
 			Train(s, barracks, "ET_Archer");
