@@ -11,12 +11,14 @@ using UnityEngine;
 public class SoundData : ScriptableObject
 {
 	/// <summary>
-	/// Effect sounds of one kind for one faction (FT_None: for every faction).
+	/// Effect sounds of one kind for one faction (FT_None: for every faction), and for one unit type
+	/// (ET_None: sounds that belong to no unit, such as victory).
 	/// </summary>
 	[Serializable]
 	public class FactionSoundSet
 	{
 		public FactionType faction = FactionType.FT_None;
+		public UnitEntityType unitType = UnitEntityType.ET_None;
 		public SoundDataCollection.SoundType soundType = SoundDataCollection.SoundType.ST_None;
 		public AudioClip[] clips = new AudioClip[0];
 		public int amountOfSources = 1;
@@ -108,7 +110,7 @@ public class SoundData : ScriptableObject
 			}
 			if (set.faction == FactionType.FT_None || (set.faction & faction) != 0)
 			{
-				EffectSoundManager.AddSoundData(set.clips, UnitEntityType.ET_None, BuildingEntityType.ET_None, set.soundType, DinoType.DT_None, PowerType.PT_None, faction, set.amountOfSources, set.delay);
+				EffectSoundManager.AddSoundData(set.clips, set.unitType, BuildingEntityType.ET_None, set.soundType, DinoType.DT_None, PowerType.PT_None, faction, set.amountOfSources, set.delay);
 			}
 		}
 	}

@@ -712,11 +712,11 @@ public static class Utility
     /// <summary>
     /// True when an entity of the player's team sees the point (or a circle of fRadius around it):
     /// the point is within the entity's vision range and no line-of-sight blocker stands between
-    /// them. A null player sees everything.
+    /// them. A null player sees everything, and so does every player in a full-vision match.
     /// </summary>
     public static bool IsPointVisibleForPlayer(this Vector3 vPoint, float fRadius, WarpartyPlayer oPlayer)
     {
-        if (oPlayer == null)
+        if (oPlayer == null || LobbySettingsHook.FogOfWar == LobbySettingsHook.FogOfWarType.FOWT_Full_Vision)
             return true;
 
         if (LevelCollectionManager.Instance == null)

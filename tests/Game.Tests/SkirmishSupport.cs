@@ -22,7 +22,8 @@ internal sealed class SkirmishSession : IDisposable
 	public HumanPlayer Human { get; private set; }
 	public WarpartyPlayer Enemy { get; private set; }
 
-	public SkirmishSession()
+	/// <param name="inLobby">What the player sets in the lobby window before pressing Start.</param>
+	public SkirmishSession(Action<Transform> inLobby = null)
 	{
 		_dataPath = Path.Combine(Path.GetTempPath(), "skirmish-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
@@ -36,6 +37,7 @@ internal sealed class SkirmishSession : IDisposable
 		GameObject.Find("Canvas/MainMenu").transform.Find("Panel/AISkirmishButton").GetComponent<Button>().onClick.Invoke();
 		Button start = null;
 		Assert.True(Engine.StepUntil(() => (start = StartButton()) != null && start.gameObject.activeInHierarchy && start.interactable, 300), "the lobby's start button did not become usable");
+		inLobby?.Invoke(GameObject.Find("Canvas/LobbyWindow").transform);
 		start.onClick.Invoke();
 
 		Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == MapScene, 600), "the map did not load");
