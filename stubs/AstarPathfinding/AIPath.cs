@@ -82,7 +82,9 @@ namespace Pathfinding
 				return;
 			}
 			_path = p;
-			_waypoint = 0;
+			// The first point is where the agent stood when it asked; it goes on from where it is
+			// now rather than stepping back there.
+			_waypoint = p.vectorPath.Count > 1 ? 1 : 0;
 			reachedEndOfPath = false;
 			_destination = p.vectorPath[p.vectorPath.Count - 1];
 		}
