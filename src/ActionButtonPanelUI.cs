@@ -44,6 +44,7 @@ public class ActionButtonPanelUI
 	private bool _builderButtonsActive = true;
 	private Transform _builderButtonGroup;
 	private List<ActionButton> _builderButtons = new List<ActionButton>();
+	private SkillButton[] _skillButtons;
 	private Button _backButton;
 	private HumanPlayer _player;
 	private EntityAiBehaviour.UnitAttackState CurrentToggledUnitState = EntityAiBehaviour.UnitAttackState.Aggressive;
@@ -82,6 +83,7 @@ public class ActionButtonPanelUI
 		Transform transform = UIManager.Instance.ActivateMenu("PlayerUI", true).transform;
 		Transform transform2 = transform.Find("BottomUIPanel").Find("ActionPanel").transform;
 		_standardButtonGroup = transform2.Find("StandardButtons").transform;
+		_skillButtons = transform2.GetComponentsInChildren<SkillButton>(true);
 		_stanceButtonGroup = transform2.Find("StanceButtons").transform;
 		StandardAggressiveStanceHighlight = _stanceButtonGroup.Find("AggressiveHighlight").gameObject;
 		StandardDefensiveStanceHighlight = _stanceButtonGroup.Find("DefensiveHighlight").gameObject;
@@ -568,6 +570,7 @@ public class ActionButtonPanelUI
 		}
 		// Any selection refresh cancels a pending rally-point placement.
 		SettingRallyPoint = false;
+		LinkUpSkillButtons((entity != null && entity.GetOwner() == _player) ? entity.GetComponent<EntitySkillCollectionComponent>() : null);
 		// Entities owned by other players, and an empty selection, hide every group.
 		if (entity == null || entity.GetOwner() != _player)
 		{
@@ -727,6 +730,26 @@ public class ActionButtonPanelUI
 					}
 					break;
 				}
+			}
+		}
+	}
+
+	private void LinkUpSkillButtons(EntitySkillCollectionComponent skillCollection)
+	{
+		foreach (SkillButton skillButton in _skillButtons)
+		{
+			skillButton.Unlink();
+		}
+		if (skillCollection == null)
+		{
+			return;
+		}
+		int i = 0;
+		foreach (BaseSkill skill in skillCollection.aSkills.Values)
+		{
+			if (i < _skillButtons.Length)
+			{
+				_skillButtons[i++].Link(_player, skillCollection, skill);
 			}
 		}
 	}

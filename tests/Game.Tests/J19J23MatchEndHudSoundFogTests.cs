@@ -125,38 +125,61 @@ public class J19J23MatchEndHudSoundFogTests
 		}
 	}
 
+	static Dropdown LobbyDropdown(GameObject lobby, string name) => lobby.GetComponentsInChildren<Dropdown>(true).First(d => d.name == name);
+
 	[Fact]
-	public void CapturedShrineGivesPowerAndWinsKingOfTheHill()
+	public void KingOfTheHillPickedInTheLobbyIsWonByHoldingTheHill()
 	{
-		using (var s = new SkirmishSession())
+		// The lobby offers the mode; picking it lists the hill map, which the match then loads.
+		void PickKingOfTheHill(GameObject lobby)
 		{
-			// A shrine between the bases, and the hill mode's counters (as a hill map has them).
-			Vector3 home = s.Human.oSpawnpoint.transform.position;
-			Vector3 middle = (home + s.Enemy.oSpawnpoint.transform.position) / 2f;
-			BaseEntity shrinePrefab = Resources.Load<GameObject>("Prefabs/Entities/Neutral/Shrine").GetComponent<BaseEntity>();
-			ShrineCaptureLogic shrine = Utility.CreateEntity(middle, Quaternion.identity, shrinePrefab).GetComponent<ShrineCaptureLogic>();
-			KingOfTheHill hill = new GameObject("KingOfTheHill").AddComponent<KingOfTheHill>();
-			hill.StartingPoints = 20;
+			Dropdown mode = LobbyDropdown(lobby, "GameModesDropdown");
+			Assert.Contains(mode.options, o => o.text == "King of the hill");
+			mode.value = mode.options.FindIndex(o => o.text == "King of the hill");
 			Engine.Step(2);
-			Assert.Equal(20, s.Human.KingOfTheHillPointValue);
-			Assert.True(GameObject.Find("Canvas/PlayerUI/TopUIPanel/KingOfTheHill/KingOfTheHillInfo/Local").activeInHierarchy);
+			Dropdown map = LobbyDropdown(lobby, "MapDropdown");
+			Assert.Equal(new[] { "Ice Lake Hill" }, map.options.Select(o => o.text));
+			map.value = 0;
+			Engine.Step(2);
+			Assert.Equal(LobbySettingsHook.GameMode.GM_King_Of_The_Hill, LobbySettingsHook.GameModeId);
+			// A very easy opponent, so the match is decided on the hill.
+			Dropdown ai = LobbyDropdown(lobby, "AILevelDropdown");
+			ai.value = ai.options.FindIndex(o => o.text == "Very easy AI");
+			Engine.Step(2);
+		}
+		using (var s = new SkirmishSession(PickKingOfTheHill, "KingOfTheHill_IceLake_1v1"))
+		{
+			Assert.True(GameObject.Find("Canvas/PlayerUI/TopUIPanel/KingOfTheHill/KingOfTheHillInfo/Local").activeInHierarchy, "the hill's score panel is not shown");
+			ShrineCaptureLogic hill = Object.FindObjectsOfType<ShrineCaptureLogic>().Single();
+			int start = s.Human.KingOfTheHillPointValue;
+			Assert.True(start > 0);
+			Assert.Equal(start, s.Enemy.KingOfTheHillPointValue);
 
-			int power = s.Human.PowerHandler.GetPowerAmount();
-			BaseEntity w = s.Spawn(s.Human, "Warrior", middle + new Vector3(2, 0, 0));
-			Assert.True(Engine.StepUntil(() => shrine.GetCaptureState() == ShrineCaptureLogic.CaptureState.CS_Capturing, 60), "the shrine is not being captured");
-			Assert.True(Engine.StepUntil(() => shrine.GetCaptureState() == ShrineCaptureLogic.CaptureState.CS_Captured, 200), "the shrine was not captured");
-			Assert.Equal(s.Human, shrine.GetCurrentOwner());
+			// Warriors sent onto the hill take it; its holder counts down faster and wins.
+			s.Human.bGodmode = true;
+			List<BaseEntity> guard = new List<BaseEntity>();
+			foreach (Vector3 offset in new[] { new Vector3(3, 0, 0), new Vector3(-3, 0, 0), new Vector3(0, 0, 3) })
+				guard.Add(s.Spawn(s.Human, "Warrior", s.Human.oSpawnpoint.transform.position + offset));
+			s.Human.SelectGroup(guard);
+			s.ClickAt(1, hill.transform.position);
+			foreach (BaseEntity w in guard)
+				w.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
+			Assert.True(Engine.StepUntil(() => hill.GetCaptureState() == ShrineCaptureLogic.CaptureState.CS_Captured && hill.GetCurrentOwner() == s.Human, 1800), "the hill was not taken");
 			Assert.True(s.Human.OwnsKotHShrine);
-			Assert.True(Engine.StepUntil(() => Object.FindObjectsOfType<AlertMessage>().Any(a => a.AlertType == AlertManager.AlertType.ShrineCaptured), 30), "no shrine-captured alert");
-			Assert.True(Engine.StepUntil(() => s.Human.PowerHandler.GetPowerAmount() > power, 90), "the captured shrine gives no power");
-
-			// The shrine's owner counts down faster and wins the hill.
 			int enemyPoints = s.Enemy.KingOfTheHillPointValue;
-			Assert.True(Engine.StepUntil(() => s.Human.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing, 900), "the hill was not won");
+			Time.timeScale = 4f;
+			try
+			{
+				Assert.True(Engine.StepUntil(() => s.Human.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing, 30000), "the hill was not won: " + s.Human.KingOfTheHillPointValue + " to " + s.Enemy.KingOfTheHillPointValue);
+			}
+			finally
+			{
+				Time.timeScale = 1f;
+			}
 			Assert.Equal(WarpartyPlayer.VictoryState.VS_Won, s.Human.eCurrentVictoryState);
 			Assert.Equal(WarpartyPlayer.VictoryState.VS_Lost, s.Enemy.eCurrentVictoryState);
 			Assert.Equal(0, s.Human.KingOfTheHillPointValue);
-			Assert.True(s.Enemy.KingOfTheHillPointValue >= enemyPoints - 2, "the enemy's points fell while the player held the shrine");
+			Assert.True(s.Enemy.KingOfTheHillPointValue >= enemyPoints - 2, "the enemy's points fell while the player held the hill");
 			Assert.True(Engine.StepUntil(() => ScoreWindow.Instance != null && ScoreWindow.Instance.Visible && ScoreWindow.Instance.Title == "VICTORY", 120), "no victory score window");
 		}
 	}

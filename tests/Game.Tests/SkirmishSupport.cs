@@ -22,7 +22,10 @@ internal sealed class SkirmishSession : IDisposable
 	public HumanPlayer Human { get; private set; }
 	public WarpartyPlayer Enemy { get; private set; }
 
-	public SkirmishSession()
+	public SkirmishSession() : this(null, MapScene) { }
+
+	/// <summary>The same start, with the lobby (its root object) set up by inLobby before Start is clicked, and the map scene it leads to.</summary>
+	public SkirmishSession(Action<GameObject> inLobby, string mapScene)
 	{
 		_dataPath = Path.Combine(Path.GetTempPath(), "skirmish-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", _dataPath);
@@ -36,9 +39,10 @@ internal sealed class SkirmishSession : IDisposable
 		GameObject.Find("Canvas/MainMenu").transform.Find("Panel/AISkirmishButton").GetComponent<Button>().onClick.Invoke();
 		Button start = null;
 		Assert.True(Engine.StepUntil(() => (start = StartButton()) != null && start.gameObject.activeInHierarchy && start.interactable, 300), "the lobby's start button did not become usable");
+		inLobby?.Invoke(GameObject.Find("Canvas/LobbyWindow"));
 		start.onClick.Invoke();
 
-		Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == MapScene, 600), "the map did not load");
+		Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == mapScene, 600), "the map did not load");
 		Assert.True(Engine.StepUntil(() => WarpartyPlayer.AllGamePlayers.Count == 2 && WindowManager.Instance.LoadingWindowActive == false
 			&& WarpartyPlayer.AllGamePlayers.All(p => p.oSpawnpoint != null), 1500), "the loading window did not close");
 		Human = (HumanPlayer)WarpartyPlayer.Local;
