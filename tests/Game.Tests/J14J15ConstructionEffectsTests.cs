@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// J14 construction (train with cancel and refund and the rally point, research and upgrade, a
-/// villager placing a building) and J15 (an effect with stacks, a chieftain skill, a unit
+/// villager placing a building) and J15 (an effect with stacks, a unit
 /// ability), each in an AI skirmish started from the main menu (SkirmishSession).
 /// </summary>
 public class J14J15ConstructionEffectsTests
@@ -167,52 +167,6 @@ public class J14J15ConstructionEffectsTests
 			Engine.Step((int)(2f / Engine.FrameTime));
 			Assert.Equal(after, foe.HealthComponent.GetHealth());
 			Assert.True(live == null, "the expired effect object was not destroyed");
-		}
-	}
-
-	[Fact]
-	public void ChieftainSkillHitsTheTargetedEnemyAndGoesOnCooldown()
-	{
-		using (var s = new SkirmishSession())
-		{
-			Vector3 home = s.Human.oSpawnpoint.transform.position;
-			BaseEntity chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)
-				?? s.Spawn(s.Human, "Chieftain", home + new Vector3(8, 0, 0));
-			EntitySkillCollectionComponent skills = chieftain.GetComponent<EntitySkillCollectionComponent>();
-			Assert.True(skills.aSkills.ContainsKey("SKILL_CRUSHING_BLOW"), "the chieftain has no skill");
-			BaseSkill skill = skills.aSkills["SKILL_CRUSHING_BLOW"];
-			Assert.True(skill.CanCast());
-			chieftain.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
-			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", chieftain.transform.position + new Vector3(6, 0, 0));
-			foe.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
-			float full = foe.HealthComponent.GetHealth();
-
-			// The skill hotkey with the chieftain selected starts the targeting; the click on the
-			// enemy sends it to the host, and the skill prefab's wiring strikes, applies the
-			// bleeding and starts the cooldown.
-			s.Human.SelectGroup(new List<BaseEntity> { chieftain });
-			GameCamera.Instance.InstantFocusOnTargetLocation(foe.transform.position);
-			Engine.Step(1);
-			InputSim.SetMousePosition(GameCamera.MainCamera.WorldToScreenPoint(foe.GetCenterPosition()));
-			Engine.Step(2);
-			s.Human.HandleSkillCastInput(0);
-			Assert.True(skill.bIsActive);
-			Assert.Same(skill, skills.GetFloatingSkill());
-			Assert.Equal(full, foe.HealthComponent.GetHealth());
-			InputSim.PressMouse(0);
-			Engine.Step(1);
-			InputSim.ReleaseMouse(0);
-			Engine.Step(1);
-			Assert.True(foe.HealthComponent.GetHealth() < full, "the skill did no damage");
-			Assert.NotNull(foe.GetEffectByName("EFFECT_BLEEDING"));
-			Assert.False(skill.bIsActive);
-			Assert.Null(skills.GetFloatingSkill());
-			Assert.False(skill.CanCast());
-			float cooldown = skill.oSkillCost.fCooldownRemaining;
-			Assert.True(cooldown > 0);
-			Engine.Step(30);
-			Assert.True(skill.oSkillCost.fCooldownRemaining < cooldown);
-			Assert.True(Engine.StepUntil(() => skill.CanCast(), (int)(skill.oSkillCost.fCooldown / Engine.FrameTime) + 30), "the cooldown did not run out");
 		}
 	}
 

@@ -40,9 +40,9 @@ public class J15J16SkillHudShrinePowerTests
 	{
 		using (var s = new SkirmishSession())
 		{
-			Vector3 home = s.Human.oSpawnpoint.transform.position;
-			BaseEntity chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)
-				?? s.Spawn(s.Human, "Chieftain", home + new Vector3(8, 0, 0));
+			// The chieftain that the phase-0 talent brings.
+			BaseEntity chieftain = null;
+			Assert.True(Engine.StepUntil(() => (chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)) != null, 300), "no chieftain came");
 			chieftain.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
 			List<BaseEntity> foes = new List<BaseEntity> { s.Spawn(s.Enemy, "Warrior", chieftain.transform.position + new Vector3(6, 0, 0)), s.Spawn(s.Enemy, "Warrior", chieftain.transform.position + new Vector3(-6, 0, 0)) };
 			foreach (BaseEntity foe in foes)
@@ -65,6 +65,7 @@ public class J15J16SkillHudShrinePowerTests
 			Assert.True(skill.bIsActive, "the button did not start the skill");
 			ClickOn(foes[0]);
 			Assert.True(foes[0].HealthComponent.GetHealth() < full, "the skill did no damage");
+			Assert.NotNull(foes[0].GetEffectByName("EFFECT_BLEEDING"));
 			Assert.Equal(full, foes[1].HealthComponent.GetHealth());
 			Assert.False(skill.CanCast());
 
@@ -105,8 +106,8 @@ public class J15J16SkillHudShrinePowerTests
 		using (var s = new SkirmishSession())
 		{
 			// The map gives every chieftain its aura at the start.
-			BaseEntity chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)
-				?? s.Spawn(s.Human, "Chieftain", s.Human.oSpawnpoint.transform.position + new Vector3(8, 0, 0));
+			BaseEntity chieftain = null;
+			Assert.True(Engine.StepUntil(() => (chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)) != null, 300), "no chieftain came");
 			Assert.NotNull(chieftain.GetEffectByName("EFFECT_CHIEFTAIN_AURA"));
 			BaseEntity foe = s.Spawn(s.Enemy, "Warrior", chieftain.transform.position + new Vector3(2, 0, 0));
 			foe.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
