@@ -67,13 +67,14 @@ public class J12J19CombatMatchEndTests
 			Assert.Contains(GameObject.Find("Canvas-Dynamic/DamageLabels").GetComponentsInChildren<DamageLabel>(true), l => l.GetComponent<Text>().text != "");
 			Assert.True(Engine.StepUntil(() => foe == null, 600), "the dead enemy was not removed");
 
-			// A watch tower on the way to the enemy's base fires at an enemy held 5 away from it;
-			// destroyed, it leaves rubble.
-			Vector3 side = Vector3.Lerp(home, s.Enemy.oSpawnpoint.transform.position, 0.3f);
-			BaseEntity tower = Utility.CreateEntity(side, Quaternion.identity, Resources.Load<GameObject>("Prefabs/Entities/Mika/Mika Watch Tower").GetComponent<BaseEntity>(), s.Human);
+			// A watch tower beside the base, on the side away from the barracks' archers and off the way
+			// that the AI's army comes (the tower fires at the nearest enemy), fires at an enemy held 5
+			// away from it (its health read before the tower's first shot); destroyed, it leaves rubble.
+			Vector3 side = home + (home - barracks.transform.position) / 2f;
 			BaseEntity near = s.Spawn(s.Enemy, "Warrior", side + new Vector3(0, 0, 5));
 			near.AIBehaviour.SetCCState(ECrowdControl.CC_Stun, 60f);
 			full = near.HealthComponent.GetHealth();
+			BaseEntity tower = Utility.CreateEntity(side, Quaternion.identity, Resources.Load<GameObject>("Prefabs/Entities/Mika/Mika Watch Tower").GetComponent<BaseEntity>(), s.Human);
 			Assert.True(Engine.StepUntil(() => near.HealthComponent.GetHealth() < full, 240), "the tower did not hit the enemy near it");
 			tower.HealthComponent.ChangeHealth(-100000f, near, EDamageType.DT_Passive);
 			Assert.True(Engine.StepUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name.StartsWith("BuildingRubble")), 600), "the destroyed tower left no rubble");
