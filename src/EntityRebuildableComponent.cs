@@ -540,6 +540,10 @@ public class EntityRebuildableComponent : EntityBuildingSubComponent
     {
         base.SharedUpdate();
 
+        // A destroyed yard builds no further, so it neither completes nor loses its refund.
+        if (oEntity.HealthComponent.GetHealth() <= 0)
+            return;
+
         float fMod = 0.0f;
 
         if (oEntity.FactionType == FactionType.FT_Sage)
