@@ -45,8 +45,13 @@ public class J15J16SkillHudShrinePowerTests
 			Assert.True(Engine.StepUntil(() => (chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)) != null, 300), "no chieftain came");
 			chieftain.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
 			List<BaseEntity> foes = new List<BaseEntity> { s.Spawn(s.Enemy, "Warrior", chieftain.transform.position + new Vector3(6, 0, 0)), s.Spawn(s.Enemy, "Warrior", chieftain.transform.position + new Vector3(-6, 0, 0)) };
+			// Spawned in the default stance, a foe may already walk at the nearest enemy; standing ground
+			// does not stop that walk, so it is cleared too.
 			foreach (BaseEntity foe in foes)
+			{
 				foe.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
+				foe.AIBehaviour.MoveBehaviourAstar.ClearMoveCommands();
+			}
 			float full = foes[0].HealthComponent.GetHealth();
 
 			// Selecting the chieftain shows its skill on the HUD's skill button, with its key.
