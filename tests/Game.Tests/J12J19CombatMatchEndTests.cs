@@ -13,15 +13,8 @@ using Xunit;
 public class J12J19CombatMatchEndTests
 {
 	/// <summary>Selects the building and clicks its HUD action button of the named construction ability.</summary>
-	static void Train(SkirmishSession s, BaseEntity building, string abilityName)
-	{
-		s.Human.SelectGroup(new List<BaseEntity> { building });
-		ActionButton button = null;
-		Assert.True(Engine.StepUntil(() => (button = Object.FindObjectsOfType<ActionButton>(true)
-			.FirstOrDefault(b => b.ConstructionAbility != null && b.ConstructionAbility.sName == abilityName)) != null, 60),
-			"the action panel shows no button for " + abilityName);
-		button.GetComponent<Button>().onClick.Invoke();
-	}
+	static void Train(SkirmishSession s, BaseEntity building, string abilityName) =>
+		s.ActionButtonFor(abilityName, building).GetComponent<Button>().onClick.Invoke();
 
 	static string Table() => GameObject.Find("Canvas/ScoreWindow/ScoreTableText").GetComponent<TMPro.TextMeshProUGUI>().text;
 

@@ -12,17 +12,6 @@ using Xunit;
 /// </summary>
 public class J13J14J17EconomyConstructionAiTests
 {
-	/// <summary>Selects the entities and returns the HUD action button the panel linked to the named construction ability.</summary>
-	static ActionButton ActionButtonFor(SkirmishSession s, string abilityName, params BaseEntity[] selection)
-	{
-		s.Human.SelectGroup(selection.ToList());
-		ActionButton button = null;
-		Assert.True(Engine.StepUntil(() => (button = Object.FindObjectsOfType<ActionButton>(true)
-			.FirstOrDefault(b => b.ConstructionAbility != null && b.ConstructionAbility.sName == abilityName)) != null, 60),
-			"the action panel shows no button for " + abilityName);
-		return button;
-	}
-
 	static bool IsMilitary(BaseEntity e) => e.UnitEntityType != UnitEntityType.ET_Chieftain && e.UnitEntityType.CompareSourceToBitmask(UnitEntityType.ET_AllSpawnableMilitaryUnits);
 
 	[Fact]
@@ -39,7 +28,7 @@ public class J13J14J17EconomyConstructionAiTests
 			s.Human.SelectGroup(new List<BaseEntity> { villager });
 			Engine.Step(2);
 			GameObject.Find("Canvas/PlayerUI").GetComponentsInChildren<Button>(true).First(b => b.name == "BuildBtn").onClick.Invoke();
-			ActionButton build = ActionButtonFor(s, "ET_Barracks", villager);
+			ActionButton build = s.ActionButtonFor("ET_Barracks", villager);
 			build.GetComponent<Button>().onClick.Invoke();
 			Vector3 site = home + (home.x < 50 ? new Vector3(-12, 0, 10) : new Vector3(12, 0, -10));
 			GameCamera.Instance.InstantFocusOnTargetLocation(site);
@@ -60,7 +49,7 @@ public class J13J14J17EconomyConstructionAiTests
 			// Selected, it offers its warrior; the button queues one, which comes out beside it.
 			int food = s.Human.oPlayerResources.iCurrentFood;
 			List<BaseEntity> before = s.Entities(s.Human).Where(e => e.UnitEntityType == UnitEntityType.ET_Warrior).ToList();
-			ActionButton train = ActionButtonFor(s, "ET_Warrior", barracks);
+			ActionButton train = s.ActionButtonFor("ET_Warrior", barracks);
 			train.GetComponent<Button>().onClick.Invoke();
 			Assert.Single(barracks.AbilityCollection.aConstructionqueue);
 			Assert.Equal(food - train.ConstructionAbility.ActualFoodCost(s.Human, barracks), s.Human.oPlayerResources.iCurrentFood);

@@ -15,24 +15,13 @@ public class J14J15ConstructionEffectsTests
 {
 	static BaseEntity Settlement(SkirmishSession s, WarpartyPlayer p) => s.Entities(p).Single(e => e.BuildingEntityType == BuildingEntityType.ET_Settlement);
 
-	/// <summary>Selects the entities and returns the HUD action button the panel linked to the named construction ability.</summary>
-	static ActionButton ActionButtonFor(SkirmishSession s, string abilityName, params BaseEntity[] selection)
-	{
-		s.Human.SelectGroup(selection.ToList());
-		ActionButton button = null;
-		Assert.True(Engine.StepUntil(() => (button = Object.FindObjectsOfType<ActionButton>(true)
-			.FirstOrDefault(b => b.ConstructionAbility != null && b.ConstructionAbility.sName == abilityName)) != null, 60),
-			"the action panel shows no button for " + abilityName);
-		return button;
-	}
-
 	/// <summary>Selects a villager, opens its build menu (the HUD's build button) and returns the button of the named building.</summary>
 	static ActionButton BuildButtonFor(SkirmishSession s, string abilityName, BaseEntity villager)
 	{
 		s.Human.SelectGroup(new List<BaseEntity> { villager });
 		Engine.Step(2);
 		GameObject.Find("Canvas/PlayerUI").GetComponentsInChildren<Button>(true).First(b => b.name == "BuildBtn").onClick.Invoke();
-		return ActionButtonFor(s, abilityName, villager);
+		return s.ActionButtonFor(abilityName, villager);
 	}
 
 	static void Click(ActionButton b) => b.GetComponent<Button>().onClick.Invoke();
@@ -49,7 +38,7 @@ public class J14J15ConstructionEffectsTests
 			s.Human.oPlayerResources.SetFoodAmount(200);
 			int warriorsBefore = s.Entities(s.Human).Count(e => e.UnitEntityType == UnitEntityType.ET_Warrior);
 
-			ActionButton train = ActionButtonFor(s, "ET_Warrior", settlement);
+			ActionButton train = s.ActionButtonFor("ET_Warrior", settlement);
 			int cost = train.ConstructionAbility.ActualFoodCost(s.Human, settlement);
 			Assert.True(cost > 0);
 			Click(train);
@@ -93,12 +82,12 @@ public class J14J15ConstructionEffectsTests
 			byte baseArmor = before.HealthComponent.Armor;
 
 			// The upgrade needs the research first: its button does nothing yet.
-			ActionButton upgrade = ActionButtonFor(s, "UPGRADE_HARDENED_HIDES", settlement);
+			ActionButton upgrade = s.ActionButtonFor("UPGRADE_HARDENED_HIDES", settlement);
 			Click(upgrade);
 			Assert.Empty(settlement.AbilityCollection.aConstructionqueue);
 			Assert.Equal(300, Food(s.Human));
 
-			ActionButton research = ActionButtonFor(s, "RESEARCH_FORGING", settlement);
+			ActionButton research = s.ActionButtonFor("RESEARCH_FORGING", settlement);
 			Click(research);
 			Assert.Single(settlement.AbilityCollection.aConstructionqueue);
 			Assert.True(Food(s.Human) < 300);
@@ -108,7 +97,7 @@ public class J14J15ConstructionEffectsTests
 			Assert.Empty(settlement.AbilityCollection.aConstructionqueue);
 
 			int food = Food(s.Human);
-			upgrade = ActionButtonFor(s, "UPGRADE_HARDENED_HIDES", settlement);
+			upgrade = s.ActionButtonFor("UPGRADE_HARDENED_HIDES", settlement);
 			Click(upgrade);
 			Assert.Single(settlement.AbilityCollection.aConstructionqueue);
 			Assert.Equal(food - upgrade.ConstructionAbility.ActualFoodCost(s.Human, settlement), Food(s.Human));

@@ -77,6 +77,17 @@ internal sealed class SkirmishSession : IDisposable
 		return e;
 	}
 
+	/// <summary>Selects the entities and returns the HUD action button the panel linked to the named construction ability.</summary>
+	public ActionButton ActionButtonFor(string abilityName, params BaseEntity[] selection)
+	{
+		Human.SelectGroup(selection.ToList());
+		ActionButton button = null;
+		Assert.True(Engine.StepUntil(() => (button = UnityEngine.Object.FindObjectsOfType<ActionButton>(true)
+			.FirstOrDefault(b => b.ConstructionAbility != null && b.ConstructionAbility.sName == abilityName)) != null, 60),
+			"the action panel shows no button for " + abilityName);
+		return button;
+	}
+
 	/// <summary>A mouse click (0 left, 1 right) at the screen point where the game camera sees the world point.</summary>
 	public void ClickAt(int button, Vector3 world)
 	{
