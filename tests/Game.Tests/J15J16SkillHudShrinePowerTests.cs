@@ -171,6 +171,13 @@ public class J15J16SkillHudShrinePowerTests
 				warriors.Add(s.Spawn(s.Human, "Warrior", home + offset));
 			s.Human.SelectGroup(warriors);
 			s.ClickAt(1, shrine.transform.position);
+			// The AI sends its chieftain and warriors at the shrine: the warriors stay on it and take no
+			// damage (as the Immortality power makes them), so the fight's outcome does not decide the test.
+			foreach (BaseEntity w in warriors)
+			{
+				w.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
+				w.HealthComponent.DamageImmune = true;
+			}
 			Assert.True(Engine.StepUntil(() => shrine.GetCaptureState() == ShrineCaptureLogic.CaptureState.CS_Captured, 1200), "the shrine was not captured: " + shrine.GetCaptureState());
 			Assert.Equal(s.Human, shrine.GetCurrentOwner());
 			Alert(AlertManager.AlertType.ShrineCaptured);

@@ -164,6 +164,11 @@ public class J19J23MatchEndHudSoundFogTests
 			s.ClickAt(1, hill.transform.position);
 			foreach (BaseEntity w in guard)
 				w.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
+			// The chieftain stays home too: unharmed under the cheat, it would chase the AI's villagers
+			// into their base and raze it, ending the match by conquest before the hill's count.
+			BaseEntity chieftain = null;
+			Assert.True(Engine.StepUntil(() => (chieftain = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Chieftain)) != null, 300), "no chieftain came");
+			chieftain.AIBehaviour.SetAttackState(EntityAiBehaviour.UnitAttackState.StandGround);
 			Assert.True(Engine.StepUntil(() => hill.GetCaptureState() == ShrineCaptureLogic.CaptureState.CS_Captured && hill.GetCurrentOwner() == s.Human, 1800), "the hill was not taken");
 			Assert.True(s.Human.OwnsKotHShrine);
 			int enemyPoints = s.Enemy.KingOfTheHillPointValue;
