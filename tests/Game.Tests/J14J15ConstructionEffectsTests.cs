@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// J14 construction (train with cancel and refund and the rally point, research and upgrade, a
-/// villager placing a building) and J15 (an effect with stacks, a unit
+/// villager placing a barracks that then trains) and J15 (an effect with stacks, a unit
 /// ability), each in an AI skirmish started from the main menu (SkirmishSession).
 /// </summary>
 public class J14J15ConstructionEffectsTests
@@ -193,21 +193,21 @@ public class J14J15ConstructionEffectsTests
 	}
 
 	[Fact]
-	public void VillagerPlacesAHouseWhoseYardBecomesTheBuilding()
+	public void VillagerPlacesABarracksWhoseYardBecomesTheBuildingThatTrainsAWarrior()
 	{
 		using (var s = new SkirmishSession())
 		{
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
-			s.Human.oPlayerResources.SetFoodAmount(200);
+			s.Human.oPlayerResources.SetFoodAmount(500);
 			BaseEntity villager = s.Entities(s.Human).First(e => e.UnitEntityType == UnitEntityType.ET_Villager);
 
-			// The build menu lists the house; its button opens the placement marker, and a left
+			// The build menu lists the barracks; its button opens the placement marker, and a left
 			// click on free ground places the order and pays.
-			ActionButton house = BuildButtonFor(s, "ET_House", villager);
-			Click(house);
+			ActionButton build = BuildButtonFor(s, "ET_Barracks", villager);
+			Click(build);
 			Assert.NotNull(s.Human.oConstructionManager.oConstructionMarker);
 			// The marker follows the mouse over the ground and turns valid on free ground.
-			Vector3 site = home + new Vector3(-10, 0, 8);
+			Vector3 site = home + (home.x < 50 ? new Vector3(-12, 0, 10) : new Vector3(12, 0, -10));
 			GameCamera.Instance.InstantFocusOnTargetLocation(site);
 			Engine.Step(1);
 			InputSim.SetMousePosition(GameCamera.MainCamera.WorldToScreenPoint(site));
@@ -217,20 +217,33 @@ public class J14J15ConstructionEffectsTests
 			Assert.True(Engine.StepUntil(() => marker.bHasValidPosition, 10), "the marker is not valid at " + marker.transform.position);
 			InputSim.ClickMouse(0, GameCamera.MainCamera.WorldToScreenPoint(site));
 			Engine.Step(1);
-			Assert.Equal(200 - house.ConstructionAbility.ActualFoodCost(s.Human, villager), Food(s.Human));
+			Assert.Equal(500 - build.ConstructionAbility.ActualFoodCost(s.Human, villager), Food(s.Human));
 			Assert.Single(villager.AbilityCollection.aConstructionqueue);
 			Vector3 ordered = villager.AbilityCollection.aConstructionqueue[0].vTargetLocation;
 			Assert.True(Vector3.Distance(ordered, site) < 1f, "the order is for " + ordered + ", not for " + site + "; marker at " + marker.transform.position);
 
-			// The villager walks there and puts up a yard, which becomes the house.
+			// The villager walks there and puts up a yard, which becomes the barracks.
 			BaseEntity yard = null;
-			Assert.True(Engine.StepUntil(() => (yard = s.Entities(s.Human).FirstOrDefault(e => e.BuildingEntityType == BuildingEntityType.ET_House && e.HasRebuildableComponent)) != null, 900), "no yard appeared");
+			Assert.True(Engine.StepUntil(() => (yard = s.Entities(s.Human).FirstOrDefault(e => e.BuildingEntityType == BuildingEntityType.ET_Barracks && e.HasRebuildableComponent)) != null, 900), "no yard appeared");
 			Assert.True(yard.RebuildableComponent.bConstructing, "the yard is not under construction");
 			Assert.True(Vector3.Distance(yard.transform.position, site) < 3f, "the yard stands at " + yard.transform.position + ", not at " + site);
-			Assert.True(Engine.StepUntil(() => s.Entities(s.Human).Any(e => e.BuildingEntityType == BuildingEntityType.ET_House && !e.HasRebuildableComponent), 900), "the yard did not become the house: "
+			BaseEntity barracks = null;
+			Assert.True(Engine.StepUntil(() => (barracks = s.Entities(s.Human).FirstOrDefault(e => e.BuildingEntityType == BuildingEntityType.ET_Barracks && !e.HasRebuildableComponent)) != null, 1500), "the yard did not become the barracks: "
 				+ (yard == null ? "gone" : yard.RebuildableComponent.fConstructionTimer + "/" + yard.RebuildableComponent.fTimeTillConstruct + " " + yard.RebuildableComponent.bConstructing
 				+ " villager " + villager.transform.position + " yard " + yard.transform.position + " " + villager.GetComponent<EntityAIBehaviourVillager>().GetCurrentVillagerState()));
 			Assert.True(Engine.StepUntil(() => yard == null, 90), "the yard was not removed");
+
+			// Selected, the barracks offers its warrior; the button queues one, which comes out beside it.
+			int food = Food(s.Human);
+			List<BaseEntity> before = s.Entities(s.Human).Where(e => e.UnitEntityType == UnitEntityType.ET_Warrior).ToList();
+			ActionButton train = s.ActionButtonFor("ET_Warrior", barracks);
+			Click(train);
+			Assert.Single(barracks.AbilityCollection.aConstructionqueue);
+			Assert.Equal(food - train.ConstructionAbility.ActualFoodCost(s.Human, barracks), Food(s.Human));
+			BaseEntity warrior = null;
+			Assert.True(Engine.StepUntil(() => (warrior = s.Entities(s.Human).FirstOrDefault(e => e.UnitEntityType == UnitEntityType.ET_Warrior && !before.Contains(e))) != null, 600), "the barracks trained no warrior");
+			Assert.Empty(barracks.AbilityCollection.aConstructionqueue);
+			Assert.True(warrior.DistanceToEntity(barracks) < 6f, "the warrior came out at " + warrior.transform.position + ", far from the barracks at " + barracks.transform.position);
 		}
 	}
 }

@@ -6,10 +6,10 @@ using UnityStandIn;
 using Xunit;
 
 /// <summary>
-/// J16 god powers, J25 talents, J17 AI opponent: each in a skirmish against a medium AI, started
+/// J16 god powers and J25 talents: each in a skirmish against a medium AI, started
 /// from the main menu through "versus AI" (SkirmishSession).
 /// </summary>
-public class J16J17J25PowersTalentsAiTests
+public class J16J25PowersTalentsTests
 {
 	const string HeroSkillArea = "Canvas/PlayerUI/BottomUIPanel/BottomPanelArt/HeroSkillArea/PowerAbility_0";
 	const string TalentBar = "Canvas/PlayerUI/TopUIPanel/TalentBar";
@@ -124,45 +124,6 @@ public class J16J17J25PowersTalentsAiTests
 			Assert.True(Engine.StepUntil(() => talents.CompletedPhaseThreeResearch, 120), "phase 3 was not completed");
 			Assert.Equal(-1, talents.AtPhase());
 			Assert.Equal(new[] { 0, 1, 2, 3 }, talents.completedTalents.Select(t => t.phase).OrderBy(x => x));
-		}
-	}
-
-	[Fact]
-	public void MediumAiBuildsAnEconomyTrainsWarriorsAndAttacks()
-	{
-		using (var s = new SkirmishSession())
-		{
-			AIPlayer ai = s.Enemy.GetComponent<AIPlayer>();
-			Assert.Equal(AI_PlayerManager.DifficultyLevel.MEDIUM_AI, ai.GetDifficultyLevel());
-			List<BaseEntity> start = s.Entities(s.Enemy);
-			int villagers = start.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager);
-			int buildings = start.Count(e => e.HasBuildingComponent);
-			Vector3 home = s.Human.oSpawnpoint.transform.position;
-			float enemyHomeDistance = Vector3.Distance(home, s.Enemy.oSpawnpoint.transform.position);
-
-			// Some game minutes, four times faster than real time.
-			Time.timeScale = 4f;
-			bool grew = false, attacked = false;
-			try
-			{
-				for (int i = 0; i < 60 && !(grew && attacked); i++)
-				{
-					Engine.Step(150);
-					List<BaseEntity> now = s.Entities(s.Enemy);
-					grew = grew || (now.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && now.Count(e => e.HasBuildingComponent) > buildings);
-					attacked = attacked || now.Any(e => e.UnitEntityType == UnitEntityType.ET_Warrior && Vector3.Distance(e.transform.position, home) < enemyHomeDistance * 0.5f);
-				}
-			}
-			finally
-			{
-				Time.timeScale = 1f;
-			}
-
-			Assert.True(grew, "the AI's villagers and buildings did not grow");
-			Assert.True(ai.PlayerManager.GetSettings().EconomySettings.PositionInList > 0, "the build order did not advance");
-			Assert.True(s.Enemy.PlayerTalentManager.completedTalents.Any(t => t.phase == 1), "the AI picked no talent");
-			Assert.True(attacked, "the AI's warriors were not sent at the player");
-			Assert.True(s.Enemy.ScoreManager.GetTotalFood() > 0, "the AI's villagers gathered no food");
 		}
 	}
 }

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+/// <summary>
+/// J13 economy and J17 AI opponent: a medium AI that goes on past its first berry bush, in an AI
+/// skirmish started from the main menu (SkirmishSession).
+/// </summary>
+public class J13J17EconomyAiTests
+{
+	static bool IsMilitary(BaseEntity e) => e.UnitEntityType != UnitEntityType.ET_Chieftain && e.UnitEntityType.CompareSourceToBitmask(UnitEntityType.ET_AllSpawnableMilitaryUnits);
+
+	[Fact]
+	public void MediumAiGathersTrainsAndAttacksAfterItsFirstBerryBushIsEmpty()
+	{
+		using (var s = new SkirmishSession())
+		{
+			AIPlayer ai = s.Enemy.GetComponent<AIPlayer>();
+			Assert.Equal(AI_PlayerManager.DifficultyLevel.MEDIUM_AI, ai.GetDifficultyLevel());
+			Vector3 aiHome = s.Enemy.oSpawnpoint.transform.position;
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			List<BaseEntity> start = s.Entities(s.Enemy);
+			int villagers = start.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager);
+			int buildings = start.Count(e => e.HasBuildingComponent);
+			EntityFoodGatherComponent bush = Object.FindObjectsOfType<EntityFoodGatherComponent>().Where(f => f.oEntity.BuildingEntityType == BuildingEntityType.ET_BerryBush)
+				.OrderBy(f => Vector3.Distance(f.transform.position, aiHome)).First();
+			// The player holds out (its buildings take no damage), so the match goes on while the
+			// AI plays.
+			foreach (BaseEntity building in s.Entities(s.Human).Where(e => e.HasBuildingComponent))
+				building.HealthComponent.DamageImmune = true;
+
+			// Some game minutes, four times faster than real time: the AI's villagers empty the bush
+			// next to its settlement.
+			Time.timeScale = 4f;
+			try
+			{
+				Assert.True(Engine.StepUntil(() => bush == null, 3000), "the AI's berry bush was not emptied: " + (bush == null ? 0 : bush.iCurrentResource));
+				int military = s.Entities(s.Enemy).Count(IsMilitary);
+
+				// Afterwards its villagers work a farm, it puts up a barracks, trains more fighters and
+				// sends them at the player's base.
+				bool farming = false, barracks = false, trained = false, attacked = false;
+				for (int i = 0; i < 60 && !(farming && barracks && trained && attacked); i++)
+				{
+					Engine.Step(150);
+					List<BaseEntity> now = s.Entities(s.Enemy);
+					farming = farming || now.Any(e => e.UnitEntityType == UnitEntityType.ET_Villager && e.VillagerAiBehavior.ResourceGatherNode != null
+						&& e.VillagerAiBehavior.ResourceGatherNode.oEntity.BuildingEntityType == BuildingEntityType.ET_Farm);
+					barracks = barracks || now.Any(e => e.BuildingEntityType == BuildingEntityType.ET_Barracks && !e.HasRebuildableComponent);
+					trained = trained || now.Count(IsMilitary) > military;
+					attacked = attacked || now.Any(e => IsMilitary(e) && Vector3.Distance(e.transform.position, home) < 20f);
+				}
+				List<BaseEntity> end = s.Entities(s.Enemy);
+				string state = string.Join(", ", end.GroupBy(e => e.UnitEntityType != UnitEntityType.ET_None ? e.UnitEntityType.ToString() : e.BuildingEntityType.ToString()).Select(g => g.Key + " x" + g.Count()));
+				Assert.True(farming, "no AI villager works a farm: " + state);
+				Assert.True(barracks, "the AI put up no barracks: " + state);
+				Assert.True(trained, "the AI trained nothing after its bush (" + military + " fighters): " + state);
+				Assert.True(attacked, "the AI's fighters were not sent at the player: " + state);
+				// Its economy grew along its build order, and it picked a talent.
+				Assert.True(end.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && end.Count(e => e.HasBuildingComponent) > buildings, "the AI's villagers and buildings did not grow: " + state);
+				Assert.True(ai.PlayerManager.GetSettings().EconomySettings.PositionInList > 0, "the build order did not advance");
+				Assert.True(s.Enemy.PlayerTalentManager.completedTalents.Any(t => t.phase == 1), "the AI picked no talent");
+			}
+			finally
+			{
+				Time.timeScale = 1f;
+			}
+		}
+	}
+}
