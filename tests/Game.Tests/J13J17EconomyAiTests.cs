@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -27,6 +28,7 @@ public class J13J17EconomyAiTests
 			int buildings = start.Count(e => e.HasBuildingComponent);
 			EntityFoodGatherComponent bush = Object.FindObjectsOfType<EntityFoodGatherComponent>().Where(f => f.oEntity.BuildingEntityType == BuildingEntityType.ET_BerryBush)
 				.OrderBy(f => Vector3.Distance(f.transform.position, aiHome)).First();
+			EntityCrystalGatherComponent[] crystal = Object.FindObjectsOfType<EntityCrystalGatherComponent>().OrderBy(c => Vector3.Distance(c.transform.position, aiHome)).ToArray();
 			// The player holds out (its buildings take no damage), so the match goes on while the
 			// AI plays.
 			foreach (BaseEntity building in s.Entities(s.Human).Where(e => e.HasBuildingComponent))
@@ -63,6 +65,11 @@ public class J13J17EconomyAiTests
 				Assert.True(end.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && end.Count(e => e.HasBuildingComponent) > buildings, "the AI's villagers and buildings did not grow: " + state);
 				Assert.True(ai.PlayerManager.GetSettings().EconomySettings.PositionInList > 0, "the build order did not advance");
 				Assert.True(s.Enemy.PlayerTalentManager.completedTalents.Any(t => t.phase == 1), "the AI picked no talent");
+				// Once its base's crystal node is spent, its villagers gather at the node behind its base.
+				if (crystal[0] != null)
+					typeof(EntityGatherComponent).GetField("m_iCurrentResource", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(crystal[0], (short)1);
+				Assert.True(Engine.StepUntil(() => crystal[1].iCurrentResource < crystal[1].iMaxResource && s.Entities(s.Enemy).Any(e => e.UnitEntityType == UnitEntityType.ET_Villager
+					&& e.VillagerAiBehavior.ResourceGatherNode == crystal[1]), 1500), "the AI gathers no crystal once its base's node is spent: " + state);
 			}
 			finally
 			{
