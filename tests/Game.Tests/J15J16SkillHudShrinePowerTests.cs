@@ -181,6 +181,12 @@ public class J15J16SkillHudShrinePowerTests
 			Assert.True(Engine.StepUntil(() => shrine.GetCaptureState() == ShrineCaptureLogic.CaptureState.CS_Captured, 1200), "the shrine was not captured: " + shrine.GetCaptureState());
 			Assert.Equal(s.Human, shrine.GetCurrentOwner());
 			Alert(AlertManager.AlertType.ShrineCaptured);
+			// Inside its capture area a right click on the ground moves the warriors, and a click selects one.
+			Vector3 spot = shrine.transform.position + new Vector3(-4, 0, -3);
+			s.ClickAt(1, spot);
+			Assert.True(Engine.StepUntil(() => Vector3.Distance(warriors[0].transform.position, spot) < 3, 300), "no move inside the shrine's area");
+			s.ClickAt(0, warriors[0].GetCenterPosition());
+			Assert.Equal(new[] { warriors[0] }, s.Human.oSelected.ToArray());
 			int captured = powers.GetPowerAmount();
 			Assert.True(Engine.StepUntil(() => powers.GetPowerAmount() >= power.PowerUsageCost, (int)((power.PowerUsageCost + 5) / Engine.FrameTime)), "the shrine gives no power: " + powers.GetPowerAmount());
 			Assert.True(powers.GetPowerAmount() > captured);
