@@ -89,8 +89,12 @@ public class EntanglePower : Power
 
         for (int i = ServerAffectedEntities.Count - 1; i >= 0; i--)
         {
-            // Going backwards keeps indices valid while entries are removed.
-            ServerAffectedEntities[i].Entity.AIBehaviour.MoveBehaviourAstar.RemoveMoveSpeedModifier(this.gameObject, movementMod);
+            // Going backwards keeps indices valid while entries are removed. Entities destroyed
+            // inside the area (they get no OnTriggerExit) are passed over.
+            if (ServerAffectedEntities[i].Entity)
+            {
+                ServerAffectedEntities[i].Entity.AIBehaviour.MoveBehaviourAstar.RemoveMoveSpeedModifier(this.gameObject, movementMod);
+            }
             ServerAffectedEntities.RemoveAt(i);
         }
     }

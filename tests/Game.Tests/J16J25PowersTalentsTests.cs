@@ -19,7 +19,13 @@ public class J16J25PowersTalentsTests
 	[Fact]
 	public void PlayerCastsADamagingPowerAndTheCooldownBlocksASecondCast()
 	{
-		using (var s = new SkirmishSession())
+		// A Sage player, picked in the lobby: its powers hold Entangle.
+		using (var s = new SkirmishSession(lobby =>
+		{
+			Dropdown faction = lobby.GetComponentsInChildren<Dropdown>(true).First(d => d.name == "FactionDropdown" && d.transform.parent.parent.name == "Player_UI");
+			faction.value = faction.options.FindIndex(o => o.text == "Sage");
+			Engine.Step(2);
+		}))
 		{
 			PlayerPowersHandler powers = s.Human.PowerHandler;
 			Assert.True(Engine.StepUntil(() => powers.ChosenPowers.Count == 5 && GameObject.Find(HeroSkillArea + "0") != null, 300), "the faction's five powers did not arrive");
@@ -52,6 +58,17 @@ public class J16J25PowersTalentsTests
 			Engine.Step(30);
 			Assert.False(power.IsActivated, "the host accepted a cast during the cooldown");
 			Assert.Equal(amount, powers.PowerAmount);
+
+			// Entangle roots two foes; one dies inside it, and once it ends the other walks at its own speed again.
+			Power entangle = powers.ChosenPowers.Single(p => p is EntanglePower);
+			foes = new List<BaseEntity> { s.Spawn(s.Enemy, "Warrior", target), s.Spawn(s.Enemy, "Warrior", target + new Vector3(1, 0, 1)) };
+			entangle.ActivateAtTargetLocation(target);
+			Engine.Step(2);
+			var path = foes[0].AIBehaviour.MoveBehaviourAstar.AiPath;
+			Assert.Equal(2f, path.maxSpeed);
+			foes[1].HealthComponent.ChangeHealth(-100000f, null, EDamageType.DT_Passive);
+			Assert.True(Engine.StepUntil(() => entangle.CoolingDown, 900), "Entangle did not end");
+			Assert.Equal(foes[0].MovementSpeed, path.maxSpeed);
 		}
 	}
 
