@@ -58,6 +58,10 @@ public class EntitySkillCollectionComponent : BaseEntityComponent
 			oFloatingSkill = skill.GetComponent<BaseSkill>();
 		}
 		this.oFloatingSkill = oFloatingSkill;
+		if (this.oEntity.GetOwner() == WarpartyPlayer.Local)
+		{
+			WarpartyPlayer.Local.oCurrentSkillCollectionToHandle = (oFloatingSkill != null) ? this : null;
+		}
 	}
 
 	public override void ServerPostOwnershipInit()

@@ -97,6 +97,7 @@ public class J15J16SkillHudShrinePowerTests
 			ClickOn(foes[1]);
 			Assert.True(foes[1].HealthComponent.GetHealth() < full, "the skill cast by key did no damage");
 			Assert.False(skill.CanCast());
+			Assert.Equal(new[] { chieftain }, s.Human.oSelected);
 
 			// Another selection takes the skill off the button.
 			s.Human.SelectGroup(new List<BaseEntity> { s.Entities(s.Human).First(e => e.UnitEntityType == UnitEntityType.ET_Villager) });
