@@ -559,6 +559,7 @@ public static class LoadGame
 				foreach (ResearchContainer research2 in completedResearch)
 				{
 					archetype.oResearchComponent.CompleteResearch(research2);
+					archetype.PlayerTalentManager.CompleteResearchCheck(research2.sResearchID, archetype);
 				}
 				LogLoading("[Loading] Load controlGroups");
 				HumanPlayer humanPlayer = archetype.GetComponent<HumanPlayer>();

@@ -38,8 +38,10 @@ public class J4SaveLoadTests
 	{
 		using (var s = new SkirmishSession())
 		{
-			// train a warrior at the settlement (HUD action button), queue a second one
+			// research settlement upgrade I (HUD action button), then train a warrior there and queue a second one
 			BaseEntity settlement = s.Entities(s.Human).Single(e => e.BuildingEntityType == BuildingEntityType.ET_Settlement);
+			s.ActionButtonFor("SETTLEMENT_UPGRADE_1", settlement).GetComponent<Button>().onClick.Invoke();
+			Assert.True(Engine.StepUntil(() => s.Human.PlayerTalentManager.CompletedSettlementOneResearch, 900), "upgrade I was not researched");
 			Vector3 rally = settlement.transform.position + new Vector3(12, 0, -9);
 			settlement.AbilityCollection.SetFlagLocation(rally);
 			s.Human.oPlayerResources.SetFoodAmount(235);
@@ -116,6 +118,7 @@ public class J4SaveLoadTests
 				var enemy = WarpartyPlayer.AllGamePlayers.First(p => p != human);
 				Assert.Equal(humanName, human.playerName);
 				Assert.Equal(enemyName, enemy.playerName);
+				Assert.True(human.PlayerTalentManager.CompletedSettlementOneResearch);
 				Assert.NotNull(enemy.GetComponent<AIPlayer>());
 				Assert.Equal(food, human.oPlayerResources.iCurrentFood);
 				Assert.Equal(nodes, Nodes());
