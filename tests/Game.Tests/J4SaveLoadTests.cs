@@ -40,6 +40,7 @@ public class J4SaveLoadTests
 		{
 			// research settlement upgrade I (HUD action button), then train a warrior there and queue a second one
 			BaseEntity settlement = s.Entities(s.Human).Single(e => e.BuildingEntityType == BuildingEntityType.ET_Settlement);
+			s.Human.oPlayerResources.SetCrystalAmount(50);
 			s.ActionButtonFor("SETTLEMENT_UPGRADE_1", settlement).GetComponent<Button>().onClick.Invoke();
 			Assert.True(Engine.StepUntil(() => s.Human.PlayerTalentManager.CompletedSettlementOneResearch, 900), "upgrade I was not researched");
 			Vector3 rally = settlement.transform.position + new Vector3(12, 0, -9);
