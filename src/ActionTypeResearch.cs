@@ -10,4 +10,10 @@ public enum ActionTypeResearch
     /// Strengthens a player's town defences; registering it counts towards the defence achievements.
     /// </summary>
     AT_TownDefenseBoost,
+
+    /// <summary>
+    /// The settlement upgrades I and II, which open the second and third tier.
+    /// </summary>
+    AT_SettlementUpgrade1,
+    AT_SettlementUpgrade2,
 }
