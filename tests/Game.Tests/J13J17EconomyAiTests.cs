@@ -43,7 +43,8 @@ public class J13J17EconomyAiTests
 				// Afterwards its villagers work a farm, it puts up a barracks, trains more fighters and
 				// sends them at the player's base.
 				bool farming = false, barracks = false, trained = false, attacked = false;
-				for (int i = 0; i < 60 && !(farming && barracks && trained && attacked); i++)
+				TalentManager talents = s.Enemy.PlayerTalentManager;
+				for (int i = 0; i < 60 && !(farming && barracks && trained && attacked && talents.completedTalents.Any(t => t.phase == 2)); i++)
 				{
 					Engine.Step(150);
 					List<BaseEntity> now = s.Entities(s.Enemy);
@@ -59,10 +60,11 @@ public class J13J17EconomyAiTests
 				Assert.True(barracks, "the AI put up no barracks: " + state);
 				Assert.True(trained, "the AI trained nothing after its bush (" + military + " fighters): " + state);
 				Assert.True(attacked, "the AI's fighters were not sent at the player: " + state);
-				// Its economy grew along its build order, and it picked a talent.
+				// Its economy grew along its build order, and it researched settlement upgrade I and took
+				// a talent of the second phase that this opens.
 				Assert.True(end.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && end.Count(e => e.HasBuildingComponent) > buildings, "the AI's villagers and buildings did not grow: " + state);
 				Assert.True(ai.PlayerManager.GetSettings().EconomySettings.PositionInList > 0, "the build order did not advance");
-				Assert.True(s.Enemy.PlayerTalentManager.completedTalents.Any(t => t.phase == 1), "the AI picked no talent");
+				Assert.True(talents.CompletedSettlementOneResearch && talents.completedTalents.Any(t => t.phase == 2), "the AI did not reach its next tier: " + state);
 			}
 			finally
 			{
