@@ -42,15 +42,16 @@ public class J13J17EconomyAiTests
 
 				// Afterwards its villagers work a farm, it puts up a barracks, trains more fighters and
 				// sends them at the player's base.
-				bool farming = false, barracks = false, trained = false, attacked = false;
+				bool farming = false, barracks = false, trained = false, attacked = false, gon = false;
 				TalentManager talents = s.Enemy.PlayerTalentManager;
-				for (int i = 0; i < 60 && !(farming && barracks && trained && attacked && talents.completedTalents.Any(t => t.phase == 2)); i++)
+				for (int i = 0; i < 60 && !(farming && barracks && trained && attacked && gon && talents.completedTalents.Any(t => t.phase == 2)); i++)
 				{
 					Engine.Step(150);
 					List<BaseEntity> now = s.Entities(s.Enemy);
 					farming = farming || now.Any(e => e.UnitEntityType == UnitEntityType.ET_Villager && e.VillagerAiBehavior.ResourceGatherNode != null
 						&& e.VillagerAiBehavior.ResourceGatherNode.oEntity.BuildingEntityType == BuildingEntityType.ET_Farm);
 					barracks = barracks || now.Any(e => e.BuildingEntityType == BuildingEntityType.ET_Barracks && !e.HasRebuildableComponent);
+					gon = gon || now.Any(e => e.BuildingEntityType == BuildingEntityType.ET_GonSmithery && !e.HasRebuildableComponent);
 					trained = trained || now.Count(IsMilitary) > military;
 					attacked = attacked || now.Any(e => IsMilitary(e) && Vector3.Distance(e.transform.position, home) < 20f);
 				}
@@ -61,10 +62,10 @@ public class J13J17EconomyAiTests
 				Assert.True(trained, "the AI trained nothing after its bush (" + military + " fighters): " + state);
 				Assert.True(attacked, "the AI's fighters were not sent at the player: " + state);
 				// Its economy grew along its build order, and it researched settlement upgrade I and took
-				// a talent of the second phase that this opens.
+				// a talent of the second phase that this opens, and put up the Go'n extractor that tier allows.
 				Assert.True(end.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && end.Count(e => e.HasBuildingComponent) > buildings, "the AI's villagers and buildings did not grow: " + state);
 				Assert.True(ai.PlayerManager.GetSettings().EconomySettings.PositionInList > 0, "the build order did not advance");
-				Assert.True(talents.CompletedSettlementOneResearch && talents.completedTalents.Any(t => t.phase == 2), "the AI did not reach its next tier: " + state);
+				Assert.True(talents.CompletedSettlementOneResearch && talents.completedTalents.Any(t => t.phase == 2) && gon, "the AI did not reach or build in its next tier: " + state);
 			}
 			finally
 			{
