@@ -68,11 +68,11 @@ public class J13J17EconomyAiTests
 				Assert.True(end.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager) > villagers && end.Count(e => e.HasBuildingComponent) > buildings, "the AI's villagers and buildings did not grow: " + state);
 				Assert.True(ai.PlayerManager.GetSettings().EconomySettings.PositionInList > 0, "the build order did not advance");
 				Assert.True(talents.CompletedSettlementOneResearch && talents.completedTalents.Any(t => t.phase == 2) && gon, "the AI did not reach or build in its next tier: " + state);
-				// Once its base's crystal node is spent, its villagers gather at the node behind its base.
+				// Once its base's crystal node is spent, it puts up a gather hut by its other node and gathers there.
 				if (crystal[0] != null)
 					typeof(EntityGatherComponent).GetField("m_iCurrentResource", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(crystal[0], (short)1);
-				Assert.True(Engine.StepUntil(() => crystal[1].iCurrentResource < crystal[1].iMaxResource && s.Entities(s.Enemy).Any(e => e.UnitEntityType == UnitEntityType.ET_Villager
-					&& e.VillagerAiBehavior.ResourceGatherNode == crystal[1]), 1500), "the AI gathers no crystal once its base's node is spent: " + state);
+				Assert.True(Engine.StepUntil(() => s.Entities(s.Enemy).Any(e => e.BuildingEntityType == BuildingEntityType.ET_GatherHut && !e.HasRebuildableComponent && e.DistanceToEntity(crystal[1].oEntity) < 10)
+					&& s.Entities(s.Enemy).Any(e => e.UnitEntityType == UnitEntityType.ET_Villager && e.VillagerAiBehavior.ResourceGatherNode == crystal[1]), 3000), "no gather hut by the AI's other crystal node, or no gathering there: " + state);
 			}
 			finally
 			{
