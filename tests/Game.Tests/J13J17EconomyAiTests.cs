@@ -17,7 +17,8 @@ public class J13J17EconomyAiTests
 	[Fact]
 	public void MediumAiGathersTrainsAndAttacksAfterItsFirstBerryBushIsEmpty()
 	{
-		using (var s = new SkirmishSession())
+		// The match's rolls (the AI's faction and base, its choices) start from one seed, so every run plays the same game.
+		using (var s = new SkirmishSession(lobby => { UnityEngine.Random.InitState(2); typeof(Master).GetField("_rnd", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameState.master, new System.Random(2)); }))
 		{
 			AIPlayer ai = s.Enemy.GetComponent<AIPlayer>();
 			Assert.Equal(AI_PlayerManager.DifficultyLevel.MEDIUM_AI, ai.GetDifficultyLevel());
