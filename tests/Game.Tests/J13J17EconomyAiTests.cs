@@ -17,13 +17,15 @@ public class J13J17EconomyAiTests
 	[Fact]
 	public void MediumAiGathersTrainsAndAttacksAfterItsFirstBerryBushIsEmpty()
 	{
-		// The match's rolls (the AI's faction and base, its choices) start from one seed, so every run plays the same game.
-		using (var s = new SkirmishSession(lobby => { UnityEngine.Random.InitState(2); typeof(Master).GetField("_rnd", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameState.master, new System.Random(2)); }))
+		// The match's rolls (the AI's faction and base, its choices) start from one seed, so every run plays the same game:
+		// a Mika AI at the north-east base.
+		using (var s = new SkirmishSession(lobby => { UnityEngine.Random.InitState(9); typeof(Master).GetField("_rnd", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameState.master, new System.Random(9)); }))
 		{
 			AIPlayer ai = s.Enemy.GetComponent<AIPlayer>();
 			Assert.Equal(AI_PlayerManager.DifficultyLevel.MEDIUM_AI, ai.GetDifficultyLevel());
 			Vector3 aiHome = s.Enemy.oSpawnpoint.transform.position;
 			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			Assert.True(aiHome.x > home.x && aiHome.z > home.z, "the AI is not at the north-east base: " + aiHome);
 			List<BaseEntity> start = s.Entities(s.Enemy);
 			int villagers = start.Count(e => e.UnitEntityType == UnitEntityType.ET_Villager);
 			int buildings = start.Count(e => e.HasBuildingComponent);
@@ -74,6 +76,8 @@ public class J13J17EconomyAiTests
 					typeof(EntityGatherComponent).GetField("m_iCurrentResource", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(crystal[0], (short)1);
 				Assert.True(Engine.StepUntil(() => s.Entities(s.Enemy).Any(e => e.BuildingEntityType == BuildingEntityType.ET_GatherHut && !e.HasRebuildableComponent && e.DistanceToEntity(crystal[1].oEntity) < 10)
 					&& s.Entities(s.Enemy).Any(e => e.UnitEntityType == UnitEntityType.ET_Villager && e.VillagerAiBehavior.ResourceGatherNode == crystal[1]), 3000), "no gather hut by the AI's other crystal node, or no gathering there: " + state);
+				// It built in its own part of the map: no AI building stands nearer the player's base than its own.
+				Assert.DoesNotContain(s.Entities(s.Enemy), e => e.HasBuildingComponent && Vector3.Distance(e.transform.position, home) < Vector3.Distance(e.transform.position, aiHome));
 			}
 			finally
 			{
