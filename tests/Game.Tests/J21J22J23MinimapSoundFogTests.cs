@@ -128,7 +128,7 @@ public class J21J22J23MinimapSoundFogTests
 			s.ClickAt(0, w.GetCenterPosition());
 			AssertPlayed("Select", 0.8f);
 			Engine.Step((int)(5.5f / Engine.FrameTime));
-			s.ClickAt(1, home + new Vector3(14, 0, 4));
+			s.ClickAt(1, home + new Vector3(14, 0, -8));
 			AssertPlayed("MoveCommand", 0.8f);
 
 			// Effects: queueing a unit at the settlement and cancelling it.
