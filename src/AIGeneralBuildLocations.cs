@@ -469,7 +469,7 @@ public class AIGeneralBuildLocations : MonoBehaviour
         {
             // The upper bound uses the length of column x, not x1; all columns have the same
             // length when the grid is full.
-            for (int z1 = Mathf.Max(0, z - value); z1 < Mathf.Min(z + value, SpawnLocationLists[x].Count); z1++)
+            for (int z1 = Mathf.Max(0, z - value); z1 < Mathf.Min(z + value + 1, SpawnLocationLists[x].Count); z1++)
             {
                 if (SpawnLocationLists[x1][z1].PointValidity == PointValidity.PV_Valid)
                 {
@@ -499,7 +499,7 @@ public class AIGeneralBuildLocations : MonoBehaviour
         x1 = x + value;
         if (SpawnLocationLists.Count > x1 && x1 >= 0)
         {
-            for (int z1 = Mathf.Max(0, z - value); z1 < Mathf.Min(z + value, SpawnLocationLists[x].Count); z1++)
+            for (int z1 = Mathf.Max(0, z - value); z1 < Mathf.Min(z + value + 1, SpawnLocationLists[x].Count); z1++)
             {
                 if (SpawnLocationLists[x1][z1].PointValidity == PointValidity.PV_Valid)
                 {
@@ -526,7 +526,7 @@ public class AIGeneralBuildLocations : MonoBehaviour
         int z2 = z - value;
 
         // This bound is the length of column x, used as a limit on the column index x2.
-        for (int x2 = Mathf.Max(0, x - value); x2 < Mathf.Min(x + value, SpawnLocationLists[x].Count); x2++)
+        for (int x2 = Mathf.Max(0, x - value); x2 < Mathf.Min(x + value + 1, SpawnLocationLists[x].Count); x2++)
         {
             if (SpawnLocationLists[x2].Count > z2 && z2 >= 0)
             {
@@ -554,7 +554,7 @@ public class AIGeneralBuildLocations : MonoBehaviour
 
         //Retrieve the rest of the points
         z2 = z + value;
-        for (int x2 = Mathf.Max(0, x - value); x2 < Mathf.Min(x + value, SpawnLocationLists[x].Count); x2++)
+        for (int x2 = Mathf.Max(0, x - value); x2 < Mathf.Min(x + value + 1, SpawnLocationLists[x].Count); x2++)
         {
             if (SpawnLocationLists[x2].Count > z2 && z2 >= 0)
             {
