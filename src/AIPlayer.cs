@@ -204,7 +204,7 @@ public class AIPlayer : WarpartyPlayer
             {
                 EndGameStatsManager.SetSupplyCapped(true);
             }
-            else if (EndGameStatsManager.GetSupplyCapped() && oPopManager.CurrentPopulationCost <= oPopManager.currentPopulationCap && oPopManager.currentPopulationCap > 0)
+            else if (EndGameStatsManager.GetSupplyCapped() && oPopManager.CurrentPopulationCost < oPopManager.currentPopulationCap && oPopManager.currentPopulationCap > 0)
             {
                 EndGameStatsManager.SetSupplyCapped(false);
             }
