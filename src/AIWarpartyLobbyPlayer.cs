@@ -71,6 +71,7 @@ public class AIWarpartyLobbyPlayer : WarpartyLobbyPlayer
 
         _AILevelDropdown = uiParent.Find("AILevel").Find("AILevelDropdown").GetComponent<Dropdown>();
         _aiLevelInfo = uiParent.Find("AILevel").Find("AILevelInfo").GetComponent<TMPro.TextMeshProUGUI>();
+        OnAiLevelChanged(m_AiType);
         
         _AILevelDropdown.ClearOptions();
         _AILevelDropdown.AddOptions(levelOptions);
