@@ -122,9 +122,9 @@ public class AI_CombatManagerSage : AI_CombatManager
             foreach (var shrine in _settings.ShrineSettings.ShrineLocations)
             {
                 // Any shrine that this team has not fully captured is a candidate.
-                if (shrine != null && shrine.GetCurrentOwner() == null ||
+                if (shrine != null && (shrine.GetCurrentOwner() == null ||
                     shrine.GetCurrentOwner().iTeamID != _player.iTeamID ||
-                    shrine.GetCaptureState() != ShrineCaptureLogic.CaptureState.CS_Captured)
+                    shrine.GetCaptureState() != ShrineCaptureLogic.CaptureState.CS_Captured))
                 {
                     locations.Add(shrine.transform.position);
                 }
@@ -269,6 +269,7 @@ public class AI_CombatManagerSage : AI_CombatManager
     {
         Vector3 averagePosition = Vector3.zero;
         highestPlayerCount = 0;
+        int highestPositionCount = 0;
 
         foreach (var main in selected)
         {
@@ -279,6 +280,7 @@ public class AI_CombatManagerSage : AI_CombatManager
                 continue;
 
             int count = 1;
+            int positionCount = 1;
             Vector3 position = main.transform.position;
 
             foreach (var other in selected)
@@ -304,6 +306,7 @@ public class AI_CombatManagerSage : AI_CombatManager
                         count += 1;
 
                     position += other.transform.position;
+                    positionCount++;
                 }
             }
 
@@ -311,13 +314,13 @@ public class AI_CombatManagerSage : AI_CombatManager
             {
                 highestPlayerCount = count;
                 averagePosition = position;
+                highestPositionCount = positionCount;
             }
         }
 
-        // Divides by the weighted count, not by the number of positions summed, so the result lies
-        // nearer the origin than the cluster's real centre unless every unit costs 1.
+        // Divides by the number of positions summed, so the result is the cluster's centre.
         if (highestPlayerCount > 0)
-            averagePosition /= highestPlayerCount;
+            averagePosition /= highestPositionCount;
 
         return averagePosition;
     }
