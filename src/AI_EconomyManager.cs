@@ -533,8 +533,9 @@ public class AI_EconomyManager
             // the old queue is cleared.
             if (worker.oEntity.AbilityCollection.aConstructionqueue.Count > 0 && worker.TimeUntilBuildingClear < Time.time)
             {
-                ActionCreateBuilding(worker.oEntity.AbilityCollection.aConstructionqueue[0].oConstrucionAbilityTarget.ActionTypeBuilding);
+                ActionTypeBuilding queuedType = worker.oEntity.AbilityCollection.aConstructionqueue[0].oConstrucionAbilityTarget.ActionTypeBuilding;
                 worker.oEntity.AbilityCollection.ClearConstructionQueue();
+                ActionCreateBuilding(queuedType);
             }
         }
         return false;
