@@ -37,14 +37,14 @@ public class AI_ExpansionManager
             var Allowed = true;
             if (!hasResearch)
             {
-                // Any item not marked FT_All fails this check regardless of faction. The break
-                // then ends the whole loop, so later upgrades in the list are not scored.
+                // An item marked for another faction fails this check and is skipped; later
+                // upgrades in the list are still scored.
                 if (item.FactionType == FactionType.FT_Char && _player.GetPlayerFactionType() != ChooseFactionType.FactionType_FactionChar ||
                     item.FactionType == FactionType.FT_Mika && _player.GetPlayerFactionType() != ChooseFactionType.FactionType_FactionMika ||
-                    item.FactionType != FactionType.FT_All)
+                    item.FactionType == FactionType.FT_Sage && _player.GetPlayerFactionType() != ChooseFactionType.FactionType_FactionSuzn)
                 {
                     Allowed = false;
-                    break;
+                    continue;
                 }
             }
 
@@ -78,13 +78,13 @@ public class AI_ExpansionManager
                     break;
             }
 
-            // The break here ends the loop over all upgrades, not only this one.
+            // The continue here skips only this upgrade.
             bool hasPerquisite = true;
             if (item.Tier == ResearchTier.RT_Tier2 && !_player.PlayerTalentManager.CompletedSettlementOneResearch ||
                 item.Tier == ResearchTier.RT_Tier3 && !_player.PlayerTalentManager.CompletedSettlementTwoResearch)
             {
                 hasPerquisite = false;
-                break;
+                continue;
             }
             //>>>Build if:
             // Does have that building
