@@ -287,8 +287,7 @@ public class AI_Expansion_Build
     /// <summary>
     /// A house is boosted by 50 when population cost is within 5 of the current cap and the cap can
     /// still grow. Once the house limit is reached the bonus is passed on to the settlement score
-    /// instead of being dropped, and this path returns 0 without clearing the house bonus, so it
-    /// keeps being passed on each call.
+    /// instead of being dropped, and this path returns 0 after clearing the house bonus.
     /// </summary>
     public int GetCurrentHouseUtilityValue()
     {
@@ -300,6 +299,7 @@ public class AI_Expansion_Build
         if (MaxAmountOfHouse <= _housesList.Count)
         {
             AddAdditionalSettlementUtilityValue += AddAdditionalHouseUtilityValue;
+            AddAdditionalHouseUtilityValue = 0;
             return 0;
         }
 
@@ -393,15 +393,15 @@ public class AI_Expansion_Build
     }
 
     /// <summary>
-    /// Storage huts score 0 while multiple settlements are allowed and the settlement count is at
-    /// or below the limit. The &gt;= here differs from the &gt; in the settlement check, so the two
-    /// scores can both be 0 when the count equals the limit. When this returns early the storage
+    /// Storage huts score 0 while multiple settlements are allowed and the settlement count is
+    /// below the limit. The &gt; here matches the &gt; in the settlement check, so storage huts are
+    /// scored once the count reaches the limit. When this returns early the storage
     /// hut bonus is kept for a later call.
     /// </summary>
     public int GetCurrentStorageHutUtilityValue()
     {
 
-        if (_player.PlayerManager.GetSettings().EconomySettings.CanBuildMultipleSettlements && _player.PlayerManager.GetSettings().EconomySettings.MaxAmountOfSettlements >= GetSettlements().Count)
+        if (_player.PlayerManager.GetSettings().EconomySettings.CanBuildMultipleSettlements && _player.PlayerManager.GetSettings().EconomySettings.MaxAmountOfSettlements > GetSettlements().Count)
         {
             return 0;
         }
