@@ -54,9 +54,10 @@ public class ActionPlan : LevelAction
 				{
 					if(infiniteLoop)
 					{
-						// An infinite loop wraps round inside the same while loop, so a plan whose
-						// delays are all zero would never leave it.
+						// An infinite loop wraps round and waits for the next frame, so a plan whose
+						// delays are all zero still leaves the while loop.
 						currentSpawnIndex = 0;
+						break;
 					}
 					else
 					{
