@@ -45,6 +45,8 @@ public class BuildingLocationMarker : MonoBehaviour {
 	void OnDestroy()
 	{
 		LevelGameState.Instance.aLocalBuildLocations.Remove (this);
+		if(Owner)
+			Owner.EventOnDeath.RemoveListener(OnOwnerDeath);
 	}
 
 }
