@@ -103,7 +103,7 @@ public class BuildingStatBoost
 
 	public bool Equals(BuildingStatBoost sb)
 	{
-		return this.fMaxHealth == sb.fMaxHealth && this.fHealthRegen == sb.fHealthRegen && this.fEfficiency == sb.fEfficiency && this.fSpeed == sb.fSpeed && this.fArmor == sb.fArmor;
+		return this.fMaxHealth == sb.fMaxHealth && this.fHealthRegen == sb.fHealthRegen && this.fEfficiency == sb.fEfficiency && this.fSpeed == sb.fSpeed && this.fArmor == sb.fArmor && this.fVision == sb.fVision;
 	}
 
 	public void ResetStatboost(BuildingStatBoost.EStatboostType eType)
