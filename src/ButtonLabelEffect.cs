@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 /// enabled state. Every style comes from Data.UISettings.
 /// </summary>
 [DisallowMultipleComponent]
-public class ButtonLabelEffect : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, ISelectHandler, IDeselectHandler
+public class ButtonLabelEffect : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
 {
 
     public Text buttonLabel;
