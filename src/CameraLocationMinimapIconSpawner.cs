@@ -48,6 +48,7 @@ public class CameraLocationMinimapIconSpawner : MonoBehaviour
         {
             // The old quad is destroyed first so repeated refreshes never leave more than one
             // icon.
+            GameObject.Destroy(oMinimapIcon.oRenderer.sharedMaterial);
             GameObject.Destroy(oMinimapIcon.gameObject);
         }
         
