@@ -67,6 +67,7 @@ public class CampaignCutSceneCamera : MonoBehaviour
 		{
 			StartCoroutine(QuitCutScene());
 			_stoppedCutscene = true;
+			_isActive = false;
 		}
 	}
 
@@ -222,6 +223,7 @@ public class CampaignCutSceneCamera : MonoBehaviour
             yield break;
         }
 
+        _isActive = false;
         if (_fowEnabled)
         {
             _player.oRenderingManager.ToggleFogOfWar(true);
