@@ -26,7 +26,7 @@ public class CampaignLevelSetup : MonoBehaviour
         {
             // This fires once, the first time population cost reaches the cap, and is then
             // switched off.
-            if (checkForMaxPop && _population.CurrentPopulationCost >= _population.currentPopulationCap)
+            if (checkForMaxPop && _population != null && _population.CurrentPopulationCost >= _population.currentPopulationCap)
             {
                 checkForMaxPop = false;
                 actionTriggerOnMaxPopulation.ExecuteAction();
