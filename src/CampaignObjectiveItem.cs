@@ -320,7 +320,8 @@ public class CampaignObjectiveItem
             }
             else
             {
-                return FormattedText;
+                string cachedColorCode = CurrentObjectiveState == ObjectiveState.OS_Failed ? _redColorCode : _whiteColorCode;
+                return cachedColorCode + FormattedText + "</color>";
             }
         }
 
@@ -402,18 +403,18 @@ public class CampaignObjectiveItem
         }
 
         // The first substitution remembers where the value went. Later calls with an empty value
-        // rely on that saved index, but FormattedText has just been rebuilt and still holds the
-        // tag, so the index is applied to the new string.
+        // find the tag again in the freshly rebuilt FormattedText and replace it there.
         if (FormattedText.Contains(REPLACE_TAG) && replacingValue.Length > 0)
         {
             _replacedValueStartIndex = FormattedText.IndexOf(REPLACE_TAG);
             FormattedText = FormattedText.Replace(REPLACE_TAG, replacingValue);
             _replacedValueLength = replacingValue.Length;
         }
-        else if(_replacedValueStartIndex > -1)
+        else if(_replacedValueStartIndex > -1 && FormattedText.Contains(REPLACE_TAG))
         {
-            FormattedText = FormattedText.Remove(_replacedValueStartIndex, _replacedValueLength);
-            FormattedText = FormattedText.Insert(_replacedValueStartIndex, replacingValue);
+            _replacedValueStartIndex = FormattedText.IndexOf(REPLACE_TAG);
+            FormattedText = FormattedText.Replace(REPLACE_TAG, replacingValue);
+            _replacedValueLength = replacingValue.Length;
         }
 
 
