@@ -297,6 +297,8 @@ public class CampaignUnitSpawnerTrigger : CampaignActionTrigger
 
         for (int i = 0; i < amount; i++)
         {
+            if (!_running)
+                yield break;
             if (!unit || !owner)
                 continue;
 
@@ -306,6 +308,9 @@ public class CampaignUnitSpawnerTrigger : CampaignActionTrigger
                 _spawnedUnits.Add(newEntity);
                 _amountUnitsSpawned++;
             }
+
+            if (newEntity == null)
+                continue;
 
             var ai = newEntity.GetComponent<EntityAiBehaviour>();
 
