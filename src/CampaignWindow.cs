@@ -194,7 +194,7 @@ public class CampaignWindow : UIWindow
       {
         // Optional objectives appear only once completed, so unfinished ones stay hidden.
         if (oState.state == ObjectiveState.Completed)
-          AddObjectiveLine(oState.oObjectiveDesc.sName + " (Optional)", oState.state == ObjectiveState.Completed);
+          AddObjectiveLine((oState.oObjectiveDesc != null ? oState.oObjectiveDesc.sName : "MISSING") + " (Optional)", oState.state == ObjectiveState.Completed);
       }
     }
   }
