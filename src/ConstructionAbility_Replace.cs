@@ -104,7 +104,7 @@ public class ConstructionAbility_Replace : BaseConstructionAbility
         // iterating.
         for(int i = entitiesOwned.Count-1; i >= 0; --i)
         {
-            if(entitiesOwned[i].oEntity.BuildingEntityType == ConstructionYardToReplaceWith.BuildingEntityType)
+            if(ConstructionYardToReplaceWith && entitiesOwned[i].oEntity.BuildingEntityType == ConstructionYardToReplaceWith.BuildingEntityType)
             {
                 BaseEntity newEntity = null;
 
