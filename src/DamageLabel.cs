@@ -29,6 +29,7 @@ public class DamageLabel : MonoBehaviour
     public void Init(Type type, string message, GameObject holder)
     {
         text = GetComponent<Text>();
+        text.canvasRenderer.SetAlpha(1f);
         text.text = message;
         outline = GetComponent<Outline>();
 
