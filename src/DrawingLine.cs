@@ -30,7 +30,11 @@ public class DrawingLine
             lineTex = new Texture2D(1, 1);
 
         }
-        GUI.DrawTexture(new Rect(pointA.x, pointA.y, pointB.x - (pointA.x + width), pointB.y - (pointA.y + width)), lineTex);
+        Matrix4x4 guiMatrix = GUI.matrix;
+        float angle = Mathf.Atan2(pointB.y - pointA.y, pointB.x - pointA.x) * Mathf.Rad2Deg;
+        GUIUtility.RotateAroundPivot(angle, pointA);
+        GUI.DrawTexture(new Rect(pointA.x, pointA.y, (pointB - pointA).magnitude, width), lineTex);
+        GUI.matrix = guiMatrix;
 
         // Restore the GUI color
         GUI.color = matrix;

@@ -77,6 +77,14 @@ namespace UnityEngine
 		public static string TextField(Rect position, string text) => text;
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
 		public static void DrawTexture(Rect position, Texture image) { }
+		/// <summary>The transform of what is drawn (kept; nothing is drawn).</summary>
+		public static Matrix4x4 matrix { get; set; } = new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
+	}
+
+	/// <summary>IMGUI helpers: nothing is drawn, so a rotation leaves GUI.matrix as it is.</summary>
+	public static class GUIUtility
+	{
+		public static void RotateAroundPivot(float angle, Vector2 pivotPoint) { }
 	}
 
 	/// <summary>Scene-view drawing helpers: the colour is kept; nothing is drawn.</summary>
