@@ -213,17 +213,14 @@ public class EffectSoundManager : MonoBehaviour
         if (WindowManager.Instance.IsLoadingWindowVisible)
             return;
 
-        if (SettingsSave.Instance.soundEnabled && Master.IsFocussedOnApplication)
+        foreach (SoundDataCollection dataCollection in Instance._soundData)
         {
-            foreach (SoundDataCollection dataCollection in Instance._soundData)
+            if (dataCollection.UnitEntityType == unitEntityType && dataCollection.BuildingEntityType == buildingEntityType && dataCollection.EntityDinoType == dinoType && dataCollection.EntitySoundType == soundType && dataCollection.EntityPowerType == powerType && dataCollection.FactionType == chieftainType)
             {
-                if (dataCollection.UnitEntityType == unitEntityType && dataCollection.BuildingEntityType == buildingEntityType && dataCollection.EntityDinoType == dinoType && dataCollection.EntitySoundType == soundType && dataCollection.EntityPowerType == powerType && dataCollection.FactionType == chieftainType)
-                {
-                    // Only the first matching collection is touched, and only one of its sounds is
-                    // stopped.
-                    dataCollection.StopOneSoundOfType();
-                    return;
-                }
+                // Only the first matching collection is touched, and only one of its sounds is
+                // stopped.
+                dataCollection.StopOneSoundOfType();
+                return;
             }
         }
     }
