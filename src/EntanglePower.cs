@@ -93,7 +93,11 @@ public class EntanglePower : Power
             // inside the area (they get no OnTriggerExit) are passed over.
             if (ServerAffectedEntities[i].Entity)
             {
-                ServerAffectedEntities[i].Entity.AIBehaviour.MoveBehaviourAstar.RemoveMoveSpeedModifier(this.gameObject, movementMod);
+                BaseEntity affected = ServerAffectedEntities[i].Entity;
+                if (affected.AIBehaviour && affected.AIBehaviour.MoveBehaviourAstar)
+                {
+                    affected.AIBehaviour.MoveBehaviourAstar.RemoveMoveSpeedModifier(this.gameObject, movementMod);
+                }
             }
             ServerAffectedEntities.RemoveAt(i);
         }
