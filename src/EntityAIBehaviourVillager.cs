@@ -204,8 +204,9 @@ public class EntityAIBehaviourVillager : EntityAiBehaviourWarparty
                         vCurrentFarmGatherLocation = farmCheck.GetValidLocation();
                         if (vCurrentFarmGatherLocation == Vector3.zero)
                         {
-                            // Returns early with the node null, but the interactor was already
-                            // added to value above and is not removed here.
+                            // Returns early with the node null, and the interactor added to
+                            // value above is removed again.
+                            value.RemoveInteractor(oEntity);
                             m_ResourceGathernode = null;
                             return;
                         }
@@ -1480,18 +1481,30 @@ public class EntityAIBehaviourVillager : EntityAiBehaviourWarparty
             case GatherTypeState.GTS_Food:
                 if ((m_ResourceDropOffpoint as EntityFoodDropoffComponent) == null)
                 {
+                    if (closestPoint == m_ResourceDropOffpoint)
+                    {
+                        closestPoint = null;
+                    }
                     m_ResourceDropOffpoint = null;
                 }
                 break;
             case GatherTypeState.GTS_Berry:
                 if ((m_ResourceDropOffpoint as EntityFoodDropoffComponent) == null)
                 {
+                    if (closestPoint == m_ResourceDropOffpoint)
+                    {
+                        closestPoint = null;
+                    }
                     m_ResourceDropOffpoint = null;
                 }
                 break;
             case GatherTypeState.GTS_Crystal:
                 if ((m_ResourceDropOffpoint as EntityCrystalDropoffComponent) == null)
                 {
+                    if (closestPoint == m_ResourceDropOffpoint)
+                    {
+                        closestPoint = null;
+                    }
                     m_ResourceDropOffpoint = null;
                 }
                 break;
@@ -1971,8 +1984,8 @@ public class EntityAIBehaviourVillager : EntityAiBehaviourWarparty
         }
         if (oEntity.AbilityCollection.aConstructionqueue.Count > 0)
         {
-            // First throws if the queue holds no building item.
-            var queueItem = oEntity.AbilityCollection.aConstructionqueue.First((a) => { return a.oConstrucionAbilityTarget as ConstructionAbility_Building != null; });
+            // Null if the queue holds no building item.
+            var queueItem = oEntity.AbilityCollection.aConstructionqueue.FirstOrDefault((a) => { return a.oConstrucionAbilityTarget as ConstructionAbility_Building != null; });
 
             if (!Utility.IsNullOrDestroyed(queueItem))
             {
