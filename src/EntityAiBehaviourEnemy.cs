@@ -263,7 +263,7 @@ public class EntityAiBehaviourEnemy : EntityAiBehaviour
                     break;
             }
         }
-        else if (transform.position != currentRoamingTarget)
+        else if (Vector3.Distance(transform.position, currentRoamingTarget) > targetReachedValidationDistance)
         {
             MoveBehaviourAstar.HandleMoveCommand(currentRoamingTarget);
         }
