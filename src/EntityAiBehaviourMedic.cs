@@ -62,7 +62,7 @@ public class EntityAiBehaviourMedic : EntityAiBehaviourHealer
                 // If the target is no longer valid, a new one is chosen and healed on the same
                 // event; with no valid target the unit goes back to sentry.
                 FindHealTarget();
-                if (oCurrentTarget == null || oCurrentTarget.GetHealth() < 0 || oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() || !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) || oCurrentTarget.oEntity.bMarkedForCleanup)
+                if (oCurrentTarget == null || oCurrentTarget.GetHealth() <= 0 || oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() || !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) || oCurrentTarget.oEntity.bMarkedForCleanup)
                 {
                     GoToState(EUnitState.state_Sentry);
                     return;
