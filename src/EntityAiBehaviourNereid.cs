@@ -55,7 +55,7 @@ public class EntityAiBehaviourNereid : EntityAiBehaviourHealer
             else
             {
                 FindHealTarget();
-                if (oCurrentTarget == null || oCurrentTarget.GetHealth() < 0 || oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() || !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) || oCurrentTarget.oEntity.bMarkedForCleanup)
+                if (oCurrentTarget == null || oCurrentTarget.GetHealth() <= 0 || oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() || !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) || oCurrentTarget.oEntity.bMarkedForCleanup)
                 {
                     GoToState(EUnitState.state_Sentry);
                     return;
