@@ -389,6 +389,9 @@ public class EntityAiBehaviourPlayer : EntityAiBehaviour
             if (!Utility.IsNullOrDestroyed(oInteractable))
                 oInteractable = null;
 
+            MoveBehaviourAstar.HandleMoveCommand(moveTarget);
+            vMovetarget = moveTarget;
+
             ChangeBehaviourState(EBehaviourState.state_Moving);
         }
     }
@@ -398,6 +401,8 @@ public class EntityAiBehaviourPlayer : EntityAiBehaviour
         fTimeSinceLastCommand = 0.0f; // Reset timer
         oInteractable = targetInteractable;
         oAttackTarget = null;
+        MoveBehaviourAstar.HandleMoveCommand(targetInteractable.transform.position);
+        vMovetarget = targetInteractable.transform.position;
         ChangeBehaviourState(EBehaviourState.state_Interacting);        
     }
 
