@@ -19,23 +19,19 @@ public class EntityAiBehaviourShaman : EntityAiBehaviourHealer
         base.OnAnimationActionNotify(type, currentState, source);
 
         // Clients only spawn the visual orb; health changes come from the server.
-        if (isClient)
+        if (isClient && _currentActionTarget != null)
         {
-            if(_currentActionTarget == null)
-                return;
-
             // The 1.2 factor allows 20% slack past fHealingRange, so a target drifting slightly
             // out of range is still healed.
             oCurrentTarget = _currentActionTarget.GetComponent<EntityHealthComponent>();
-            if (oCurrentTarget == null ||
+            bool bCanHeal = !(oCurrentTarget == null ||
                 oCurrentTarget.GetHealth() < 0.0f ||
                 oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() ||
                 !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) ||
-                oCurrentTarget.oEntity.bMarkedForCleanup)
-                return;
+                oCurrentTarget.oEntity.bMarkedForCleanup);
 
 
-            bool isDest = Utility.IsPointVisibleForPlayer(oCurrentTarget.transform.position, oCurrentTarget.Radius, WarpartyPlayer.Local);
+            bool isDest = bCanHeal && Utility.IsPointVisibleForPlayer(oCurrentTarget.transform.position, oCurrentTarget.Radius, WarpartyPlayer.Local);
             bool isOrg = Utility.IsPointVisibleForPlayer(oEntity.transform.position, oEntity.Radius, WarpartyPlayer.Local);
 
             // Only need to instantiate the orb if either the origin or target
