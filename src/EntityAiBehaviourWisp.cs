@@ -65,9 +65,9 @@ public class EntityAiBehaviourWisp : EntityAIBehaviourVillager
 		}
 		else if (oEntity.AbilityCollection.aConstructionqueue.Count > 0)
 		{
-			// First throws if the queue holds no building item, since First has no default; the
-			// Count check above only rules out an empty queue.
-			EntityConstructionAbilityCollectionComponent.ConstructionQueueItem constructionQueueItem = Enumerable.First(oEntity.AbilityCollection.aConstructionqueue, (EntityConstructionAbilityCollectionComponent.ConstructionQueueItem a) => a.oConstrucionAbilityTarget as ConstructionAbility_Building != null);
+			// FirstOrDefault yields null if the queue holds no building item; the Count check
+			// above only rules out an empty queue.
+			EntityConstructionAbilityCollectionComponent.ConstructionQueueItem constructionQueueItem = Enumerable.FirstOrDefault(oEntity.AbilityCollection.aConstructionqueue, (EntityConstructionAbilityCollectionComponent.ConstructionQueueItem a) => a.oConstrucionAbilityTarget as ConstructionAbility_Building != null);
 			if (!constructionQueueItem.IsNullOrDestroyed())
 			{
 				ConstructionAbility_Building constructionAbility_Building = constructionQueueItem.oConstrucionAbilityTarget as ConstructionAbility_Building;
