@@ -58,6 +58,7 @@ public class EntityEffectDamageAbsorbtionComponent : EntityEffectComponent
 		if (fShieldValueRemaining < 0)
 		{
 			fDamageref = (byte) Mathf.Abs(fShieldValueRemaining);
+			fShieldValueRemaining = 0;
 			if (bDestroyEffectOnShieldDepleted)
 			{
 				oEffect.KillEffect();
