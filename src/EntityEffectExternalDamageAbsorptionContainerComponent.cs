@@ -97,7 +97,11 @@ public class EntityEffectExternalDamageAbsorptionContainerComponent : EntityEffe
 			{
 				// Removed by effect name, so only one aura effect of that name per target is
 				// assumed.
-				target.GetEffectByName(oEffectToApplyAsAura.oEffect.sName).KillEffect();
+				var ahEffect = target.GetEffectByName(oEffectToApplyAsAura.oEffect.sName);
+				if (ahEffect != null)
+				{
+					ahEffect.KillEffect();
+				}
 				aAffectedEntities.Remove(target);
 			}
 		}
