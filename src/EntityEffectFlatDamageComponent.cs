@@ -31,9 +31,9 @@ public class EntityEffectFlatDamageComponent : EntityEffectActionComponent
             oEffect.KillEffect();
             return;
         }
-        // With bCanAttackBuildings set, a building target makes this component remove itself
+        // Without bCanAttackBuildings set, a building target makes this component remove itself
         // without dealing damage.
-        if (bCanAttackBuildings && oTargetHealthComp.gameObject.GetComponent<EntityBuildingComponent>() != null)
+        if (!bCanAttackBuildings && oTargetHealthComp.gameObject.GetComponent<EntityBuildingComponent>() != null)
         {
             Destroy(this);
             return;
