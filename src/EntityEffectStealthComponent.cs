@@ -48,6 +48,13 @@ public class EntityEffectStealthComponent : EntityEffectComponent
 		}
 	}
 
+	public override void ServerCleanupEffect()
+	{
+		base.ServerCleanupEffect();
+		oEffect.oEntity.HealthComponent.EventOnTakeDamage.RemoveListener(OnDamageTaken);
+		oEffect.oEntity.AnimatorHandler.EventChangedAnimatorState.RemoveListener(OnChangedAnimState);
+	}
+
 	public bool ShouldBeStealthed()
 	{
 		// Broken at 10s with delay 3 means stealthed again only after 13s.

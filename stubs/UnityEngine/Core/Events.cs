@@ -153,6 +153,7 @@ namespace UnityEngine.Events
 	{
 		public UnityEvent() { }
 		public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
+		public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
 		internal override Type[] ArgumentTypes => new[] { typeof(T0), typeof(T1), typeof(T2) };
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(new object[] { arg0, arg1, arg2 }, c => c(arg0, arg1, arg2));
 	}
