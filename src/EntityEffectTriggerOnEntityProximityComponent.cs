@@ -76,5 +76,16 @@ public class EntityEffectTriggerOnEntityProximityComponent : EntityEffectTrigger
 				aAffectedEntities.Remove(entity);
 			}
 		}
+
+		foreach (BaseEntity entity in aAffectedEntities.Where(e => !potentialAffectedTargets.Contains(e)).ToList())
+		{
+			oSource = entity;
+			foreach (EntityEffectActionComponent oAction in aEffectActionsToTriggerOnEntityExit)
+			{
+				oAction.DoAction(this);
+			}
+
+			aAffectedEntities.Remove(entity);
+		}
 	}
 }
