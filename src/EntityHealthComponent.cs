@@ -258,7 +258,7 @@ public class EntityHealthComponent : BaseEntityComponent
                 fHealthRegenTimer += Time.deltaTime;
                 if (fHealthRegenTimer > (1f / Mathf.Abs(healthRegen)))
                 {
-                    ChangeHealth(-1, null, EDamageType.DT_Passive, false);
+                    ChangeHealth(-1, null, EDamageType.DT_Passive, true);
                     // Subtracting keeps the leftover time, so the loss per second tracks the regen
                     // rate even when frames overshoot the interval.
                     fHealthRegenTimer -= (1f / Mathf.Abs(healthRegen)); // subtracking instead of setting to 0 here, for more accurate per second damage
