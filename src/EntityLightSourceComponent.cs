@@ -68,12 +68,21 @@ public class EntityLightSourceComponent : BaseEntityComponent
     private void FixedUpdate() 
      {
         // Revolve around oEntity (if rotating)
-        if (oEntity.HasInitMapManager && rotateAroundParent)
+        if (lightSource != null && oEntity.HasInitMapManager && rotateAroundParent)
         {
             lightSource.transform.position =   this.transform.position + 
                 new Vector3(0, verticalOffset, 0) + 
                 Quaternion.AngleAxis((Time.fixedTime * rotationSpeed) % 360, Vector3.up) *
                 (Vector3.forward * rotationRadius); 
+        }
+    }
+
+    public override void OnNetworkDestroy()
+    {
+        base.OnNetworkDestroy();
+        if (lightSource != null)
+        {
+            Destroy(lightSource);
         }
     }
 }
