@@ -97,7 +97,17 @@ public class EntityNavmeshModifierComponent : BaseEntityComponent
         // the prefab.
         while (navmeshMods.Count > 0)
         {
-            Destroy(navmeshMods[0]);
+            if (navmeshMods[0] == gameObject)
+            {
+                foreach (NavMeshModifierVolume volume in GetComponents<NavMeshModifierVolume>())
+                {
+                    Destroy(volume);
+                }
+            }
+            else
+            {
+                Destroy(navmeshMods[0]);
+            }
             navmeshMods.RemoveAt(0);
         }
     }
