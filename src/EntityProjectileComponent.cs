@@ -118,7 +118,7 @@ public class EntityProjectileComponent : MonoBehaviour
 			if (this.AttackHitSound.Length > 0 && this._audioSource)
 			{
 				int num = UnityEngine.Random.Range(0, this.AttackHitSound.Length);
-				this._audioSource.PlayOneShot(this.AttackHitSound[num]);
+				AudioSource.PlayClipAtPoint(this.AttackHitSound[num], base.transform.position, this._audioSource.volume);
 			}
 			if (this.ParticleEffect.Length > 0 && this._target.BuildingComponent == null)
 			{

@@ -99,6 +99,18 @@ namespace UnityEngine
 			UnityStandIn.MediaTicker.Add(this);
 		}
 
+		/// <summary>Plays the clip on a new object at position, destroyed once the clip has played.</summary>
+		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
+		{
+			var go = new GameObject("One shot audio");
+			go.transform.position = position;
+			var source = go.AddComponent<AudioSource>();
+			source.clip = clip;
+			source.volume = volume;
+			source.Play();
+			Destroy(go, clip.length);
+		}
+
 		void OnEnable() { if (m_PlayOnAwake && clip != null) Play(); }
 		void OnDisable() { Stop(); }
 
