@@ -149,7 +149,8 @@ public class EntityRebuildableComponent : EntityBuildingSubComponent
         // the server from adding it a second time.
         if (!isServer || isClient)
         {
-            _villagers.Add(villager.GetComponent<EntityAIBehaviourVillager>());
+            if (!isServer)
+                _villagers.Add(villager.GetComponent<EntityAIBehaviourVillager>());
 
             ActivateEffects(villager.GetComponent<EntityAIBehaviourVillager>().GetCurrentBuilderState() == EntityAIBehaviourVillager.BuilderState.BS_Build);
         }
