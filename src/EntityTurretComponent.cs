@@ -73,7 +73,7 @@ public class EntityTurretComponent : BaseEntityComponent
 
     protected override void ClientSideUpdate()
     {
-        base.ServerSideUpdate();
+        base.ClientSideUpdate();
         if (Input.GetMouseButtonDown(1))
         {
             HandleClickOnEnemy();
