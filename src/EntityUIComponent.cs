@@ -234,12 +234,12 @@ public class EntityUIComponent : BaseEntityComponent
 
         if ((bool)entityFoodStorageComponent &&
             entityFoodStorageComponent.oResourceGatherNodeToSpawnOnDeath.Count <= 0 &&
-            entityGatherComponent.oEntity.OwnerIsLocalPlayer())
+            oEntity.OwnerIsLocalPlayer())
         {
             sEntityStatInfo += "<color=#F3FF26FF><sprite name=[Food]> " + entityFoodStorageComponent.iCurrentResource + " / " + entityFoodStorageComponent.GetMaxResource() + "</color>\n";
         }
 
-        if (entityCrystalStorageComponent != null && entityGatherComponent.oEntity.OwnerIsLocalPlayer())
+        if (entityCrystalStorageComponent != null && oEntity.OwnerIsLocalPlayer())
         {
             sEntityStatInfo += "<color=#F3FF26FF><sprite name=[Crystal]> " + entityCrystalStorageComponent.iCurrentResource + " / " + entityCrystalStorageComponent.GetMaxResource() + "</color>\n";
         }
