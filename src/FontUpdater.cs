@@ -265,9 +265,13 @@ public class FontUpdater : MonoBehaviour
             return;
         }
         LanguageCode lanugageCode = languageChoices[LanguageText.text];
-        // _lastLanguageValue starts at the enum's default value, so a first choice equal to that
-        // value is never applied here. Leaving the dictionary does not reset it either.
-        if (_lastLanguageValue == lanugageCode)
+        if (defaultFont == null)
+        {
+            LoadFontFiles();
+        }
+        // _lastLanguageValue starts at the enum's default value and is not reset when leaving the
+        // dictionary, so the label's current font is compared as well before skipping.
+        if (_lastLanguageValue == lanugageCode && LanguageText.font == GetFontForCode(lanugageCode))
         {
             return;
         }
