@@ -36,6 +36,10 @@ public class GatherNodeClusterMinimapIcon : MonoBehaviour
             // The cluster removes its own GameObject once its last node leaves.
             if (GatherNodeUIElements.Count <= 0)
             {
+                if (oMinimapIcon != null)
+                {
+                    Destroy(oMinimapIcon.gameObject);
+                }
                 Destroy(this.gameObject);
             }
         }
