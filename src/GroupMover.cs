@@ -77,9 +77,9 @@ public class GroupMover : WarpartyNetworkBehaviour, ITrigger
                 }
                 else
                 {
-                    // The carry-over is rescaled against the next curve's per-frame step so curves
-                    // of different length keep a steady pace.
-                    fProgress = (fProgress + f - 1) / (1 - fProgress) * (Time.deltaTime * fWalkSpeed / oWalkSpline.GetCurveLength(iCurrentCurve));
+                    // The overshoot is carried into the next curve as the same distance, so curves
+                    // of different length keep a steady pace (the activation jump included).
+                    fProgress = (fProgress + f - 1) * oWalkSpline.GetCurveLength(iCurrentCurve - 1) / oWalkSpline.GetCurveLength(iCurrentCurve);
                 }
             }
             else
