@@ -734,11 +734,9 @@ public partial class HumanPlayer : WarpartyPlayer
         {
             HumanPlayer humanPlayer = player.GetComponent<HumanPlayer>();
 
-            // This returns instead of continuing, so the first player without a HumanPlayer
-            // component stops marking all remaining players and also stops the spectator messages
-            // below.
+            // Players without a HumanPlayer component are skipped.
             if (humanPlayer == null)
-                return;
+                continue;
 
             if (player.iTeamID == this.iTeamID)
             {
