@@ -84,6 +84,12 @@ public partial class HumanPlayer : WarpartyPlayer
 			return;
 		}
 
+		//Nothing under the cursor while a modifier is held keeps the current selection
+		if (oMouseOverTargets.Count == 0)
+		{
+			return;
+		}
+
 		bool itemInListIsAllied = false;
 		foreach (var ent in oMouseOverTargets)
 		{
