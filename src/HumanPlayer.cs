@@ -590,7 +590,7 @@ public partial class HumanPlayer : WarpartyPlayer
 		// Foreach unit selected
 		foreach (BaseEntity entity in oSelected)
 		{
-			if(entity.GetOwner() != Local)
+			if(!entity || entity.GetOwner() != Local)
 				continue;
 
 			if (entity.HasAIBehaviour)
@@ -633,7 +633,7 @@ public partial class HumanPlayer : WarpartyPlayer
 							{
 								startPos = previousCommand.Target.transform.position;
 							}
-							else if (currentCommand.IsPatrolMove && currentCommand.PatrolPositions.Count > 0)
+							else if (previousCommand.IsPatrolMove && previousCommand.PatrolPositions.Count > 0)
 							{
 								startPos = previousCommand.PatrolPositions[0];
 							}
