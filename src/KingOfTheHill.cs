@@ -152,6 +152,9 @@ public class KingOfTheHill : MonoBehaviour
 
     protected void OnDestroy()
     {
+        ShrineCaptureLogic.NotifyWhenShrineIsCaptured.RemoveListener(ShrineCaptured);
+        ShrineCaptureLogic.NotifyWhenShrineIsLost.RemoveListener(ShrineLost);
+
         _localPlayerScore.text = string.Empty;
         _enemyPlayerScore.text = string.Empty;
 
