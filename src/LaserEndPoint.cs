@@ -111,6 +111,8 @@ public class LaserEndPoint : WarpartyNetworkBehaviour, ITrigger
             iCurrentTargetIndex = 0;
         }
 
+        if (!bActivated) return;
+
         if (oTargets[iCurrentTargetIndex] == null)
         {
             Debug.LogError("Current target does not exist on activate, it might be null", this);
@@ -152,6 +154,8 @@ public class LaserEndPoint : WarpartyNetworkBehaviour, ITrigger
         {
             iCurrentTargetIndex = oTargets.Count - 1;
         }
+
+        if (!bActivated) return;
 
         if (oTargets[iCurrentTargetIndex] == null)
         {
