@@ -232,8 +232,8 @@ public class LevelGameState : GameState
     {
         get
         {
-            // Returns x, z, width and width; the size x value is used for both extents.
-            return new Vector4(oTerrain.transform.position.x, oTerrain.transform.position.z, oTerrain.terrainData.size.x, oTerrain.terrainData.size.x);
+            // Returns x, z, width and depth.
+            return new Vector4(oTerrain.transform.position.x, oTerrain.transform.position.z, oTerrain.terrainData.size.x, oTerrain.terrainData.size.z);
         }
     }
 }
