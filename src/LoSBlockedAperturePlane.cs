@@ -53,6 +53,16 @@ public class LoSBlockedAperturePlane : MonoBehaviour
         }
     }
 
+    // The current plane is a separate object: it fades out and removes itself, also when the
+    // entity destroys this object directly on cleanup.
+    void OnDestroy()
+    {
+        if( oCurrentMainPlane != null )
+        {
+            oCurrentMainPlane.StartFadeout();
+        }
+    }
+
     protected float HorizontalDistance( Vector3 pos1, Vector3 pos2 )
     {
         // Height is ignored, so raising or lowering the target never triggers a rebuild.
