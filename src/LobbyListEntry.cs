@@ -35,9 +35,14 @@ public class LobbyListEntry : MonoBehaviour
 		{
 			base.transform.Find("LockItem").gameObject.SetActive(value: true);
 		}
-		// int.Parse throws if the lobby has no ResourceIncreaseType entry or holds a non-numeric
-		// one; a number outside the four known values leaves the old text in place.
-		switch ((LobbySettingsHook.ResourceIncreaseType)int.Parse(SteamMatchmaking.GetLobbyData(desc.lobbyID, "ResourceIncreaseType")))
+		// A missing or non-numeric ResourceIncreaseType entry, or a number outside the four
+		// known values, leaves the old text in place.
+		int resourceType;
+		if (!int.TryParse(SteamMatchmaking.GetLobbyData(desc.lobbyID, "ResourceIncreaseType"), out resourceType))
+		{
+			resourceType = -1;
+		}
+		switch ((LobbySettingsHook.ResourceIncreaseType)resourceType)
 		{
 		case LobbySettingsHook.ResourceIncreaseType.RIT_Low:
 			base.transform.Find("ResourceType").GetComponent<Text>().text = Language.Get("LOW");
