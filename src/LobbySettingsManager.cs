@@ -868,7 +868,7 @@ public class LobbySettingsManager : WarpartyNetworkBehaviour, IPunObservable
         );
 
         AIWarpartyLobbyPlayer AIProfileData = profileData.GetComponent<AIWarpartyLobbyPlayer>();
-        AIProfileData.Initialize(AiPlayers.Count + 1, aiType, 1, true, -1);
+        AIProfileData.Initialize(AiPlayers.Where(a => a != null).Select(a => (int)a.profileID).DefaultIfEmpty(0).Max() + 1, aiType, 1, true, -1);
 
         // Current team is too full, find a different one to be added to or delete the AI Player because there are no free teams.
         if (HasReachedMaxAmountOfPlayersInTeam(AIProfileData.teamNumber))
