@@ -317,10 +317,10 @@ public class LobbyWindow : UIWindow
 		}
 		_villagerAmountDropdown.AddOptions(list4);
 		_villagerAmountDropdown.Hide();
-		// This looks up StartVillagerAmount among the indices 0 to 3, while
-		// EnableVillagerAmountDropdown subtracts 2; an amount of 4 yields -1 here but index 2
-		// there.
-		_villagerAmountDropdown.value = VillagerAmountIDs.IndexOf((int)LobbySettingsHook.StartVillagerAmount);
+		// This looks up StartVillagerAmount minus 2 among the indices 0 to 3, as
+		// EnableVillagerAmountDropdown does; an amount of 4 yields index 2 in both
+		// places.
+		_villagerAmountDropdown.value = VillagerAmountIDs.IndexOf((int)LobbySettingsHook.StartVillagerAmount - 2);
 		_showScoresDropDown = UIManager.Instance.FindDropdown(menuRoot.transform, "ShowScoresDropdown");
 		_showScoresInfo = UIManager.Instance.FindText(menuRoot.transform, "ShowScoresInfo");
 		_showScoresDropDown.ClearOptions();
