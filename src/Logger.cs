@@ -55,6 +55,7 @@ public class Logger : MonoBehaviour
             dstLog = new Application.LogCallback(HandleLog);
         }
         Application.logMessageReceived -= dstLog;
+        handlerAttached = false;
     }
 
     static void HandleLog(string message, string stackTrace, LogType type)
