@@ -83,6 +83,7 @@ public class MainMenuNotificationPanel : MonoBehaviour
                 Button panelButton = UIManager.Instance.FindButton(transform, "Panel");
                 panelButton.onClick.RemoveAllListeners();
                 transform.Find("Panel").gameObject.SetActive(false);
+                textValue = value;
             }
             _infoText.text = textValue;
         }
