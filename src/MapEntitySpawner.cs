@@ -76,6 +76,8 @@ public class MapEntitySpawner : MonoBehaviour
                 vActualSpawnpoint = outpos;
             }
         }
+        if (oObjecttoSpawn == null)
+            return;
         if (oObjecttoSpawn != null && oObjecttoSpawn.GetComponent<BaseEntity>() != null)
         {
             var owner = GetOwner();
