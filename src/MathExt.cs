@@ -364,8 +364,8 @@ public static class MathExt {
 		float t = afterTime/deltaTime;
 		// quantization of gravity effect
 		return startPosition +
-			t*startVelocity +
-			gravity*deltaTime*t*(t+1)/2;
+			t*deltaTime*startVelocity +
+			gravity*deltaTime*deltaTime*t*(t+1)/2;
 	}
 
 	/** Computes how long it takes to fall through \a heightDiff units of air with a starting velocity of \a startVelocity */
