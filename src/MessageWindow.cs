@@ -191,7 +191,7 @@ public class MessageWindow : UIWindow
         smallButtonL.gameObject.GetComponentInChildren<Text>(true).text = leftButtonText;
         smallButtonR.gameObject.GetComponentInChildren<Text>(true).text = rightButtonText;
 
-        if (secondsTillClosure != 0.0f)
+        if (secondsTillClosure != 0.0f && Visible)
         {
             DateTime timeOfDay = DateTime.Now;
             if (!_timerStarted)
@@ -206,7 +206,9 @@ public class MessageWindow : UIWindow
             counterText.text = Mathf.CeilToInt(secondsTillClosure - time).ToString();
             if (time >= secondsTillClosure)
             {
-                buttonClickActionRight.Invoke();
+                Close();
+                if (buttonClickActionRight != null)
+                    buttonClickActionRight.Invoke();
             }
         }
 
