@@ -180,6 +180,10 @@ public class MeteorPower : Power
                 {
                     damageToDealTemp *= DamageMultiplierOnDoubleHit;
                 }
+                else
+                {
+                    UnitsPreviouslyHitList.Add(entity);
+                }
                 
                 entity.HealthComponent.ChangeHealth(- (damageToDealTemp/entityList.Count), null, EDamageType.DT_Skill);
             }
