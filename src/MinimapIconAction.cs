@@ -97,8 +97,8 @@ public class MinimapIconAction : LevelAction
                 }
             }
 
-            // The timer is never reset, so icons made by a later trigger on this instance are
-            // removed in the next frame.
+            // The timer is reset once the icons are removed, so icons made by a later trigger
+            // on this instance get their full pulse time.
             if(fPulseTimer > fPulseTime)
             {
                 while (aActualIconObjects.Count > 0)
@@ -107,6 +107,7 @@ public class MinimapIconAction : LevelAction
                     aActualIconObjects.RemoveAt(0);
                     GameObject.Destroy(oIcon);
                 }
+                fPulseTimer = 0;
             }
         }
     }
