@@ -34,6 +34,7 @@ public class MinimapPanelUI
         miniMapFrame.gameObject.SetActive(true);
         miniMapFrameConsole.gameObject.SetActive(true);
         _idleVillagerBtn = miniMapPanel.transform.Find("IdleVillagerSelectBtn").GetComponent<Button>();
+        _idleVillagerBtn.onClick.RemoveAllListeners();
         _idleVillagerBtn.onClick.AddListener(OnIdleVillagerClicked);
 
         _idleVillagersAmount = _idleVillagerBtn.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
@@ -41,7 +42,7 @@ public class MinimapPanelUI
 
         _flareBtn = UIManager.Instance.FindButton(playerUITransform, "FlareBtn");
         // Existing listeners are removed before adding, so rebuilding this panel does not fire a
-        // handler twice. The idle-villager button is the exception.
+        // handler twice. The idle-villager button is handled the same way.
         _flareBtn.onClick.RemoveAllListeners();
         _flareBtn.onClick.AddListener(OnFlareClicked);
         _flareBtn.gameObject.GetComponent<InfoPanelTrigger>().Init(Language.Get("FLARE"), InfoPanelTrigger.ToolTipType.TTT_UI_TOOL_TIP);
