@@ -51,8 +51,8 @@ public class MoveEntityToTargetAction : LevelAction, IUnitTrigger
                 {
                     targetUnit.AIBehaviour.HandleMoveCommand(oMoveCommand.targetLocation.transform.position, true);
                 }
-                // The flag is never cleared, so the follow-up action fires again on every frame
-                // the unit stays in range.
+                // The flag is cleared once the unit reaches its target and the follow-up action
+                // fires.
                 oMoveCommand.bWaitingForTargetReached = true;
             }
         }
@@ -95,6 +95,7 @@ public class MoveEntityToTargetAction : LevelAction, IUnitTrigger
                 if (targetUnit != null && targetUnit.DistanceToPoint(oMoveCommand.targetLocation.transform.position) < fDistanceToPointReachedValidation)
                 {
                     TriggeringUnit = targetUnit;
+                    oMoveCommand.bWaitingForTargetReached = false;
 
                     oMoveCommand.oActionToTriggerWhenReached.DoAction(this, instantSequence);
                     // Only one reached command is handled per frame. The others wait for the next
