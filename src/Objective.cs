@@ -40,14 +40,15 @@ public class Objective : MonoBehaviour
 
         // formattedText is seeded from sName only while it is empty; later calls keep editing the
         // already formatted text.
-        if (formattedText.Length == 0)
+        bool freshText = formattedText.Length == 0;
+        if (freshText)
             formattedText = oData.sName;
 
         foreach (var iter in Data.UISettings.texticons)
         {
             // Icon codes are looked for in the raw name, but the sprite tags are written into
             // formattedText.
-            if (oData.sName.Contains(iter.code))
+            if (freshText && oData.sName.Contains(iter.code))
                 formattedText = formattedText.Replace(iter.code, "<sprite name=" + iter.code + ">");
         }
 
