@@ -60,7 +60,7 @@ public class ParticleBehaviour : MonoBehaviour
             if (lastTargetPosition == new Vector3())
                 lastTargetPosition = target.transform.position;
 
-            transform.Translate(target.transform.position - lastTargetPosition);
+            transform.Translate(target.transform.position - lastTargetPosition, Space.World);
             lastTargetPosition = target.transform.position;
 
             if (followTargetRotation)
