@@ -75,7 +75,7 @@ public class ParticleEffectType
             if (child != null)
             {
                 SpriteRenderer spriteRend = child.GetComponent<SpriteRenderer>();
-                if (spriteRend != null)
+                if (spriteRend != null && multiplyColor != default(Color))
                     spriteRend.color = multiplyColor;
             }
         }
