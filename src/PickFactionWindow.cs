@@ -59,12 +59,13 @@ public class PickFactionWindow : UIWindow
     public override void Open()
     {
         base.Open();
-        // Close runs here but execution continues, so a missing profile still reaches the Instance
-        // dereference below.
+        // Without a profile the window closes before any menu lookup and returns, so nothing below
+        // runs.
         if (!PlayerProfileData.Instance)
         {
             Debug.LogError("NO PROFILE");
-            Close();
+            base.Close();
+            return;
         }
         // Resetting to Nothing means no faction is highlighted and no play button shows until a
         // faction is clicked.
