@@ -15,10 +15,10 @@ public class PlayAnimationAction : LevelAction
     {
         base.DoAction(trigger, instantSequence);
 
-        // This can run with a null trigger, and then the log line throws.
+        // This can run with a null trigger, so the log line must tolerate it.
         if(enableDebugLogs)
         {
-            Debug.Log("PlayAnimationAction DoAction() " + trigger.GetType());
+            Debug.Log("PlayAnimationAction DoAction() " + trigger?.GetType());
         }
 
         RpcPlayAnimation();
