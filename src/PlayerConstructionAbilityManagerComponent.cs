@@ -236,7 +236,7 @@ public class PlayerConstructionAbilityManagerComponent : WarpartyNetworkBehaviou
                 }
             }
 
-            if (vSelectedUnits.Count > 0)
+            if (vSelectedUnits.Count > 0 && oTargetBuildingObject != null)
             {
                 tOwner.CmdSendMouseInputToSelected(vMoveToLocation, false, false, false, false, vSelectedUnits.ToArray(), oTargetBuildingObject.gameObject);
             }
