@@ -224,7 +224,7 @@ public class PlayerRenderingManagerComponent : WarpartyNetworkBehaviour
 			}
 
 			//create the minimapCamera
-			GameObject goMinimapCamObject = GameObject.Instantiate( WarpartySettings.oMinimapCamera, LevelGameState.Instance.oTerrain.transform.position + new Vector3( LevelGameState.Instance.oTerrain.terrainData.size.x / 2f, fActualCameraHeight, LevelGameState.Instance.oTerrain.terrainData.size.z / 2f ), Quaternion.Euler( 90f, 0f, 0f ) );
+			GameObject goMinimapCamObject = GameObject.Instantiate( WarpartySettings.oMinimapCamera, LevelGameState.Instance.oTerrain.transform.position + new Vector3( LevelGameState.Instance.oTerrain.terrainData.size.x / 2f, fActualCameraHeight - LevelGameState.Instance.oTerrain.transform.position.y, LevelGameState.Instance.oTerrain.terrainData.size.z / 2f ), Quaternion.Euler( 90f, 0f, 0f ) );
 			if( goMinimapCamObject == null )
 			{
 				throw new Exception( "Minimap camera creation failed" );
@@ -238,7 +238,7 @@ public class PlayerRenderingManagerComponent : WarpartyNetworkBehaviour
 			}
 
 			//create the quad
-			_minimapQuad = GameObject.Instantiate( WarpartySettings.oMinimapQuad, LevelGameState.Instance.oTerrain.transform.position + new Vector3( LevelGameState.Instance.oTerrain.terrainData.size.x / 2f, fActualMinimapQuadHeight, LevelGameState.Instance.oTerrain.terrainData.size.z / 2f ), WarpartySettings.oMinimapQuad.transform.rotation );
+			_minimapQuad = GameObject.Instantiate( WarpartySettings.oMinimapQuad, LevelGameState.Instance.oTerrain.transform.position + new Vector3( LevelGameState.Instance.oTerrain.terrainData.size.x / 2f, fActualMinimapQuadHeight - LevelGameState.Instance.oTerrain.transform.position.y, LevelGameState.Instance.oTerrain.terrainData.size.z / 2f ), WarpartySettings.oMinimapQuad.transform.rotation );
 
 			if( _minimapQuad == null )
 			{
@@ -332,7 +332,7 @@ public class PlayerRenderingManagerComponent : WarpartyNetworkBehaviour
 		{
 			GameObject goFogOfWarObject = new GameObject( "FogOfWarProjector" );
 			goFogOfWarObject.transform.rotation = Quaternion.LookRotation( Vector3.down );
-			goFogOfWarObject.transform.position = LevelGameState.Instance.oTerrain.transform.position + new Vector3( LevelGameState.Instance.oTerrain.terrainData.size.x / 2f, fActualCameraHeight, LevelGameState.Instance.oTerrain.terrainData.size.z / 2f );
+			goFogOfWarObject.transform.position = LevelGameState.Instance.oTerrain.transform.position + new Vector3( LevelGameState.Instance.oTerrain.terrainData.size.x / 2f, fActualCameraHeight - LevelGameState.Instance.oTerrain.transform.position.y, LevelGameState.Instance.oTerrain.terrainData.size.z / 2f );
 
 			if( GameState.campaignMode )
 			{
@@ -358,7 +358,7 @@ public class PlayerRenderingManagerComponent : WarpartyNetworkBehaviour
 			//create the dynamic fog of war camera
 			GameObject goFogOfWarCamera = new GameObject( "Dynamic Fog of War Camera" );
 			goFogOfWarCamera.transform.rotation = Quaternion.LookRotation( Vector3.down );
-			goFogOfWarCamera.transform.position = LevelGameState.Instance.oTerrain.transform.position + new Vector3( LevelGameState.Instance.oTerrain.terrainData.size.x / 2f, fActualCameraHeight, LevelGameState.Instance.oTerrain.terrainData.size.z / 2f );
+			goFogOfWarCamera.transform.position = LevelGameState.Instance.oTerrain.transform.position + new Vector3( LevelGameState.Instance.oTerrain.terrainData.size.x / 2f, fActualCameraHeight - LevelGameState.Instance.oTerrain.transform.position.y, LevelGameState.Instance.oTerrain.terrainData.size.z / 2f );
 			dynamicFogOfWarCamera = goFogOfWarCamera.AddComponent<Camera>();
 			dynamicFogOfWarCamera.orthographic = true;
 			dynamicFogOfWarCamera.useOcclusionCulling = false;
@@ -539,18 +539,14 @@ public class PlayerRenderingManagerComponent : WarpartyNetworkBehaviour
 	}
 
 	/// <summary>
-	/// Destroys the fog objects by name before rebuilding; outside campaigns the projector object
-	/// is left in place when the new one is created.
+	/// Destroys the fog objects by name before rebuilding.
 	/// </summary>
 	public void RefreshFogOfWar()
 	{
-		if( GameState.campaignMode )
+		GameObject go = GameObject.Find( "FogOfWarProjector" );
+		if( go )
 		{
-			GameObject go = GameObject.Find( "FogOfWarProjector" );
-			if( go )
-			{
-				Destroy( go );
-			}
+			Destroy( go );
 		}
 
 		GameObject goD = GameObject.Find( "Dynamic Fog of War Camera" );
