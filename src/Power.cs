@@ -365,7 +365,7 @@ public class Power : WarpartyNetworkBehaviour
         else
         {
             // Godmode keeps the cooldown cleared while the power is idle.
-            if (_owner.bGodmode)
+            if (_owner && _owner.bGodmode)
             {
                 _lastUsedTimestamp = Mathf.NegativeInfinity;
             }
