@@ -36,8 +36,9 @@ public class PowerWheel : UIWindow
 			// Copy the loop variable so each listener keeps its own index rather than sharing the
 			// final value of i.
 			int index = i;
-			// Listeners are added on every Open and never removed here, so opening twice makes one
-			// click fire OnButtonPressed twice.
+			// Listeners from an earlier Open are cleared first, so one click fires OnButtonPressed
+			// once.
+			this._powerButtons[i].PowerBtn.onClick.RemoveAllListeners();
 			this._powerButtons[i].PowerBtn.onClick.AddListener(delegate()
 			{
 				this.OnButtonPressed(index);
