@@ -56,8 +56,9 @@ public class PreLoading : MonoBehaviour
 			if (PreLoading.asyncGameSceneLoading != null && PreLoading.asyncUISceneLoading != null)
 			{
 				// Unity reports progress 0.9 when a load is ready and waits on
-				// allowSceneActivation, so above 0.89 means both scenes are fully loaded.
-				if (PreLoading.asyncGameSceneLoading.progress > 0.89f && PreLoading.asyncUISceneLoading.progress > 0.89f)
+				// allowSceneActivation, so above 0.89 means the game scene is fully loaded. The
+				// queued UI load only proceeds after that, and activates once it finishes.
+				if (PreLoading.asyncGameSceneLoading.progress > 0.89f)
 				{
 					PreLoading.asyncGameSceneLoading.allowSceneActivation = true;
 					PreLoading.asyncUISceneLoading.allowSceneActivation = true;
