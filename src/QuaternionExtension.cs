@@ -34,6 +34,11 @@ public static class QuaternionExtension
             return Slerp(ScalarMultiply(p, -1.0f), q, t, true);
         }
 
+        if (fCos >= 1.0f)
+        {
+            return Lerp(p, q, t, false);
+        }
+
         float fAngle = Mathf.Acos(fCos);
 
         Quaternion pp = ScalarMultiply(p, Mathf.Sin((1.0f - t) * fAngle));
