@@ -21,8 +21,8 @@ public class RallyPower : Power
     }
 
     /// <summary>
-    /// The host applies the speed increase and records the buildings so they can be reset on
-    /// deactivation.
+    /// The host applies the speed increase; a host without a client role also records the
+    /// buildings so they can be reset on deactivation.
     /// </summary>
     protected override void ActivateOnServer(Vector3 position)
     {
@@ -50,10 +50,15 @@ public class RallyPower : Power
             // Adds to the current value, so overlapping casts stack: 1 + 0.5 + 0.5 = 2.
             collection.ProductionSpeedIncrease += EfficiencyIncrease;
 
-            EmpoweredBuildings.Add(new AffectedBuildings
+            // A host with a client role records the building in ActivateOnClients, so each
+            // building is subtracted once on deactivation.
+            if (!isClient)
             {
-                collection = collection
-            });
+                EmpoweredBuildings.Add(new AffectedBuildings
+                {
+                    collection = collection
+                });
+            }
         }
     }
 
@@ -109,9 +114,8 @@ public class RallyPower : Power
         {
             foreach (var affectedUnit in EmpoweredBuildings)
             {
-                // Resets to 1 rather than subtracting, which also removes any other stacked
-                // increase.
-                affectedUnit.collection.ProductionSpeedIncrease = 1f;
+                // Subtracts only this cast's increase, so other stacked increases remain.
+                affectedUnit.collection.ProductionSpeedIncrease -= EfficiencyIncrease;
                 Destroy(affectedUnit.FxObject);
             }
 
@@ -137,7 +141,7 @@ public class RallyPower : Power
             {
                 if (affectedUnit.collection)
                 {
-                    affectedUnit.collection.ProductionSpeedIncrease = 1f;
+                    affectedUnit.collection.ProductionSpeedIncrease -= EfficiencyIncrease;
                 }
             }
 
