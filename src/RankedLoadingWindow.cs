@@ -95,8 +95,8 @@ public class RankedLoadingWindow : LoadingWindow
             }
         }
         
-        // The map preview is only set up when a lobby settings manager exists. Close still
-        // disables _minimapImage, so closing without one reaches a field that was never assigned.
+        // The map preview is only set up when a lobby settings manager exists. Close disables
+        // _minimapImage only when it has been assigned.
         if (LobbySettingsManager.Instance)
         {
             // The minimap child object is looked up by the selected level's nameCode. The same
@@ -232,7 +232,8 @@ public class RankedLoadingWindow : LoadingWindow
         }
         
         _activeImage.Clear();
-        _minimapImage.gameObject.SetActive(false);
+        if (_minimapImage != null)
+            _minimapImage.gameObject.SetActive(false);
         Cursor.visible = true;
         if(PlayerProfileData.Instance != null)
             PlayerProfileData.Instance.rankedGame = false;
