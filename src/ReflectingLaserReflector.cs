@@ -144,7 +144,10 @@ public class ReflectingLaserReflector : WarpartyNetworkBehaviour, ITrigger
 
         foreach (var oldReflectorHit in oReflectorsHit)
         {
-            oldReflectorHit.RemoveLaserReflection(transform);
+            if (!aNewReflectorsHit.Contains(oldReflectorHit))
+            {
+                oldReflectorHit.RemoveLaserReflection(transform);
+            }
         }
 
         foreach (var newLaserSwitchHit in aNewSwitchesHit)
