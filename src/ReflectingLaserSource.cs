@@ -51,6 +51,11 @@ public class ReflectingLaserSource : WarpartyNetworkBehaviour
                     }
                     else
                     {
+                        if (oCurrentReflectorhit != null)
+                        {
+                            oCurrentReflectorhit.RemoveLaserReflection(transform);
+                            oCurrentReflectorhit = null;
+                        }
                         bLaserEnded = true;
                     }
                 }
@@ -78,13 +83,21 @@ public class ReflectingLaserSource : WarpartyNetworkBehaviour
             }
             else
             {
+                if (oCurrentReflectorhit != null)
+                {
+                    oCurrentReflectorhit.RemoveLaserReflection(transform);
+                    oCurrentReflectorhit = null;
+                }
                 bLaserEnded = true;
             }
 
         }
-        // Assumes the renderer exists: with no prefab set, oLaserRenderer stays null.
-        oLaserRenderer.SetPosition(0, transform.position);
-        oLaserRenderer.SetPosition(oLaserRenderer.positionCount - 1, laserEndpos);
+        // With no prefab set, oLaserRenderer stays null and nothing is drawn.
+        if (oLaserRenderer != null)
+        {
+            oLaserRenderer.SetPosition(0, transform.position);
+            oLaserRenderer.SetPosition(oLaserRenderer.positionCount - 1, laserEndpos);
+        }
 
         foreach (var newLaserSwitchHit in aNewSwitchesHit)
         {
