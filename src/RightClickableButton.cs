@@ -14,6 +14,8 @@ public class RightClickableButton : Button
     /// </summary>
     public override void OnPointerClick(PointerEventData eventData)
     {
+        if (!IsActive() || !IsInteractable())
+            return;
         if (eventData.button == PointerEventData.InputButton.Left)
         {
             onClick.Invoke();
