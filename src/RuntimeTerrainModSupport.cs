@@ -69,6 +69,13 @@ public class RuntimeTerrainModSupport : MonoBehaviour
 			}
 		}
 
+		targetXSize = Math.Min(targetXSize, activeTerrainData.alphamapWidth - (int)v.x);
+		targetYSize = Math.Min(targetYSize, activeTerrainData.alphamapHeight - (int)v.z);
+		if (targetXSize < 1 || targetYSize < 1)
+		{
+			return;
+		}
+
 		int textureIdx = 0;
 
 		if (addedTextures.ContainsKey(oSplatDesc))
