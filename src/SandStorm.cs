@@ -77,8 +77,12 @@ public class SandStorm : MonoBehaviour
 		int ownedShrineCount = Enumerable.Count<ShrineCaptureLogic>((IEnumerable<ShrineCaptureLogic>)_shrines, (Func<ShrineCaptureLogic, bool>)((ShrineCaptureLogic shrine) => (UnityEngine.Object)shrine.CurrentOwner == (UnityEngine.Object)WarpartyPlayer.Local));
 		float visionRangeSpan = 1f - reducedVisionRange;
 		// Vision scales linearly from reducedVisionRange to 1. For example, with 0.25 and one of
-		// four shrines owned: 0.25 + 1/4 × 0.75 = 0.4375. With no shrines collected the division
-		// is 0/0.
+		// four shrines owned: 0.25 + 1/4 × 0.75 = 0.4375. With no shrines collected the reduced
+		// range is returned.
+		if (_shrines.Count == 0)
+		{
+			return reducedVisionRange;
+		}
 		return reducedVisionRange + (float)ownedShrineCount / (float)_shrines.Count * visionRangeSpan;
 	}
 
