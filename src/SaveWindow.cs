@@ -344,6 +344,7 @@ public class SaveWindow : UIWindow
     else
     {
       LoadSaves();
+      InputController.Instance.AllowInput = false;
 
       _saving = saving;
       _inputField.gameObject.SetActive(_saving);
@@ -522,7 +523,8 @@ public class SaveWindow : UIWindow
     if (WarpartyPlayer.Local && WarpartyPlayer.Local.GetComponent<HumanPlayer>())
     {
       MainMenuWindow.keepLoadingWindowOnOpen = true;
-      UnityEngine.SceneManagement.SceneManager.sceneLoaded += LoadGameOnSceneLoaded;
+      _saveSlot = slot;
+      UnityEngine.SceneManagement.SceneManager.sceneLoaded += LoadSlotOnSceneLoaded;
 
       WarpartyPlayer.Local.eCurrentVictoryState = WarpartyPlayer.VictoryState.VS_Disconnected;
       if (WarpartyPlayer.isServer)
@@ -558,6 +560,16 @@ public class SaveWindow : UIWindow
     }
   }
 
+
+  private static void LoadSlotOnSceneLoaded(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+  {
+    if (scene.name.ToLower() == "mainmenuscene")
+    {
+      //wait for scene fade in
+      LevelCoroutineHelper.BeginCoroutine(LoadGame.LoadDataFromSaveSlot(_saveSlot, 2f));
+      UnityEngine.SceneManagement.SceneManager.sceneLoaded -= LoadSlotOnSceneLoaded;
+    }
+  }
 
   private void SaveGame()
   {
