@@ -88,6 +88,7 @@ public class ScoreManager : WarpartyNetworkBehaviour
     {
         SendDataToClients = false;
         _restarted = true;
+        _hasUpdatedLastTime = false;
         _lastFoodAmount = 0;
         _lastCrystalAmount = 0;
         _lastPowerAmount = 0;
@@ -156,6 +157,7 @@ public class ScoreManager : WarpartyNetworkBehaviour
             PlayerData.TeamID = _player.iTeamID;
             PlayerData.Name = _player.playerName;
             PlayerData.Color = _player.cPlayerColor;
+            PlayerData.ELOScore = _player.eloScore;
             PlayerData.faction = _player.GetPlayerFactionType();
             _hasUpdatedLastTime = false;
 
@@ -187,7 +189,7 @@ public class ScoreManager : WarpartyNetworkBehaviour
             _hasUpdatedLastTime = true;
         }
         
-        if (!PlayerData.Dead && _updatingScore)
+        if (PlayerData != null && !PlayerData.Dead && _updatingScore)
         {
             if (_player.eCurrentVictoryState != WarpartyPlayer.VictoryState.VS_Playing)
             {
