@@ -65,6 +65,10 @@ public class ScrollRectEnsureVisible : MonoBehaviour
         //Scrollable height: content height minus the height of the scroll rect itself
         float contentHeight = m_ContentRectTransform.rect.height - m_RectTransform.rect.height;
         
+        //Nothing to scroll when the content fits inside the view
+        if (contentHeight <= 0f)
+            return;
+        
         //How far down the content this item is
         float itemDistance = m_ContentRectTransform.rect.height - itemPosition.y;
         
@@ -86,8 +90,8 @@ public class ScrollRectEnsureVisible : MonoBehaviour
             // Example: with a scroll of 100, a view top of 300 and the item at 340, the new offset
             // is 140, divided by the scrollable height.
             float move = scrollPosition + upperDiff;
-            // Content no taller than the view makes contentHeight zero or negative, and this
-            // division then yields a non-finite or inverted position.
+            // contentHeight is positive here, since content no taller than the view returns
+            // earlier.
             float newmove = move / contentHeight;
             
             //Set the scroll position
