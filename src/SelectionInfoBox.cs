@@ -155,11 +155,13 @@ public class SelectionInfoBox {
         _oneSelectionPanel.gameObject.SetActive(false);
         
         for (int index = 0; index < selectedEntities.Count; index++) {
+            SelectionIcon entityIcon = null;
             foreach (SelectionIcon sel in _cachedSelectionIcons) {
                 // Takes the first free slot, or the slot already holding this entity, so a
                 // duplicate entity reuses its slot.
                 if (!sel.IsActive || sel.linkedEntity == selectedEntities[index]) {
                     sel.Init(selectedEntities[index], this);
+                    entityIcon = sel;
                     break;
                 }
             }
@@ -185,6 +187,7 @@ public class SelectionInfoBox {
                 for (int i = 0; i < _cachedGroupSelectionIcons.Count; i++) {
                     if (!_cachedGroupSelectionIcons[i].IsActive) {
                         _cachedGroupSelectionIcons[i].Init(selectedEntities[index], this);
+                        groupButton = _cachedGroupSelectionIcons[i];
                         break;
                     }
                 }
@@ -194,8 +197,10 @@ public class SelectionInfoBox {
                 }
             }
 
-            // Always sets the group on the last pooled icon, whatever slot the entity went into.
-            _cachedSelectionIcons[Mathf.Clamp(_cachedSelectionIcons.Count-1, 0,100)].groupSelectBtn = groupButton;
+            // Sets the group on the icon slot the entity went into.
+            if (entityIcon != null) {
+                entityIcon.groupSelectBtn = groupButton;
+            }
         }
 
         UpdateMultiSelectionGrid();
