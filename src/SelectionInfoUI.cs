@@ -220,6 +220,7 @@ public class SelectionInfoUI
             var go = typeGroups.transform.Find("TypeGroup_" + i).transform;
             var selectTypeBtn = go.GetComponent<Button>();
             var t = i;
+            selectTypeBtn.onClick.RemoveAllListeners();
             selectTypeBtn.onClick.AddListener(delegate { _currentTypeGroupSelected = t; OnClickSelectUnitsOfType(t); });
             Image image = go.Find("Image").GetComponent<Image>();
             TMPro.TextMeshProUGUI amount = go.Find("Amount").GetComponent<TMPro.TextMeshProUGUI>();
@@ -264,6 +265,7 @@ public class SelectionInfoUI
                 ParentObject = go.gameObject,
                 QueueItems = go.Find("BuildingQueueFillIcons").gameObject
             };
+            unitItem.SelectUnitBtn.onClick.RemoveAllListeners();
             unitItem.SelectUnitBtn.onClick.AddListener(delegate { OnClickMoveUnitToFocusFromUnitItem(unitItem); });
             _selectedUnitItems.Add(unitItem);
         }
