@@ -119,7 +119,7 @@ public class SkillPlayAnimationComponent : BaseSkillComponent {
 	public void AnimatorChangedState(EntityAnimatorEventHandler.EAnimatorState prevState, EntityAnimatorEventHandler.EAnimatorState currState, EntityAnimatorEventHandler animator)
 	{
 		// Fires once on leaving the action state, whatever state comes next.
-		if (prevState == EntityAnimatorEventHandler.EAnimatorState.EAS_Action && currState != EntityAnimatorEventHandler.EAnimatorState.EAS_Action)
+		if (bCurrentlyPlayingThisAnimation && prevState == EntityAnimatorEventHandler.EAnimatorState.EAS_Action && currState != EntityAnimatorEventHandler.EAnimatorState.EAS_Action)
 		{
 			// Cleared before the events so listeners that restart the animation set it again.
 			bCurrentlyPlayingThisAnimation = false;
