@@ -161,6 +161,7 @@ public class SkillTargetEntityComponent : BaseSkillComponent
     public void SkillEventListener_ClearTargetting()
     {
         this.bTargetting = false;
+        bWaitingForDistanceToCast = false;
 
         TargetClearTargettingOnClient(oSkill.oSkillUser.GetOwner().connectionToClient);
     }
@@ -189,6 +190,7 @@ public class SkillTargetEntityComponent : BaseSkillComponent
     [PunRPC]
     protected void PUNTargetClearTargettingOnClient()
     {
+        bWaitingForDistanceToCast = false;
         DestroyMarkers();
     }
 
