@@ -135,6 +135,7 @@ public class SkillTargetMarkerComponent : BaseSkillComponent
                 var player = oSkill.oSkillUser.GetOwner().GetComponent<HumanPlayer>();
                 if (player != null)
                     player.CmdCancelSkillCast(gameObject);
+                bWaitingForDistanceToCast = false;
             }
         }
     }
@@ -174,6 +175,7 @@ public class SkillTargetMarkerComponent : BaseSkillComponent
     [PunRPC]
     protected void PUNTargetDestroyTargetMarker()
     {
+        bWaitingForDistanceToCast = false;
         DestroyMarkers();
     }
 
