@@ -50,6 +50,7 @@ public class SpawnUnitsTrigger : CampaignActionTrigger
     public Transform MoveToTarget = null;
 
     List<BaseEntity> SpawnedUnits = new List<BaseEntity>();
+    private Coroutine m_oSpawnRoutine = null;
 
     // Tripwire settings
     [Header("Tripwire settings")]
@@ -88,13 +89,15 @@ public class SpawnUnitsTrigger : CampaignActionTrigger
             if (!isEnabled)
             { 
                 isEnabled = true; 
-                StartCoroutine(SpawnUnits()); 
+                m_oSpawnRoutine = StartCoroutine(SpawnUnits()); 
             }
             else
             {
                 isEnabled = false;
-                // isEnabled is already false here, so the spawn loop ends at its next wake-up.
-                StopCoroutine(SpawnUnits());
+                // isEnabled is already false here, and the running spawn loop is stopped now.
+                if (m_oSpawnRoutine != null)
+                    StopCoroutine(m_oSpawnRoutine);
+                m_oSpawnRoutine = null;
             }
         }
         else
@@ -211,7 +214,8 @@ public class SpawnUnitsTrigger : CampaignActionTrigger
                     return oSpawnedEntity;
                 }
 
-                oSpawnedEntity.AIBehaviour.HandleClickCommand(MoveToTarget.position, null, AttackMove, PatrolMove, false);
+                if (MoveToTarget != null)
+                    oSpawnedEntity.AIBehaviour.HandleClickCommand(MoveToTarget.position, null, AttackMove, PatrolMove, false);
             }
 
             if (GameState.campaignMode)
