@@ -55,6 +55,8 @@ public class SpecialChallenge_FireDuel : CampaignActionTrigger
             {
                 LastDamageTick = Time.time + 1f;
 
+                _entitiesToDealDamageTo.RemoveAll(e => e == null);
+
                 foreach (BaseEntity entity in _entitiesToDealDamageTo)
                 {
                     entity.HealthComponent.ChangeHealth(-DamagePerSecond, null, EDamageType.DT_Passive);
