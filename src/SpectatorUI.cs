@@ -125,6 +125,11 @@ public class SpectatorUI
             return;
         }
 
+        if (_playerDetailsList == null)
+            _playerDetailsList = _spectatorRoot.Find("PlayerDetailsList").GetComponent<LayoutGroup>();
+        if (_timeLabel == null)
+            _timeLabel = _spectatorRoot.transform.Find("GameClock").GetComponent<TextMeshProUGUI>();
+
         // Destroy the currently displayed ones
         for (int i = 0; i < _playerDetailsList.transform.childCount; i++)
         {
