@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using UnityEngine;
@@ -144,17 +145,17 @@ public struct DefenseStatList : IStatboost<DefenseStatList>
 
     /// <summary>
     /// Writes one header line with the type name at indent, then one "name,value" line per field at
-    /// indent + 1. A culture that uses a comma as the decimal separator puts extra commas into the
-    /// value.
+    /// indent + 1. Values are formatted with the invariant culture, so the decimal separator is
+    /// always a point.
     /// </summary>
     public void SerializeStatList(int indent, StringBuilder csv, int colums)
     {
         csv.AppendLine(Utility.CreateCSVLine(indent, typeof(DefenseStatList).ToString(), colums));
 
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fHealthRegen," + HealthRegen.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fMaxHealth," + MaxHealth.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fArmor," + Armor.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "AbsorbHealingAmount," + AbsorbHealingAmount.ToString(), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fHealthRegen," + HealthRegen.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fMaxHealth," + MaxHealth.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fArmor," + Armor.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "AbsorbHealingAmount," + AbsorbHealingAmount.ToString(CultureInfo.InvariantCulture), colums));
     }
 
     #endregion
@@ -285,11 +286,11 @@ public struct AttackStatList : IStatboost<AttackStatList>
     {
         csv.AppendLine(Utility.CreateCSVLine(indent, typeof(AttackStatList).ToString(), colums));
 
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fSpeed," + Speed.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fDamage," + Damage.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fRange," + Range.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fArmorPen," + ArmorPen.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fLifesteal," + Lifesteal.ToString(), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fSpeed," + Speed.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fDamage," + Damage.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fRange," + Range.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fArmorPen," + ArmorPen.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fLifesteal," + Lifesteal.ToString(CultureInfo.InvariantCulture), colums));
     }
 
     #endregion
@@ -427,12 +428,12 @@ public struct InteractionStatList : IStatboost<InteractionStatList>
     {
         csv.AppendLine(Utility.CreateCSVLine(indent, typeof(InteractionStatList).ToString(), colums));
 
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fFoodGatherSpeed," + FoodGatherSpeed.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fCrystalGatherSpeed," + CrystalGatherSpeed.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fPower," + Power.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fRange," + Range.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fMaxResources," + MaxResources.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fGonCatalystEffect," + GonCatalystEffect.ToString(), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fFoodGatherSpeed," + FoodGatherSpeed.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fCrystalGatherSpeed," + CrystalGatherSpeed.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fPower," + Power.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fRange," + Range.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fMaxResources," + MaxResources.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fGonCatalystEffect," + GonCatalystEffect.ToString(CultureInfo.InvariantCulture), colums));
     }
 
     #endregion
@@ -530,8 +531,8 @@ public struct EnergyStatList : IStatboost<EnergyStatList>
     public void SerializeStatList(int indent, StringBuilder csv, int colums)
     {
         csv.AppendLine(Utility.CreateCSVLine(indent, typeof(EnergyStatList).ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fMaxEnergy," + MaxEnergy.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fEnergyRegen," + EnergyRegen.ToString(), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fMaxEnergy," + MaxEnergy.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fEnergyRegen," + EnergyRegen.ToString(CultureInfo.InvariantCulture), colums));
     }
 
     #endregion
@@ -630,8 +631,8 @@ public struct EfficiencyStatList : IStatboost<EfficiencyStatList>
     public void SerializeStatList(int indent, StringBuilder csv, int colums)
     {
         csv.AppendLine(Utility.CreateCSVLine(indent, typeof(EfficiencyStatList).ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fCostReduction," + CostReduction.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fRechargeSpeed," + RechargeSpeed.ToString(), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fCostReduction," + CostReduction.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fRechargeSpeed," + RechargeSpeed.ToString(CultureInfo.InvariantCulture), colums));
     }
 
     #endregion
