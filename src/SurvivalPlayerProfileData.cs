@@ -34,6 +34,11 @@ public class SurvivalPlayerProfileData : MonoBehaviour
     private SteamLeaderboardEntries_t _steamLeaderboardEntriesSurvival;
     [HideInInspector]
     public bool newSurvivalPlayer;
+    /// <summary>
+    /// Set once the own entry (or its absence) was downloaded; until then the local values are not
+    /// the server's, and a forced upload would overwrite the real record.
+    /// </summary>
+    private bool _ownSurvivalEntryDownloaded;
 
     [HideInInspector]
     public List<leaderboardInfoSurvival> SurvivalFullLeaderboardList = new List<leaderboardInfoSurvival>();
@@ -92,6 +97,11 @@ public class SurvivalPlayerProfileData : MonoBehaviour
     }
     private void OnLeaderboardScoresDownloadedOnwValueSurvival(LeaderboardScoresDownloaded_t pCallback, bool bIOFailure)
     {
+        if (bIOFailure)
+        {
+            return;
+        }
+        _ownSurvivalEntryDownloaded = true;
         _steamLeaderboardEntriesSurvival = pCallback.m_hSteamLeaderboardEntries;
         LeaderboardEntry_t dataSurvival;
         // Seeded with -1 so an entry with no detail data is told apart from a real count, which is
@@ -282,6 +292,11 @@ public class SurvivalPlayerProfileData : MonoBehaviour
     /// </summary>
     public void SaveSurvivalScore(int points)
     {
+        if (!_ownSurvivalEntryDownloaded)
+        {
+            Debug.LogWarning("SurvivalPlayerProfileData: own leaderboard entry not downloaded, score not uploaded");
+            return;
+        }
         if(HighestSurvivalRound < points)
         {
             HighestSurvivalRound = points;
