@@ -34,7 +34,7 @@ public class TeleportationGatePowerEntrance : TeleportGatePower
 
         BaseEntity otherBaseEntity = other.GetComponent<BaseEntity>();
         // Only the gate owner's own entities pass this check.
-        if (_owner == otherBaseEntity.GetOwner())
+        if (otherBaseEntity != null && _owner == otherBaseEntity.GetOwner())
         {
         }
     }
