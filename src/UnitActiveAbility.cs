@@ -117,7 +117,7 @@ public class UnitActiveAbility : WarpartyNetworkBehaviour
                 if (IsTargetable)
                     HandleTargetableAbility();
 
-                if (IsPlaceable)
+                else if (IsPlaceable)
                     HandlePlaceableAbility();
             }
             else
@@ -328,9 +328,9 @@ public class UnitActiveAbility : WarpartyNetworkBehaviour
             if (!_entity.HasAIBehaviour || _entity.AIBehaviour.MoveBehaviourAstar == null)
                 yield break;
 
-            // This range test comes before the null checks below, so it runs with _entity and
-            // target unchecked.
-            if (_entity.DistanceToEntity(target) <= AbilityRange)
+            // This range test comes before the null checks below, so it runs with _entity
+            // unchecked; a missing target falls through to them.
+            if (target != null && _entity.DistanceToEntity(target) <= AbilityRange)
             {
                 _entity.AIBehaviour.MoveBehaviourAstar.ClearMoveCommands();
                 ServerUseAbility(target);
