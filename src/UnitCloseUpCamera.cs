@@ -47,7 +47,7 @@ public class UnitCloseUpCamera : MonoBehaviour
     /// </summary>
     public static void ShowDialog(BaseEntity unit, string text)
     {
-        if (!_initialized)
+        if (!_initialized || _focusCamera == null || _focusDialogUI == null)
         {
             Initialize();
         }
@@ -62,7 +62,7 @@ public class UnitCloseUpCamera : MonoBehaviour
 
     public static void FocusUnit(BaseEntity unit)
     {
-        if (!_initialized)
+        if (!_initialized || _focusCamera == null || _focusDialogUI == null)
         {
             Initialize();
         }
@@ -85,7 +85,7 @@ public class UnitCloseUpCamera : MonoBehaviour
     /// </summary>
     public static void Disable()
     {
-        if (!_initialized)
+        if (!_initialized || _focusCamera == null || _focusDialogUI == null)
         {
             Initialize();
         }
