@@ -1054,6 +1054,8 @@ public class WarpartyLobbyPlayer : WarpartyNetworkBehaviour
         }
 
         _colorDropdown.AddOptions(colorDropdownOptions);
+        // ClearOptions reset the value to 0; the player's color is selected again, silently.
+        _colorDropdown.SetValueWithoutNotify(m_playerColorIndex);
     }
 
     private void AddBlackFrameToColor(ref Texture2D tex, Color c)

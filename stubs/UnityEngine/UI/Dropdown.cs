@@ -54,6 +54,8 @@ namespace UnityEngine.UI
 			set => Set(value);
 		}
 
+		public void SetValueWithoutNotify(int input) => Set(input, false);
+
 		void Set(int value, bool sendCallback = true)
 		{
 			if (value == m_Value || options.Count == 0) return;
