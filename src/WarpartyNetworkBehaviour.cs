@@ -164,9 +164,8 @@ public class WarpartyNetworkBehaviour : MonoBehaviourPun, IPunObservable
     /// </summary>
     public void TargetObserverRPC(string methodName, WarpartyLobbyPlayer targetPlayer, params object[] parameters)
     {
-        // The count is taken from WarpartyPlayer spectators, but the list is filled from
-        // WarpartyLobbyPlayer.AllSpectators.
-        if (WarpartyPlayer.AllHumanSpectators.Count > 0)
+        // The count and the list are both taken from WarpartyLobbyPlayer.AllSpectators.
+        if (WarpartyLobbyPlayer.AllSpectators.Count > 0)
         {
             List<WarpartyLobbyPlayer> targetPlayers = new List<WarpartyLobbyPlayer>();
             targetPlayers.Add(targetPlayer);
