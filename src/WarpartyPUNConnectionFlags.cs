@@ -134,6 +134,8 @@ public static class WarpartyPUNConnectionFlags
 
     public static void UpdateConnectionDescriptions()
     {
+        Player[] currentPlayers = PhotonNetwork.PlayerList;
+        connectionDescriptions.RemoveAll((ConnectionDesc d) => d != null && d.connection != null && System.Array.IndexOf(currentPlayers, d.connection) < 0);
         for (int i = 0; i < PhotonNetwork.PlayerList.Length; i++)
         {
             Player player = PhotonNetwork.PlayerList[i];
