@@ -227,6 +227,12 @@ public class WarpartyPUNManager : MonoBehaviour, IConnectionCallbacks
 
     private void Awake()
     {
+        if (m_instance != null && m_instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        m_instance = this;
         DebugLog("PUN MANAGER Awake, registering custom type and setting base settings");
 		// Gives each process a fresh random user id, so two clients on one machine do not share an
 		// identity.
