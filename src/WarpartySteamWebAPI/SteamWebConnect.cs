@@ -166,6 +166,11 @@ namespace WarpartySteamWebAPI
             // Yielding the nested coroutine makes the lookup finish before the request below is
             // built.
             if (currentLeaderBoard == null) yield return InitLeaderboard(leaderboard);
+            if (currentLeaderBoard == null)
+            {
+                LogError("Leaderboard unavailable, score read skipped for " + profileID);
+                yield break;
+            }
 
             Log("Attempting to Get score for " + profileID + " on leaderboard " + currentLeaderBoard.leaderboardName);
 
@@ -286,6 +291,8 @@ namespace WarpartySteamWebAPI
         {
             PlayerLeaderBoardStats winnerStats = new PlayerLeaderBoardStats { steamID = winner != null ? winner.steamProfileID : 0 };
             PlayerLeaderBoardStats loserStats = new PlayerLeaderBoardStats { steamID = loser != null ? loser.steamProfileID : 0 };
+            bool winnerRead = false;
+            bool loserRead = false;
 
 
             int gameTimeAtCompletion = WarpartyPUNGameSettingsManager.Instance.GetCurrentGameTime();
@@ -294,10 +301,10 @@ namespace WarpartySteamWebAPI
             yield return InitLeaderboard(leaderboard);
 
             //Get the current leaderboard scores async
-            yield return GetScoresFromLeaderboard(winnerStats.steamID, stats => { winnerStats = stats; });
+            yield return GetScoresFromLeaderboard(winnerStats.steamID, stats => { winnerStats = stats; winnerRead = true; });
             // Both reads finish before any write, so each rating change uses the other player's
             // old rating. The lambdas overwrite the local structs.
-            yield return GetScoresFromLeaderboard(loserStats.steamID, stats => { loserStats = stats; });
+            yield return GetScoresFromLeaderboard(loserStats.steamID, stats => { loserStats = stats; loserRead = true; });
 
             //calculate new scores
             int scoreChangeWinner = EloHelper.CalculateScoreChange(true, winnerStats.score, loserStats.score);
@@ -309,13 +316,13 @@ namespace WarpartySteamWebAPI
             if (loser.PlayingRanked && !winner.PlayingRanked && scoreChangeLoser < -5) scoreChangeLoser = -5;
 
             //if loser and winner used the different server leaderboards, only one of the submissions will be made.
-            if (winner.PlayingRanked)
+            if (winner.PlayingRanked && winnerRead && loserRead)
                 yield return SetScoresOnLeaderboard(winnerStats.steamID,
                     winnerStats.score + scoreChangeWinner,
                     winnerStats.gamesPlayed + 1, winnerStats.gamesWon + 1);
 
             // The loser's games played goes up by one and games won is sent unchanged.
-            if (loser.PlayingRanked)
+            if (loser.PlayingRanked && winnerRead && loserRead)
                 yield return SetScoresOnLeaderboard(loserStats.steamID,
                     loserStats.score + scoreChangeLoser,
                     loserStats.gamesPlayed + 1, loserStats.gamesWon);
