@@ -103,9 +103,9 @@ public class WikiButton : MonoBehaviour, IPointerEnterHandler {
             _wikiInfo.Find("2DSprite").gameObject.SetActive(false);
         }
         _entityIcon.gameObject.SetActive(true);
-        // This reads _icon, which Awake only assigns when the button has an "Icon" child. Buttons
-        // shown in the info panel are expected to have one.
-        _entityIcon.sprite = _icon.sprite;
+        // This reads _icon, which Awake only assigns when the button has an "Icon" child. Without
+        // one, the sprite on the Button's own Image is used.
+        _entityIcon.sprite = _icon != null ? _icon.sprite : _button.GetComponent<Image>().sprite;
         if (EntityModel != null) {
             // The model is parented under the wiki model anchor. WikiWindow.ClearInformation at
             // the start of ShowInformation is relied on so models from earlier clicks don't pile
@@ -119,7 +119,7 @@ public class WikiButton : MonoBehaviour, IPointerEnterHandler {
                 }
                 instantiatedModel.GetComponent<Animator>().runtimeAnimatorController = OverrideEntityAnimation;
             }
-            else if (EntityPrefab.GetComponent<Animator>() != null) {
+            else if (EntityPrefab != null && EntityPrefab.GetComponent<Animator>() != null && instantiatedModel.GetComponent<Animator>() != null) {
                 // Keep the animations from the prefab if no animator override controller
                 instantiatedModel.GetComponent<Animator>().runtimeAnimatorController = EntityPrefab.GetComponent<Animator>().runtimeAnimatorController;
             }
@@ -373,6 +373,10 @@ public class WikiButton : MonoBehaviour, IPointerEnterHandler {
         // Set up Stats
         Transform stats = _wikiInfo.Find("Stats");
         bool hasStats = false;
+        if (EntityPrefab == null) {
+            stats.gameObject.SetActive(false);
+            return;
+        }
         if (EntityPrefab.GetComponent<EntityHealthComponent>() != null) {
             hasStats = true;
             stats.Find("Health").Find("HealthNumber").GetComponent<TextMeshProUGUI>().text = EntityPrefab.GetComponent<EntityHealthComponent>().MaxHealth.ToString();
@@ -495,7 +499,7 @@ public class WikiButton : MonoBehaviour, IPointerEnterHandler {
         }
         // Runs after the chieftain branch, so an entity with a construction collection ends up
         // showing CanBuild instead of PowerButtons.
-        if (EntityPrefab.GetComponent<EntityConstructionAbilityCollectionComponent>() != null) {
+        if (EntityPrefab != null && EntityPrefab.GetComponent<EntityConstructionAbilityCollectionComponent>() != null) {
             _wikiInfo.Find("PowerButtons").gameObject.SetActive(false);
             _wikiInfo.Find("CanBuildButtons").gameObject.SetActive(true);
             if (WikiWindow.instance.CurrentTab() != WikiWindow.ChieftainTab.CT_Sage) {
@@ -557,7 +561,7 @@ public class WikiButton : MonoBehaviour, IPointerEnterHandler {
         // Runs last among the panel sections, so an active ability hides CanBuild even when a
         // construction collection enabled it above. PowerButtons is also hidden, except on the
         // Sage tab.
-        if (EntityPrefab.GetComponent<UnitActiveAbility>() != null) {
+        if (EntityPrefab != null && EntityPrefab.GetComponent<UnitActiveAbility>() != null) {
             UnitActiveAbility activeAbility = EntityPrefab.GetComponent<UnitActiveAbility>();
             if (WikiWindow.instance.CurrentTab() != WikiWindow.ChieftainTab.CT_Sage) {
                 _wikiInfo.Find("PowerButtons").gameObject.SetActive(false);
