@@ -11,22 +11,15 @@ public class EntityAiBehaviourMedic : EntityAiBehaviourHealer
         // Clients spawn the orb visual and the server applies the heal; a host runs both.
         base.OnAnimationActionNotify(type, currentState, source);
 
-        if (WarpartyNetworkBehaviour.isClient)
+        if (WarpartyNetworkBehaviour.isClient && _currentActionTarget != null)
         {
-            if (_currentActionTarget == null)
-            {
-                return;
-            }
             // The client rebuilds the target from the synced GameObject, as only
             // _currentActionTarget is sent over the network.
             oCurrentTarget = _currentActionTarget.GetComponent<EntityHealthComponent>();
 
-            if (oCurrentTarget == null || oCurrentTarget.GetHealth() < 0 || oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() || !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) || oCurrentTarget.oEntity.bMarkedForCleanup)
-            {
-                return;
-            }
+            bool bCanHeal = !(oCurrentTarget == null || oCurrentTarget.GetHealth() < 0 || oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() || !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) || oCurrentTarget.oEntity.bMarkedForCleanup);
 
-            bool shouldSeeTarget = Utility.IsPointVisibleForPlayer(oCurrentTarget.transform.position, oCurrentTarget.Radius, WarpartyPlayer.Local);
+            bool shouldSeeTarget = bCanHeal && Utility.IsPointVisibleForPlayer(oCurrentTarget.transform.position, oCurrentTarget.Radius, WarpartyPlayer.Local);
 
             bool shouldSeeOwner = Utility.IsPointVisibleForPlayer(oEntity.transform.position, oEntity.Radius, WarpartyPlayer.Local);
 
