@@ -13,20 +13,13 @@ public class EntityAiBehaviourNereid : EntityAiBehaviourHealer
     {
         base.OnAnimationActionNotify(type, currentState, source);
 
-        if (WarpartyNetworkBehaviour.isClient)
+        if (WarpartyNetworkBehaviour.isClient && _currentActionTarget != null)
         {
-            if (_currentActionTarget == null)
-            {
-                return;
-            }
             oCurrentTarget = _currentActionTarget.GetComponent<EntityHealthComponent>();
 
-            if (oCurrentTarget == null || oCurrentTarget.GetHealth() < 0 || oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() || !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) || oCurrentTarget.oEntity.bMarkedForCleanup)
-            {
-                return;
-            }
+            bool bCanHeal = !(oCurrentTarget == null || oCurrentTarget.GetHealth() < 0 || oCurrentTarget.GetHealth() >= oCurrentTarget.GetMaxHealth() || !IsWithinDistanceOfEntity(oCurrentTarget, fHealingRange * 1.2f) || oCurrentTarget.oEntity.bMarkedForCleanup);
 
-            bool shouldSeeTarget = Utility.IsPointVisibleForPlayer(oCurrentTarget.transform.position, oCurrentTarget.Radius, WarpartyPlayer.Local);
+            bool shouldSeeTarget = bCanHeal && Utility.IsPointVisibleForPlayer(oCurrentTarget.transform.position, oCurrentTarget.Radius, WarpartyPlayer.Local);
 
             bool shouldSeeOwner = Utility.IsPointVisibleForPlayer(oEntity.transform.position, oEntity.Radius, WarpartyPlayer.Local);
 
