@@ -21,6 +21,12 @@ public class EntityEffectTriggerOnDamageTakenComponent : EntityEffectTriggerComp
 		oEffect.oEntity.GetComponent<EntityHealthComponent>().EventOnTakeDamage.AddListener(OnDamageTaken);
 	}
 
+	public override void ServerCleanupEffect()
+	{
+		base.ServerCleanupEffect();
+		oEffect.oEntity.GetComponent<EntityHealthComponent>().EventOnTakeDamage.RemoveListener(OnDamageTaken);
+	}
+
 	protected void OnDamageTaken(BaseEntity source, float iAmount, EDamageType damagetype)
 	{
 		if (!Utility.CompareSourceToBitmask(damagetype, eDamageTypesToListenTo))
