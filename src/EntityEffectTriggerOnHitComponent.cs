@@ -20,6 +20,12 @@ public class EntityEffectTriggerOnHitComponent : EntityEffectTriggerComponent
 		oEffect.oEntity.GetComponent<EntityHealthComponent>().EventOnHit.AddListener(OnHitTaken);
 	}
 
+	public override void ServerCleanupEffect()
+	{
+		base.ServerCleanupEffect();
+		oEffect.oEntity.GetComponent<EntityHealthComponent>().EventOnHit.RemoveListener(OnHitTaken);
+	}
+
 	protected void OnHitTaken(BaseEntity source, float iAmount, EDamageType damagetype)
 	{
 		if (!Utility.CompareSourceToBitmask(damagetype, eDamageTypesToListenTo))
