@@ -23,6 +23,12 @@ public class EntityEffectTriggerOnHealthThreshholdComponent : EntityEffectTrigge
         base.ServerSideInit();
         oEffect.oEntity.GetComponent<EntityHealthComponent>().EventOnTakeDamage.AddListener(OnDamageTaken);
     }
+
+    public override void ServerCleanupEffect()
+    {
+        base.ServerCleanupEffect();
+        oEffect.oEntity.GetComponent<EntityHealthComponent>().EventOnTakeDamage.RemoveListener(OnDamageTaken);
+    }
     
     protected void OnDamageTaken(BaseEntity source, float iAmount, EDamageType damagetype)
     {
