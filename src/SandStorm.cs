@@ -86,6 +86,12 @@ public class SandStorm : MonoBehaviour
 		return reducedVisionRange + (float)ownedShrineCount / (float)_shrines.Count * visionRangeSpan;
 	}
 
+	private void OnDestroy()
+	{
+		ShrineCaptureLogic.NotifyWhenShrineIsCaptured.RemoveListener(ShrineCaptured);
+		ShrineCaptureLogic.NotifyWhenShrineIsLost.RemoveListener(ShrineLost);
+	}
+
 	private void ShrineCaptured(ShrineCaptureLogic shrine, WarpartyPlayer p)
 	{
 		if (p == WarpartyPlayer.Local)
