@@ -56,6 +56,7 @@ public class PowerUI
             // The loop index is copied so each listener keeps its own slot. Without the copy,
             // every listener would capture the final value of i.
             int index = i;
+            buttonObj.onClick.RemoveAllListeners();
             buttonObj.onClick.AddListener(() => OnButtonPressed(index));
             powerInfoTrigger.Init(GetInfoText(power, 1f), InfoPanelTrigger.ToolTipType.TTT_GAME_TOOL_TIP);
             _powerButtons.Add(new PowerButton(buttonObj, powerInfoTrigger, iconImage, power, cooldownImage, cooldownText, letterText));
