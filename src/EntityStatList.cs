@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using UnityEngine;
@@ -83,8 +84,8 @@ public struct EntityStatList : IStatboost<EntityStatList>
     public void SerializeStatList(int indent, StringBuilder csv, int colums)
     {
         csv.AppendLine(Utility.CreateCSVLine(indent, this.GetType().ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fMovementSpeed," + MovementSpeed.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fVisionRange," + VisionRange.ToString(), colums));
-        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fPowerGenerationSpeed," + PowerGenerationSpeed.ToString(), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fMovementSpeed," + MovementSpeed.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fVisionRange," + VisionRange.ToString(CultureInfo.InvariantCulture), colums));
+        csv.AppendLine(Utility.CreateCSVLine(indent + 1, "fPowerGenerationSpeed," + PowerGenerationSpeed.ToString(CultureInfo.InvariantCulture), colums));
     }
 }
