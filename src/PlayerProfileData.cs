@@ -125,6 +125,7 @@ public class PlayerProfileData : MonoBehaviour
     private SteamLeaderboard_t _leaderboard;
     private bool _leaderboardFound;
     private bool _steamReady;
+    private bool _ownEntryDownloaded;
 
     private CallResult<LeaderboardFindResult_t> _callResultFindLeaderboard;
     private CallResult<LeaderboardScoresDownloaded_t> _onLeaderboardScoresDownloadedOwn;
@@ -304,7 +305,7 @@ public class PlayerProfileData : MonoBehaviour
         }
         int ownScore = newPlayer ? StartValue : ELOScore;
         SaveScore(false, ownScore, ownScore, true, true);
-        if (_steamReady && _leaderboardFound)
+        if (_steamReady && _leaderboardFound && _ownEntryDownloaded)
         {
             var steamAPICall = SteamUserStats.UploadLeaderboardScore(_leaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate, ELOScore, new int[] { PlayedGames, GamesWon }, 2);
             _onLeaderboardScoreUploaded.Set(steamAPICall, null);
@@ -369,6 +370,8 @@ public class PlayerProfileData : MonoBehaviour
     {
         LeaderboardEntry_t entry;
         int[] details = new int[] { -1, 0 };
+        // After a failed download the values below are not the server's, so they are not uploaded.
+        _ownEntryDownloaded = !bIOFailure;
         if (bIOFailure || pCallback.m_cEntryCount < 1 || !SteamUserStats.GetDownloadedLeaderboardEntry(pCallback.m_hSteamLeaderboardEntries, 0, out entry, details, 2) || details[0] == -1)
         {
             newPlayer = true;
