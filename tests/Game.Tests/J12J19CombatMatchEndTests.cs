@@ -59,6 +59,8 @@ public class J12J19CombatMatchEndTests
 			Assert.Equal(1, archers.Sum(a => a.UnitsKilled));
 			Assert.Contains(GameObject.Find("Canvas-Dynamic/DamageLabels").GetComponentsInChildren<DamageLabel>(true), l => l.GetComponent<Text>().text != "");
 			Assert.True(Engine.StepUntil(() => foe == null, 600), "the dead enemy was not removed");
+			DamageLabel[] labels = GameObject.Find("Canvas-Dynamic/DamageLabels").GetComponentsInChildren<DamageLabel>(true);
+			Assert.True(Engine.StepUntil(() => labels.All(l => !l.gameObject.activeSelf), 300), "the damage numbers did not fade out");
 
 			// A watch tower beside the base, on the side away from the barracks' archers and off the way
 			// that the AI's army comes (the tower fires at the nearest enemy), fires at an enemy held 5
@@ -69,6 +71,10 @@ public class J12J19CombatMatchEndTests
 			full = near.HealthComponent.GetHealth();
 			BaseEntity tower = Utility.CreateEntity(side, Quaternion.identity, Resources.Load<GameObject>("Prefabs/Entities/Mika/Mika Watch Tower").GetComponent<BaseEntity>(), s.Human);
 			Assert.True(Engine.StepUntil(() => near.HealthComponent.GetHealth() < full, 240), "the tower did not hit the enemy near it");
+			// A faded-out damage number, reused for the tower's hits, shows fully visible again.
+			DamageLabel shown = null;
+			Assert.True(Engine.StepUntil(() => (shown = labels.FirstOrDefault(l => l.gameObject.activeSelf)) != null, 240), "no damage number came back");
+			Assert.Equal(1f, shown.GetComponent<Text>().canvasRenderer.GetColor().a);
 			tower.HealthComponent.ChangeHealth(-100000f, near, EDamageType.DT_Passive);
 			Assert.True(Engine.StepUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name.StartsWith("BuildingRubble")), 600), "the destroyed tower left no rubble");
 			Application.logMessageReceived -= onLog;

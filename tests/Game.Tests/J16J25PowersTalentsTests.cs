@@ -59,16 +59,35 @@ public class J16J25PowersTalentsTests
 			Assert.False(power.IsActivated, "the host accepted a cast during the cooldown");
 			Assert.Equal(amount, powers.PowerAmount);
 
-			// Entangle roots two foes; one dies inside it, and once it ends the other walks at its own speed again.
+			// Entangle roots three foes; two die inside it, and once it ends the survivor walks at its own speed again.
 			Power entangle = powers.ChosenPowers.Single(p => p is EntanglePower);
-			foes = new List<BaseEntity> { s.Spawn(s.Enemy, "Warrior", target), s.Spawn(s.Enemy, "Warrior", target + new Vector3(1, 0, 1)) };
+			foes = new List<BaseEntity> { s.Spawn(s.Enemy, "Warrior", target), s.Spawn(s.Enemy, "Warrior", target + new Vector3(1, 0, 1)), s.Spawn(s.Enemy, "Warrior", target + new Vector3(-1, 0, 1)) };
 			entangle.ActivateAtTargetLocation(target);
+			float castAt = Time.time;
 			Engine.Step(2);
 			var path = foes[0].AIBehaviour.MoveBehaviourAstar.AiPath;
 			Assert.Equal(2f, path.maxSpeed);
 			foes[1].HealthComponent.ChangeHealth(-100000f, null, EDamageType.DT_Passive);
+			// A third foe dies just before the end: at the end it is dead but not yet despawned.
+			Engine.StepUntil(() => Time.time - castAt > entangle.ActiveTime - 0.3f, 900);
+			foes[2].HealthComponent.ChangeHealth(-100000f, null, EDamageType.DT_Passive);
 			Assert.True(Engine.StepUntil(() => entangle.CoolingDown, 900), "Entangle did not end");
+			Assert.True(foes[2] != null, "the late victim was despawned before Entangle ended");
 			Assert.Equal(foes[0].MovementSpeed, path.maxSpeed);
+
+			// After a restart through the pause menu, one click on a power button aims that power once, with no "in use" alert.
+			InputSim.Tap(KeyCode.F10);
+			Engine.Step(1);
+			GameObject.Find("Canvas/PauseWindow/Background/Btn1").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Engine.StepUntil(() => !WindowManager.Instance.LoadingWindowActive && WarpartyPUNGameSettingsManager.Instance != null && !WarpartyPUNGameSettingsManager.Instance.IsRestarting, 3000), "the restart did not finish");
+			Assert.True(Engine.StepUntil(() => powers.ChosenPowers.Count == 5 && powers.ChosenPowers.All(p => p != null && !p.IsActivated), 300), "the powers did not come back");
+			Engine.Step(2);
+			power = powers.ChosenPowers[index];
+			powers.SetPowerAmount(500);
+			Engine.Step(1);
+			GameObject.Find(HeroSkillArea + index).GetComponent<Button>().onClick.Invoke();
+			Assert.True(power.IsActivated && !power.IsPlaced, "the button did not start aiming the power after the restart");
+			Assert.DoesNotContain(Object.FindObjectsOfType<AlertMessage>(), a => a.AlertType == AlertManager.AlertType.PowerInUse);
 		}
 	}
 

@@ -56,6 +56,7 @@ public class J21J22J23MinimapSoundFogTests
 
 			// Out of sight again, the base is destroyed unseen: its ghost stays where it stood, until
 			// the place is seen again.
+			Vector3 scoutAt = scout.transform.position;
 			scout.HealthComponent.ChangeHealth(-100000f, null, EDamageType.DT_Passive);
 			Assert.True(Engine.StepUntil(() => !enemyBase.bIsVisible && !Icon(enemyBase).enabled, 300), "the enemy base stayed in sight");
 			enemyBase.HealthComponent.ChangeHealth(-100000f, null, EDamageType.DT_Passive);
@@ -63,6 +64,8 @@ public class J21J22J23MinimapSoundFogTests
 			Engine.Step(60);
 			Assert.True(ghost != null, "the ghost went with the unseen base");
 			Assert.True(SameSpot(ghost.transform.position, at));
+			// The dead scout's fog cut-out has faded out and gone.
+			Assert.True(Engine.StepUntil(() => !Object.FindObjectsOfType<FadingAperturePlane>().Any(p => SameSpot(p.transform.position, scoutAt)), 300), "the dead scout's fog cut-out stayed");
 			s.Spawn(s.Human, "Warrior", at + new Vector3(8, 0, 8));
 			Assert.True(Engine.StepUntil(() => ghost == null, 120), "the ghost stays at a place in sight");
 		}
