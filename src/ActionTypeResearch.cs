@@ -1,6 +1,6 @@
 /// <summary>
 /// The research a construction ability performs. AT_None (0) is "not a research"; research data
-/// (DataResearchData, build order display entries) name the others.
+/// (ResearchContainer, build order display entries) name the others.
 /// </summary>
 public enum ActionTypeResearch
 {
