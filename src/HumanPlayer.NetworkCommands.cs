@@ -16,42 +16,42 @@ public partial class HumanPlayer : WarpartyPlayer
     [PunRPC]
     protected void PUNCmdSendVillagerToFinishBuilding(GameObject[] villagers, int RandomQueueId, GameObject villager, bool shiftActive)
     {
-        List< EntityAIBehaviourVillager> veheligblevillagers = new List<EntityAIBehaviourVillager>();
+        List< EntityAIBehaviourVillager> eligibleVillagers = new List<EntityAIBehaviourVillager>();
         foreach(GameObject i in villagers)
         {
-            EntityAIBehaviourVillager k = i.GetComponent<EntityAIBehaviourVillager>();
-            if (k)
+            EntityAIBehaviourVillager villagerAI = i.GetComponent<EntityAIBehaviourVillager>();
+            if (villagerAI)
             {
-                bool j = false;
-                foreach (EntityConstructionAbilityCollectionComponent.ConstructionQueueItem x in k.oEntity.AbilityCollection.aConstructionqueue)
+                bool alreadyQueued = false;
+                foreach (EntityConstructionAbilityCollectionComponent.ConstructionQueueItem queueItem in villagerAI.oEntity.AbilityCollection.aConstructionqueue)
                 {
-                    if (x.RandomAssignedId == RandomQueueId)
+                    if (queueItem.RandomAssignedId == RandomQueueId)
                     {
-                        j = true;
+                        alreadyQueued = true;
                         break;
                     }
                 }
-                if (!j)//so we know the villager isn't already buildnig this later
+                if (!alreadyQueued)//so we know the villager isn't already buildnig this later
                 {
-                    veheligblevillagers.Add(k);
+                    eligibleVillagers.Add(villagerAI);
                 }
             }
         }
-        EntityAIBehaviourVillager oVilalgerComponent = villager.GetComponent<EntityAIBehaviourVillager>();
-        EntityConstructionAbilityCollectionComponent.ConstructionQueueItem y = null;
-        foreach (EntityConstructionAbilityCollectionComponent.ConstructionQueueItem x in oVilalgerComponent.oEntity.AbilityCollection.aConstructionqueue)
+        EntityAIBehaviourVillager sourceVillagerAI = villager.GetComponent<EntityAIBehaviourVillager>();
+        EntityConstructionAbilityCollectionComponent.ConstructionQueueItem sourceQueueItem = null;
+        foreach (EntityConstructionAbilityCollectionComponent.ConstructionQueueItem queueItem in sourceVillagerAI.oEntity.AbilityCollection.aConstructionqueue)
         {
-            if (RandomQueueId == x.RandomAssignedId)
+            if (RandomQueueId == queueItem.RandomAssignedId)
             {
-                y = x;
+                sourceQueueItem = queueItem;
                 break;
             }
         }
-        if(y != null)
+        if(sourceQueueItem != null)
         {
-            foreach (EntityAIBehaviourVillager x in veheligblevillagers)
+            foreach (EntityAIBehaviourVillager eligibleVillager in eligibleVillagers)
             {
-                x.oEntity.AbilityCollection.AddToConstructionQueue(y.oConstrucionAbilityTarget, y.vTargetLocation, y.vTargetRotation, shiftActive, y.RandomAssignedId, null, false, -1);
+                eligibleVillager.oEntity.AbilityCollection.AddToConstructionQueue(sourceQueueItem.oConstrucionAbilityTarget, sourceQueueItem.vTargetLocation, sourceQueueItem.vTargetRotation, shiftActive, sourceQueueItem.RandomAssignedId, null, false, -1);
             }
         }
     }
