@@ -32,33 +32,33 @@ public partial class HumanPlayer : WarpartyPlayer
 	/// </summary>
 	public static string TimeToString(int time)
 	{
-		int num = time % 60;
+		int seconds = time % 60;
 		time /= 60;
-		int num2 = time % 60;
+		int minutes = time % 60;
 		time /= 60;
-		int num3 = time % 24;
-		string value = "0";
+		int hours = time % 24;
+		string leadingZero = "0";
 		// The shared builder is cleared before use, so the result must be copied out by ToString
 		// before anything else reuses it.
 		Utility.sb.Length = 0;
-		if (num3 > 0)
+		if (hours > 0)
 		{
-			if (num3 < MAX_GROUP_AMOUNT)
+			if (hours < MAX_GROUP_AMOUNT)
 			{
-				Utility.sb.Append(value);
+				Utility.sb.Append(leadingZero);
 			}
-			Utility.sb.Append(num3).Append(':');
+			Utility.sb.Append(hours).Append(':');
 		}
-		if (num2 < MAX_GROUP_AMOUNT)
+		if (minutes < MAX_GROUP_AMOUNT)
 		{
-			Utility.sb.Append(value);
+			Utility.sb.Append(leadingZero);
 		}
-		Utility.sb.Append(num2).Append(':');
-		if (num < MAX_GROUP_AMOUNT)
+		Utility.sb.Append(minutes).Append(':');
+		if (seconds < MAX_GROUP_AMOUNT)
 		{
-			Utility.sb.Append(value);
+			Utility.sb.Append(leadingZero);
 		}
-		Utility.sb.Append(num);
+		Utility.sb.Append(seconds);
 		return Utility.sb.ToString();
 	}
 
