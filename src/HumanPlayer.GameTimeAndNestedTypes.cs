@@ -43,18 +43,18 @@ public partial class HumanPlayer : WarpartyPlayer
 		Utility.sb.Length = 0;
 		if (hours > 0)
 		{
-			if (hours < MAX_GROUP_AMOUNT)
+			if (hours < 10)
 			{
 				Utility.sb.Append(leadingZero);
 			}
 			Utility.sb.Append(hours).Append(':');
 		}
-		if (minutes < MAX_GROUP_AMOUNT)
+		if (minutes < 10)
 		{
 			Utility.sb.Append(leadingZero);
 		}
 		Utility.sb.Append(minutes).Append(':');
-		if (seconds < MAX_GROUP_AMOUNT)
+		if (seconds < 10)
 		{
 			Utility.sb.Append(leadingZero);
 		}
