@@ -822,15 +822,15 @@ public partial class HumanPlayer : WarpartyPlayer
 		{
 			case ChooseFactionType.FactionType_FactionMika:
 				{
-					foreach (string item in findMikaBuildingActions)
+					foreach (string actionName in findMikaBuildingActions)
 					{
-						if (isLocalPlayer && InputController.Instance.GetButtonDown(item))
+						if (isLocalPlayer && InputController.Instance.GetButtonDown(actionName))
 						{
 							// The action name's first six characters are swapped for "ET_" to give
 							// the case labels below. Other factions' building names map onto
 							// shared entity types, such as Char's burial grounds onto ET_Barracks.
-							string text = item.Remove(0, 6).Insert(0, "ET_");
-							switch (text)
+							string entityTypeName = actionName.Remove(0, 6).Insert(0, "ET_");
+							switch (entityTypeName)
 							{
 								case "ET_SettlementMika":
 									buildingEntityType = BuildingEntityType.ET_Settlement;
@@ -874,12 +874,12 @@ public partial class HumanPlayer : WarpartyPlayer
 				}
 			case ChooseFactionType.FactionType_FactionChar:
 				{
-					foreach (string item2 in findCharBuildingActions)
+					foreach (string actionName in findCharBuildingActions)
 					{
-						if (isLocalPlayer && InputController.Instance.GetButtonDown(item2))
+						if (isLocalPlayer && InputController.Instance.GetButtonDown(actionName))
 						{
-							string text2 = item2.Remove(0, 6).Insert(0, "ET_");
-							switch (text2)
+							string entityTypeName = actionName.Remove(0, 6).Insert(0, "ET_");
+							switch (entityTypeName)
 							{
 								case "ET_SettlementChar":
 									buildingEntityType = BuildingEntityType.ET_Settlement;
@@ -921,12 +921,12 @@ public partial class HumanPlayer : WarpartyPlayer
 				}
 			case ChooseFactionType.FactionType_FactionSuzn:
 				{
-					foreach (string item3 in findSageBuildingActions)
+					foreach (string actionName in findSageBuildingActions)
 					{
-						if (isLocalPlayer && InputController.Instance.GetButtonDown(item3))
+						if (isLocalPlayer && InputController.Instance.GetButtonDown(actionName))
 						{
-							string text3 = item3.Remove(0, 6).Insert(0, "ET_");
-							switch (text3)
+							string entityTypeName = actionName.Remove(0, 6).Insert(0, "ET_");
+							switch (entityTypeName)
 							{
 								case "ET_SettlementSage":
 									buildingEntityType = BuildingEntityType.ET_Settlement;
