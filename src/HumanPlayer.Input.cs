@@ -289,9 +289,8 @@ public partial class HumanPlayer : WarpartyPlayer
                 return;
             }
 
-            // Despite the name, this becomes true when at least one selected villager has a
-            // villager AI, not when all do.
-            bool allHaveGatherComponent = false;
+            // True when at least one selected own-team villager has a villager AI.
+            bool anyVillagerSelected = false;
             // Counts only own-team, non-null selections, so foreign or destroyed entries in
             // oSelected make the count fall short of oSelected.Count.
             int buildingcounter = 0;
@@ -313,7 +312,7 @@ public partial class HumanPlayer : WarpartyPlayer
                     EntityAIBehaviourVillager villagerAI = selected.GetComponent<EntityAIBehaviourVillager>();
                     if (villagerAI)
                     {
-                        allHaveGatherComponent = true;
+                        anyVillagerSelected = true;
                         if (villagerAI.oCrystalStorageComponent.GetCurrentResource() > 0 || villagerAI.oFoodStorageComponent.GetCurrentResource() > 0)
                         {
                             hasResources = true;
@@ -343,7 +342,7 @@ public partial class HumanPlayer : WarpartyPlayer
                 return;
             }
 
-            if (allHaveGatherComponent && mouseOver.GetOwner() && mouseOver.GetOwner().iTeamID == iTeamID && IsACharacterAndNotAnObserver != false)
+            if (anyVillagerSelected && mouseOver.GetOwner() && mouseOver.GetOwner().iTeamID == iTeamID && IsACharacterAndNotAnObserver != false)
             {
                 EntityHealthComponent healthComp = mouseOver.HealthComponent;
 
@@ -376,7 +375,7 @@ public partial class HumanPlayer : WarpartyPlayer
             }
             else
             {
-                if (allHaveGatherComponent && mouseOver.HasGatherComponent && !mouseOver.GetOwner())
+                if (anyVillagerSelected && mouseOver.HasGatherComponent && !mouseOver.GetOwner())
                 {
                     if (IsACharacterAndNotAnObserver)
                     {
