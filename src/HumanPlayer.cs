@@ -850,11 +850,11 @@ public partial class HumanPlayer : WarpartyPlayer
 		{
 			// Add to the list of lines if there isn't enough in the
 			// list
-			for (int i = (int) _linesList.Count; i <= _linesDrawn; ++i)
+			for (int i = _linesList.Count; i <= _linesDrawn; ++i)
 			{
 				SequenceLines line = new SequenceLines();
 				line.CornerObject = Instantiate(PlanePoint);
-				line.Line = new GameObject("LineRenderer").AddComponent<LineRenderer>() as LineRenderer;
+				line.Line = new GameObject("LineRenderer").AddComponent<LineRenderer>();
 				line.RenderComponent = line.CornerObject.GetComponent<Renderer>();
 
 				_linesList.Add(line);
