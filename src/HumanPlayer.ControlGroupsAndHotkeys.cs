@@ -766,11 +766,11 @@ public partial class HumanPlayer : WarpartyPlayer
 		}
 		// The eight slots and their key names are created lazily on first use, with keys numbered
 		// 1 to 8 to match slot indices 0 to 7.
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < MAX_CAMERA_LOCATIONS; i++)
 		{
-			if (_cameraLocations.Count < 8)
+			if (_cameraLocations.Count < MAX_CAMERA_LOCATIONS)
 			{
-				for (int j = 1; j < 9; j++)
+				for (int j = 1; j <= MAX_CAMERA_LOCATIONS; j++)
 				{
 					_cameraLocations.Add(new CameraLocationContent
 					{
