@@ -229,7 +229,7 @@ public class ControlsPanel : UIWindow
         SaveAndLoadAllMaps();
         CreateButtons(false);
 
-        //NEW 2-4-16: Because of an explicit navigation bug with changing parent transforms, we need to do the following:
+        //Because of an explicit navigation bug with changing parent transforms, we need to do the following:
         restoreDefaultWaitForInput = true;
         // Update turns ensure-visible back on only after a button press on a later frame.
         controlsScrollRect.GetComponent<ScrollRectEnsureVisible>().enabled = false;
@@ -911,7 +911,7 @@ public class ControlsPanel : UIWindow
         }
 
 
-        #region NEW 2-4-16
+        #region Scroll ensure-visible by last active controller
 
         //IF YOU BREAK THIS/THE BUTTON-SETUP-PROCESSING STATES. YOU WILL DESTROY REWIRED CONTROLLER PROCESSING SYSTEM
         //CAUTION IS ADVISED WHEN/IF MODIFYING THIS CODE.

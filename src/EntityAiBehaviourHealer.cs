@@ -478,7 +478,7 @@ public class EntityAiBehaviourHealer : EntityAiBehaviourWarparty
             return;
         }
 
-        #region Clean Code
+        #region Grid scan for enemies and heal targets
         if (force || _LastDetectionTimestamp + _detectionRefreshFrameInterval <= Time.time)
         {
             _LastDetectionTimestamp = Time.time;

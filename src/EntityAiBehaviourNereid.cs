@@ -89,7 +89,7 @@ public class EntityAiBehaviourNereid : EntityAiBehaviourHealer
             return;
         }
 
-        #region Clean Code
+        #region Grid scan for enemies and heal targets
         if (force || _LastDetectionTimestamp + _detectionRefreshFrameInterval <= Time.time)
         {
             _LastDetectionTimestamp = Time.time;

@@ -66,7 +66,7 @@ public class ScorePanel : UIWindow
     }
   }
 
-  #region Aloha
+  #region Panel instance and player messages
 
   public List<PlayerMessage> PlayerMessages;
 
@@ -117,7 +117,7 @@ public class ScorePanel : UIWindow
     return _scorePanel;
   }
 
-  #region Aloha
+  #region Open, close and score display
 
   /// <summary>
   ///     Opens the ScorePanel window.

@@ -91,7 +91,7 @@ public class WarpartyPUNManager : MonoBehaviour, IConnectionCallbacks
     }
     #endregion
 
-    #region Managerdevider
+    #region Room and prefab reference managers
     /// <summary>
     /// The connection type handles the PUNRoomManager
     /// </summary>
