@@ -32,8 +32,10 @@ public class EntityEffectTriggerOnHealthThreshholdComponent : EntityEffectTrigge
     
     protected void OnDamageTaken(BaseEntity source, float iAmount, EDamageType damagetype)
     {
-        // Health is read after the damage was applied, so the earlier value is rebuilt by adding
-        // the amount back.
+        // EntityHealthComponent.ChangeHealth raises this event with a negative amount before it
+        // applies the change, so GetHealth() is still the old health and GetHealth() + iAmount is
+        // the new one. (AbilityLavaElemental and AbilityDarkShaman raise the event themselves with
+        // a positive amount; Lava Elemental does so after lowering health.)
         CheckThreshHolds(oEntity.GetComponent<EntityHealthComponent>().GetHealth(),
             oEntity.GetComponent<EntityHealthComponent>().GetHealth() + iAmount, 
             oEntity.GetComponent<EntityHealthComponent>().GetMaxHealth(),
