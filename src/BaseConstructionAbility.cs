@@ -127,16 +127,15 @@ public abstract class BaseConstructionAbility : ScriptableObject
             canStartConstruction = false;
         }
 
-        // Despite the name, this counts the required research the player has completed. Any
-        // shortfall against the list size blocks.
-        var researchNotMetCount = 0; //count of required research the player has completed
+        // Any shortfall of completed research against the list size blocks.
+        var completedResearchCount = 0; //count of required research the player has completed
 
         if (aMustHaveResearchIdentifiers.Count > 0) //check whether player has all the required research
         {
             foreach (var researchContainer in aMustHaveResearchIdentifiers)
                 if (researchComponent.HasCompletedResearch(researchContainer.sResearchID))
-                    researchNotMetCount++;
-            if (aMustHaveResearchIdentifiers.Count > researchNotMetCount)
+                    completedResearchCount++;
+            if (aMustHaveResearchIdentifiers.Count > completedResearchCount)
             {
                 if (bDelistOnMustHaveResearchIdentifiers)
                     outShouldBeListed = false;

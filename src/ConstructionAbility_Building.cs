@@ -193,14 +193,14 @@ public class ConstructionAbility_Building : BaseConstructionAbility
             }
         }
 
-        var researchNotMetCount = 0; //count of required research the player has completed
+        var completedResearchCount = 0; //count of required research the player has completed
 
         if (aMustHaveResearchIdentifiers.Count > 0) //check whether player has all the required research
         {
             foreach (var researchContainer in aMustHaveResearchIdentifiers)
                 if (source.oResearchComponent.HasCompletedResearch(researchContainer.sResearchID))
-                    researchNotMetCount++;
-            if (aMustHaveResearchIdentifiers.Count > researchNotMetCount)
+                    completedResearchCount++;
+            if (aMustHaveResearchIdentifiers.Count > completedResearchCount)
             {
                 if (bDelistOnMustHaveResearchIdentifiers)
                     outShouldBeListed = false;

@@ -161,20 +161,19 @@ public class LevelCollectionManager
 
             if (entity.BuildingEntityType == BuildingEntityType.ET_Settlement)
             {
-                // Despite its name, this flag is true when another settlement does exist; the
-                // timer starts only when none is left.
-                bool bNoOtherSettlementExists = false;
+                // The timer starts only when no other settlement is left.
+                bool bOtherSettlementExists = false;
                 List<BaseEntity> ownerEntities = GetPlayerEntities(oOWner);
                 foreach (BaseEntity oBaseEntity in ownerEntities)
                 {
                     if (oBaseEntity != entity && oBaseEntity.BuildingEntityType == BuildingEntityType.ET_Settlement)
                     {
-                        bNoOtherSettlementExists = true;
+                        bOtherSettlementExists = true;
                         break;
                     }
                 }
 
-                if (! bNoOtherSettlementExists)
+                if (! bOtherSettlementExists)
                 {
                     oOWner.StartEndGameRevealTimer();
                 }

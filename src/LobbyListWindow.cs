@@ -488,7 +488,7 @@ public class LobbyListWindow : UIWindow
 
     public void OnJoinClicked()
     {
-        bool joinFailed = false;
+        bool selectedMatchFound = false;
 
         // Lobbies the player was kicked from are blocked with a wait message.
         foreach (string kickedName in PlayerProfileData.KickedLobbyNames)
@@ -508,9 +508,8 @@ public class LobbyListWindow : UIWindow
                 continue;
             }
 
-            // Despite the name, this flag is set once the selected match is found in the list; if
-            // it stays false, the match is gone.
-            joinFailed = true;
+            // If the selected match is never found in the list, it is gone.
+            selectedMatchFound = true;
             if(listEntry.MatchSettings.UsePassword)
             {
                 // Password-protected matches hand off to PasswordWindow, which receives this
@@ -528,7 +527,7 @@ public class LobbyListWindow : UIWindow
             break;
         }
 
-        if (!joinFailed)
+        if (!selectedMatchFound)
         {
             var param = Language.Get("GAME_ALREADY_STARTED");
             WindowManager.Instance.OpenSecondaryWindow(new MessageWindow(param, Language.Get("CONTINUE")));
