@@ -466,20 +466,20 @@ public class ActionButtonPanelUI
 		// needs another press of the rally button.
 		SettingRallyPoint = false;
 		RaycastHit hitInfo;
-		bool flag;
+		bool hitSomething;
 		// Over the minimap, the ray is cast straight down from the world point under the cursor
 		// and hits terrain only. In the main view it follows the cursor and may also hit entities.
 		if (GameCamera.Instance.oMinimapHandler.bMouseIsOnMap)
 		{
 			Ray ray = new Ray(GameCamera.Instance.oMinimapHandler.GetWorldSpaceMinimapPosition(), Vector3.down);
-			flag = Physics.Raycast(ray, out hitInfo, Data.LocalGameSettings.fRayCastDistance, Utility.RayCastOnlyTerrain);
+			hitSomething = Physics.Raycast(ray, out hitInfo, Data.LocalGameSettings.fRayCastDistance, Utility.RayCastOnlyTerrain);
 		}
 		else
 		{
 			Ray ray2 = GameCamera.MainCamera.ScreenPointToRay(Input.mousePosition);
-			flag = Physics.Raycast(ray2, out hitInfo, Data.LocalGameSettings.fRayCastDistance, Utility.RayCastOnlyTerrain | Utility.RayCastOnlyEntities);
+			hitSomething = Physics.Raycast(ray2, out hitInfo, Data.LocalGameSettings.fRayCastDistance, Utility.RayCastOnlyTerrain | Utility.RayCastOnlyEntities);
 		}
-		if (!flag)
+		if (!hitSomething)
 		{
 			return;
 		}

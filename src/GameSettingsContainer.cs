@@ -46,17 +46,17 @@ public class GameSettingsContainer
         reader.Read();
         reader.Read();
         string entityname = reader.Name;
-        bool flag = false;
+        bool blockEnded = false;
         while (reader.Read())
         {
             switch (reader.Name)
             {
                 case ("Stats"):
                     {
-                        flag = false;
+                        blockEnded = false;
                         // The inner loop ends on the next node named "Stats", which is the closing
                         // tag of the block; a stat element with that name would also end it early.
-                        while (!flag && reader.Read())
+                        while (!blockEnded && reader.Read())
                         {
                             switch (reader.Name)
                             {
@@ -125,7 +125,7 @@ public class GameSettingsContainer
                                     }
                                 case ("Stats"):
                                     {
-                                        flag = true;
+                                        blockEnded = true;
                                         break;
                                     }
                             }
@@ -134,15 +134,15 @@ public class GameSettingsContainer
                     }
                 case ("Settings"):
                     {
-                        flag = false;
-                        while (!flag && reader.Read())
+                        blockEnded = false;
+                        while (!blockEnded && reader.Read())
                         {
                             // The closing "Settings" tag ends the loop; every other node,
                             // including whitespace and end tags, is treated as a component
                             // element.
                             if (reader.Name == "Settings")
                             {
-                                flag = true;
+                                blockEnded = true;
                             }
                             else
                             {

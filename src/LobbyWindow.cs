@@ -590,16 +590,16 @@ public class LobbyWindow : UIWindow
 				return;
 			}
 		}
-		bool flag = true;
+		bool allOnSameTeam = true;
 		List<WarpartyLobbyPlayer> allGamePlayers = WarpartyLobbyPlayer.AllGamePlayers;
 		foreach (WarpartyLobbyPlayer item in allGamePlayers)
 		{
 			if (!(item == null) && item.teamNumber != allGamePlayers[0].teamNumber)
 			{
-				flag = false;
+				allOnSameTeam = false;
 			}
 		}
-		if (flag)
+		if (allOnSameTeam)
 		{
 			EnableStartButton(false);
 		}

@@ -103,7 +103,7 @@ public class UIWindow
 	{
 		if (CanBeClosedWithEsc && player != null && ReInput.isReady && player.GetButtonDown("UICancel"))
 		{
-			bool flag = true;
+			bool noDropdownOpen = true;
 			// An open dropdown has a "Dropdown List" child; cancel then closes the dropdown, not
 			// the window.
 			Dropdown[] array = Resources.FindObjectsOfTypeAll(typeof(Dropdown)) as Dropdown[];
@@ -111,10 +111,10 @@ public class UIWindow
 			{
 				if ((bool)dropdown.transform.Find("Dropdown List"))
 				{
-					flag = false;
+					noDropdownOpen = false;
 				}
 			}
-			if (flag)
+			if (noDropdownOpen)
 			{
 				OnBack();
 			}
