@@ -128,29 +128,29 @@ public class MainMenuWindow : UIWindow
 		this.menuRoot = UIManager.Instance.ActivateMenu("MainMenu", true);
 		this._panel = this.menuRoot.transform.Find("Panel").gameObject;
 		this._feedbackPanel = this.menuRoot.transform.Find("FeedBackPanel").gameObject;
-		Button button = UIManager.Instance.FindButton(this._feedbackPanel.transform, "DiscordButton");
+		Button discordButton = UIManager.Instance.FindButton(this._feedbackPanel.transform, "DiscordButton");
 		// The social buttons are cleared before wiring because Close does not clear them, so each
 		// reopen would otherwise add another listener and open the page several times per click.
-		button.onClick.RemoveAllListeners();
-		button.onClick.AddListener(delegate
+		discordButton.onClick.RemoveAllListeners();
+		discordButton.onClick.AddListener(delegate
 		{
 			SteamFriends.ActivateGameOverlayToWebPage("https://discord.gg/examplestudio");
 		});
-		Button button2 = UIManager.Instance.FindButton(this._feedbackPanel.transform, "FacebookButton");
-		button2.onClick.RemoveAllListeners();
-		button2.onClick.AddListener(delegate
+		Button facebookButton = UIManager.Instance.FindButton(this._feedbackPanel.transform, "FacebookButton");
+		facebookButton.onClick.RemoveAllListeners();
+		facebookButton.onClick.AddListener(delegate
 		{
 			SteamFriends.ActivateGameOverlayToWebPage("https://www.facebook.com/examplestudio/");
 		});
-		Button button3 = UIManager.Instance.FindButton(this._feedbackPanel.transform, "YoutubeButton");
-		button3.onClick.RemoveAllListeners();
-		button3.onClick.AddListener(delegate
+		Button youtubeButton = UIManager.Instance.FindButton(this._feedbackPanel.transform, "YoutubeButton");
+		youtubeButton.onClick.RemoveAllListeners();
+		youtubeButton.onClick.AddListener(delegate
 		{
 			SteamFriends.ActivateGameOverlayToWebPage("https://www.youtube.com/channel/EXAMPLE_CHANNEL_ID");
 		});
-		Button button4 = UIManager.Instance.FindButton(this._feedbackPanel.transform, "TwitterButton");
-		button4.onClick.RemoveAllListeners();
-		button4.onClick.AddListener(delegate
+		Button twitterButton = UIManager.Instance.FindButton(this._feedbackPanel.transform, "TwitterButton");
+		twitterButton.onClick.RemoveAllListeners();
+		twitterButton.onClick.AddListener(delegate
 		{
 			SteamFriends.ActivateGameOverlayToWebPage("https://twitter.com/ExampleStudio");
 		});

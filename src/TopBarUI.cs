@@ -44,30 +44,30 @@ public class TopBarUI
 		// panel.
 		this._windowroot = UIManager.Instance.ActivateMenu("PlayerUI", true).transform;
 		GameObject gameObject = this._windowroot.Find("TopUIPanel").gameObject;
-		GameObject gameObject2 = gameObject.transform.Find("ResourceBar").Find("Population").gameObject;
-		GameObject gameObject3 = gameObject.transform.Find("ResourceBar").Find("Crystal").gameObject;
-		GameObject gameObject4 = gameObject.transform.Find("ResourceBar").Find("Food").gameObject;
-		GameObject gameObject5 = gameObject.transform.Find("ResourceBar").Find("Power").gameObject;
-		GameObject gameObject6 = gameObject.transform.Find("GameClockShell").Find("GameClock").gameObject;
-		GameObject gameObject7 = gameObject.transform.Find("ResourceBar").Find("Zombies").gameObject;
-		this._populationSizeLabel = gameObject2.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
-		this._foodLabel = gameObject4.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
-		this._powerLabel = gameObject5.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
-		this._crystalsLabel = gameObject3.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
-		this._timeLabel = gameObject6.transform.Find("GameClock").GetComponent<TextMeshProUGUI>();
-		this._zombieLabel = gameObject7.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
-		this._crystalsVillagerCount = gameObject3.transform.Find("VillagerCount").GetComponent<TextMeshProUGUI>();
-		this._FoodVillagerCount = gameObject4.transform.Find("VillagerCount").GetComponent<TextMeshProUGUI>();
-		this._TotalVillagerCount = gameObject2.transform.Find("VillagerCount").GetComponent<TextMeshProUGUI>();
-		this._populationToolTip = gameObject2.GetComponent<InfoPanelTrigger>();
+		GameObject populationGO = gameObject.transform.Find("ResourceBar").Find("Population").gameObject;
+		GameObject crystalGO = gameObject.transform.Find("ResourceBar").Find("Crystal").gameObject;
+		GameObject foodGO = gameObject.transform.Find("ResourceBar").Find("Food").gameObject;
+		GameObject powerGO = gameObject.transform.Find("ResourceBar").Find("Power").gameObject;
+		GameObject gameClockGO = gameObject.transform.Find("GameClockShell").Find("GameClock").gameObject;
+		GameObject zombiesGO = gameObject.transform.Find("ResourceBar").Find("Zombies").gameObject;
+		this._populationSizeLabel = populationGO.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
+		this._foodLabel = foodGO.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
+		this._powerLabel = powerGO.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
+		this._crystalsLabel = crystalGO.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
+		this._timeLabel = gameClockGO.transform.Find("GameClock").GetComponent<TextMeshProUGUI>();
+		this._zombieLabel = zombiesGO.transform.Find("Amount").GetComponent<TextMeshProUGUI>();
+		this._crystalsVillagerCount = crystalGO.transform.Find("VillagerCount").GetComponent<TextMeshProUGUI>();
+		this._FoodVillagerCount = foodGO.transform.Find("VillagerCount").GetComponent<TextMeshProUGUI>();
+		this._TotalVillagerCount = populationGO.transform.Find("VillagerCount").GetComponent<TextMeshProUGUI>();
+		this._populationToolTip = populationGO.GetComponent<InfoPanelTrigger>();
 		this._populationToolTip.Init(Language.Get("POPULATION_INFO"), InfoPanelTrigger.ToolTipType.TTT_PERMANENT);
-		this._crystalToolTip = gameObject3.GetComponent<InfoPanelTrigger>();
+		this._crystalToolTip = crystalGO.GetComponent<InfoPanelTrigger>();
 		this._crystalToolTip.Init(Language.Get("CRYSTAL_INFO"), InfoPanelTrigger.ToolTipType.TTT_PERMANENT);
-		this._foodToolTip = gameObject4.GetComponent<InfoPanelTrigger>();
+		this._foodToolTip = foodGO.GetComponent<InfoPanelTrigger>();
 		this._foodToolTip.Init(Language.Get("FOOD_INFO"), InfoPanelTrigger.ToolTipType.TTT_PERMANENT);
-		gameObject5.GetComponent<InfoPanelTrigger>().Init(Language.Get("POWER_INFO"), InfoPanelTrigger.ToolTipType.TTT_UI_TOOL_TIP);
-		gameObject6.GetComponent<InfoPanelTrigger>().Init(Language.Get("TIME_INFO"), InfoPanelTrigger.ToolTipType.TTT_UI_TOOL_TIP);
-		gameObject7.GetComponent<InfoPanelTrigger>().Init(Language.Get("ZOMBIE_INFO"), InfoPanelTrigger.ToolTipType.TTT_UI_TOOL_TIP);
+		powerGO.GetComponent<InfoPanelTrigger>().Init(Language.Get("POWER_INFO"), InfoPanelTrigger.ToolTipType.TTT_UI_TOOL_TIP);
+		gameClockGO.GetComponent<InfoPanelTrigger>().Init(Language.Get("TIME_INFO"), InfoPanelTrigger.ToolTipType.TTT_UI_TOOL_TIP);
+		zombiesGO.GetComponent<InfoPanelTrigger>().Init(Language.Get("ZOMBIE_INFO"), InfoPanelTrigger.ToolTipType.TTT_UI_TOOL_TIP);
 		// The undead counter is only shown for this faction.
 		if (this._player.GetPlayerFactionType() == ChooseFactionType.FactionType_FactionChar)
 		{
