@@ -73,9 +73,9 @@ public class AllEnemiesDeadTripwire : BaseTripwire, ITrigger, IComponentTrigger
 			Entity_Unit oUnit = col.GetComponent<Entity_Unit>();
 			if (oUnit != null)
 			{
-				EntityHealthComponent oEHC = oUnit.HealthComponent;
+				EntityHealthComponent oHealthComponent = oUnit.HealthComponent;
 
-				if (oEHC != null && oEHC.GetHealth() > 0 && !aliveEnemies.Contains(oUnit))
+				if (oHealthComponent != null && oHealthComponent.GetHealth() > 0 && !aliveEnemies.Contains(oUnit))
 				{
 					aliveEnemies.Add(oUnit);
 				}

@@ -12,15 +12,15 @@ public class CameraTripwire : BaseTripwire, IComponentTrigger, ITrigger
 	{
 		if (GameCamera.Instance != null)
 		{
-			Vector3 park = transform.position;
+			Vector3 tripwirePosition = transform.position;
 			// Compares on the XZ plane only, so camera height does not matter.
-			Vector2 parkToestelLoc = new Vector2(park.x, transform.position.z);
+			Vector2 tripwireFlatPosition = new Vector2(tripwirePosition.x, transform.position.z);
 
 			Vector3 cameraPos = GameCamera.Instance.transform.position;
 			Vector2 camGridPos =  new Vector2(cameraPos.x, GameCamera.Instance.transform.position.z);
 			
 			// Squared distance avoids a square root; a range of 10 means within 100 squared units.
-			if ((camGridPos - parkToestelLoc).sqrMagnitude < Mathf.Pow(CameraHitRange, 2))
+			if ((camGridPos - tripwireFlatPosition).sqrMagnitude < Mathf.Pow(CameraHitRange, 2))
 			{
 				OnTripwire();
 			}

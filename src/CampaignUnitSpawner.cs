@@ -273,14 +273,14 @@ public class CampaignUnitSpawner : CampaignActionTrigger
 
                 _encounteredBuildingTypes.Add(building.oEntity.BuildingEntityType);
 
-                EntityConstructionAbilityCollectionComponent aColl = building.oEntity.AbilityCollection;
-                if (!aColl)
+                EntityConstructionAbilityCollectionComponent abilityCollection = building.oEntity.AbilityCollection;
+                if (!abilityCollection)
                 {
                     // No abilities, skip
                     continue;
                 }
 
-                foreach (BaseConstructionAbility ability in aColl.aAbilityDescriptions)
+                foreach (BaseConstructionAbility ability in abilityCollection.aAbilityDescriptions)
                 {
                     bool canAccess;
                     ability.CanStartConstruction(GetOwner(), null, out canAccess);

@@ -48,22 +48,22 @@ public class EditConstructionAbilities : MonoBehaviour
 			return;
 		}
 
-		foreach (EntityConstructionAbilityCollectionComponent aColl in LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityConstructionAbilityCollectionComponent>(player))
+		foreach (EntityConstructionAbilityCollectionComponent abilityCollection in LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityConstructionAbilityCollectionComponent>(player))
 		{
-			if(aColl == null || aColl.oEntity == null)
+			if(abilityCollection == null || abilityCollection.oEntity == null)
 			{
 				continue;
 			}
 
-			if (aColl.oEntity.UnitEntityType == EntityTypeToAffect)
+			if (abilityCollection.oEntity.UnitEntityType == EntityTypeToAffect)
 			{
-				if(aColl.aAbilityDescriptions != AbilityDescriptions)
+				if(abilityCollection.aAbilityDescriptions != AbilityDescriptions)
 				{
 					// All matching entities share this one list, so later additions reach them
 					// without copying.
-					aColl.aAbilityDescriptions = AbilityDescriptions;
+					abilityCollection.aAbilityDescriptions = AbilityDescriptions;
 
-					aColl.UpdateConstruction();
+					abilityCollection.UpdateConstruction();
 				}
 			}
 		}
@@ -88,18 +88,18 @@ public class EditConstructionAbilities : MonoBehaviour
 			}
 		}
 
-		foreach (EntityHealthComponent hColl in LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityHealthComponent>(player))
+		foreach (EntityHealthComponent healthComponent in LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityHealthComponent>(player))
 		{
-			if(hColl == null || hColl.oEntity == null)
+			if(healthComponent == null || healthComponent.oEntity == null)
 			{
 				continue;
 			}
 
-			EntityConstructionAbilityCollectionComponent aColl = hColl.oEntity.AbilityCollection;
-			if (aColl && hColl.oEntity.UnitEntityType == EntityTypeToAffect)
+			EntityConstructionAbilityCollectionComponent abilityCollection = healthComponent.oEntity.AbilityCollection;
+			if (abilityCollection && healthComponent.oEntity.UnitEntityType == EntityTypeToAffect)
 			{
-				aColl.aAbilityDescriptions = AbilityDescriptions;
-				aColl.UpdateConstruction();
+				abilityCollection.aAbilityDescriptions = AbilityDescriptions;
+				abilityCollection.UpdateConstruction();
 				// Requests a UI refresh so newly unlocked build options show up at once.
 				SelectionInfoUI.ShouldRefreshSelection = true;
 				ActionButtonPanelUI.ShouldRefreshSelection = true;

@@ -670,17 +670,17 @@ public class EntityRebuildableComponent : EntityBuildingSubComponent
                 // 75% refund, truncated toward zero. Example: a cost of 5 returns 3.
                 float percentRefunded = 0.75f;
 
-                int mFoodr = (int)((float)fFoodCost * (percentRefunded));
-                int cFoodr = (int)((float)fCrystalCost * (percentRefunded));
-                int pFoodr = (int)((float)fPowerCost * (percentRefunded));
+                int foodRefund = (int)((float)fFoodCost * (percentRefunded));
+                int crystalRefund = (int)((float)fCrystalCost * (percentRefunded));
+                int powerRefund = (int)((float)fPowerCost * (percentRefunded));
 
                 // Only the server changes resources, so the refund is applied once and not on
                 // every client.
                 if (isServer)
                 {
-                    GetOwner().oPlayerResources.ChangeFoodAmount(mFoodr);
-                    GetOwner().oPlayerResources.ChangeCrystalAmount(cFoodr);
-                    GetOwner().PowerHandler.SetPowerAmount(GetOwner().PowerHandler.GetPowerAmount() + pFoodr);
+                    GetOwner().oPlayerResources.ChangeFoodAmount(foodRefund);
+                    GetOwner().oPlayerResources.ChangeCrystalAmount(crystalRefund);
+                    GetOwner().PowerHandler.SetPowerAmount(GetOwner().PowerHandler.GetPowerAmount() + powerRefund);
                 }
             }
         }

@@ -445,10 +445,10 @@ public static class LoadGame
 				}
 				if (!GameCamera.Instance.HasFocused)
 				{
-					BaseEntity policeman = spawnedEntities.FirstOrDefault((BaseEntity x) => x != null && x.BuildingEntityType != 0 && x.OwnerIsLocalPlayer());
-					if ((bool)policeman)
+					BaseEntity firstOwnedBuilding = spawnedEntities.FirstOrDefault((BaseEntity x) => x != null && x.BuildingEntityType != 0 && x.OwnerIsLocalPlayer());
+					if ((bool)firstOwnedBuilding)
 					{
-						GameCamera.Instance.InstantFocusOnTargetLocation(policeman.transform.position, true, false);
+						GameCamera.Instance.InstantFocusOnTargetLocation(firstOwnedBuilding.transform.position, true, false);
 					}
 				}
 				LogLoading("[Loading] Recheck villagers for farm");

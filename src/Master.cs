@@ -64,25 +64,25 @@ public class Master : MonoBehaviour
     {
         add
         {
-            LevelEvent csGrab;
-            LevelEvent csPresumedValue;
+            LevelEvent expectedHandlers;
+            LevelEvent previousHandlers;
             do
             {
-                csGrab = _levelLoadedHandlers;
-                csPresumedValue = System.Threading.Interlocked.CompareExchange(ref _levelLoadedHandlers, (LevelEvent)Delegate.Combine(csGrab, value), csGrab);
+                expectedHandlers = _levelLoadedHandlers;
+                previousHandlers = System.Threading.Interlocked.CompareExchange(ref _levelLoadedHandlers, (LevelEvent)Delegate.Combine(expectedHandlers, value), expectedHandlers);
             }
-            while (csPresumedValue != csGrab);
+            while (previousHandlers != expectedHandlers);
         }
         remove
         {
-            LevelEvent csGrab;
-            LevelEvent csPresumedValue;
+            LevelEvent expectedHandlers;
+            LevelEvent previousHandlers;
             do
             {
-                csGrab = _levelLoadedHandlers;
-                csPresumedValue = System.Threading.Interlocked.CompareExchange(ref _levelLoadedHandlers, (LevelEvent)Delegate.Remove(csGrab, value), csGrab);
+                expectedHandlers = _levelLoadedHandlers;
+                previousHandlers = System.Threading.Interlocked.CompareExchange(ref _levelLoadedHandlers, (LevelEvent)Delegate.Remove(expectedHandlers, value), expectedHandlers);
             }
-            while (csPresumedValue != csGrab);
+            while (previousHandlers != expectedHandlers);
         }
     }
 

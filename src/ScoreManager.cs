@@ -304,18 +304,18 @@ public class ScoreManager : WarpartyNetworkBehaviour
         gE.idleWorkerCount = 0;
         if (_player.GetPlayerFactionType() == ChooseFactionType.FactionType_FactionSuzn)
         {
-            List<EntityAiBehaviourWisp> uIBList = LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityAiBehaviourWisp>(_player);
+            List<EntityAiBehaviourWisp> workers = LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityAiBehaviourWisp>(_player);
 
-            for (int i = uIBList.Count - 1; i >= 0; i--)
+            for (int i = workers.Count - 1; i >= 0; i--)
             {
-                EntityAiBehaviourWisp uIB = uIBList[i];
+                EntityAiBehaviourWisp worker = workers[i];
 
-                if (!uIB || !uIB.gameObject.activeSelf || uIB.oEntity.HealthComponent.GetHealth() <= 0)
+                if (!worker || !worker.gameObject.activeSelf || worker.oEntity.HealthComponent.GetHealth() <= 0)
                 {
                     continue;
                 }
 
-                if (!uIB.IsMoving && uIB.GetCurrentVillagerState() == EntityAIBehaviourVillager.VillagerState.VS_Idle)
+                if (!worker.IsMoving && worker.GetCurrentVillagerState() == EntityAIBehaviourVillager.VillagerState.VS_Idle)
                 {
                     gE.idleWorkerCount++;
                 }
@@ -325,18 +325,18 @@ public class ScoreManager : WarpartyNetworkBehaviour
         }
         else
         {
-            List<EntityAIBehaviourVillager> uIBList = LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityAIBehaviourVillager>(_player);
+            List<EntityAIBehaviourVillager> workers = LevelCollectionManager.Instance.GetAllComponentsOwnedBy<EntityAIBehaviourVillager>(_player);
 
-            for (int i = uIBList.Count - 1; i >= 0; i--)
+            for (int i = workers.Count - 1; i >= 0; i--)
             {
-                EntityAIBehaviourVillager uIB = uIBList[i];
+                EntityAIBehaviourVillager worker = workers[i];
 
-                if (!uIB || !uIB.gameObject.activeSelf || uIB.oEntity.HealthComponent.GetHealth() <= 0)
+                if (!worker || !worker.gameObject.activeSelf || worker.oEntity.HealthComponent.GetHealth() <= 0)
                 {
                     continue;
                 }
 
-                if (!uIB.IsMoving && uIB.GetCurrentVillagerState() == EntityAIBehaviourVillager.VillagerState.VS_Idle)
+                if (!worker.IsMoving && worker.GetCurrentVillagerState() == EntityAIBehaviourVillager.VillagerState.VS_Idle)
                 {
                     gE.idleWorkerCount++;
                 }

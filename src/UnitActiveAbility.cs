@@ -148,15 +148,15 @@ public class UnitActiveAbility : WarpartyNetworkBehaviour
                     BaseEntity closestEntity = _entity;
                     float dist = closestEntity.DistanceToEntity(entity);
 
-                    foreach (BaseEntity boid in WarpartyPlayer.Local.oSelected)
+                    foreach (BaseEntity selectedEntity in WarpartyPlayer.Local.oSelected)
                     {
-                        float newDist = boid.DistanceToEntity(entity);
-                        // Unlike the placeable path, this loop does not null-check boid or its
+                        float newDist = selectedEntity.DistanceToEntity(entity);
+                        // Unlike the placeable path, this loop does not null-check selectedEntity or its
                         // ActiveAbility.
-                        if (boid.UnitEntityType == _entity.UnitEntityType && !boid.ActiveAbility.IsOnCooldown && !boid.ActiveAbility.IsMovingTowardsUse && newDist < dist)
+                        if (selectedEntity.UnitEntityType == _entity.UnitEntityType && !selectedEntity.ActiveAbility.IsOnCooldown && !selectedEntity.ActiveAbility.IsMovingTowardsUse && newDist < dist)
                         {
                             dist = newDist;
-                            closestEntity = boid;
+                            closestEntity = selectedEntity;
                         }
                     }
 
@@ -200,13 +200,13 @@ public class UnitActiveAbility : WarpartyNetworkBehaviour
                 BaseEntity closestEntity = _entity;
                 float dist = closestEntity.DistanceToPoint(hit.point);
 
-                foreach (BaseEntity boid in WarpartyPlayer.Local.oSelected)
+                foreach (BaseEntity selectedEntity in WarpartyPlayer.Local.oSelected)
                 {
-                    float newDist = boid.DistanceToPoint(hit.point);
-                    if (boid && boid.UnitEntityType == _entity.UnitEntityType && boid.ActiveAbility && !boid.ActiveAbility.IsOnCooldown && !boid.ActiveAbility.IsMovingTowardsUse && newDist < dist)
+                    float newDist = selectedEntity.DistanceToPoint(hit.point);
+                    if (selectedEntity && selectedEntity.UnitEntityType == _entity.UnitEntityType && selectedEntity.ActiveAbility && !selectedEntity.ActiveAbility.IsOnCooldown && !selectedEntity.ActiveAbility.IsMovingTowardsUse && newDist < dist)
                     {
                         dist = newDist;
-                        closestEntity = boid;
+                        closestEntity = selectedEntity;
                     }
                 }
 

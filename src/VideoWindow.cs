@@ -87,12 +87,12 @@ public class VideoWindow : UIWindow
         if (skipText)
             skipText.text = Language.Get("PRESS_ANY_KEY_TO_SKIP");
 
-        Image skPB = UIManager.Instance.FindImage(_menuRoot.transform, "SkipImage");
+        Image skipImage = UIManager.Instance.FindImage(_menuRoot.transform, "SkipImage");
         _skipBorder = UIManager.Instance.FindImage(_menuRoot.transform, "SkipBorder");
 
-        if (skPB && _skipBorder)
+        if (skipImage && _skipBorder)
         {
-            skPB.gameObject.SetActive(false);
+            skipImage.gameObject.SetActive(false);
             _skipBorder.gameObject.SetActive(false);
         }
 
