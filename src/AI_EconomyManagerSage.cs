@@ -90,8 +90,7 @@ public class AI_EconomyManagerSage : AI_EconomyManager
             // distance.
             if (currentFarm && currentFarm.GetCurrentInteractorNumber() < currentFarm.iMaxInteractors)
             {
-                EntityFoodGatherComponent nearestFarm = currentFarm;
-                return nearestFarm;
+                return currentFarm;
             }
         }
         // If all farms are taken, use the berry patch closest to a storage location

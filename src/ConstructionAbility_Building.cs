@@ -280,9 +280,7 @@ public class ConstructionAbility_Building : BaseConstructionAbility
         // The surcharge applies to every copy past the threshold, counting the new one. Example:
         // threshold 3, 4 owned or queued, increase 10: 10 × max(0, 4+1−3) = 20 is added to the
         // reduced cost.
-        int concreteCost = cost + FoodCostIncreasePerBuildingAboveCap * Mathf.Max(0, totalBuildings + 1 - AmountOfBuildingsUntilCostIncrease); //add the increase for each building above the cap
-
-        return concreteCost;
+        return cost + FoodCostIncreasePerBuildingAboveCap * Mathf.Max(0, totalBuildings + 1 - AmountOfBuildingsUntilCostIncrease); //add the increase for each building above the cap
     }
 
     public override int ActualCrystalCost(WarpartyPlayer source, BaseEntity attachedEntity)
@@ -321,9 +319,7 @@ public class ConstructionAbility_Building : BaseConstructionAbility
         }
 
         // Same rule as the food surcharge, using the crystal increase per building.
-        int concreteCost = cost + CrystalCostIncreasePerBuildingAboveCap * Mathf.Max(0, totalBuildings + 1 - AmountOfBuildingsUntilCostIncrease); //add the increase for each building above the cap
-
-        return concreteCost;
+        return cost + CrystalCostIncreasePerBuildingAboveCap * Mathf.Max(0, totalBuildings + 1 - AmountOfBuildingsUntilCostIncrease); //add the increase for each building above the cap
     }
 
     public override float ActualHealth()

@@ -21,8 +21,7 @@ public class DifficultyType
    public DifficultyType Clone()
    {
 	   // A shallow copy is enough because both members are an int and an immutable string.
-	   DifficultyType newDifficultyType = (DifficultyType) this.MemberwiseClone();
-       return newDifficultyType;
+	   return (DifficultyType) this.MemberwiseClone();
    }
 }
 

@@ -28,8 +28,7 @@ public class FPSInfo : MonoBehaviour
         {
             GUI.color = (Master.HIDE_GUI_DEBUG ? Color.clear : Color.white);
             Rect r = new Rect(Screen.width - 100, 0f, 100f, 15f);
-            int num = m_CurrentFps;
-            GUI.Label(r, num.ToString(), guiStyleHeader);
+            GUI.Label(r, m_CurrentFps.ToString(), guiStyleHeader);
         }
     }
 

@@ -964,8 +964,7 @@ public struct StatboostCollectionBase
 
     public StatboostCollection GetFullCollection()
     {
-        StatboostCollection result = new StatboostCollection(this);
-        return result;
+        return new StatboostCollection(this);
     }
 }
 

@@ -122,8 +122,7 @@ public static class WarpartyPUNCustomTypes
             bf.Binder = new RestrictedTypeBinder(typeof(T).Assembly);
             using (MemoryStream ms = new MemoryStream(data))
             {
-                object obj = bf.Deserialize(ms);
-                return obj;
+                return bf.Deserialize(ms);
             }
         }
     }

@@ -431,8 +431,7 @@ namespace WarpartySteamWebAPI
         {
             // Each byte becomes %XX. For example {0x03, 0xAB} gives "03-AB" from BitConverter and
             // then "%03%AB".
-            var ret = '%' + System.BitConverter.ToString(array).Replace('-', '%').ToUpper();
-            return ret;
+            return '%' + System.BitConverter.ToString(array).Replace('-', '%').ToUpper();
         }
 
         private static string GetHexString(byte[] array)
