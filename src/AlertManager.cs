@@ -206,7 +206,7 @@ public class AlertManager
 
         // Instantiate copies the prefab. A missing prefab makes Instantiate fail before the null
         // check is reached.
-        GameObject goAlertMessage = GameObject.Instantiate(_alertMessage) as GameObject;
+        GameObject goAlertMessage = GameObject.Instantiate(_alertMessage);
         if (goAlertMessage == null) { return; }
 
         AlertMessage alertMessage = goAlertMessage.GetComponent<AlertMessage>();

@@ -1154,11 +1154,11 @@ public class EntityAIBehaviourVillager : EntityAiBehaviourWarparty
     {
         if (AttackMove)
         {
-            MaxRange = (float)oEntity.ActualVisionRange * VisionReductionForAttackMove;
+            MaxRange = oEntity.ActualVisionRange * VisionReductionForAttackMove;
         }
         else
         {
-            MaxRange = (float)oEntity.ActualVisionRange;
+            MaxRange = oEntity.ActualVisionRange;
         }
         return MaxRange;
     }

@@ -587,7 +587,7 @@ public class EntityRebuildableComponent : EntityBuildingSubComponent
         {
             if (constructionTimer != null)
             {
-                float timeLeft = ((float)fTimeTillConstruct - fConstructionTimer);
+                float timeLeft = (fTimeTillConstruct - fConstructionTimer);
 
                 // Under one second the remaining time shows one decimal; above that it shows whole
                 // seconds.

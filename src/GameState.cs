@@ -21,7 +21,7 @@ public abstract class GameState
 
             // If no MapManager exists, null stays cached and the search runs again on the next
             // access.
-            _mapManager = Object.FindObjectOfType<MapManager>() as MapManager;
+            _mapManager = Object.FindObjectOfType<MapManager>();
             return _mapManager;
         }
     }

@@ -1140,8 +1140,8 @@ public static class GridSystem
 	/// </summary>
 	private static void CreateGrid(int x, int z, int height, Terrain t)
 	{
-		GridSystem.DrawLine(new Vector3((float)(5 * x), (float)height, (float)(5 * z)), new Vector3((float)(5 * x), (float)height, (float)(5 * (z + 1))), Color.red);
-		GridSystem.DrawLine(new Vector3((float)(5 * x), (float)height, (float)(5 * z)), new Vector3((float)(5 * (x + 1)), (float)height, (float)(5 * z)), Color.red);
+		GridSystem.DrawLine(new Vector3(5 * x, height, 5 * z), new Vector3(5 * x, height, 5 * (z + 1)), Color.red);
+		GridSystem.DrawLine(new Vector3(5 * x, height, 5 * z), new Vector3(5 * (x + 1), height, 5 * z), Color.red);
 	}
 
 	/// <summary>

@@ -26,7 +26,7 @@ public class IngameChatUI : MonoBehaviour {
         {
             return;
         }
-        GameObject Go = Instantiate(LinePrefabClient) as GameObject;
+        GameObject Go = Instantiate(LinePrefabClient);
         Go.GetComponentInChildren<Text>().text = text;
         Go.GetComponentInChildren<Text>().color = Color.white;
         // Layout inputs are computed before parenting, so the new line is sized when added to the

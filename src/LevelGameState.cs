@@ -90,7 +90,7 @@ public class LevelGameState : GameState
     {
         SelectionInfoUI.ShouldRefreshSelection = true;
         ActionButtonPanelUI.ShouldRefreshSelection = true;
-        (LevelCollection as LevelCollectionManager).AddEntity(entity);
+        LevelCollection.AddEntity(entity);
         if (GameState.campaignMode && CampaignObjectiveManager.Instance)
             CampaignObjectiveManager.Instance.SendRecruitToActiveCampaignObjectives(entity);
     }
@@ -98,7 +98,7 @@ public class LevelGameState : GameState
     {
         SelectionInfoUI.ShouldRefreshSelection = true;
         ActionButtonPanelUI.ShouldRefreshSelection = true;
-        (LevelCollection as LevelCollectionManager).RemoveEntity(entity);
+        LevelCollection.RemoveEntity(entity);
     }
 
     public List<BuildingLocationMarker> aLocalBuildLocations = new List<BuildingLocationMarker>();

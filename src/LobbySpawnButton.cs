@@ -22,8 +22,8 @@ public class LobbySpawnButton : MonoBehaviour, IPointerClickHandler, IEventSyste
   private void Awake()
   {
     LobbySpawnButton._allButtons.Add(this);
-    this.onLeftClick = (Action) null;
-    this.onRightClick = (Action) null;
+    this.onLeftClick = null;
+    this.onRightClick = null;
     this.onLeftClick += new Action(this.SelectSpawnPosition);
     this.onRightClick += new Action(this.DeselectSpawnPosition);
     // The spawn index is the button's position among its siblings, so reordering the hierarchy

@@ -614,7 +614,7 @@ public class LobbyWindow : UIWindow
 			}
 			else
 			{
-				Debug.Log((object)"Checking start button : Not enough players or too many for the current map");
+				Debug.Log("Checking start button : Not enough players or too many for the current map");
 				EnableStartButton(false);
 			}
 		}
@@ -676,7 +676,7 @@ public class LobbyWindow : UIWindow
 	{
 		if (enabled)
 		{
-			Debug.Log((object)("DisplayDirectServerWarning " + enabled));
+			Debug.Log("DisplayDirectServerWarning " + enabled);
 		}
 	}
 

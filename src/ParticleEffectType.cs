@@ -67,7 +67,7 @@ public class ParticleEffectType
     {
         // Rotates only around z, for effects laid out in the XY plane.
         Quaternion rotation = Quaternion.Euler(0f, 0f, angle);
-        GameObject particleObject = (GameObject)MonoBehaviour.Instantiate(PrefabObject, position, rotation) as GameObject;
+        GameObject particleObject = (GameObject)MonoBehaviour.Instantiate(PrefabObject, position, rotation);
 
         for (int i = 0; i < ObjectsToColorize.Length; i++)
         {

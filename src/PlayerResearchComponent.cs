@@ -96,9 +96,8 @@ public class PlayerResearchComponent : WarpartyNetworkBehaviour
 		// apply effects, but only on the server. They are synced via the buildingentity
 		if (isServer)
 		{
-			foreach (ResearchContainer.researchEffectDesc item in researchBase.researchEffectDescriptions)
+			foreach (ResearchContainer.researchEffectDesc researchDesc in researchBase.researchEffectDescriptions)
 			{
-				ResearchContainer.researchEffectDesc researchDesc = (ResearchContainer.researchEffectDesc)item;
 				if (researchDesc.oEffectWhenResearched == null)
 				{
 					// if not set in inspector, continue

@@ -73,7 +73,7 @@ public class RemoveEffectAction : LevelAction
                 if (trigger is IUnitTrigger)
                 {
                     Entity_Unit triggeringUnit = ((IUnitTrigger)trigger).TriggeringUnit;
-                    if (triggeringUnit != null && oAffectedDesc.IsAffected(WarpartyPlayer.Local, (BaseEntity)triggeringUnit))
+                    if (triggeringUnit != null && oAffectedDesc.IsAffected(WarpartyPlayer.Local, triggeringUnit))
                     {
                         targetEntities.Add(triggeringUnit);
                     }

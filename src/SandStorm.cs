@@ -26,15 +26,15 @@ public class SandStorm : MonoBehaviour
 		// registering any listeners.
 		if ((bool)(UnityEngine.Object)Instance)
 		{
-			Debug.LogError((object)"Oh boy, multiple sandstorms in the level, not good!");
-			UnityEngine.Object.Destroy((UnityEngine.Object)base.gameObject);
+			Debug.LogError("Oh boy, multiple sandstorms in the level, not good!");
+			UnityEngine.Object.Destroy(base.gameObject);
 			return;
 		}
 		// Outside campaign mode the storm removes itself, leaving Instance null.
 		if (!GameState.campaignMode)
 		{
-			Debug.LogWarning((object)"Sandstorm in non campaign level, auto destroying");
-			UnityEngine.Object.Destroy((UnityEngine.Object)base.gameObject);
+			Debug.LogWarning("Sandstorm in non campaign level, auto destroying");
+			UnityEngine.Object.Destroy(base.gameObject);
 			return;
 		}
 		Instance = this;
@@ -48,14 +48,14 @@ public class SandStorm : MonoBehaviour
 			// when they appear, so the list can start short.
 			if ((bool)(UnityEngine.Object)mSpawner.oSpawnedEntity)
 			{
-				ShrineCaptureLogic shrine = ((Component)mSpawner.oSpawnedEntity).GetComponent<ShrineCaptureLogic>();
+				ShrineCaptureLogic shrine = mSpawner.oSpawnedEntity.GetComponent<ShrineCaptureLogic>();
 				_shrines.Add(shrine);
 			}
 			else
 			{
 				mSpawner.onSpawn += delegate(BaseEntity x)
 				{
-					ShrineCaptureLogic spawnedShrine = ((Component)x).GetComponent<ShrineCaptureLogic>();
+					ShrineCaptureLogic spawnedShrine = x.GetComponent<ShrineCaptureLogic>();
 					_shrines.Add(spawnedShrine);
 				};
 			}

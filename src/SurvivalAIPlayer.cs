@@ -116,10 +116,10 @@ public class SurvivalAIPlayer : AIPlayer
 		_hasBeenInitialized = true;
 		Transform playerUI = UIManager.Instance.ActivateMenu("PlayerUI").transform;
 		SurvivalModeUI = playerUI.transform.Find("TopUIPanel").Find("SurvivalMode");
-		((Component)SurvivalModeUI).gameObject.SetActive(true);
-		WaveCountDisplay = ((Component)SurvivalModeUI.Find("SurvivalInfo").Find("Wave").Find("Counter")).GetComponent<TextMeshProUGUI>();
-		NextWaveTimeDisplay = ((Component)SurvivalModeUI.Find("SurvivalInfo").Find("Next").Find("Time")).GetComponent<TextMeshProUGUI>();
-		ScoreDisplay = ((Component)SurvivalModeUI.Find("SurvivalInfo").Find("Score").Find("Value")).GetComponent<TextMeshProUGUI>();
+		SurvivalModeUI.gameObject.SetActive(true);
+		WaveCountDisplay = SurvivalModeUI.Find("SurvivalInfo").Find("Wave").Find("Counter").GetComponent<TextMeshProUGUI>();
+		NextWaveTimeDisplay = SurvivalModeUI.Find("SurvivalInfo").Find("Next").Find("Time").GetComponent<TextMeshProUGUI>();
+		ScoreDisplay = SurvivalModeUI.Find("SurvivalInfo").Find("Score").Find("Value").GetComponent<TextMeshProUGUI>();
 		ScoreDisplay.text = GetFinalScore().ToString();
 		SurvivalAI = this;
 	}
@@ -281,7 +281,7 @@ public class SurvivalAIPlayer : AIPlayer
 		}
 		if ((UnityEngine.Object)SurvivalModeUI != (UnityEngine.Object)null)
 		{
-			((Component)SurvivalModeUI).gameObject.SetActive(false);
+			SurvivalModeUI.gameObject.SetActive(false);
 		}
 		base.OnDestroy();
 	}

@@ -1177,7 +1177,7 @@ public class WarpartyLobbyPlayer : WarpartyNetworkBehaviour
         {
             this.OnPingChanged(PhotonNetwork.GetPing());
             this.CmdUpdatePing(PhotonNetwork.GetPing());
-            yield return (object)new WaitForSeconds((float)this.pingTimeBetweenChack);
+            yield return new WaitForSeconds((float)this.pingTimeBetweenChack);
         }
     }
 

@@ -137,8 +137,8 @@ public class WarpartyPUNGameSettingsManager : WarpartyNetworkBehaviour
     {
         // The instantiation data must hold the resource type at [0] and a value unboxable as byte
         // at [1], matching the object[] passed by Instance and Init. Any other shape throws here.
-        StartingResourceType = (LobbySettingsHook.ResourceIncreaseType)((object[])photonView.InstantiationData)[0];
-        StartingVillagerAmount = (byte)((object[])photonView.InstantiationData)[1];
+        StartingResourceType = (LobbySettingsHook.ResourceIncreaseType)photonView.InstantiationData[0];
+        StartingVillagerAmount = (byte)photonView.InstantiationData[1];
 
         // Resets the FINISHED_LOADING flags and starts waiting for the level before anything else
         // runs on this object.

@@ -39,7 +39,7 @@ public class WaveAssaultAction : MonoBehaviour
 			EntityHealthComponent entityHealthComponent = FindNearestEnemyToAttack(allComponentsNotOwnedBy, unit.transform.position);
 			if (entityHealthComponent != null)
 			{
-				unit.WarpartyBehaviour.HandleClickCommand(((Component)entityHealthComponent).transform.position, entityHealthComponent.oEntity);
+				unit.WarpartyBehaviour.HandleClickCommand(entityHealthComponent.transform.position, entityHealthComponent.oEntity);
 			}
 			else
 			{
@@ -55,7 +55,7 @@ public class WaveAssaultAction : MonoBehaviour
 		int priority = 0;
 		foreach (EntityHealthComponent item in enemiesWithinVision)
 		{
-			float distance = Vector3.Distance(((Component)item).transform.position, pos);
+			float distance = Vector3.Distance(item.transform.position, pos);
 			// A watch tower closer than the current best wins and then locks the choice, since
 			// priority 5 blocks later replacement.
 			if (Utility.CompareSourceToBitmask(item.oEntity.BuildingEntityType, BuildingEntityType.ET_WatchTower) && distance < nearestDistance)
@@ -185,7 +185,7 @@ public class WaveAssaultAction : MonoBehaviour
 
 	private void SpawnUnit(Vector3 pos, ConstructionAbility_Unit unit, Vector3 Location)
 	{
-		BaseEntity spawnedEntity = Utility.CreateEntity<BaseEntity>(pos, Quaternion.identity, ((Component)unit.oUnitToConstruct).GetComponent<BaseEntity>(), _owner, null, false, true);
+		BaseEntity spawnedEntity = Utility.CreateEntity<BaseEntity>(pos, Quaternion.identity, unit.oUnitToConstruct.GetComponent<BaseEntity>(), _owner, null, false, true);
 		spawnedEntity.WarpartyBehaviour.HandleClickCommand(Location);
 		LevelCollectionManager.Instance.AddEntity(spawnedEntity);
 	}
