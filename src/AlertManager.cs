@@ -278,9 +278,9 @@ public class AlertManager
             // Alpha falls linearly from full at 2 seconds to zero at 5 with the default fade time
             // of 3. For example, startTime 3.5 gives (5 - 3.5) / 3 = 0.5. Before 2 seconds the
             // value is above 1.
-            activeAlertMessages[i].text.alpha = (5 - activeAlertMessages[i].startTime) / StartFadeoutAfterSeconds;
+            activeAlertMessages[i].text.alpha = (ALERT_MESSAGE_LIFETIME - activeAlertMessages[i].startTime) / StartFadeoutAfterSeconds;
             // The startTime > DELAY_TIME is a temp fix to messages disappearing at DELAY_TIME
-            if (activeAlertMessages[i].startTime > 5 && activeAlertMessages[i].startTime > activeAlertMessages[i].DelayTime)
+            if (activeAlertMessages[i].startTime > ALERT_MESSAGE_LIFETIME && activeAlertMessages[i].startTime > activeAlertMessages[i].DelayTime)
             {
                 GameObject.Destroy(activeAlertMessages[i].gameObject);
                 activeAlertMessages.RemoveAt(i);

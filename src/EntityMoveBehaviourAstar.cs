@@ -245,9 +245,9 @@ public class EntityMoveBehaviourAstar : EntityMoveBehaviour
 			// Saves the configured RVO mask so ResetCollider and idle avoidance can restore it.
 			_originalRvoCollider = RvoController.collidesWith;
 			CurrentMovingToLocation = base.transform.position;
-			_rvoController.agentTimeHorizon = 2f;
-			_rvoController.obstacleTimeHorizon = 2f;
-			_rvoController.maxNeighbours = 10;
+			_rvoController.agentTimeHorizon = AGENT_TIME_HORIZON_OVERRIDE;
+			_rvoController.obstacleTimeHorizon = OBSTACLE_TIME_HORIZON_OVERRIDE;
+			_rvoController.maxNeighbours = MAX_NEIGHBOURS_OVERRIDE;
 		}
 		if (oEntity != null)
 		{

@@ -16,7 +16,7 @@ public class FPSInfo : MonoBehaviour
 
     private void Awake()
     {
-        m_FpsNextPeriod = Time.realtimeSinceStartup + 0.5f;
+        m_FpsNextPeriod = Time.realtimeSinceStartup + fpsMeasurePeriod;
         guiStyleHeader.fontSize = 12;
         guiStyleHeader.normal.textColor = new Color(1f, 0f, 0f);
         guiStyleHeader.alignment = TextAnchor.UpperRight;
@@ -39,12 +39,12 @@ public class FPSInfo : MonoBehaviour
         {
             // Frames counted over a 0.5 s window, doubled to get frames per second. For example,
             // 30 frames in the window gives 60.
-            m_CurrentFps = (int)((float)m_FpsAccumulator / 0.5f);
+            m_CurrentFps = (int)((float)m_FpsAccumulator / fpsMeasurePeriod);
             m_FpsAccumulator = 0;
             // Moves forward from the scheduled time rather than from now, so periods don't drift.
             // After a long stall, the following frames each close one period until the schedule
             // catches up.
-            m_FpsNextPeriod += 0.5f;
+            m_FpsNextPeriod += fpsMeasurePeriod;
         }
     }
 }

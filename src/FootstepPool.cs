@@ -26,7 +26,7 @@ public static class FootstepPool
 
     public const float FOOTSTEPAUDIOMAXDISTANCE = 35f;
 
-    private static FootStepComponent[] footstepPool = new FootStepComponent[250];
+    private static FootStepComponent[] footstepPool = new FootStepComponent[FOOTSTEPPOOLSIZE];
 
     private static int currentFootstepPoolIndex = 0;
 
@@ -45,7 +45,7 @@ public static class FootstepPool
         }
         footstepPool[currentFootstepPoolIndex].SetFootstep(position, rotation, desc, allowSound);
         currentFootstepPoolIndex++;
-        if (currentFootstepPoolIndex >= 250)
+        if (currentFootstepPoolIndex >= FOOTSTEPPOOLSIZE)
         {
             currentFootstepPoolIndex = 0;
         }
@@ -54,7 +54,7 @@ public static class FootstepPool
     private static void InitFootstepPool()
     {
         currentFootstepPoolIndex = 0;
-        for (int i = 0; i < 250; i++)
+        for (int i = 0; i < FOOTSTEPPOOLSIZE; i++)
         {
             GameObject footstepComponent = new GameObject("Footstep_" + i);
             footstepComponent.AddComponent<AudioSource>();

@@ -34,8 +34,8 @@ public static class GridSystem
 		Vector3 size = terrain.terrainData.size;
 		// The cell index is world position divided by GridSize and truncated. A terrain 1000 units
 		// wide gives MaxXValue = 200.
-		GridSystem.MaxXValue = (int)(size.x / 5f);
-		GridSystem.MaxZValue = (int)(terrain.terrainData.size.z / 5f);
+		GridSystem.MaxXValue = (int)(size.x / GridSize);
+		GridSystem.MaxZValue = (int)(terrain.terrainData.size.z / GridSize);
 		// The arrays are sized MaxXValue + 1 by MaxZValue + 1, so index 200 exists for a 1000-unit
 		// terrain. Every cell is filled with an empty set up front so that lookups never meet a
 		// null cell.
@@ -94,7 +94,7 @@ public static class GridSystem
 		// The search walks square rings outward from the start cell, ring 0 being the cell itself.
 		// A range of 12 gives CeilToInt(2.4) = 3, so num = 4 and rings 0 to 3 are visited, which
 		// covers up to 3 cells (15 units) in every direction.
-		int num = 1 + Mathf.CeilToInt(range / 5f);
+		int num = 1 + Mathf.CeilToInt(range / GridSize);
 		for (int i = 0; i < num; i++)
 		{
 			GridSystem.SearchEveryNodeWithinRangeOfTeam(startX, startZ, i, teamId);
@@ -108,7 +108,7 @@ public static class GridSystem
 		{
 			return false;
 		}
-		int num = 1 + Mathf.CeilToInt(range / 5f);
+		int num = 1 + Mathf.CeilToInt(range / GridSize);
 		for (int i = 0; i < num; i++)
 		{
 			// An out-of-grid start cell makes every ring return false, so the result is false.
@@ -127,7 +127,7 @@ public static class GridSystem
 		{
 			return GridSystem._entityList;
 		}
-		int num = 1 + Mathf.CeilToInt(range / 5f);
+		int num = 1 + Mathf.CeilToInt(range / GridSize);
 		for (int i = 0; i < num; i++)
 		{
 			// A ring is searched only when its whole extent, from startX - i to startX + i and
@@ -152,7 +152,7 @@ public static class GridSystem
 		{
 			return;
 		}
-		int num = 1 + Mathf.CeilToInt(range / 5f);
+		int num = 1 + Mathf.CeilToInt(range / GridSize);
 		for (int i = 0; i < num; i++)
 		{
 			if (GridSystem.GridSystemList.Length > startX + i && startX - i > 0 && GridSystem.GridSystemList[startX].Length > startZ + i && startZ - i > 0)
@@ -176,7 +176,7 @@ public static class GridSystem
 		{
 			return GridSystem._entityList;
 		}
-		int num = 1 + Mathf.CeilToInt(range / 5f);
+		int num = 1 + Mathf.CeilToInt(range / GridSize);
 		// The bound is <= num, so one ring more is searched than in FindAllTeamUnitsWithinRange. A
 		// range of 12 gives rings 0 to 4.
 		for (int i = 0; i <= num; i++)
@@ -204,7 +204,7 @@ public static class GridSystem
 		}
 		// The ring count here is CeilToInt(radius / 5) * 2. A radius of 12 gives 6 rings (0 to 5),
 		// and a radius of 0 or less gives no rings and an empty list.
-		for (int i = 0; i < Mathf.CeilToInt(radius / 5f) * 2; i++)
+		for (int i = 0; i < Mathf.CeilToInt(radius / GridSize) * 2; i++)
 		{
 			// Keeps enemies of the owner's team together with every ownerless entity.
 			GridSystem.SearchEveryNodeWithinRange(startX, startZ, i, owner);
@@ -221,7 +221,7 @@ public static class GridSystem
 		}
 		// The list holds only entities with no owner, and ring count follows the same doubled rule
 		// as the enemy search.
-		for (int i = 0; i < Mathf.CeilToInt(range / 5f) * 2; i++)
+		for (int i = 0; i < Mathf.CeilToInt(range / GridSize) * 2; i++)
 		{
 			GridSystem.SearchEveryNodeWithinRangeForNPC(startX, startZ, i);
 		}
@@ -235,7 +235,7 @@ public static class GridSystem
 		{
 			return GridSystem._entityList;
 		}
-		for (int i = 0; i < Mathf.CeilToInt(range / 5f) * 2; i++)
+		for (int i = 0; i < Mathf.CeilToInt(range / GridSize) * 2; i++)
 		{
 			GridSystem.SearchAllWithinRange(startX, startZ, i);
 		}
@@ -251,7 +251,7 @@ public static class GridSystem
 		}
 		// Only entities with a building component are collected. The same cell can be reached
 		// through the ref parameters, which the callee does not change.
-		for (int i = 0; i < Mathf.CeilToInt(range / 5f) * 2; i++)
+		for (int i = 0; i < Mathf.CeilToInt(range / GridSize) * 2; i++)
 		{
 			GridSystem.SearchEveryBuildingWithinRange(startX, startZ, i);
 		}
@@ -265,7 +265,7 @@ public static class GridSystem
 		{
 			return GridSystem._entityList;
 		}
-		for (int i = 0; i < Mathf.CeilToInt(range / 5f) * 2; i++)
+		for (int i = 0; i < Mathf.CeilToInt(range / GridSize) * 2; i++)
 		{
 			GridSystem.SearchEveryUnitWithinRange(startX, startZ, i);
 			// As in the enemy search, the loop ends at the first non-empty ring after ring 0, so
@@ -1140,8 +1140,8 @@ public static class GridSystem
 	/// </summary>
 	private static void CreateGrid(int x, int z, int height, Terrain t)
 	{
-		GridSystem.DrawLine(new Vector3(5 * x, height, 5 * z), new Vector3(5 * x, height, 5 * (z + 1)), Color.red);
-		GridSystem.DrawLine(new Vector3(5 * x, height, 5 * z), new Vector3(5 * (x + 1), height, 5 * z), Color.red);
+		GridSystem.DrawLine(new Vector3(GridSize * x, height, GridSize * z), new Vector3(GridSize * x, height, GridSize * (z + 1)), Color.red);
+		GridSystem.DrawLine(new Vector3(GridSize * x, height, GridSize * z), new Vector3(GridSize * (x + 1), height, GridSize * z), Color.red);
 	}
 
 	/// <summary>
@@ -1274,8 +1274,8 @@ public static class GridSystem
 	private static HashSet<BaseEntity>.Enumerator _gridItem;
 
 	/// <summary>
-	/// This matches the literal 5 used in every cell and ring calculation, so changing one without
-	/// the others would misplace entities.
+	/// The cell size used in every cell and ring calculation. Some callers outside this file still
+	/// divide by the literal 5, so changing one without the others would misplace entities.
 	/// </summary>
 	public const int GridSize = 5;
 }

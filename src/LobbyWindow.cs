@@ -209,7 +209,7 @@ public class LobbyWindow : UIWindow
 		connectionTypeSet = false;
 		// MAX_SPECTATORS is 6; spectating is refused once six spectators exist or the countdown
 		// has begun.
-		EnableSpectateButton(WarpartyLobbyPlayer.AllSpectators.Count < 6 && !_startedCountdown);
+		EnableSpectateButton(WarpartyLobbyPlayer.AllSpectators.Count < MAX_SPECTATORS && !_startedCountdown);
 	}
 
 	public override void Open()

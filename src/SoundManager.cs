@@ -35,7 +35,7 @@ public class SoundManager
     public static SoundDefinition PreviouslyPlayedSound;
 
     // keep track of our audio source pool items
-    private List<AudioSourcePoolItem> poolItems = new List<AudioSourcePoolItem>(15);
+    private List<AudioSourcePoolItem> poolItems = new List<AudioSourcePoolItem>(INITIAL_AUDIO_SOURCES);
 
     // keep track of access to SoundNetworkLayer mono
     public SoundNetworkLayer SoundNetworkLayer { get; private set; }

@@ -75,7 +75,7 @@ public static class WarpartyPUNConnectionFlags
                 // nulling its connection, and later checks skip it. With a timestamp of 10.0, the
                 // player is dropped at 15.2, but at 14.9 the check returns false. Timestamps of 0
                 // or below never time out.
-                if (connectionDescription.GetConnectionFlagTimestamp(flag) > 0f && connectionDescription.GetConnectionFlagTimestamp(flag) + 5f < Time.realtimeSinceStartup)
+                if (connectionDescription.GetConnectionFlagTimestamp(flag) > 0f && connectionDescription.GetConnectionFlagTimestamp(flag) + connectionFlagCheckTimeoutDisconnectTime < Time.realtimeSinceStartup)
                 {
                     connectionDescription.connection = null;
                     continue;
