@@ -46,7 +46,7 @@ public class Campfire : MonoBehaviour
 		// Applies the inspector value to lights and particles; called before the achievement list
 		// exists, so it only works because isActive is false or already equal here.
 		ChangeActiveState(isActive);
-		_achievementTriggers = Enumerable.ToList<CompleteAchievementTrigger>((IEnumerable<CompleteAchievementTrigger>)UnityEngine.Object.FindObjectsOfType<CompleteAchievementTrigger>());
+		_achievementTriggers = Enumerable.ToList<CompleteAchievementTrigger>(UnityEngine.Object.FindObjectsOfType<CompleteAchievementTrigger>());
 	}
 
 	private void OnDestroy()
@@ -62,7 +62,7 @@ public class Campfire : MonoBehaviour
 			return;
 		}
 		_checkActiveTimer += Time.deltaTime;
-		if (!(_checkActiveTimer < _checkActiveInterval) && (bool)(UnityEngine.Object)WarpartyPlayer.Local)
+		if (!(_checkActiveTimer < _checkActiveInterval) && (bool)WarpartyPlayer.Local)
 		{
 			// With no required unit types the fire lights on the first check, but the loop below
 			// still runs that frame.
@@ -98,7 +98,7 @@ public class Campfire : MonoBehaviour
 		{
 			foreach (CompleteAchievementTrigger achievementTrigger in _achievementTriggers)
 			{
-				if ((bool)(UnityEngine.Object)achievementTrigger && achievementTrigger.achievementToComplete == AchievementManager.AchievementId.CHAR_MISSION_1_ACHIEVEMENT)
+				if ((bool)achievementTrigger && achievementTrigger.achievementToComplete == AchievementManager.AchievementId.CHAR_MISSION_1_ACHIEVEMENT)
 				{
 					achievementTrigger.canComplete = false;
 				}
@@ -108,7 +108,7 @@ public class Campfire : MonoBehaviour
 		Light[] lights = _lights;
 		foreach (Light light in lights)
 		{
-			if ((bool)(UnityEngine.Object)light)
+			if ((bool)light)
 			{
 				light.enabled = on;
 			}

@@ -60,7 +60,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
   {
     base.Open();
     // Paired with RemoveCallbackTarget in Close; without it the callbacks below never fire.
-    PhotonNetwork.AddCallbackTarget((object) this);
+    PhotonNetwork.AddCallbackTarget(this);
     this.menuRoot = UIManager.Instance.ActivateMenu("LobbySearchQueue", true);
     this.loadingImage = UIManager.Instance.FindImage(this.menuRoot.transform, "LoadingSign");
     this.GameFoundText = UIManager.Instance.FindTextMeshProUGUI(this.menuRoot.transform, "GameFoundText");
@@ -72,12 +72,12 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
     this.SearchCounter.text = "00:00";
     this.cancelBtn = UIManager.Instance.FindButton(this.menuRoot.transform, "CancelButton");
     // Cancel clears the ranked flag before leaving, matching the Escape path in Update.
-    this.cancelBtn.onClick.AddListener((UnityAction) (() =>
+    this.cancelBtn.onClick.AddListener(() =>
     {
-      if ((bool) (UnityEngine.Object) PlayerProfileData.Instance)
+      if ((bool) PlayerProfileData.Instance)
         PlayerProfileData.Instance.rankedGame = false;
       this.OnBack();
-    }));
+    });
     this.cancelBtn.gameObject.SetActive(true);
     this._factsText = UIManager.Instance.FindTextMeshProUGUI(this.menuRoot.transform, "LoadingScreenFacts");
     if (this._dinoFacts != null)
@@ -91,15 +91,15 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
           this._dinoFacts.Add(str);
       }
     }
-    if ((UnityEngine.Object) this._factsText != (UnityEngine.Object) null)
+    if (this._factsText != null)
       this._factsText.StartCoroutine(this.SwitchFact());
   }
 
   public override void Close()
   {
     base.Close();
-    PhotonNetwork.RemoveCallbackTarget((object) this);
-    if ((UnityEngine.Object) this._factsText != (UnityEngine.Object) null)
+    PhotonNetwork.RemoveCallbackTarget(this);
+    if (this._factsText != null)
       this._factsText.StopCoroutine(this.SwitchFact());
     this.CleanMessages();
     // Clears the cancel listener so reopening the window does not stack handlers.
@@ -117,7 +117,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
         if ((double) Time.realtimeSinceStartup > (double) this.lastMatchesRequestTime + (double) LobbySearchQueue.requestInterval)
           this.lastMatchesRequestTime = Time.realtimeSinceStartup;
         this._timer += Time.deltaTime;
-        if ((bool) (UnityEngine.Object) this.SearchCounter)
+        if ((bool) this.SearchCounter)
         {
           // Formats the elapsed time as mm:ss with zero padding, e.g. 125.4 s gives "02:05" and
           // 673 s gives "11:13".
@@ -132,7 +132,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
         }
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-          if ((bool) (UnityEngine.Object) PlayerProfileData.Instance)
+          if ((bool) PlayerProfileData.Instance)
             PlayerProfileData.Instance.rankedGame = false;
           this.OnBack();
         }
@@ -165,7 +165,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
     if (PhotonNetwork.CurrentRoom == null)
     {
       PhotonNetwork.Disconnect();
-      GameState.ChangeGameState((GameState) new MainMenuGameState());
+      GameState.ChangeGameState(new MainMenuGameState());
       WindowManager.Instance.OpenWindow((UIWindow) new MainMenuWindow());
       MainMenuWindow.instance.ShowSubCategory(MainMenuWindow.SubCategory.MultiPlayer);
     }
@@ -176,7 +176,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
   private void CleanMessages()
   {
     foreach (GameObject cacheMessage in this.cacheMessages)
-      UnityEngine.Object.Destroy((UnityEngine.Object) cacheMessage);
+      UnityEngine.Object.Destroy(cacheMessage);
     this.cacheMessages.Clear();
   }
 
@@ -184,7 +184,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
   {
     // Prefixes the local time, e.g. "[12:30:05 PM text]" wrapped in a color tag.
     message = DateTime.Now.ToLongTimeString() + " " + message;
-    return string.Format("<color=#{0}>[{1}]</color>", (object) hexColor, (object) message);
+    return string.Format("<color=#{0}>[{1}]</color>", hexColor, message);
   }
 
   private IEnumerator SwitchFact()
@@ -194,12 +194,12 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
       // With no facts loaded, it waits a frame and checks again instead of indexing an empty list.
       if (this._dinoFacts.Count <= 0)
       {
-        yield return (object) null;
+        yield return null;
         continue;
       }
       this._factsText.text = this._dinoFacts[UnityEngine.Random.Range(0, this._dinoFacts.Count)];
       // Each fact stays visible for _skipTime seconds, 15 by default.
-      yield return (object) new WaitForSeconds((float) this._skipTime);
+      yield return new WaitForSeconds((float) this._skipTime);
     }
   }
 
@@ -218,7 +218,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
     if (cause == DisconnectCause.DisconnectByClientLogic)
       return;
     this.state = LobbySearchQueue.State.IDLE;
-    if ((bool) (UnityEngine.Object) PlayerProfileData.Instance)
+    if ((bool) PlayerProfileData.Instance)
       PlayerProfileData.Instance.rankedGame = false;
     this.GameFoundText.gameObject.SetActive(false);
     this.SearchCounter.gameObject.SetActive(true);
@@ -248,7 +248,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
   public void OnCreateRoomFailed(short returnCode, string message)
   {
     this.state = LobbySearchQueue.State.IDLE;
-    if ((bool) (UnityEngine.Object) PlayerProfileData.Instance)
+    if ((bool) PlayerProfileData.Instance)
       PlayerProfileData.Instance.rankedGame = false;
     this.GameFoundText.gameObject.SetActive(false);
     this.SearchCounter.gameObject.SetActive(true);
@@ -266,7 +266,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
 
   public void OnJoinRandomFailed(short returnCode, string message)
   {
-    Debug.LogError((object) ("We failed to join room; code:" + (object) returnCode + " errmsg: " + message));
+    Debug.LogError("We failed to join room; code:" + returnCode + " errmsg: " + message);
     // If no random room can be joined, one is created and the client waits in it for an opponent.
     WarpartyPUNRoomManager.CreateRoom(WarpartyPUNRoomManager.PUNRoomType.RT_Headless);
   }
@@ -286,7 +286,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
     this.SearchingText.gameObject.SetActive(false);
     // Cancel is hidden because OnBack refuses to leave while JOINING.
     this.cancelBtn.gameObject.SetActive(false);
-    if (!(bool) (UnityEngine.Object) PlayerProfileData.Instance)
+    if (!(bool) PlayerProfileData.Instance)
       return;
     PlayerProfileData.Instance.rankedGame = true;
   }
@@ -300,7 +300,7 @@ public class LobbySearchQueue : UIWindow, IConnectionCallbacks, IMatchmakingCall
     this.GameFoundText.gameObject.SetActive(false);
     this.SearchCounter.gameObject.SetActive(true);
     this.SearchingText.gameObject.SetActive(true);
-    if (!(bool) (UnityEngine.Object) PlayerProfileData.Instance)
+    if (!(bool) PlayerProfileData.Instance)
       return;
     PlayerProfileData.Instance.rankedGame = false;
   }

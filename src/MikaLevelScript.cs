@@ -22,10 +22,10 @@ public class MikaLevelScript : MonoBehaviour
 	private void Update()
 	{
 		// Fires once, the first frame the protector's health falls below the threshold.
-		if (!triggered && (UnityEngine.Object)health != (UnityEngine.Object)null && health.GetHealth() < healthToTrigger)
+		if (!triggered && health != null && health.GetHealth() < healthToTrigger)
 		{
 			triggered = true;
-			if ((UnityEngine.Object)actionTrigger != (UnityEngine.Object)null)
+			if (actionTrigger != null)
 			{
 				actionTrigger.ExecuteAction();
 			}
@@ -34,7 +34,7 @@ public class MikaLevelScript : MonoBehaviour
 
 	private IEnumerator WaitForMika()
 	{
-		while ((UnityEngine.Object)Mika == (UnityEngine.Object)null)
+		while (Mika == null)
 		{
 			// The lookup name must match the spawned clone exactly, including the "(Clone)"
 			// suffix.
