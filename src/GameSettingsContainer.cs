@@ -56,9 +56,11 @@ public class GameSettingsContainer
                         blockEnded = false;
                         // The inner loop ends on the next node named "Stats", which is the closing
                         // tag of the block; a stat element with that name would also end it early.
+                        // Only start tags are read as stat elements, so whitespace and a stat
+                        // element's own closing tag are passed over.
                         while (!blockEnded && reader.Read())
                         {
-                            switch (reader.Name)
+                            switch (reader.NodeType == XmlNodeType.Element || reader.Name == "Stats" ? reader.Name : string.Empty)
                             {
                                 case ("EntityStatList"):
                                     {
@@ -137,14 +139,14 @@ public class GameSettingsContainer
                         blockEnded = false;
                         while (!blockEnded && reader.Read())
                         {
-                            // The closing "Settings" tag ends the loop; every other node,
-                            // including whitespace and end tags, is treated as a component
-                            // element.
+                            // The closing "Settings" tag ends the loop; every other start tag
+                            // is a component element, and whitespace and other end tags are
+                            // passed over.
                             if (reader.Name == "Settings")
                             {
                                 blockEnded = true;
                             }
-                            else
+                            else if (reader.NodeType == XmlNodeType.Element)
                             {
                                 EntitySettingsDataObject dataObject = new EntitySettingsDataObject();
                                 dataObject.sUniqueComponentID = reader.Name;

@@ -90,4 +90,18 @@ public class J27EntitySettingsFileTests
 			Engine.OnPreUpdate -= place;
 		}
 	}
+
+	[Fact]
+	public void XmlBlockWithWhitespaceAndClosingTagsKeepsItsValues()
+	{
+		// An entity block as an editor writes it: indented, with separate closing tags.
+		const string xml = "<?xml version=\"1.0\"?><Entities><Unit>\n <Stats>\n  <EntityStatList fMovementSpeed=\"1\" fVisionRange=\"2\"></EntityStatList>\n </Stats>\n"
+			+ " <Settings>\n  <EntityHealthComponent MaxHealth=\"345\"></EntityHealthComponent>\n </Settings>\n</Unit></Entities>";
+		GameSettingsContainer read = new GameSettingsContainer();
+		read.ReadEntityFromXML(System.Xml.XmlReader.Create(new StringReader(xml)));
+		GameSettingsContainer.EntityBaseSettings unit = read.aEntitySettings["Unit"];
+		Assert.Equal(2f, ((GenericStatboost<EntityStatList>)unit.oStatboostCollection[typeof(EntityStatList)]).Statlist.VisionRange);
+		Assert.Equal(new[] { "EntityHealthComponent" }, unit.oComponentSettings.Keys.ToArray());
+		Assert.Equal("345", unit.oComponentSettings["EntityHealthComponent"].oSettingsCollection["MaxHealth"]);
+	}
 }
