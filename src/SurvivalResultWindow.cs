@@ -69,6 +69,10 @@ public class SurvivalResultWindow : UIWindow
         {
             scoreText.text = $"{score}";
         }
+        // The reached wave is the run's leaderboard score (the best one is kept by SaveSurvivalScore).
+        // The refresh begins before WaitForRankLoad starts, so its wait sees the refreshing flag.
+        SurvivalPlayerProfileData.Instance.SaveSurvivalScore(reachedWave);
+        SurvivalPlayerProfileData.Instance.RefreshSurvivalScoreBoard();
         var pic = UIManager.Instance.FindImage(panel, "ProfilePicture");
         if (pic)
         {
@@ -77,9 +81,6 @@ public class SurvivalResultWindow : UIWindow
             LevelCoroutineHelper.BeginCoroutine(TryToGetSteamPicture(pic, 10,  Steamworks.SteamUser.GetSteamID()));
             LevelCoroutineHelper.BeginCoroutine(WaitForRankLoad());
         }
-        // The reached wave is the run's leaderboard score (the best one is kept by SaveSurvivalScore).
-        SurvivalPlayerProfileData.Instance.SaveSurvivalScore(reachedWave);
-        SurvivalPlayerProfileData.Instance.RefreshSurvivalScoreBoard();
     }
 
     private IEnumerator WaitForRankLoad()

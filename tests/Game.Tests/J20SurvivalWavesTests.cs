@@ -82,6 +82,8 @@ public class J20SurvivalWavesTests
 			Assert.Equal(waves.ToString(), results.GetComponentsInChildren<Text>(true).First(t => t.name == "ReachedWaveText").text);
 			Assert.Equal(ai.GetFinalScore().ToString(), results.GetComponentsInChildren<Text>(true).First(t => t.name == "ScoreText").text);
 			Assert.True(Engine.StepUntil(() => SteamSim.GetLeaderboardScore("SurvivalLeaderboard", SteamSim.LocalUserId) == waves, 300), "the reached wave was not uploaded");
+			// The rank badge follows the refreshed standings, where this run is the only entry: the top tier.
+			Assert.True(Engine.StepUntil(() => results.Find("Panels/GONSTEEL").gameObject.activeSelf, 300), "the rank badge does not show the refreshed rank");
 		}
 		finally
 		{
