@@ -232,13 +232,11 @@ public class EndGameStatsManager : WarpartyNetworkBehaviour
             _supplyCappedCount += Time.time - _lastTimeCapped;
         }
 
-        // Runs only when the state changes, and only when this instance is not also a client.
+        // Runs only when the state changes; the RPC reaches the other clients, and this instance
+        // too where it is also a client, which then sets the same values.
         if (isServer && _supplyCapped != supplyCapped)
         {
-            if (!isClient)
-            {
-                RPC("PUNRpcSetSupplyCapped", supplyCapped, _supplyCappedCount);
-            }
+            RPC("PUNRpcSetSupplyCapped", supplyCapped, _supplyCappedCount);
         }
         _supplyCapped = supplyCapped;
     }

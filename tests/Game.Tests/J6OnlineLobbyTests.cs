@@ -88,6 +88,10 @@ public class J6OnlineLobbyTests
 			Assert.True(Engine.StepUntil(() => other.oSpawnpoint != null && WarpartyPlayer.Local.oSpawnpoint != null, 600), "no bases");
 			Assert.Equal(1, other.spawnLocationIndex);
 			Assert.NotEqual(other.oSpawnpoint, WarpartyPlayer.Local.oSpawnpoint);
+			// The host's end-game stats reach the other player's client: its supply cap state.
+			HumanPlayer host = (HumanPlayer)WarpartyPlayer.Local;
+			host.EndGameStatsManager.SetSupplyCapped(true);
+			Assert.True(Engine.StepUntil(() => PhotonSim.Received(remote).Any(m => m.Method == "PUNRpcSetSupplyCapped" && m.ViewID == host.photonView.ViewID), 5), "the supply cap state was not sent");
 		});
 	}
 
