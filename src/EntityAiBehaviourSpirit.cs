@@ -40,6 +40,9 @@ public class EntityAiBehaviourSpirit : EntityAiBehaviour
                 if(oHealingTarget != null)
                 {
                     transform.LookAt(oHealingTarget.transform.position);
+                    // The heal lands on the animation's action event, which restarts the timer.
+                    // Forced past the animator's swap delay, as it is asked once per timer run.
+                    oEntity.AnimatorHandler.SetAnimatorState(EntityAnimatorEventHandler.EAnimatorState.EAS_Interacting, iAnimationActionID, true);
                 }
                 else
                 {
@@ -81,6 +84,8 @@ public class EntityAiBehaviourSpirit : EntityAiBehaviour
             oHealingTarget = null;
         }
 
+        // Back to neutral so the heal animation plays once per timer run, not on a loop.
+        oEntity.AnimatorHandler.SetAnimatorState(EntityAnimatorEventHandler.EAnimatorState.EAS_Neutral, 0, true);
         fTimer = 0;
     }
 }

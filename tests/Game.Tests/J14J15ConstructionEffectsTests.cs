@@ -160,6 +160,32 @@ public class J14J15ConstructionEffectsTests
 	}
 
 	[Fact]
+	public void SpiritHealsAWoundedAllyNearItOnItsHealAnimation()
+	{
+		using (var s = new SkirmishSession())
+		{
+			// No effect manager stands in this map; it is made as HumanPlayer.OnStartServer makes it.
+			WarpartyPUNUtility.PUNInstantiate("Prefabs/Managers/FxManager", 0, null);
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			BaseEntity spirit = s.Spawn(s.Human, "Warrior", home + new Vector3(8, 0, 0));
+			Object.DestroyImmediate(spirit.GetComponent<EntityAiBehaviourWarparty>());
+			EntityAiBehaviourSpirit ai = spirit.gameObject.AddComponent<EntityAiBehaviourSpirit>();
+			ai.fHealingRange = 10f;
+			ai.fTimeBetweenHeals = 1f;
+			ai.fHealingAmount = 20f;
+			ai.ServerPostOwnershipInit();
+			BaseEntity ally = s.Spawn(s.Human, "Warrior", home + new Vector3(10, 0, 0));
+			float wounded = ally.HealthComponent.GetMaxHealth() - 50f;
+			ally.HealthComponent.SetHealth(wounded);
+
+			// When its timer runs out the spirit plays its heal; the heal lands on the animation's event.
+			Assert.True(Engine.StepUntil(() => ally.HealthComponent.GetHealth() > wounded, (int)(4f / Engine.FrameTime)), "the spirit did not heal the wounded ally");
+			Assert.Equal(wounded + 20f, ally.HealthComponent.GetHealth());
+			Assert.Equal(EntityAnimatorEventHandler.EAnimatorState.EAS_Neutral, spirit.AnimatorHandler.eCurrentAnimatorState);
+		}
+	}
+
+	[Fact]
 	public void UnitAbilityAimedAtAnEnemyDamagesItAndCoolsDown()
 	{
 		using (var s = new SkirmishSession())
