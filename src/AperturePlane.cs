@@ -68,9 +68,9 @@ public class AperturePlane : MonoBehaviour
             transform.position = oFollowTarget.transform.position - new Vector3( 0, WarpartyPlayer.Local.oRenderingManager.iMinimapIconHeight, 0 );
         }
 
-        // A zero target or zero start range disables the ease; the ease ends once the smoothing
-        // time has passed.
-        if( fTargetVisionRange > 0 && fVisionRangeOnLastAdjust > 0 && fTimeSinceLastAdjust < WarpartySettings.fVisionSmoothingTime )
+        // Only a plane with no range set at all (zero start and target) skips the ease; the ease
+        // ends once the smoothing time has passed.
+        if( ( fTargetVisionRange > 0 || fVisionRangeOnLastAdjust > 0 ) && fTimeSinceLastAdjust < WarpartySettings.fVisionSmoothingTime )
         {
             fTimeSinceLastAdjust += Time.deltaTime;
             // Linear ease; e.g. from 10 to 20 with a 1 s smoothing time, 0.25 s in gives 12.5.

@@ -169,6 +169,13 @@ public class J21J22J23MinimapSoundFogTests
 			Engine.Step(30);
 			Assert.True(foe.bIsVisible, "an enemy far away is hidden with full vision");
 			Assert.All(s.Entities(s.Enemy), e => Assert.True(e.bIsVisible, e.name + " is hidden"));
+
+			// A new aperture given an eased range opens from nothing up to that range.
+			AperturePlane plane = new GameObject("Aperture").AddComponent<AperturePlane>();
+			plane.SetFollowTarget(foe.transform);
+			plane.SetRange(20f, true);
+			Engine.Step((int)(2f * Data.LocalGameSettings.fVisionSmoothingTime / Engine.FrameTime) + 2);
+			Assert.Equal(20f, plane.fCurrentActualVisionRange);
 		}
 	}
 }
