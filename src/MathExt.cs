@@ -512,7 +512,7 @@ public static class MathExt {
 	 * Time is assumed to be quantized by \a deltaTime - which is as it is in games.
 	 */
 	public static Vector2 GravityEffect (Vector2 gravity, float steps, float deltaTime) {
-		// Example: 3 steps, dt 0.1 and g = (0, -10) give (0, -0.3).
-		return deltaTime*deltaTime * (steps + 1) * steps * 0.25f * gravity;
+		// Example: 3 steps, dt 0.1 and g = (0, -10) give (0, -0.6).
+		return deltaTime*deltaTime * (steps + 1) * steps * 0.5f * gravity;
 	}
 }
