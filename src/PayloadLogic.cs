@@ -80,6 +80,8 @@ public class PayloadLogic:WarpartyNetworkBehaviour
         {
             this.transform.position = currentPosition;
             _currentWayPointPosition = 0;
+            _lerp = 0;
+            _originalReturnPosition = currentPosition;
             foreach (WayPointsPerTeam wayPoints in TeamWayPoints)
             {
                 if (wayPoints.TeamId == teamId)
@@ -173,10 +175,13 @@ public class PayloadLogic:WarpartyNetworkBehaviour
             {
                 case PayLoadState.PLS_Capturing:
 
-                    // Waypoints are picked, and clients told, once per owner change.
+                    // Waypoints are picked, and clients told, once per owner change; like the
+                    // clients, the path starts again from its first waypoint.
                     if (_wayPoints == null || _currentTeamOwner != _prevTeamOwner)
                     {
                         _prevTeamOwner = _currentTeamOwner;
+                        _currentWayPointPosition = 0;
+                        _lerp = 0;
                         this.RpcMoveToPosition(_currentTeamOwner, this.transform.position);
                         foreach (WayPointsPerTeam wayPoints in TeamWayPoints)
                         {
