@@ -340,7 +340,7 @@ public class StatModificationUpgrade : BaseUpgrade
     /// <summary>
     /// The Sage variant reads gather stats from the wisp behaviour, and the other variant reads
     /// them from the villager behaviour. Both expect food and crystal storage components on the
-    /// entity. A missing food store is logged before it is used.
+    /// entity. An entity missing either store or that behaviour is logged and left unchanged.
     /// </summary>
     private void UpdateInteractionStats(EntityHealthComponent entity, SGenericStatboostBaseInteraction interactionBoost)
     {
@@ -350,9 +350,10 @@ public class StatModificationUpgrade : BaseUpgrade
             var crystal = entity.GetComponent<EntityCrystalStorageComponent>();
             var worker = entity.GetComponent<EntityAIBehaviourVillager>();
 
-            if (food == null)
+            if (food == null || crystal == null || worker == null)
             {
                 Debug.Log(gameObject.name + " : " + entity.FullNetworkedName);
+                return;
             }
 
             if (interactionBoost.StatboostType == EStatboostType.type_Additive)
@@ -389,9 +390,10 @@ public class StatModificationUpgrade : BaseUpgrade
             var crystal = entity.GetComponent<EntityCrystalStorageComponent>();
             var worker = entity.GetComponent<EntityAiBehaviourWisp>();
 
-            if (food == null)
+            if (food == null || crystal == null || worker == null)
             {
                 Debug.Log(gameObject.name + " : " + entity.FullNetworkedName);
+                return;
             }
 
             if (interactionBoost.StatboostType == EStatboostType.type_Additive)

@@ -115,6 +115,39 @@ public class J14J15ConstructionEffectsTests
 		}
 	}
 
+	/// <summary>A stat upgrade object as a research spawns it, with gather power and speed boosts for villagers and caravans.</summary>
+	static void SpawnGatherUpgrade(WarpartyPlayer owner, bool sage)
+	{
+		StatModificationUpgrade up = WarpartyPUNUtility.PUNInstantiate(Resources.Load<GameObject>("Prefabs/Upgrades/Hardened Hides")).GetComponent<StatModificationUpgrade>();
+		UnitEntityType both = UnitEntityType.ET_Villager | UnitEntityType.ET_Caravan;
+		up.IsSageUpgrade = sage;
+		up.StatCollection = new StatboostCollectionBase
+		{
+			InteractionStatboost = new SGenericStatboostBaseInteraction { UnitType = both, Statlist = new InteractionStatList { Power = 1 } },
+			EntityStatboost = new SGenericStatboostBaseEntity { UnitType = both, Statlist = new EntityStatList { MovementSpeed = 1 } },
+		};
+		up.SetOwner(owner);
+		Engine.Step(3);
+	}
+
+	[Fact]
+	public void GatherUpgradeLeavesEntitiesWithoutStoresAndStillUpgradesTheRest()
+	{
+		using (var s = new SkirmishSession())
+		{
+			// The caravan has no food store; a Sage upgrade finds no wisp on a villager. Neither stops the upgrade.
+			BaseEntity caravan = s.Spawn(s.Human, "Caravan", s.Human.oSpawnpoint.transform.position + new Vector3(8, 0, 0));
+			BaseEntity villager = s.Entities(s.Human).First(e => e.UnitEntityType == UnitEntityType.ET_Villager);
+			float caravanSpeed = caravan.MovementSpeed, villagerSpeed = villager.MovementSpeed;
+			byte power = villager.GetComponent<EntityFoodStorageComponent>().Power;
+			SpawnGatherUpgrade(s.Human, false);
+			Assert.Equal(power + 1, villager.GetComponent<EntityFoodStorageComponent>().Power);
+			Assert.Equal(caravanSpeed + 1, caravan.MovementSpeed);
+			SpawnGatherUpgrade(s.Human, true);
+			Assert.Equal(villagerSpeed + 2, villager.MovementSpeed);
+		}
+	}
+
 	static int Stacks(EntityEffect e) => (byte)typeof(EntityEffect).GetField("m_iStacks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e);
 
 	[Fact]
