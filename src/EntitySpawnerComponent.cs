@@ -111,15 +111,15 @@ public class EntitySpawnerComponent : BaseEntityComponent
 		{
 			return;
 		}
-		if (component != null)
-		{
-			// The cost is taken before the population check, so a spawn refused for population
-			// still uses the resource.
-			component.ChangeResourceAmount(-this.iResourceCostPerSpawn);
-		}
 		if (this.GetOwner() != null && !this.GetOwner().oPopManager.HasRoomInPopulation(unitPrefab.iUnitcost))
 		{
 			return;
+		}
+		if (component != null)
+		{
+			// The cost is taken after the population check, so a spawn refused for population
+			// keeps the resource.
+			component.ChangeResourceAmount(-this.iResourceCostPerSpawn);
 		}
 		// Only Y of the quaternion is random and it is not normalised, so the result is a Y-axis
 		// turn whose angle is not uniform.

@@ -7,12 +7,40 @@ using UnityStandIn;
 using Xunit;
 
 /// <summary>
-/// J13 economy and J17 AI opponent: a medium AI that goes on past its first berry bush, in an AI
-/// skirmish started from the main menu (SkirmishSession).
+/// J13 economy and J17 AI opponent: a unit spawner at full population, and a medium AI that goes on
+/// past its first berry bush, each in an AI skirmish started from the main menu (SkirmishSession).
 /// </summary>
 public class J13J17EconomyAiTests
 {
 	static bool IsMilitary(BaseEntity e) => e.UnitEntityType != UnitEntityType.ET_Chieftain && e.UnitEntityType.CompareSourceToBitmask(UnitEntityType.ET_AllSpawnableMilitaryUnits);
+
+	[Fact]
+	public void OwnedSpawnerKeepsItsResourceWhileThePopulationIsFull()
+	{
+		using (var s = new SkirmishSession())
+		{
+			Vector3 home = s.Human.oSpawnpoint.transform.position;
+			BaseEntity caravan = s.Spawn(s.Human, "Caravan", home + new Vector3(8, 0, 0));
+			EntityStorageComponent store = caravan.GetComponent<EntityStorageComponent>();
+			store.ChangeResourceAmount(5);
+			PlayerPopulationManagerComponent pop = s.Human.oPopManager;
+			for (int i = 0; i < 200 && pop.HasRoomInPopulation(1); i++)
+			{
+				s.Spawn(s.Human, "Warrior", home + new Vector3(10 + i % 10, 0, i / 10));
+				Engine.Step(30);
+			}
+			Assert.False(pop.HasRoomInPopulation(1));
+
+			// A spawner on the caravan paying one of its resource per warrior: with no room nothing comes out and nothing is paid.
+			EntitySpawnerComponent spawner = caravan.gameObject.AddComponent<EntitySpawnerComponent>();
+			spawner.unitsToSpawn.Add(Resources.Load<GameObject>("Prefabs/Entities/" + SkirmishSession.FactionFolder(s.Human) + "/" + SkirmishSession.FactionFolder(s.Human) + " Warrior").GetComponent<Entity_Unit>());
+			spawner.unitRespawnTime = 0.5f;
+			spawner.iResourceCostPerSpawn = 1;
+			Engine.Step((int)(2f / Engine.FrameTime));
+			Assert.Empty(spawner.aSpawnedUnits);
+			Assert.Equal(5, store.GetCurrentResource());
+		}
+	}
 
 	[Fact]
 	public void MediumAiGathersTrainsAndAttacksAfterItsFirstBerryBushIsEmpty()
