@@ -109,8 +109,9 @@ public class StatBoost
 	}
 
 	/// <summary>
-	/// Stacks sb2 onto sb1 by adding sb2's offset from neutral. Multiplicative example: 1.2 + 1.3
-	/// gives 1.2 + 0.3 = 1.5, so stacked percentages add rather than compound.
+	/// Stacks sb2 onto a copy of sb1 by adding sb2's offset from neutral, leaving sb1 untouched.
+	/// Multiplicative example: 1.2 + 1.3 gives 1.2 + 0.3 = 1.5, so stacked percentages add rather
+	/// than compound.
 	/// </summary>
 	public static StatBoost operator +(StatBoost sb1, StatBoost sb2)
 	{
@@ -124,9 +125,8 @@ public class StatBoost
 			Debug.LogError("Attempting to add " + sb2.eStatboostType + " to " + sb1.eStatboostType + ", this should not be possible");
 			return sb1;
 		}
-		// result is the same object as sb1, because StatBoost is a class. sb1 is changed in place
-		// and returned.
-		StatBoost result = sb1;
+		// result is a copy of sb1 with its type masks, so sb1 itself is not changed.
+		StatBoost result = (StatBoost)sb1.MemberwiseClone();
 		result.fAttackSpeed = sb1.fAttackSpeed + (sb2.fAttackSpeed - fNeutral);
 		result.fAttackDamage = sb1.fAttackDamage + (sb2.fAttackDamage - fNeutral);
 		result.fMovementSpeed = sb1.fMovementSpeed + (sb2.fMovementSpeed - fNeutral);
