@@ -359,6 +359,21 @@ public class CampaignDialog : MonoBehaviour
         fadingInOut = false;
         dialog.SetActive(false);
 
+        // A cutscene cut off here gives back the screen, camera, input, cursor and player UI that
+        // its stopped fades would have given back.
+        if (IsCutsceneDialog && _originalLocation)
+        {
+            StartCutsceneFading = false;
+            blackScreen.color = new Color(0f, 0f, 0f, 0f);
+            GameCamera.Instance.Disabled = false;
+            GameCamera.Instance.transform.position = _originalPosition;
+            GameCamera.Instance.transform.rotation = _originalRotation;
+            Cursor.visible = true;
+            InputController.Instance.AllowInput = true;
+            PlayerUI.Instance.ToggleVisibility(true);
+            CampaignObjectiveWindow.Instance.Show();
+        }
+
         if (CurrentlyPlayingDialog == this)
         {
             IsPlayingCutsceneDialog = false;
@@ -615,6 +630,8 @@ public class CampaignDialog : MonoBehaviour
                         CurrentlyPlayingDialog = null;
                         IsPlayingDialog = false;
                         StopAllCoroutines();
+                        // A fade stopped here cannot clear its flag, and FinishDialog would leave at once.
+                        StartCutsceneFading = false;
                         StartCoroutine(FinishDialog());
                         return;
                     }

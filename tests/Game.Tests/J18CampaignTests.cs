@@ -200,6 +200,46 @@ public class J18CampaignTests
 		finally { Shutdown(); }
 	}
 
+	static CampaignDialog NewDialog(bool cutscene, float duration)
+	{
+		GameObject go = new GameObject("TestDialog");
+		go.AddComponent<BoxCollider>();
+		CampaignDialog dialog = go.AddComponent<CampaignDialog>();
+		dialog.IsCutsceneDialog = cutscene;
+		dialog.CameraLocation = new List<CutsceneCameraPositions>();
+		dialog.DialogItems = new List<CampaignDialogItem> { new CampaignDialogItem { Speaker = SpeakerType.ST_MikaChieftain, Message = "CAMPAIGN_MIKA_1_DIALOG_RAIDERS", UsesDurationPerCharacter = false, Duration = duration, Delay = 0f } };
+		return dialog;
+	}
+
+	static bool ControlIsBack() =>
+		!CampaignDialog.IsPlayingCutsceneDialog && !CampaignDialog.IsFading && InputController.Instance.AllowInput && Cursor.visible && !GameCamera.Instance.Disabled;
+
+	[Fact]
+	public void CutsceneDialogsGiveControlBackWhenShortOrCutOff()
+	{
+		try
+		{
+			BootToMainMenu();
+			StartFirstMikaMissionFromMenu();
+			Assert.True(Engine.StepUntil(() => ObjectivesText().Contains("Reach the camp"), 300), "objectives: " + ObjectivesText());
+
+			// A cutscene whose only line is shorter than its opening fade still ends and gives control back.
+			NewDialog(true, 0.3f).TriggerDialog();
+			Assert.True(Engine.StepUntil(() => CampaignDialog.IsPlayingCutsceneDialog, 10));
+			Assert.True(Engine.StepUntil(ControlIsBack, 900), "the short cutscene kept control: fading " + CampaignDialog.IsFading + ", input " + InputController.Instance.AllowInput);
+
+			// A dialog started while a cutscene plays cuts it off, and the cutscene gives back the camera, input and cursor.
+			Vector3 cameraBefore = GameCamera.Instance.transform.position;
+			NewDialog(true, 30f).TriggerDialog();
+			Assert.True(Engine.StepUntil(() => GameCamera.Instance.Disabled && !CampaignDialog.IsFading, 900), "the long cutscene did not take the camera");
+			NewDialog(false, 2f).TriggerDialog();
+			Engine.Step(2);
+			Assert.True(ControlIsBack(), "the cut-off cutscene kept control: input " + InputController.Instance.AllowInput + ", camera disabled " + GameCamera.Instance.Disabled);
+			Assert.True((GameCamera.Instance.transform.position - cameraBefore).magnitude < 0.01f);
+		}
+		finally { Shutdown(); }
+	}
+
 	/// Back in the menu the won mission unlocks the next one; its button starts it.
 	static void StartSecondMikaMissionFromMenu()
 	{
