@@ -397,8 +397,11 @@ public class CampaignObjective : MonoBehaviour
 				PowerUI.PowerUsedNotification.AddListener(OnPowerUsed);
 				break;
 			// Both capture and loss events are subscribed, so the count can go up and down while
-			// shrines change hands.
+			// shrines change hands. Any earlier subscription is removed first, so each event reaches
+			// this objective once however many shrine items it activates.
 			case CampaignObjectiveItem.CompleteObjectiveType.CT_ShrineCapture:
+				ShrineCaptureLogic.NotifyWhenShrineIsCaptured.RemoveListener(ShrineCaptured);
+				ShrineCaptureLogic.NotifyWhenShrineIsLost.RemoveListener(ShrineLost);
 				ShrineCaptureLogic.NotifyWhenShrineIsCaptured.AddListener(ShrineCaptured);
 				ShrineCaptureLogic.NotifyWhenShrineIsLost.AddListener(ShrineLost);
 

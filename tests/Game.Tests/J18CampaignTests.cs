@@ -240,6 +240,34 @@ public class J18CampaignTests
 		finally { Shutdown(); }
 	}
 
+	[Fact]
+	public void AShrineCaptureCountsOnceForAnObjectiveWithTwoShrineItems()
+	{
+		try
+		{
+			BootToMainMenu();
+			StartFirstMikaMissionFromMenu();
+			Assert.True(Engine.StepUntil(() => ObjectivesText().Contains("Reach the camp"), 300), "objectives: " + ObjectivesText());
+			GameObject go = new GameObject("ShrineObjective");
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<AudioSource>();
+			CampaignObjective objective = go.AddComponent<CampaignObjective>();
+			foreach (int required in new[] { 2, 3 })
+			{
+				objective.CampaignObjectiveItemsList.Add(new CampaignObjectiveItem { ObjectiveRequirementToComplete = CampaignObjectiveItem.CompleteObjectiveType.CT_ShrineCapture,
+					EntityToTriggerObjective = CampaignObjectiveItem.UnitToTriggerObjective.UTO_Player, ShrinesRequiredToCapture = required, CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Inactive });
+			}
+			Engine.Step(2);
+			objective.SetObjectiveStateActive();
+			GameObject shrine = new GameObject("Shrine");
+			shrine.SetActive(false);
+			ShrineCaptureLogic.NotifyWhenShrineIsCaptured.Invoke(shrine.AddComponent<ShrineCaptureLogic>(), WarpartyPlayer.Local);
+			Assert.All(objective.CampaignObjectiveItemsList, item => Assert.Equal(1, item.CurrentAmount));
+			Assert.All(objective.CampaignObjectiveItemsList, item => Assert.Equal(CampaignObjectiveItem.ObjectiveState.OS_Active, item.CurrentObjectiveState));
+		}
+		finally { Shutdown(); }
+	}
+
 	/// Back in the menu the won mission unlocks the next one; its button starts it.
 	static void StartSecondMikaMissionFromMenu()
 	{
