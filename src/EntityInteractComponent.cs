@@ -66,11 +66,12 @@ public class EntityInteractComponent : BaseEntityComponent, IUnitTrigger
             return false;
         }
 
+        // Every interaction counts toward the maximum, with or without a level action or source.
+        iTimesTriggered++;
         // unit and tripwire actions tied to the component
         if (levelAction != null && source != null)
         {
             TriggeringUnit = source as Entity_Unit;
-            iTimesTriggered++;
             levelAction.DoAction(this);
         }
         // Custom events are invoked on every call, even with no level action or a null source.

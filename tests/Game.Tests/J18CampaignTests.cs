@@ -130,6 +130,13 @@ public class J18CampaignTests
 			Assert.DoesNotContain("Gather food", ObjectivesText());
 			// CampaignLevelSetup's start food
 			Assert.Equal(100, WarpartyPlayer.Local.oPlayerResources.iCurrentFood);
+			// An interactable with a limit of one and no level action is used up by one interaction.
+			GameObject gate = new GameObject("Gate");
+			gate.SetActive(false);
+			EntityInteractComponent interactable = gate.AddComponent<EntityInteractComponent>();
+			interactable.iMaxTimesTriggered = 1;
+			Assert.True(interactable.Interact(FirstOwned("Mika Settlement")));
+			Assert.False(interactable.IsInteractable(FirstOwned("Mika Settlement")), "the interaction limit was not reached");
 		}
 		finally { Shutdown(); }
 	}
