@@ -312,6 +312,17 @@ public class SteamConnect
 	public const string CLOUD_REGION = "CloudRegion";
 	public const string GAME_MODE = "GameMode";
 
+	/// <summary>
+	/// The lobby data holds this hash of the password under PASSWORD_KEY, never the password
+	/// itself; a joining client hashes what it typed the same way and compares. Salted with the
+	/// PUN room name, which the lobby data also holds and which the password guards.
+	/// </summary>
+	public static string HashLobbyPassword(string punRoomName, string password)
+	{
+		using (System.Security.Cryptography.Rfc2898DeriveBytes kdf = new System.Security.Cryptography.Rfc2898DeriveBytes(password, Encoding.UTF8.GetBytes(punRoomName), 100000, System.Security.Cryptography.HashAlgorithmName.SHA256))
+			return Convert.ToBase64String(kdf.GetBytes(32));
+	}
+
 	public class LobbyDescription
 	{
 		public CSteamID lobbyID = CSteamID.Nil;
@@ -528,7 +539,7 @@ public class SteamConnect
 			SetLobbyData(SteamConnect.PLAYER_SIZE, (int)LobbySettingsHook.MaxPlayerCount);
 			SetLobbyData(SteamConnect.CURRENT_PLAYERS_IN_LOBBY, WarpartyLobbyPlayer.All.Count);
 			SetLobbyData(SteamConnect.GAMENAME_KEY, UnityEngine.Application.productName);
-			SetLobbyData(SteamConnect.PASSWORD_KEY, LobbySettingsHook.Password);
+			SetLobbyData(SteamConnect.PASSWORD_KEY, HashLobbyPassword(WarpartyPUNRoomManager.CurrentRoomName, LobbySettingsHook.Password));
 			SetLobbyData(SteamConnect.USEPASSWORD_KEY, LobbySettingsHook.UsePassword);
 			#endregion Password Lobby Parameters
 		}

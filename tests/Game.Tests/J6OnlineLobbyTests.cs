@@ -26,7 +26,7 @@ public class J6OnlineLobbyTests
 			Room room = PhotonNetwork.CurrentRoom;
 			Assert.True(PhotonNetwork.IsMasterClient);
 			Assert.Equal(room.Name, SteamMatchmaking.GetLobbyData(lobby, "PUNLobbyID"));
-			Assert.Equal("secret", SteamMatchmaking.GetLobbyData(lobby, "Password"));
+			Assert.Equal(SteamConnect.HashLobbyPassword(room.Name, "secret"), SteamMatchmaking.GetLobbyData(lobby, "Password")); // a hash, not the password itself
 			Assert.Equal("Test Lobby", SteamMatchmaking.GetLobbyData(lobby, "LobbyName")); // the typed name, as other players' lobby lists show it
 			Assert.Equal("100", SteamMatchmaking.GetLobbyData(lobby, "MapIndex"));
 			Assert.Equal("4", SteamMatchmaking.GetLobbyData(lobby, "VillagerAmount"));

@@ -58,7 +58,7 @@ internal static class OnlineTestSupport
 			{ "VersionNumber", new BuildVersion(Application.version).versionNumberString }, { "Version", new BuildVersion(Application.version).versionString },
 			{ "Platform", "WIN" }, { "MapIndex", mapId.ToString() }, { "ResourceIncreaseType", "1" }, { "GameMode", "0" },
 			{ "VillagerAmount", villagers.ToString() }, { "PingAmount", "20" }, { "LobbyType", "0" }, { "PlayerSize", playerSize.ToString() },
-			{ "PlayersInLobby", "1" }, { "GameNameWP", Application.productName }, { "Password", password },
+			{ "PlayersInLobby", "1" }, { "GameNameWP", Application.productName }, { "Password", SteamConnect.HashLobbyPassword(punRoom, password) },
 			{ "PASSWORDUSED", (password != "").ToString() },
 		});
 	}
