@@ -65,7 +65,7 @@ public class PasswordWindow : UIWindow
 
     public void EnterPassword()
     {
-        if (_passwordField.text != _lobbyItem.MatchSettings.Password)
+        if (SteamConnect.HashLobbyPassword(_lobbyItem.MatchSettings.PUNRoomNameID, _passwordField.text) != _lobbyItem.MatchSettings.Password)
         {
             passwordIncorrectText.gameObject.SetActive(true);
             _passwordField.text = string.Empty;
