@@ -140,4 +140,34 @@ public class J4SaveLoadTests
 			}
 		}
 	}
+
+	[System.Serializable]
+	class NotASaveType
+	{
+		public static int Built;
+		[System.Runtime.Serialization.OnDeserialized] void Counted(System.Runtime.Serialization.StreamingContext c) => Built++;
+	}
+
+	[Fact]
+	public void LoadReadsSaveTypesOnlyAndBuildsNoOtherType()
+	{
+		OnlineTestSupport.Run(() =>
+		{
+			Directory.CreateDirectory(SaveGame.SaveLocation);
+			var slots = new SaveGame.SaveSlotCollection();
+			slots.saveSlotDescriptions[2] = new SaveGame.SaveSlotDescription { ID = 2, MapId = "IceLake" };
+			SaveGame.CreateFile(SaveGame.SaveLocation + "slots.wps", slots).MoveNext();
+			SaveGame.SaveSlotCollection read = null;
+			for (var load = LoadGame.LoadFromFile<SaveGame.SaveSlotCollection>("slots.wps", c => read = c); load.MoveNext();) { }
+			Assert.Equal("IceLake", read.saveSlotDescriptions[2].MapId);
+
+			// a file holding another type fails to load before that type is built
+			SaveGame.CreateFile(SaveGame.SaveLocation + "other.wps", new NotASaveType()).MoveNext();
+			NotASaveType.Built = 0;
+			bool called = false;
+			for (var load = LoadGame.LoadFromFile<SaveGame.SaveSlotCollection>("other.wps", c => called = true); load.MoveNext();) { }
+			Assert.False(called);
+			Assert.Equal(0, NotASaveType.Built);
+		});
+	}
 }
