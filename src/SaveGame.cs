@@ -596,7 +596,7 @@ public static class SaveGame
 
         var collection = new SaveSlotCollection();
 
-        yield return LoadGame.LoadFromFile<SaveSlotCollection>(SaveSlotCollectionFileName, (saveSlotCollection) =>
+        yield return LoadGame.LoadFromFile<SaveSlotCollection>(SaveSlotCollectionFileName + ".wps", (saveSlotCollection) =>
         {
             if (saveSlotCollection != null)
             {

@@ -117,7 +117,7 @@ public class SaveSlotWindow : UIWindow
         
         // If the collection comes back null, the dictionary stays empty and every slot is shown as
         // empty.
-        yield return LoadGame.LoadFromFile<SaveSlotCollection>("SaveSlotCollection",
+        yield return LoadGame.LoadFromFile<SaveSlotCollection>("SaveSlotCollection.wps",
             saveSlotDescription =>
             {
                 if (saveSlotDescription != null)
