@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Photon.Pun;
 using UnityEngine;
@@ -69,7 +67,8 @@ public static class LoadGame
 	{
 		string path = Path.Combine(SaveGame.SaveLocation, fileName);
 		BinaryFormatter bf = new BinaryFormatter();
-		bf.Binder = new SaveFileTypeBinder(typeof(T));
+		// Only the game's own types, with primitives, strings and generic collections of these, are built.
+		bf.Binder = new WarpartyPUNCustomTypes.RestrictedTypeBinder(typeof(SaveGame).Assembly);
 		T loadedFile = default(T);
 		if (File.Exists(path))
 		{
@@ -91,71 +90,6 @@ public static class LoadGame
 			OnLoadComplete(loadedFile);
 		}
 		yield return null;
-	}
-
-	/// <summary>
-	/// Admits only the types that the loaded type's graph holds: the game's own types reached
-	/// through its fields, enums, primitives, strings, arrays and the generic collections of these
-	/// (List, and Dictionary with its comparer and pairs). Any other type in the file fails the
-	/// load before it is built.
-	/// </summary>
-	private sealed class SaveFileTypeBinder : SerializationBinder
-	{
-		private readonly HashSet<Type> _saveTypes = new HashSet<Type>();
-
-		public SaveFileTypeBinder(Type rootType)
-		{
-			AddSaveType(rootType);
-		}
-
-		private void AddSaveType(Type type)
-		{
-			if (type.IsArray)
-			{
-				AddSaveType(type.GetElementType());
-			}
-			else if (type.IsGenericType)
-			{
-				foreach (Type argument in type.GetGenericArguments())
-				{
-					AddSaveType(argument);
-				}
-			}
-			else if (type.Assembly == typeof(SaveGame).Assembly && _saveTypes.Add(type))
-			{
-				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-				{
-					AddSaveType(field.FieldType);
-				}
-			}
-		}
-
-		public override Type BindToType(string assemblyName, string typeName)
-		{
-			Type type = Type.GetType(typeName + ", " + assemblyName, false);
-			if (type == null || !IsSaveType(type))
-			{
-				throw new SerializationException("Type not allowed in a save file: " + typeName);
-			}
-			return type;
-		}
-
-		private bool IsSaveType(Type type)
-		{
-			if (type.IsArray)
-			{
-				return IsSaveType(type.GetElementType());
-			}
-			if (type.IsPrimitive || type.IsEnum || type == typeof(string))
-			{
-				return true;
-			}
-			if (type.IsGenericType && type.Namespace == "System.Collections.Generic")
-			{
-				return type.GetGenericArguments().All(IsSaveType);
-			}
-			return _saveTypes.Contains(type);
-		}
 	}
 
 	public static IEnumerator LoadCurrentSaveDataIntoGame(float delayTime, SaveGame.GameSaveData gameToLoad)

@@ -54,7 +54,7 @@ public static class WarpartyPUNCustomTypes
         }
     }
 
-    private sealed class RestrictedTypeBinder : SerializationBinder
+    internal sealed class RestrictedTypeBinder : SerializationBinder
     {
         private readonly System.Reflection.Assembly allowedAssembly;
 
@@ -67,7 +67,7 @@ public static class WarpartyPUNCustomTypes
         {
             Type type = Type.GetType(typeName + ", " + assemblyName, false);
             if (type == null || !IsAllowed(type))
-                throw new SerializationException("Type not allowed in network data: " + typeName);
+                throw new SerializationException("Type not allowed in serialized data: " + typeName);
             return type;
         }
 
