@@ -42,8 +42,6 @@ public class StatModificationUpgrade : BaseUpgrade
             yield return new WaitForSecondsRealtime(RefreshRate);
         }
 
-        // HealerHealingIncrease is added once for every entry in ResearchToModify. With three
-        // entries and a value of 2, healers gain 6, and with an empty list they gain nothing.
         foreach (var researchMod in ResearchToModify)
         {
             // Entries with an empty research name are skipped. A null name still passes this
@@ -52,11 +50,12 @@ public class StatModificationUpgrade : BaseUpgrade
             {
                 _owner.AddResearchModifier(researchMod.ResearchName, researchMod.CostReductionValue);
             }
+        }
 
-            if (HealerHealingIncrease > 0)
-            {
-                _owner.HealerHealingIncrease += HealerHealingIncrease;
-            }
+        // HealerHealingIncrease is added once per upgrade, whatever ResearchToModify holds.
+        if (HealerHealingIncrease > 0)
+        {
+            _owner.HealerHealingIncrease += HealerHealingIncrease;
         }
 
         //Apply to harvest speed and cost
@@ -329,9 +328,7 @@ public class StatModificationUpgrade : BaseUpgrade
             // Current health is scaled by the same factor as max health, so the health fraction
             // stays the same. For example, 50/100 with a factor of 1.5 becomes 75/150.
             entity.SetHealth(entity.GetHealth() * (defenseBoost.Statlist.MaxHealth > 0 ? defenseBoost.Statlist.MaxHealth : 1));
-            // Unlike the other multiplicative stats, a factor of 0 here is not replaced by 1. The
-            // value is truncated to byte first, so a factor of 1.5 becomes 1.
-            entity.AbsorbHealingAmount *= (byte)defenseBoost.Statlist.AbsorbHealingAmount;
+            entity.AbsorbHealingAmount = (byte)(entity.AbsorbHealingAmount * (defenseBoost.Statlist.AbsorbHealingAmount > 0 ? defenseBoost.Statlist.AbsorbHealingAmount : 1));
         }
 
         entity.AddStats();
@@ -364,24 +361,22 @@ public class StatModificationUpgrade : BaseUpgrade
                 crystal.SetPower((byte)(crystal.Power + interactionBoost.Statlist.Power));
                 crystal.SetMaxResources((byte)(crystal.MaxResources + interactionBoost.Statlist.MaxResources));
 
-                // Gather speed is a delay, so an additive boost subtracts from it. In the
-                // multiplicative path, a factor of 0 or less sets the value to exactly 1 instead
-                // of leaving it unchanged.
+                // Gather speed is a delay, so an additive boost subtracts from it.
                 worker.FoodGatherSpeed -= interactionBoost.Statlist.FoodGatherSpeed;
                 worker.CrystalGatherSpeed -= interactionBoost.Statlist.CrystalGatherSpeed;
             }
             else
             {
-                // In the multiplicative path, a factor of 0 or less sets power and capacity to 1,
-                // not to the current value. The products are truncated to byte.
-                food.SetPower(interactionBoost.Statlist.Power > 0 ? (byte)(food.Power * interactionBoost.Statlist.Power) : (byte)1);
-                food.SetMaxResources(interactionBoost.Statlist.MaxResources > 0 ? (byte)(food.MaxResources * interactionBoost.Statlist.MaxResources) : (byte)1);
+                // In the multiplicative path, a factor of 0 or less leaves the value unchanged. The
+                // products are truncated to byte.
+                food.SetPower(interactionBoost.Statlist.Power > 0 ? (byte)(food.Power * interactionBoost.Statlist.Power) : food.Power);
+                food.SetMaxResources(interactionBoost.Statlist.MaxResources > 0 ? (byte)(food.MaxResources * interactionBoost.Statlist.MaxResources) : food.MaxResources);
 
-                crystal.SetPower(interactionBoost.Statlist.Power > 0 ? (byte)(crystal.Power * interactionBoost.Statlist.Power) : (byte)1);
-                crystal.SetMaxResources(interactionBoost.Statlist.MaxResources > 0 ? (byte)(crystal.MaxResources * interactionBoost.Statlist.MaxResources) : (byte)1);
+                crystal.SetPower(interactionBoost.Statlist.Power > 0 ? (byte)(crystal.Power * interactionBoost.Statlist.Power) : crystal.Power);
+                crystal.SetMaxResources(interactionBoost.Statlist.MaxResources > 0 ? (byte)(crystal.MaxResources * interactionBoost.Statlist.MaxResources) : crystal.MaxResources);
 
-                worker.FoodGatherSpeed = interactionBoost.Statlist.FoodGatherSpeed > 0 ? worker.FoodGatherSpeed * interactionBoost.Statlist.FoodGatherSpeed : 1;
-                worker.CrystalGatherSpeed = interactionBoost.Statlist.CrystalGatherSpeed > 0 ? worker.CrystalGatherSpeed * interactionBoost.Statlist.CrystalGatherSpeed : 1;
+                worker.FoodGatherSpeed = interactionBoost.Statlist.FoodGatherSpeed > 0 ? worker.FoodGatherSpeed * interactionBoost.Statlist.FoodGatherSpeed : worker.FoodGatherSpeed;
+                worker.CrystalGatherSpeed = interactionBoost.Statlist.CrystalGatherSpeed > 0 ? worker.CrystalGatherSpeed * interactionBoost.Statlist.CrystalGatherSpeed : worker.CrystalGatherSpeed;
             }
         }//sage
         else
@@ -411,23 +406,23 @@ public class StatModificationUpgrade : BaseUpgrade
             }
             else
             {
-                food.SetPower(interactionBoost.Statlist.Power > 0 ? (byte)(food.Power * interactionBoost.Statlist.Power) : (byte)1);
-                food.SetMaxResources(interactionBoost.Statlist.MaxResources > 0 ? (byte)(food.MaxResources * interactionBoost.Statlist.MaxResources) : (byte)1);
+                food.SetPower(interactionBoost.Statlist.Power > 0 ? (byte)(food.Power * interactionBoost.Statlist.Power) : food.Power);
+                food.SetMaxResources(interactionBoost.Statlist.MaxResources > 0 ? (byte)(food.MaxResources * interactionBoost.Statlist.MaxResources) : food.MaxResources);
 
-                crystal.SetPower(interactionBoost.Statlist.Power > 0 ? (byte)(crystal.Power * interactionBoost.Statlist.Power) : (byte)1);
-                crystal.SetMaxResources(interactionBoost.Statlist.MaxResources > 0 ? (byte)(crystal.MaxResources * interactionBoost.Statlist.MaxResources) : (byte)1);
+                crystal.SetPower(interactionBoost.Statlist.Power > 0 ? (byte)(crystal.Power * interactionBoost.Statlist.Power) : crystal.Power);
+                crystal.SetMaxResources(interactionBoost.Statlist.MaxResources > 0 ? (byte)(crystal.MaxResources * interactionBoost.Statlist.MaxResources) : crystal.MaxResources);
 
-                worker.FoodGatherSpeed = interactionBoost.Statlist.FoodGatherSpeed > 0 ? worker.FoodGatherSpeed * interactionBoost.Statlist.FoodGatherSpeed : 1;
-                worker.CrystalGatherSpeed = interactionBoost.Statlist.CrystalGatherSpeed > 0 ? worker.CrystalGatherSpeed * interactionBoost.Statlist.CrystalGatherSpeed : 1;
+                worker.FoodGatherSpeed = interactionBoost.Statlist.FoodGatherSpeed > 0 ? worker.FoodGatherSpeed * interactionBoost.Statlist.FoodGatherSpeed : worker.FoodGatherSpeed;
+                worker.CrystalGatherSpeed = interactionBoost.Statlist.CrystalGatherSpeed > 0 ? worker.CrystalGatherSpeed * interactionBoost.Statlist.CrystalGatherSpeed : worker.CrystalGatherSpeed;
 
-                worker.GonCatalystRangeSpeedIncrease = interactionBoost.Statlist.GonCatalystEffect > 0 ? worker.GonCatalystRangeSpeedIncrease * interactionBoost.Statlist.GonCatalystEffect : 1;
+                worker.GonCatalystRangeSpeedIncrease = interactionBoost.Statlist.GonCatalystEffect > 0 ? worker.GonCatalystRangeSpeedIncrease * interactionBoost.Statlist.GonCatalystEffect : worker.GonCatalystRangeSpeedIncrease;
             }
         }
     }
 
     /// <summary>
-    /// Movement speed, vision and power delay have no guard here. A multiplicative factor of 0 sets
-    /// them to 0.
+    /// In the multiplicative path, a factor of 0 or less leaves movement speed, vision or power
+    /// delay unchanged.
     /// </summary>
     private void UpdateEntityStats(EntityHealthComponent entity, SGenericStatboostBaseEntity statBoost)
     {
@@ -447,13 +442,13 @@ public class StatModificationUpgrade : BaseUpgrade
         }
         else
         {
-            baseEntity.MovementSpeed *= statBoost.Statlist.MovementSpeed;
-            baseEntity.ActualVisionRange *= statBoost.Statlist.VisionRange;
+            baseEntity.MovementSpeed *= statBoost.Statlist.MovementSpeed > 0 ? statBoost.Statlist.MovementSpeed : 1;
+            baseEntity.ActualVisionRange *= statBoost.Statlist.VisionRange > 0 ? statBoost.Statlist.VisionRange : 1;
 
             var increasePP = baseEntity.GetComponent<IncreasePlayerPower>();
             if (increasePP != null)
             {
-                increasePP.IncreasePlayerPowerDelay *= statBoost.Statlist.PowerGenerationSpeed;
+                increasePP.IncreasePlayerPowerDelay *= statBoost.Statlist.PowerGenerationSpeed > 0 ? statBoost.Statlist.PowerGenerationSpeed : 1;
             }
         }
 

@@ -148,6 +148,37 @@ public class J14J15ConstructionEffectsTests
 		}
 	}
 
+	[Fact]
+	public void MultiplicativeUpgradeKeepsTheStatsItLeavesUnsetAndAddsTheHealerBonusOnce()
+	{
+		using (var s = new SkirmishSession())
+		{
+			BaseEntity villager = s.Entities(s.Human).First(e => e.UnitEntityType == UnitEntityType.ET_Villager);
+			EntityFoodStorageComponent food = villager.GetComponent<EntityFoodStorageComponent>();
+			EntityAIBehaviourVillager worker = villager.GetComponent<EntityAIBehaviourVillager>();
+			villager.HealthComponent.AbsorbHealingAmount = 3;
+			float speed = villager.MovementSpeed, vision = villager.ActualVisionRange, gather = worker.FoodGatherSpeed;
+			byte power = food.Power, capacity = food.MaxResources;
+			StatModificationUpgrade up = WarpartyPUNUtility.PUNInstantiate(Resources.Load<GameObject>("Prefabs/Upgrades/Hardened Hides")).GetComponent<StatModificationUpgrade>();
+			up.HealerHealingIncrease = 2;
+			up.StatCollection = new StatboostCollectionBase
+			{
+				EntityStatboost = new SGenericStatboostBaseEntity { UnitType = UnitEntityType.ET_Villager, StatboostType = EStatboostType.type_Multiplicative, Statlist = new EntityStatList { MovementSpeed = 2 } },
+				InteractionStatboost = new SGenericStatboostBaseInteraction { UnitType = UnitEntityType.ET_Villager, StatboostType = EStatboostType.type_Multiplicative, Statlist = new InteractionStatList { Power = 2 } },
+				DefenseStatboost = new SGenericStatboostBaseDefense { UnitType = UnitEntityType.ET_Villager, StatboostType = EStatboostType.type_Multiplicative, Statlist = new DefenseStatList { Armor = 2 } },
+			};
+			up.SetOwner(s.Human);
+			Engine.Step(3);
+			Assert.Equal(speed * 2, villager.MovementSpeed);
+			Assert.Equal((byte)(power * 2), food.Power);
+			Assert.Equal(vision, villager.ActualVisionRange);
+			Assert.Equal(capacity, food.MaxResources);
+			Assert.Equal(gather, worker.FoodGatherSpeed);
+			Assert.Equal(3, villager.HealthComponent.AbsorbHealingAmount);
+			Assert.Equal(2, s.Human.HealerHealingIncrease);
+		}
+	}
+
 	static int Stacks(EntityEffect e) => (byte)typeof(EntityEffect).GetField("m_iStacks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e);
 
 	[Fact]
