@@ -119,7 +119,7 @@ public class CampaignObjective : MonoBehaviour
 	
 		// If the text holds the tag and a value is given, the tag is replaced and its position and
 		// the value's length are stored. Example: tag at index 5 replaced by "12" stores start 5,
-		// length 2.
+		// length 2. The text is rebuilt on every call, so a later call replaces the tag again.
 		if (FormattedText.Contains(REPLACE_TAG) && replacingValue.Length > 0) 
 		{
 			_replacedValueStartIndex = FormattedText.IndexOf(REPLACE_TAG);
@@ -128,8 +128,7 @@ public class CampaignObjective : MonoBehaviour
 		} 
 		else if (_replacedValueStartIndex > -1)
 		{
-			FormattedText = FormattedText.Remove(_replacedValueStartIndex, _replacedValueLength);
-			FormattedText = FormattedText.Insert(_replacedValueStartIndex, replacingValue);
+			FormattedText = FormattedText.Replace(REPLACE_TAG, replacingValue);
 		}
 
 		return FormattedText;
@@ -358,8 +357,8 @@ public class CampaignObjective : MonoBehaviour
 				}
 
 				break;
-			// Kill objectives collect matching enemies present at start, without duplicates. If at
-			// least RequiredAmount already exist, the item completes at once.
+			// Kill objectives collect matching enemies present at start, without duplicates. Only
+			// kills count toward RequiredAmount; the item completes at once only if they already reach it.
 			case CampaignObjectiveItem.CompleteObjectiveType.CT_Kill:
 				var e2 = LevelCollectionManager.Instance.GetAllComponentsNotOwnedBy<EntityHealthComponent>(Player);
 				
@@ -380,7 +379,7 @@ public class CampaignObjective : MonoBehaviour
 					}
 				}
 
-				if (item.EnemyEntitiesExistingOnStart.Count >= item.EntityKillObjective.RequiredAmount)
+				if (item.CurrentlyCollectedUnits.Count >= item.EntityKillObjective.RequiredAmount)
 				{
 					item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed;
 				}
@@ -646,8 +645,8 @@ public class CampaignObjective : MonoBehaviour
 					item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed;
 				}
 
-				// Returning here means no later items in the list are checked during this call.
-				return;
+				// The later items in the list still see this kill.
+				continue;
 			}
 
 			//Not a specific spawn to kill so lets check the rest

@@ -275,6 +275,35 @@ public class J18CampaignTests
 		finally { Shutdown(); }
 	}
 
+	[Fact]
+	public void KillObjectivesWaitForAKillAndEveryKillGoalCountsIt()
+	{
+		try
+		{
+			BootToMainMenu();
+			StartFirstMikaMissionFromMenu();
+			MapEntitySpawner raiderSpawner = GameObject.Find("RaiderSpawner").GetComponent<MapEntitySpawner>();
+			Assert.True(Engine.StepUntil(() => ObjectivesText().Contains("Reach the camp") && raiderSpawner.oSpawnedEntity != null, 300), "objectives: " + ObjectivesText());
+			GameObject go = new GameObject("KillObjective");
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<AudioSource>();
+			CampaignObjective objective = go.AddComponent<CampaignObjective>();
+			// Active from the start, while the raider warrior stands: any warrior, then (checked first) the raider's own spawn.
+			foreach (var spawns in new[] { new List<MapEntitySpawner>(), new List<MapEntitySpawner> { raiderSpawner } })
+			{
+				objective.CampaignObjectiveItemsList.Add(new CampaignObjectiveItem { ObjectiveRequirementToComplete = CampaignObjectiveItem.CompleteObjectiveType.CT_Kill,
+					EntityToTriggerObjective = CampaignObjectiveItem.UnitToTriggerObjective.UTO_Player, CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Active,
+					EntityKillObjective = new CampaignObjectiveItem.EntityKillObjectiveType { UnitType = UnitEntityType.ET_Warrior, RequiredAmount = 1, spawnsToKill = spawns } });
+			}
+			Engine.Step(2);
+			Assert.Contains(raiderSpawner.oSpawnedEntity, objective.CampaignObjectiveItemsList[0].EnemyEntitiesExistingOnStart);
+			Assert.All(objective.CampaignObjectiveItemsList, item => Assert.Equal(CampaignObjectiveItem.ObjectiveState.OS_Active, item.CurrentObjectiveState));
+			objective.KillEntity(raiderSpawner.oSpawnedEntity);
+			Assert.All(objective.CampaignObjectiveItemsList, item => Assert.Equal(CampaignObjectiveItem.ObjectiveState.OS_Completed, item.CurrentObjectiveState));
+		}
+		finally { Shutdown(); }
+	}
+
 	/// Back in the menu the won mission unlocks the next one; its button starts it.
 	static void StartSecondMikaMissionFromMenu()
 	{
