@@ -50,6 +50,7 @@ public class CampaignDialog : MonoBehaviour
     private bool HasEnteredTrigger;
 
     private float dialogTimer;
+    private int _triggeredActionDialogIndex = -1;
     private bool _stopShowingDialog;
     private bool _isFadingToBlack;
 
@@ -502,12 +503,12 @@ public class CampaignDialog : MonoBehaviour
         }
 
         dialogTimer += Time.deltaTime;
-        // Delay only gates the line's trigger action, and that action runs again every frame until
-        // the line advances.
+        // Delay only gates the line's trigger action, which runs once for its line.
         if (dialogTimer >= DialogItems[currentDialogIndex].Delay)
         {
-            if (DialogItems[currentDialogIndex].ActionToTriggerOnDialog != null)
+            if (DialogItems[currentDialogIndex].ActionToTriggerOnDialog != null && _triggeredActionDialogIndex != currentDialogIndex)
             {
+                _triggeredActionDialogIndex = currentDialogIndex;
                 DialogItems[currentDialogIndex].ActionToTriggerOnDialog.ExecuteAction();
             }
             if (dialogTimer >= DialogItems[currentDialogIndex].GetDuration())
@@ -615,8 +616,9 @@ public class CampaignDialog : MonoBehaviour
         dialogTimer += Time.deltaTime;
         if (dialogTimer >= DialogItems[currentDialogIndex].Delay)
         {
-            if (DialogItems[currentDialogIndex].ActionToTriggerOnDialog != null)
+            if (DialogItems[currentDialogIndex].ActionToTriggerOnDialog != null && _triggeredActionDialogIndex != currentDialogIndex)
             {
+                _triggeredActionDialogIndex = currentDialogIndex;
                 DialogItems[currentDialogIndex].ActionToTriggerOnDialog.ExecuteAction();
             }
             if (dialogTimer >= DialogItems[currentDialogIndex].GetDuration())

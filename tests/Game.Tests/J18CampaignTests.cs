@@ -243,6 +243,21 @@ public class J18CampaignTests
 			Engine.Step(2);
 			Assert.True(ControlIsBack(), "the cut-off cutscene kept control: input " + InputController.Instance.AllowInput + ", camera disabled " + GameCamera.Instance.Disabled);
 			Assert.True((GameCamera.Instance.transform.position - cameraBefore).magnitude < 0.01f);
+
+			// A line's action runs once, in a plain dialog and in a cutscene.
+			foreach (bool cutscene in new[] { false, true })
+			{
+				Assert.True(Engine.StepUntil(() => !CampaignDialog.IsPlayingDialog && ControlIsBack(), 900), "a dialog still plays");
+				int food = WarpartyPlayer.Local.oPlayerResources.iCurrentFood;
+				CampaignDialog dialog = NewDialog(cutscene, 1f);
+				GiveResourcesTrigger give = dialog.gameObject.AddComponent<GiveResourcesTrigger>();
+				give.FoodIncreaseAmount = 10;
+				dialog.DialogItems[0].ActionToTriggerOnDialog = give;
+				dialog.TriggerDialog();
+				Engine.Step(2);
+				Assert.True(Engine.StepUntil(() => !CampaignDialog.IsPlayingDialog && ControlIsBack(), 900), "the dialog did not end");
+				Assert.Equal(food + 10, WarpartyPlayer.Local.oPlayerResources.iCurrentFood);
+			}
 		}
 		finally { Shutdown(); }
 	}
