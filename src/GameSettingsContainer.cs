@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -69,8 +70,8 @@ public class GameSettingsContainer
                                         // because the dictionary is keyed by type.
                                         statboosts[typeof(EntityStatList)] = new GenericStatboost<EntityStatList>(EStatboostType.type_Additive, new EntityStatList()
                                         {
-                                            MovementSpeed = float.Parse(reader.GetAttribute("fMovementSpeed")),
-                                            VisionRange = float.Parse(reader.GetAttribute("fVisionRange")),
+                                            MovementSpeed = float.Parse(reader.GetAttribute("fMovementSpeed"), CultureInfo.InvariantCulture),
+                                            VisionRange = float.Parse(reader.GetAttribute("fVisionRange"), CultureInfo.InvariantCulture),
                                         });
                                         break;
                                     }
@@ -78,9 +79,9 @@ public class GameSettingsContainer
                                     {
                                         statboosts[typeof(DefenseStatList)] = new GenericStatboost<DefenseStatList>(EStatboostType.type_Additive, new DefenseStatList()
                                         {
-                                            Armor = float.Parse(reader.GetAttribute("fArmor")),
-                                            MaxHealth = float.Parse(reader.GetAttribute("fMaxHealth")),
-                                            HealthRegen = float.Parse(reader.GetAttribute("fHealthRegen"))
+                                            Armor = float.Parse(reader.GetAttribute("fArmor"), CultureInfo.InvariantCulture),
+                                            MaxHealth = float.Parse(reader.GetAttribute("fMaxHealth"), CultureInfo.InvariantCulture),
+                                            HealthRegen = float.Parse(reader.GetAttribute("fHealthRegen"), CultureInfo.InvariantCulture)
                                         });
                                         break;
                                     }
@@ -88,9 +89,9 @@ public class GameSettingsContainer
                                     {
                                         statboosts[typeof(AttackStatList)] = new GenericStatboost<AttackStatList>(EStatboostType.type_Additive, new AttackStatList()
                                         {
-                                            Range = float.Parse(reader.GetAttribute("fRange")),
-                                            Speed = float.Parse(reader.GetAttribute("fSpeed")),
-                                            Damage = float.Parse(reader.GetAttribute("fDamage"))
+                                            Range = float.Parse(reader.GetAttribute("fRange"), CultureInfo.InvariantCulture),
+                                            Speed = float.Parse(reader.GetAttribute("fSpeed"), CultureInfo.InvariantCulture),
+                                            Damage = float.Parse(reader.GetAttribute("fDamage"), CultureInfo.InvariantCulture)
                                         });
                                         break;
                                     }
@@ -99,11 +100,11 @@ public class GameSettingsContainer
 
                                         statboosts[typeof(InteractionStatList)] = new GenericStatboost<InteractionStatList>(EStatboostType.type_Additive, new InteractionStatList()
                                         {
-                                            MaxResources = float.Parse(reader.GetAttribute("fMaxResources")),
-                                            Range = float.Parse(reader.GetAttribute("fRange")),
-                                            FoodGatherSpeed = float.Parse(reader.GetAttribute("fFoodGatherSpeed")),
-                                            CrystalGatherSpeed = float.Parse(reader.GetAttribute("fCrystalGatherSpeed")),
-                                            Power = float.Parse(reader.GetAttribute("fPower"))
+                                            MaxResources = float.Parse(reader.GetAttribute("fMaxResources"), CultureInfo.InvariantCulture),
+                                            Range = float.Parse(reader.GetAttribute("fRange"), CultureInfo.InvariantCulture),
+                                            FoodGatherSpeed = float.Parse(reader.GetAttribute("fFoodGatherSpeed"), CultureInfo.InvariantCulture),
+                                            CrystalGatherSpeed = float.Parse(reader.GetAttribute("fCrystalGatherSpeed"), CultureInfo.InvariantCulture),
+                                            Power = float.Parse(reader.GetAttribute("fPower"), CultureInfo.InvariantCulture)
                                         });
                                         break;
                                     }
@@ -111,8 +112,8 @@ public class GameSettingsContainer
                                     {
                                         statboosts[typeof(EnergyStatList)] = new GenericStatboost<EnergyStatList>(EStatboostType.type_Additive, new EnergyStatList()
                                         {
-                                            EnergyRegen = float.Parse(reader.GetAttribute("fEnergyRegen")),
-                                            MaxEnergy = float.Parse(reader.GetAttribute("fMaxEnergy"))
+                                            EnergyRegen = float.Parse(reader.GetAttribute("fEnergyRegen"), CultureInfo.InvariantCulture),
+                                            MaxEnergy = float.Parse(reader.GetAttribute("fMaxEnergy"), CultureInfo.InvariantCulture)
                                         });
                                         break;
                                     }
@@ -120,8 +121,8 @@ public class GameSettingsContainer
                                     {
                                         statboosts[typeof(EfficiencyStatList)] = new GenericStatboost<EfficiencyStatList>(EStatboostType.type_Additive, new EfficiencyStatList()
                                         {
-                                            CostReduction = float.Parse(reader.GetAttribute("fCostReduction")),
-                                            RechargeSpeed = float.Parse(reader.GetAttribute("fRechargeSpeed"))
+                                            CostReduction = float.Parse(reader.GetAttribute("fCostReduction"), CultureInfo.InvariantCulture),
+                                            RechargeSpeed = float.Parse(reader.GetAttribute("fRechargeSpeed"), CultureInfo.InvariantCulture)
                                         });
                                         break;
                                     }
@@ -348,12 +349,12 @@ public class GameSettingsContainer
                                     {
                                         case ("fMovementSpeed"):
                                             {
-                                                list.MovementSpeed = float.Parse(var[depth + 2]);
+                                                list.MovementSpeed = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fVisionRange"):
                                             {
-                                                list.VisionRange = float.Parse(var[depth + 2]);
+                                                list.VisionRange = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                     }
@@ -386,17 +387,17 @@ public class GameSettingsContainer
                                     {
                                         case ("fHealthRegen"):
                                             {
-                                                list.HealthRegen = float.Parse(var[depth + 2]);
+                                                list.HealthRegen = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fMaxHealth"):
                                             {
-                                                list.MaxHealth = float.Parse(var[depth + 2]);
+                                                list.MaxHealth = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fArmor"):
                                             {
-                                                list.Armor = float.Parse(var[depth + 2]);
+                                                list.Armor = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                     }
@@ -431,17 +432,17 @@ public class GameSettingsContainer
                                     {
                                         case ("fSpeed"):
                                             {
-                                                list.Speed = float.Parse(var[depth + 2]);
+                                                list.Speed = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fDamage"):
                                             {
-                                                list.Damage = float.Parse(var[depth + 2]);
+                                                list.Damage = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fRange"):
                                             {
-                                                list.Range = float.Parse(var[depth + 2]);
+                                                list.Range = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                     }
@@ -474,27 +475,27 @@ public class GameSettingsContainer
                                     {
                                         case ("fFoodGatherSpeed"):
                                             {
-                                                list.FoodGatherSpeed = float.Parse(var[depth + 2]);
+                                                list.FoodGatherSpeed = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fCrystalGatherSpeed"):
                                             {
-                                                list.CrystalGatherSpeed = float.Parse(var[depth + 2]);
+                                                list.CrystalGatherSpeed = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fPower"):
                                             {
-                                                list.Power = float.Parse(var[depth + 2]);
+                                                list.Power = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fRange"):
                                             {
-                                                list.Range = float.Parse(var[depth + 2]);
+                                                list.Range = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fMaxResources"):
                                             {
-                                                list.MaxResources = float.Parse(var[depth + 2]);
+                                                list.MaxResources = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                     }
@@ -527,12 +528,12 @@ public class GameSettingsContainer
                                     {
                                         case ("fMaxEnergy"):
                                             {
-                                                list.MaxEnergy = float.Parse(var[depth + 2]);
+                                                list.MaxEnergy = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fEnergyRegen"):
                                             {
-                                                list.EnergyRegen = float.Parse(var[depth + 2]);
+                                                list.EnergyRegen = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                     }
@@ -565,12 +566,12 @@ public class GameSettingsContainer
                                     {
                                         case ("fCostReduction"):
                                             {
-                                                list.CostReduction = float.Parse(var[depth + 2]);
+                                                list.CostReduction = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                         case ("fRechargeSpeed"):
                                             {
-                                                list.RechargeSpeed = float.Parse(var[depth + 2]);
+                                                list.RechargeSpeed = float.Parse(var[depth + 2], CultureInfo.InvariantCulture);
                                                 break;
                                             }
                                     }

@@ -103,5 +103,15 @@ public class J27EntitySettingsFileTests
 		Assert.Equal(2f, ((GenericStatboost<EntityStatList>)unit.oStatboostCollection[typeof(EntityStatList)]).Statlist.VisionRange);
 		Assert.Equal(new[] { "EntityHealthComponent" }, unit.oComponentSettings.Keys.ToArray());
 		Assert.Equal("345", unit.oComponentSettings["EntityHealthComponent"].oSettingsCollection["MaxHealth"]);
+
+		// A dot-decimal stat reads the same on a machine whose culture writes a decimal comma.
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		try
+		{
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			read.ReadEntityFromXML(System.Xml.XmlReader.Create(new StringReader(xml.Replace("fMovementSpeed=\"1\"", "fMovementSpeed=\"1.5\""))));
+			Assert.Equal(1.5f, ((GenericStatboost<EntityStatList>)read.aEntitySettings["Unit"].oStatboostCollection[typeof(EntityStatList)]).Statlist.MovementSpeed);
+		}
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 	}
 }
