@@ -73,11 +73,10 @@ public struct EntityStatList : IStatboost<EntityStatList>
 
     public XmlWriter ParseStatlist(XmlWriter writer)
     {
-        // ToString uses the current culture, so the decimal separator in the output depends on the
-        // machine.
-        writer.WriteAttributeString("fMovementSpeed", MovementSpeed.ToString());
-        writer.WriteAttributeString("fVisionRange", VisionRange.ToString());
-        writer.WriteAttributeString("fPowerGenerationSpeed", PowerGenerationSpeed.ToString());
+        // The invariant culture keeps the decimal separator the same on every machine.
+        writer.WriteAttributeString("fMovementSpeed", MovementSpeed.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fVisionRange", VisionRange.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fPowerGenerationSpeed", PowerGenerationSpeed.ToString(CultureInfo.InvariantCulture));
         return writer;
     }
 

@@ -129,16 +129,16 @@ public struct DefenseStatList : IStatboost<DefenseStatList>
 
     /// <summary>
     /// Adds attributes to the element the caller has already opened, so it must be called before
-    /// that element's content or end is written. ToString uses the current culture, so the decimal
-    /// separator can change between machines. This attribute name has no "f" prefix, unlike the
-    /// other three, and readers must match it exactly.
+    /// that element's content or end is written. Values use the invariant culture, as the reader
+    /// does. This attribute name has no "f" prefix, unlike the other three, and readers must match
+    /// it exactly.
     /// </summary>
     public XmlWriter ParseStatlist(XmlWriter writer)
     {
-        writer.WriteAttributeString("fHealthRegen", HealthRegen.ToString());
-        writer.WriteAttributeString("fMaxHealth", MaxHealth.ToString());
-        writer.WriteAttributeString("fArmor", Armor.ToString());
-        writer.WriteAttributeString("AbsorbHealingAmount", AbsorbHealingAmount.ToString());
+        writer.WriteAttributeString("fHealthRegen", HealthRegen.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fMaxHealth", MaxHealth.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fArmor", Armor.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("AbsorbHealingAmount", AbsorbHealingAmount.ToString(CultureInfo.InvariantCulture));
 
         return writer;
     }
@@ -268,16 +268,16 @@ public struct AttackStatList : IStatboost<AttackStatList>
     }
 
     /// <summary>
-    /// Writes into the element that is currently open. The values are formatted with the current
+    /// Writes into the element that is currently open. The values are formatted with the invariant
     /// culture.
     /// </summary>
     public XmlWriter ParseStatlist(XmlWriter writer)
     {
-        writer.WriteAttributeString("fSpeed", Speed.ToString());
-        writer.WriteAttributeString("fDamage", Damage.ToString());
-        writer.WriteAttributeString("fRange", Range.ToString());
-        writer.WriteAttributeString("fArmorPen", ArmorPen.ToString());
-        writer.WriteAttributeString("fLifesteal", Lifesteal.ToString());
+        writer.WriteAttributeString("fSpeed", Speed.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fDamage", Damage.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fRange", Range.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fArmorPen", ArmorPen.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fLifesteal", Lifesteal.ToString(CultureInfo.InvariantCulture));
 
         return writer;
     }
@@ -414,12 +414,12 @@ public struct InteractionStatList : IStatboost<InteractionStatList>
     /// </summary>
     public XmlWriter ParseStatlist(XmlWriter writer)
     {
-        writer.WriteAttributeString("fFoodGatherSpeed", FoodGatherSpeed.ToString());
-        writer.WriteAttributeString("fCrystalGatherSpeed", CrystalGatherSpeed.ToString());
-        writer.WriteAttributeString("fPower", Power.ToString());
-        writer.WriteAttributeString("fRange", Range.ToString());
-        writer.WriteAttributeString("fMaxResources", MaxResources.ToString());
-        writer.WriteAttributeString("fGonCatalystEffect", GonCatalystEffect.ToString());
+        writer.WriteAttributeString("fFoodGatherSpeed", FoodGatherSpeed.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fCrystalGatherSpeed", CrystalGatherSpeed.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fPower", Power.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fRange", Range.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fMaxResources", MaxResources.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fGonCatalystEffect", GonCatalystEffect.ToString(CultureInfo.InvariantCulture));
 
         return writer;
     }
@@ -522,8 +522,8 @@ public struct EnergyStatList : IStatboost<EnergyStatList>
 
     public XmlWriter ParseStatlist(XmlWriter writer)
     {
-        writer.WriteAttributeString("fMaxEnergy", MaxEnergy.ToString());
-        writer.WriteAttributeString("fEnergyRegen", EnergyRegen.ToString());
+        writer.WriteAttributeString("fMaxEnergy", MaxEnergy.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fEnergyRegen", EnergyRegen.ToString(CultureInfo.InvariantCulture));
 
         return writer;
     }
@@ -622,8 +622,8 @@ public struct EfficiencyStatList : IStatboost<EfficiencyStatList>
 
     public XmlWriter ParseStatlist(XmlWriter writer)
     {
-        writer.WriteAttributeString("fCostReduction", CostReduction.ToString());
-        writer.WriteAttributeString("fRechargeSpeed", RechargeSpeed.ToString());
+        writer.WriteAttributeString("fCostReduction", CostReduction.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("fRechargeSpeed", RechargeSpeed.ToString(CultureInfo.InvariantCulture));
 
         return writer;
     }
