@@ -711,11 +711,11 @@ public class CampaignObjective : MonoBehaviour
 				if (res && res.oResearchToComplete == researchBase)
 				{
 					// For "one can be complete", any single listed research finishes the item. The
-					// return skips the remaining items for this call.
+					// remaining items still see this research.
 					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_Any)
 					{
 						item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed; //One and done!
-						return;
+						break;
 					}
 					else
 					{
@@ -734,7 +734,7 @@ public class CampaignObjective : MonoBehaviour
 					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_Any)
 					{
 						item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed; //One and done!
-						return;
+						break;
 					}
 					else
 					{
@@ -751,7 +751,7 @@ public class CampaignObjective : MonoBehaviour
 					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_Any)
 					{
 						item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed; //One and done!
-						return;
+						break;
 					}
 					else
 					{
@@ -768,7 +768,7 @@ public class CampaignObjective : MonoBehaviour
 					if (item.ResearchObjective.ResearchCollectionType == CampaignObjectiveItem.ResearchCollectionType.RCT_Any)
 					{
 						item.CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Completed; //One and done!
-						return;
+						break;
 					}
 					else
 					{

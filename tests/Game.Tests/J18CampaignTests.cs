@@ -291,7 +291,7 @@ public class J18CampaignTests
 	}
 
 	[Fact]
-	public void KillObjectivesWaitForAKillAndEveryKillGoalCountsIt()
+	public void KillAndResearchGoalsWaitForTheirEventAndEveryGoalSeesIt()
 	{
 		try
 		{
@@ -314,6 +314,19 @@ public class J18CampaignTests
 			Assert.Contains(raiderSpawner.oSpawnedEntity, objective.CampaignObjectiveItemsList[0].EnemyEntitiesExistingOnStart);
 			Assert.All(objective.CampaignObjectiveItemsList, item => Assert.Equal(CampaignObjectiveItem.ObjectiveState.OS_Active, item.CurrentObjectiveState));
 			objective.KillEntity(raiderSpawner.oSpawnedEntity);
+			Assert.All(objective.CampaignObjectiveItemsList, item => Assert.Equal(CampaignObjectiveItem.ObjectiveState.OS_Completed, item.CurrentObjectiveState));
+
+			// Two goals that each finish on any one listed research: one research finishes both.
+			ConstructionAbility_Research research = ScriptableObject.CreateInstance<ConstructionAbility_Research>();
+			research.oResearchToComplete = ScriptableObject.CreateInstance<ResearchContainer>();
+			objective.CampaignObjectiveItemsList.Clear();
+			for (int i = 0; i < 2; i++)
+			{
+				objective.CampaignObjectiveItemsList.Add(new CampaignObjectiveItem { ObjectiveRequirementToComplete = CampaignObjectiveItem.CompleteObjectiveType.CT_ResearchComplete,
+					CurrentObjectiveState = CampaignObjectiveItem.ObjectiveState.OS_Active, ResearchObjective = new CampaignObjectiveItem.ResearchObjectiveType {
+						ResearchCollectionType = CampaignObjectiveItem.ResearchCollectionType.RCT_Any, RequiredResearch = new List<BaseConstructionAbility> { research } } });
+			}
+			objective.CompleteResearch(research.oResearchToComplete, WarpartyPlayer.Local);
 			Assert.All(objective.CampaignObjectiveItemsList, item => Assert.Equal(CampaignObjectiveItem.ObjectiveState.OS_Completed, item.CurrentObjectiveState));
 		}
 		finally { Shutdown(); }
